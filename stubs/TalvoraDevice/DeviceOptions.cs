@@ -1,5 +1,6 @@
 // Stand-in for the player device (a "Talvora"): its command-line options.
 using System;
+using System.IO;
 using System.Net;
 
 namespace TalvoraDevice
@@ -7,11 +8,13 @@ namespace TalvoraDevice
     public class DeviceOptions
     {
         public string Name { get; set; } = "Talvora";
-        public string Model { get; set; } = "N100";
+        public string Model { get; set; } = "W20";
         public string Version { get; set; } = "v3.01.011";
         public IPAddress Address { get; set; } = IPAddress.Loopback;
         public int Port { get; set; } = 12019;
         public int HttpPort { get; set; } = 80;
+        /// <summary>The folder its start data comes from: library.json, streaming.json, settings.json.</summary>
+        public string DataFolder { get; set; } = Path.Combine(AppContext.BaseDirectory, "data");
 
         public static DeviceOptions Parse(string[] args)
         {
@@ -29,6 +32,7 @@ namespace TalvoraDevice
                     case "--address": options.Address = IPAddress.Parse(value); break;
                     case "--port": options.Port = int.Parse(value); break;
                     case "--http-port": options.HttpPort = int.Parse(value); break;
+                    case "--data": options.DataFolder = value; break;
                     default: throw new ArgumentException($"unknown option {args[i]}");
                 }
             }

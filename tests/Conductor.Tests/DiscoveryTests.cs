@@ -15,8 +15,8 @@ namespace Conductor.Tests
         [Fact]
         public async Task TwoPlayersAreFoundAndListedByName()
         {
-            using var second = new Discovery(Network.Player("Talvora Zeta", "N100", "127.0.0.1"));
-            using var first = new Discovery(Network.Player("Talvora Alpha", "N250", "127.0.0.2"));
+            using var second = new Discovery(Network.Player("Talvora Zeta", "W20", "127.0.0.1"));
+            using var first = new Discovery(Network.Player("Talvora Alpha", "A100", "127.0.0.2"));
             var browser = new AnyoungBrowser();
             var reported = 0;
             browser.TalvoraFound += (sender, e) => reported++;
@@ -26,20 +26,20 @@ namespace Conductor.Tests
             Assert.Equal(new[] { "Talvora Alpha", "Talvora Zeta" }, players.Select(p => p.Name));
             Assert.Equal(2, reported);
             Assert.Equal(IPAddress.Parse("127.0.0.2"), players[0].IPAddress);
-            Assert.Equal("N250", players[0].ModelCode);
+            Assert.Equal("A100", players[0].ModelCode);
             Assert.Equal("v3.01.011", players[0].Version);
         }
 
         [Fact]
         public async Task ExcludedAndExclusiveModelsFilterTheResultAndExclusionWins()
         {
-            using var a = new Discovery(Network.Player("A", "N100", "127.0.0.1"));
-            using var b = new Discovery(Network.Player("B", "N250", "127.0.0.2"));
-            using var c = new Discovery(Network.Player("C", "W20", "127.0.0.3"));
+            using var a = new Discovery(Network.Player("A", "W20", "127.0.0.1"));
+            using var b = new Discovery(Network.Player("B", "A100", "127.0.0.2"));
+            using var c = new Discovery(Network.Player("C", "A10", "127.0.0.3"));
             var browser = new AnyoungBrowser();
 
-            var excluded = await browser.SearchAsync(new SearchOption { Excluded = { "N100" } });
-            var exclusive = await browser.SearchAsync(new SearchOption { Exclusive = { "N100", "W20" }, Excluded = { "W20" } });
+            var excluded = await browser.SearchAsync(new SearchOption { Excluded = { "W20" } });
+            var exclusive = await browser.SearchAsync(new SearchOption { Exclusive = { "W20", "A10" }, Excluded = { "A10" } });
 
             Assert.Equal(new[] { "B", "C" }, excluded.Select(p => p.Name));
             Assert.Equal(new[] { "A" }, exclusive.Select(p => p.Name));
@@ -48,12 +48,12 @@ namespace Conductor.Tests
         [Fact]
         public async Task AReplyWithFewerThanFourFieldsIsSkipped()
         {
-            using var player = new Discovery(Network.Player("Whole", "N100", "127.0.0.1"));
+            using var player = new Discovery(Network.Player("Whole", "W20", "127.0.0.1"));
             var browser = new AnyoungBrowser();
             var search = browser.SearchAsync();
             using (var sender = new UdpClient())
             {
-                var reply = Encoding.ASCII.GetBytes("<<ACK>>:Broken:N100");
+                var reply = Encoding.ASCII.GetBytes("<<ACK>>:Broken:W20");
                 await Task.Delay(100);
                 await sender.SendAsync(reply, reply.Length, "127.0.0.1", Discovery.ReplyPort);
             }

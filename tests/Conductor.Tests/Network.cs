@@ -12,6 +12,11 @@ namespace Conductor.Tests
     {
         public const string Name = "network";
 
+        private static int _lastPort = 20000;
+
+        /// <summary>A free pair of ports (control, HTTP) for a player, new for each player.</summary>
+        public static int NextPort() => System.Threading.Interlocked.Add(ref _lastPort, 2);
+
         public static DeviceOptions Player(string name, string model, string address, int port = 12019) => new DeviceOptions
         {
             Name = name,
