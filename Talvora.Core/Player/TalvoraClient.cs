@@ -96,6 +96,8 @@ namespace Talvora.Core.Player
                 return false;
             }
             _connected = true;
+            if (Remember)
+                UserSetting.Setting.SetLastConnected(ssid, Name, ConnectionInfo);
             return true;
         }
 

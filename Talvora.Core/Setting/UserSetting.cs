@@ -1,7 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
+using Talvora.Core.Player;
 using Talvora.Core.Utility;
+
+[assembly: InternalsVisibleTo("Conductor.Tests")]
 
 namespace Talvora.Core.Setting
 {
@@ -11,8 +17,13 @@ namespace Talvora.Core.Setting
     public class UserSetting
     {
         private const string FileName = "usersetting.json";
-        private static readonly object FileLock = new object();
+        /// <summary>Guards the settings and their file.</summary>
+        internal static readonly object FileLock = new object();
         private static UserSetting _setting;
+
+        /// <summary>The players connected to on each Wi-Fi (by SSID), the last one first.</summary>
+        [JsonProperty("Talvoras")]
+        private readonly Dictionary<string, List<PairedTalvora>> _talvoras = new Dictionary<string, List<PairedTalvora>>();
 
         /// <summary>The settings, read from the file on first use.</summary>
         public static UserSetting Setting
@@ -28,6 +39,9 @@ namespace Talvora.Core.Setting
         [JsonProperty]
         public string PhoneId { get; private set; } = Guid.NewGuid().ToString("N");
 
+        [JsonProperty]
+        public AppSettings App { get; private set; } = new AppSettings();
+
         private static string FilePath => Path.Combine(FileSystemUtility.GetDataFolderPath(), FileName);
 
         private static UserSetting Load()
@@ -35,8 +49,36 @@ namespace Talvora.Core.Setting
             var setting = File.Exists(FilePath)
                 ? JsonConvert.DeserializeObject<UserSetting>(File.ReadAllText(FilePath))
                 : new UserSetting();
+            setting.App.Owner = setting;
             setting.Save();
             return setting;
+        }
+
+        /// <summary>Whether this phone has connected to a player of this name, on any Wi-Fi.</summary>
+        public bool HasConfigForTalvoraName(string name)
+        {
+            lock (FileLock)
+                return _talvoras.Values.Any(talvoras => talvoras.Any(t => t.Name == name));
+        }
+
+        /// <summary>Records the player as the last one connected to on this Wi-Fi.</summary>
+        internal void SetLastConnected(string ssid, string name, ConnectionInfo connectionInfo)
+        {
+            lock (FileLock)
+            {
+                if (!_talvoras.TryGetValue(ssid, out var talvoras))
+                    _talvoras[ssid] = talvoras = new List<PairedTalvora>();
+                talvoras.RemoveAll(t => t.Name == name);
+                talvoras.Insert(0, new PairedTalvora(name, connectionInfo));
+                Save();
+            }
+        }
+
+        /// <summary>The last player connected to on this Wi-Fi, or null.</summary>
+        internal PairedTalvora GetLastConnected(string ssid)
+        {
+            lock (FileLock)
+                return _talvoras.TryGetValue(ssid, out var talvoras) ? talvoras[0] : null;
         }
 
         /// <summary>Writes the settings to their file.</summary>
@@ -53,4 +95,6 @@ namespace Talvora.Core.Setting
                 _setting = null;
         }
     }
+
+    internal sealed record PairedTalvora(string Name, ConnectionInfo ConnectionInfo);
 }

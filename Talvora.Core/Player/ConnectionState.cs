@@ -1,0 +1,19 @@
+namespace Talvora.Core.Player
+{
+    /// <summary>How pairing with and connecting to a player ended.</summary>
+    public enum ConnectionState
+    {
+        Successed,
+        Failed,
+        Cancelled,
+        NotTalvora,
+        Registered,
+
+        // The names other callers give the same states: MainActivityHelper tests ConnectWithDialogAsync's
+        // result, SettingsClone tests RegisterWithUIAsync's (Registered when the phone is paired).
+        Connected = Successed,
+        FailedToConnect = Failed,
+        Canceled = Cancelled,
+        Success = Registered,
+    }
+}

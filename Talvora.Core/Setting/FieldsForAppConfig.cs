@@ -1,0 +1,12 @@
+namespace Talvora.Core.Setting
+{
+    /// <summary>The keys of the app's settings (AppSettings).</summary>
+    public enum FieldsForAppConfig
+    {
+        ViewType,
+        AlbumLayoutType,
+        hasVisitedAutomaticSyncDialog,
+        shouldAddRelatingSongsToMyLibrary,
+        search_recentKeywords_map,
+    }
+}
