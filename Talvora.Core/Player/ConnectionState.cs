@@ -9,8 +9,8 @@ namespace Talvora.Core.Player
         NotTalvora,
         Registered,
 
-        // The names other callers give the same states: MainActivityHelper tests ConnectWithDialogAsync's
-        // result, SettingsClone tests RegisterWithUIAsync's (Registered when the phone is paired).
+        // The names other callers give the same states: MainActivityHelper tests the result of
+        // ConnectWithDialogAsync, SettingsClone that of RegisterWithUIAsync (Registered once paired).
         Connected = Successed,
         FailedToConnect = Failed,
         Canceled = Cancelled,
