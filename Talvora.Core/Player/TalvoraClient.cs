@@ -96,6 +96,7 @@ namespace Talvora.Core.Player
                 return false;
             }
             _connected = true;
+            OpenLibrary();
             return true;
         }
 

@@ -1,15 +1,23 @@
 // Stand-in for the player device: its part for the library. Its songs and albums come from
-// library.json in its data folder; ratings are kept in memory while it runs.
+// library.json in its data folder; ratings and new folders are kept in memory while it runs. It
+// serves its database over HTTP (GET /db/library.json: songs, albums with small covers, folder
+// filters) and its covers (GET /cover/ALBUM/front|back, 1x1 pictures of the colour the data
+// gives), and pushes "database.updated" when its library changes. Its disks' folders are those
+// holding its songs, and those created.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace TalvoraDevice
 {
     public sealed partial class Player
     {
+        private const string Root = "/";
+        private readonly HashSet<string> _createdFolders = new HashSet<string>();
         private LibraryFile _library;
 
         /// <summary>The library's songs, read from library.json on first use; changes go under Gate.</summary>
@@ -27,6 +35,165 @@ namespace TalvoraDevice
         }
 
         public LibrarySong FindSong(int id) => Songs.FirstOrDefault(s => s.Id == id);
+
+        [Http("db")]
+        private byte[] Database(string file)
+        {
+            if (file != "library.json")
+                return null;
+            lock (Gate)
+            {
+                var database = new
+                {
+                    folderFilters = Folders().Where(f => f.Count(c => c == '/') == 2).Select(Name).Distinct().OrderBy(n => n, StringComparer.Ordinal),
+                    albums = Albums.Select(a => new
+                    {
+                        id = a.Id,
+                        title = a.Title,
+                        artist = a.Artist,
+                        year = a.Year,
+                        thumbnail = a.Cover == null ? null : Bitmap(a.Cover),
+                        hasBackCover = a.BackCover != null,
+                    }),
+                    songs = Songs.Select(s => new
+                    {
+                        id = s.Id,
+                        title = s.Title,
+                        artists = s.Artists,
+                        album = s.Album,
+                        composer = s.Composer,
+                        conductor = s.Conductor,
+                        genre = s.Genre,
+                        disc = s.Disc,
+                        track = s.Track,
+                        duration = s.Duration,
+                        format = s.Format,
+                        sampleRate = s.SampleRate,
+                        bitWidth = s.BitWidth,
+                        mqa = s.Mqa,
+                        bitrate = s.Bitrate,
+                        size = s.Size,
+                        added = s.Added,
+                        path = s.Path,
+                        rating = s.Rating,
+                    }),
+                };
+                return Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(database));
+            }
+        }
+
+        /// <summary>GET /cover/ALBUM/front or /cover/ALBUM/back.</summary>
+        [Http("cover")]
+        private byte[] Cover(string path)
+        {
+            var parts = path.Split('/');
+            lock (Gate)
+            {
+                var album = Albums.FirstOrDefault(a => a.Id.ToString() == parts[0]);
+                var colour = parts.ElementAtOrDefault(1) switch
+                {
+                    "front" => album?.Cover,
+                    "back" => album?.BackCover,
+                    _ => null,
+                };
+                return colour == null ? null : Bitmap(colour);
+            }
+        }
+
+        [Request("library.rate")]
+        private object Rate(Session session, JObject p)
+        {
+            lock (Gate)
+            {
+                var song = FindSong((int)p["song"]) ?? throw new DeviceException("no such song");
+                song.Rating = (byte)p["rating"];
+            }
+            Push("database.updated", new { reason = "rating" });
+            return null;
+        }
+
+        /// <summary>The folders and the songs' files in a folder; "/" lists the disks.</summary>
+        [Request("folders.list")]
+        private object ListFolder(Session session, JObject p)
+        {
+            var path = (string)p["path"];
+            lock (Gate)
+            {
+                var folders = Folders();
+                if (path != Root && !folders.Contains(path))
+                    throw new DeviceException("no such folder");
+                return new
+                {
+                    folders = folders.Where(f => Parent(f) == path).Select(Name).OrderBy(n => n, StringComparer.Ordinal).ToList(),
+                    files = Songs.Select(s => s.Path).Where(f => Parent(f) == path).Select(Name).OrderBy(n => n, StringComparer.Ordinal).ToList(),
+                };
+            }
+        }
+
+        /// <summary>A new folder in a folder of a disk (not a new disk).</summary>
+        [Request("folders.create")]
+        private object CreateFolder(Session session, JObject p)
+        {
+            var path = (string)p["path"];
+            var name = (string)p["name"];
+            lock (Gate)
+            {
+                var folders = Folders();
+                if (!folders.Contains(path))
+                    throw new DeviceException("no such folder");
+                if (string.IsNullOrWhiteSpace(name) || name.Contains('/'))
+                    throw new DeviceException("not a folder name");
+                if (!folders.Add(path + "/" + name))
+                    throw new DeviceException("the folder is there already");
+                _createdFolders.Add(path + "/" + name);
+            }
+            Push("database.updated", new { reason = "folder" });
+            return null;
+        }
+
+        /// <summary>Every folder of the disks, by its full path: those holding songs or created, and the folders above them.</summary>
+        private HashSet<string> Folders() =>
+            Songs.Select(s => Parent(s.Path)).Concat(_createdFolders).SelectMany(Ancestors).ToHashSet();
+
+        private static IEnumerable<string> Ancestors(string folder)
+        {
+            for (; folder != Root; folder = Parent(folder))
+                yield return folder;
+        }
+
+        private static string Parent(string path)
+        {
+            var slash = path.LastIndexOf('/');
+            return slash == 0 ? Root : path.Substring(0, slash);
+        }
+
+        private static string Name(string path) => path.Substring(path.LastIndexOf('/') + 1);
+
+        /// <summary>A picture of one pixel of the colour (RRGGBB), as a BMP file.</summary>
+        private static byte[] Bitmap(string colour)
+        {
+            var rgb = Convert.FromHexString(colour);
+            using var file = new MemoryStream();
+            using var writer = new BinaryWriter(file);
+            writer.Write(Encoding.ASCII.GetBytes("BM"));
+            writer.Write(58);
+            writer.Write(0);
+            writer.Write(54);
+            writer.Write(40);
+            writer.Write(1);
+            writer.Write(1);
+            writer.Write((short)1);
+            writer.Write((short)24);
+            writer.Write(0);
+            writer.Write(4);
+            writer.Write(2835);
+            writer.Write(2835);
+            writer.Write(0);
+            writer.Write(0);
+            writer.Write(new byte[] { rgb[2], rgb[1], rgb[0], 0 });
+            writer.Flush();
+            return file.ToArray();
+        }
     }
 
     public class LibraryFile
