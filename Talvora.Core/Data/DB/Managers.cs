@@ -132,14 +132,16 @@ namespace Talvora.Core.Data.DB
     {
         protected NamedManager(LibraryData library, IEnumerable<T> all) : base(library, all, new Dictionary<Ordering, Func<IEnumerable<T>, IEnumerable<T>>>
         {
-            [Ordering.Title] = items => ByName(items, i => ((NamedItem)(object)i).Name),
-            [Ordering.NumberOfSongs] = items => items.OrderByDescending(i => ((NamedItem)(object)i).CountOfSongs),
+            [Ordering.Title] = items => ByName(items, i => Named(i).Name),
+            [Ordering.NumberOfSongs] = items => items.OrderByDescending(i => Named(i).CountOfSongs),
         })
         {
         }
 
-        protected override string NameOf(T item) => ((NamedItem)(object)item).Name;
-        protected override IEnumerable<SongFromDB> SongsOf(T item) => ((NamedItem)(object)item).SongList;
+        protected override string NameOf(T item) => Named(item).Name;
+        protected override IEnumerable<SongFromDB> SongsOf(T item) => Named(item).SongList;
+
+        private static NamedItem Named(T item) => (NamedItem)(object)item;
 
         public ISubManager GetSubManagerOf(T item) => new SubManager(this, item);
 
