@@ -98,6 +98,7 @@ namespace Talvora.Core.Player
             _connected = true;
             if (Remember)
                 UserSetting.Setting.SetLastConnected(ssid, Name, ConnectionInfo);
+            OpenLibrary();
             return true;
         }
 
