@@ -12,5 +12,7 @@ namespace Talvora.Core
         A10,
         A20,
         A100,
+        /// <summary>A storage and server unit a player links to (ACSSettings).</summary>
+        ACS,
     }
 }
