@@ -1,0 +1,39 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Talvora.Core.Player;
+using Talvora.Core.Player.DeviceControl;
+using Xunit;
+using static Talvora.Core.Player.DeviceControl.TalvoraStorageInfo;
+
+namespace Conductor.Tests
+{
+    [Collection(Network.Name)]
+    public class StorageTests
+    {
+        private const long HddSystemSpace = 1073741824;
+        private const long UsbSize = 82775000 + 75900000 + 33163000;
+
+        [Fact]
+        public async Task StorageIsReadFormattedAndFilledFromUsb()
+        {
+            using var player = await TestPlayer.ConnectAsync();
+            var storage = new TalvoraStorageInfo(player.Talvora);
+            await storage.LoadInformation();
+            var hdd = storage.HDDs[0];
+            Assert.Equal(USBStorageStatus.Available, storage.USBStatus);
+            Assert.True(hdd.UsedSpace > HddSystemSpace);
+            Assert.Equal(hdd.TotalSpace, hdd.UsedSpace + hdd.FreeSpace + hdd.ReservedSpace);
+
+            await Assert.ThrowsAsync<TalvoraRequestException>(() => storage.StartFormat(storage.HDDs[1]));
+            await storage.StartFormat(hdd);
+            await storage.LoadInformation();
+            Assert.Equal(HddSystemSpace, storage.HDDs[0].UsedSpace);
+
+            await storage.CopyAllUSBToInternalStorage();
+            await storage.LoadInformation();
+            Assert.Equal(HddSystemSpace + UsbSize, storage.HDDs[0].UsedSpace);
+            Assert.Contains(player.Device.Songs, s => s.Path == "/Music/USB/Jazz/Quiet Trio/Live at the Cellar/1-01 Opening.flac");
+            Assert.Contains(player.Device.Albums, a => a.Title == "Live at the Cellar");
+        }
+    }
+}
