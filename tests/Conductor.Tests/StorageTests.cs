@@ -35,5 +35,22 @@ namespace Conductor.Tests
             Assert.Contains(player.Device.Songs, s => s.Path == "/Music/USB/Jazz/Quiet Trio/Live at the Cellar/1-01 Opening.flac");
             Assert.Contains(player.Device.Albums, a => a.Title == "Live at the Cellar");
         }
+
+        [Fact]
+        public async Task ACloneCarriesTheLibraryAndSettingsToTheTarget()
+        {
+            using var source = await TestPlayer.ConnectAsync("Talvora-Den");
+            using var target = await TestPlayer.ConnectAsync("Talvora-Loft", "W20SE");
+            await new TalvoraStorageInfo(source.Talvora).CopyAllUSBToInternalStorage();
+            await new TalvoraAdvancedSettings(source.Talvora).SetSamplingRateTime(5);
+
+            await new TalvoraClone(source.Talvora.ConnectionInfo, target.Talvora.ConnectionInfo).CloneAsync();
+
+            Assert.Equal(source.Device.Songs.Select(s => s.Path), target.Device.Songs.Select(s => s.Path));
+            Assert.Contains(target.Device.Albums, a => a.Title == "Live at the Cellar");
+            var settings = new TalvoraAdvancedSettings(target.Talvora);
+            await settings.LoadInformation();
+            Assert.Equal(5, settings.SamplingRateTime);
+        }
     }
 }
