@@ -1,7 +1,9 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Talvora.Core.Player;
 using Talvora.Core.Player.DeviceControl;
+using Talvora.Core.Utility.SmartCopier;
 using Xunit;
 using static Talvora.Core.Player.DeviceControl.TalvoraStorageInfo;
 
@@ -51,6 +53,31 @@ namespace Conductor.Tests
             var settings = new TalvoraAdvancedSettings(target.Talvora);
             await settings.LoadInformation();
             Assert.Equal(5, settings.SamplingRateTime);
+        }
+
+        [Fact]
+        public async Task ACopyJobGoesFromPendingToFinishedWithProgress()
+        {
+            using var player = await TestPlayer.ConnectAsync();
+            var copier = new CopyClient(player.Talvora);
+            await copier.StartCopyServer();
+            Assert.Equal(CopyStatus.Idle, copier.Status);
+
+            await copier.StartCopy(new[] { "/Music/Jazz/Mara Lindqvist/Blue Hours", "/Music/Jazz/Nobody" }, "/Music_SSD/Local");
+            Assert.All(copier.Tasks, t => Assert.Equal(CopyStatus.Pending, t.Status));
+            var progress = new List<byte>();
+            while (copier.Status != CopyStatus.Idle)
+            {
+                await Task.Delay(100);
+                await copier.UpdateProgress();
+                if (copier.Progress?.ProgressForCopying is CopyingProgress copying)
+                    progress.Add(copying.Progress);
+            }
+
+            Assert.Equal(new[] { CopyStatus.Finished, CopyStatus.Failed }, copier.Tasks.Select(t => t.Status));
+            Assert.True(progress.Count > 2);
+            Assert.Equal(progress.OrderBy(p => p), progress);
+            Assert.Contains(player.Device.Songs, s => s.Path == "/Music_SSD/Local/Blue Hours/1-01 Blue Hour.flac");
         }
     }
 }
