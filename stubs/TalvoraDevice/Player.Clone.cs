@@ -57,6 +57,7 @@ namespace TalvoraDevice
                 Albums.AddRange(p["albums"].ToObject<LibraryAlbum[]>());
                 Songs.Clear();
                 Songs.AddRange(songs);
+                LibraryChanged();
 
                 var settings = new JObject();
                 foreach (var (name, value) in (JObject)p["settings"])

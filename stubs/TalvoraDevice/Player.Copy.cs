@@ -102,6 +102,7 @@ namespace TalvoraDevice
                         break;
                     for (var i = 0; i < job.Songs.Count; i++)
                         AddSongCopy(job.Songs[i], Albums.FirstOrDefault(a => a.Id == job.Songs[i].Album), job.Targets[i]);
+                    LibraryChanged();
                     job.Status = "Finished";
                     break;
             }

@@ -51,7 +51,7 @@ namespace TalvoraDevice
                     throw new DeviceException($"{disk["name"]} can't be formatted");
                 foreach (var song in SongsIn((string)disk["folder"]).ToList())
                     Songs.Remove(song);
-                Albums.RemoveAll(a => !Songs.Any(s => s.Album == a.Id));
+                LibraryChanged();
             }
             Console.WriteLine($"{Options.Name} formatted {p["name"]}");
             return null;
@@ -69,6 +69,7 @@ namespace TalvoraDevice
                 var folder = (string)SettingsFile["disks"][0]["folder"];
                 foreach (var song in usb["songs"].ToObject<List<LibrarySong>>())
                     AddSongCopy(song, albums.FirstOrDefault(a => a.Id == song.Album), $"{folder}/{UsbFolder}/{song.Path}");
+                LibraryChanged();
             }
             return null;
         }
