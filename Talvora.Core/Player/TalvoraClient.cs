@@ -90,6 +90,7 @@ namespace Talvora.Core.Player
             {
                 await RequestAsync("connect", new { phone = UserSetting.Setting.PhoneId }).ConfigureAwait(false);
                 await LoadInformationAsync().ConfigureAwait(false);
+                await LoadPlaybackAsync().ConfigureAwait(false);
             }
             catch (Exception ex) when (ex is TalvoraRequestException || ex is System.IO.IOException || ex is System.Net.Sockets.SocketException || ex is TimeoutException)
             {

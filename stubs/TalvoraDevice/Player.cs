@@ -124,6 +124,7 @@ namespace TalvoraDevice
             _control?.Dispose();
             _http?.Dispose();
             _discovery?.Dispose();
+            _clock?.Dispose();
         }
     }
 

@@ -1,0 +1,142 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Talvora.Core.Player;
+using Xunit;
+
+namespace Conductor.Tests
+{
+    [Collection(Network.Name)]
+    public class PlaybackTests
+    {
+        private static string[] Paths(TestPlayer player, params int[] ids) =>
+            ids.Select(id => player.Device.FindSong(id).Path).ToArray();
+
+        private static string[] QueueTitles(ITalvora talvora) =>
+            Enumerable.Range(0, talvora.Controller.Queue.Count).Select(i => talvora.Controller.Queue[i].Title).ToArray();
+
+        private static string[] Titles(TestPlayer player, params int[] ids) =>
+            ids.Select(id => player.Device.FindSong(id).Title).ToArray();
+
+        [Fact]
+        public async Task SongsGoWhereTheOptionSays()
+        {
+            using var player = await TestPlayer.ConnectAsync();
+            var controller = player.Talvora.Controller;
+
+            await controller.AddRangeAsync(Paths(player, 4, 5));
+            Assert.Equal(PlayState.Stopped, player.Talvora.Status.State);
+            await controller.Play();
+            await controller.AddAsync(Paths(player, 6)[0], OptionForAddPosition.Next);
+            await controller.AddAsync(Paths(player, 17)[0], OptionForAddPosition.End);
+            Assert.Equal(Titles(player, 4, 6, 5, 17), QueueTitles(player.Talvora));
+
+            await controller.AddAsync(Paths(player, 18)[0], OptionForAddPosition.PlayNow);
+            Assert.Equal(Titles(player, 4, 18, 6, 5, 17), QueueTitles(player.Talvora));
+            Assert.Equal(1, player.Talvora.Status.CurrentTrackIndex);
+            Assert.Equal(player.Device.FindSong(18).Title, player.Talvora.Status.CurrentSong.Title);
+
+            await controller.AddRangeAsync(Paths(player, 19, 20), OptionForAddPosition.ReplaceQueue);
+            Assert.Equal(Titles(player, 19, 20), QueueTitles(player.Talvora));
+            Assert.Equal(0, player.Talvora.Status.CurrentTrackIndex);
+            Assert.Equal(2, player.Talvora.Status.PlaylistLength);
+            Assert.Equal(225 + 231, controller.Queue.TotalDuration);
+
+            await controller.AddRangeAsync(Paths(player, 4, 5, 6, 17, 18), OptionForAddPosition.ShuffleAndReplace);
+            Assert.Equal(Titles(player, 4, 5, 6, 17, 18).OrderBy(t => t), QueueTitles(player.Talvora).OrderBy(t => t));
+            Assert.Equal(PlayState.Playing, player.Talvora.Status.State);
+        }
+
+        [Fact]
+        public async Task TheStatusFollowsPlayPauseNextPreviousAndSeek()
+        {
+            using var player = await TestPlayer.ConnectAsync();
+            var controller = player.Talvora.Controller;
+            var status = player.Talvora.Status;
+            var changed = new System.Collections.Generic.List<string>();
+            status.PropertyChanged += (sender, e) => { lock (changed) changed.Add(e.PropertyName); };
+            await controller.AddRangeAsync(Paths(player, 17, 20, 4));
+
+            await controller.Play();
+            Assert.Equal(PlayState.Playing, status.State);
+            Assert.Equal(214, status.Duration);
+            Assert.Equal(44100, status.SamplingRate);
+            Assert.Equal((OptionsMQADecodingStatus)0, status.MQADecodingStatus);
+            await controller.SeekCurrent(100);
+            Assert.Equal(100, status.Elapsed);
+            await controller.Pause();
+            Assert.Equal(PlayState.Paused, status.State);
+            await Task.Delay(1200);
+            Assert.Equal(100, status.Elapsed);
+
+            await controller.Next();
+            Assert.Equal(1, status.CurrentTrackIndex);
+            Assert.Equal(OptionsMQADecodingStatus.Studio | OptionsMQADecodingStatus._2X, status.MQADecodingStatus);
+            await controller.Previous();
+            Assert.Equal(0, status.CurrentTrackIndex);
+            Assert.Equal(0, status.Elapsed);
+            await controller.Play(controller.Queue[2]);
+            Assert.Equal(player.Device.FindSong(4).Title, status.CurrentSong.Title);
+            Assert.Equal(PlayState.Playing, status.State);
+            lock (changed)
+                Assert.Contains(nameof(ITalvoraStatus.CurrentTrackIndex), changed);
+        }
+
+        [Fact]
+        public async Task AtTheEndOfASongTheNextOnePlaysAndAfterTheLastItStops()
+        {
+            using var player = await TestPlayer.ConnectAsync();
+            var controller = player.Talvora.Controller;
+            var status = player.Talvora.Status;
+            await controller.AddRangeAsync(Paths(player, 24, 25), OptionForAddPosition.ReplaceQueue);
+            var changed = new TaskCompletionSource<SongChangedEventArgs>();
+            status.CurrentSongChanged += (sender, e) => changed.TrySetResult(e);
+
+            await controller.SeekCurrent(202);
+
+            var e = await changed.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            Assert.Equal(player.Device.FindSong(25).Title, e.Song.Title);
+            Assert.Equal((0, 1), (e.PreviousIndex, e.CurrentIndex));
+            Assert.Same(e.Song, status.CurrentSong);
+            Assert.Equal(176, status.Duration);
+            await controller.SeekCurrent(175);
+            await WaitFor(() => status.State == PlayState.Stopped);
+            Assert.Equal((0, 0), (status.CurrentTrackIndex, status.Elapsed));
+        }
+
+        [Fact]
+        public async Task RepeatOnePlaysTheSongAgainAndConsumeTakesPlayedSongsOff()
+        {
+            using var player = await TestPlayer.ConnectAsync();
+            var controller = player.Talvora.Controller;
+            var status = player.Talvora.Status;
+            await controller.AddRangeAsync(Paths(player, 24, 25, 17), OptionForAddPosition.ReplaceQueue);
+
+            await controller.SetRepeatMode(OptionForRepeat.One);
+            await controller.SeekCurrent(202);
+            await WaitFor(() => status.Elapsed < 100);
+            Assert.Equal(OptionForRepeat.One, status.RepeatMode);
+            Assert.Equal((0, 203), (status.CurrentTrackIndex, status.Duration));
+
+            await controller.SetRepeatMode(OptionForRepeat.Off);
+            await controller.SetConsume(true);
+            await controller.Next();
+            Assert.True(status.IsConsume);
+            Assert.Equal(Titles(player, 25, 17), QueueTitles(player.Talvora));
+            Assert.Equal(0, status.CurrentTrackIndex);
+            await controller.SeekCurrent(175);
+            await WaitFor(() => controller.Queue.Count == 1);
+            Assert.Equal(player.Device.FindSong(17).Title, status.CurrentSong.Title);
+        }
+
+        private static async Task WaitFor(Func<bool> condition)
+        {
+            var waited = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(waited.Elapsed < TimeSpan.FromSeconds(5), "waited too long");
+                await Task.Delay(50);
+            }
+        }
+    }
+}
