@@ -1,8 +1,10 @@
 // Stand-in for the player device: cloning. Asked by a phone (clone.start), the player sends its
-// library and its settings to the target player over the target's control port, on behalf of that
-// phone; the target (clone.receive) takes them if the phone is registered with it: the library
-// replaces its own, and each setting its model has takes the source's value where allowed.
+// library, playlists and settings to the target player over the target's control port, on behalf
+// of that phone; the target (clone.receive) takes them if the phone is registered with it: the
+// library and playlists replace its own, and each setting its model has takes the source's value
+// where allowed.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
@@ -26,6 +28,7 @@ namespace TalvoraDevice
                     phone = (string)p["phone"],
                     albums = Albums.ToList(),
                     songs = Songs.ToList(),
+                    playlists = _playlists.Select(l => new { name = l.Name, paths = l.Paths }).ToList(),
                     settings = Settings.DeepClone(),
                 };
                 content = JToken.FromObject(content);
@@ -58,6 +61,9 @@ namespace TalvoraDevice
                 Songs.Clear();
                 Songs.AddRange(songs);
                 LibraryChanged();
+                _playlists.Clear();
+                _playlists.AddRange(p["playlists"].Select(l => ((string)l["name"], l["paths"].ToObject<List<string>>())));
+                PushPlaylistNames();
 
                 var settings = new JObject();
                 foreach (var (name, value) in (JObject)p["settings"])

@@ -45,11 +45,14 @@ namespace Conductor.Tests
             using var target = await TestPlayer.ConnectAsync("Talvora-Loft", "W20SE");
             await new TalvoraStorageInfo(source.Talvora).CopyAllUSBToInternalStorage();
             await new TalvoraAdvancedSettings(source.Talvora).SetSamplingRateTime(5);
+            await source.Talvora.Controller.AddToPlaylistAsync("Evening", new[] { source.Device.FindSong(4).Path });
 
             await new TalvoraClone(source.Talvora.ConnectionInfo, target.Talvora.ConnectionInfo).CloneAsync();
 
             Assert.Equal(source.Device.Songs.Select(s => s.Path), target.Device.Songs.Select(s => s.Path));
             Assert.Contains(target.Device.Albums, a => a.Title == "Live at the Cellar");
+            await target.Talvora.Controller.LoadPlaylistNamesAsync();
+            Assert.Equal(new[] { "Evening" }, target.Talvora.Controller.PlaylistNames);
             var settings = new TalvoraAdvancedSettings(target.Talvora);
             await settings.LoadInformation();
             Assert.Equal(5, settings.SamplingRateTime);
