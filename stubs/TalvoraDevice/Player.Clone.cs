@@ -20,18 +20,17 @@ namespace TalvoraDevice
         [Request("clone.start")]
         private async Task<object> CloneStart(Session session, JObject p)
         {
-            object content;
+            JToken content;
             lock (Gate)
             {
-                content = new
+                content = JToken.FromObject(new
                 {
                     phone = (string)p["phone"],
                     albums = Albums.ToList(),
                     songs = Songs.ToList(),
                     playlists = _playlists.Select(l => new { name = l.Name, paths = l.Paths }).ToList(),
-                    settings = Settings.DeepClone(),
-                };
-                content = JToken.FromObject(content);
+                    settings = Settings,
+                });
             }
 
             using var target = new TcpClient();

@@ -59,6 +59,16 @@ namespace Conductor.Tests
         }
 
         [Fact]
+        public async Task ACloneOntoAPlayerThePhoneIsNotRegisteredWithIsRefused()
+        {
+            using var source = await TestPlayer.ConnectAsync("Talvora-Den");
+            using var target = TestPlayer.Start("Talvora-Loft");
+
+            await Assert.ThrowsAsync<TalvoraRequestException>(() =>
+                new TalvoraClone(source.Talvora.ConnectionInfo, TestPlayer.Phone(target).ConnectionInfo).CloneAsync());
+        }
+
+        [Fact]
         public async Task ACopyJobGoesFromPendingToFinishedWithProgress()
         {
             using var player = await TestPlayer.ConnectAsync();
