@@ -108,7 +108,7 @@ namespace TalvoraDevice
                 var song = FindSong((int)p["song"]) ?? throw new DeviceException("no such song");
                 song.Rating = (byte)p["rating"];
             }
-            Push("database.updated", new { reason = "rating" });
+            Push(DatabaseUpdatedEvent, new { reason = "rating" });
             return null;
         }
 
@@ -147,7 +147,7 @@ namespace TalvoraDevice
                     throw new DeviceException("the folder is there already");
                 _createdFolders.Add(path + "/" + name);
             }
-            Push("database.updated", new { reason = "folder" });
+            Push(DatabaseUpdatedEvent, new { reason = "folder" });
             return null;
         }
 

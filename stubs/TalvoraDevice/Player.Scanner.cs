@@ -8,7 +8,7 @@ namespace TalvoraDevice
 {
     public sealed partial class Player
     {
-        public const string DatabaseUpdatedEvent = "database";
+        public const string DatabaseUpdatedEvent = "database.updated";
 
         [Request("scanner.clean")]
         private object ScannerClean(Session session, JObject p)
