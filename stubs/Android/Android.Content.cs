@@ -1,0 +1,233 @@
+// Stand-in for Android: Android.Content, Android.Content.PM and Android.Content.Res.
+using System;
+using System.Collections.Generic;
+using Android.Content.PM;
+using Android.Content.Res;
+using Android.OS;
+
+namespace Android.Content
+{
+    public abstract class Context : Java.Lang.Object
+    {
+        public const string ConnectivityService = "connectivity";
+        public const string WifiService = "wifi";
+
+        private static readonly Android.Net.Wifi.WifiManager _wifi = new Android.Net.Wifi.WifiManager();
+
+        public virtual Context ApplicationContext => this;
+        public virtual Resources Resources { get; } = new Resources();
+        public virtual Resources.Theme Theme { get; } = new Resources.Theme();
+        public virtual PackageManager PackageManager { get; } = new PackageManager();
+        public virtual string PackageName => "com.example.conductor";
+        public virtual Java.IO.File FilesDir => new Java.IO.File("files");
+
+        public string GetString(int resId)
+        {
+            return Resources.GetString(resId);
+        }
+
+        public string GetString(int resId, params Java.Lang.Object[] formatArgs)
+        {
+            return Resources.GetString(resId, formatArgs);
+        }
+
+        public virtual Java.Lang.Object GetSystemService(string name)
+        {
+            switch (name)
+            {
+                case WifiService:
+                    return _wifi;
+                case ConnectivityService:
+                    return new Android.Net.ConnectivityManager(_wifi);
+                default:
+                    return null;
+            }
+        }
+
+        public virtual void StartActivity(Intent intent)
+        {
+        }
+    }
+
+    public class ContextWrapper : Context
+    {
+    }
+
+    [Flags]
+    public enum ActivityFlags
+    {
+        ClearTop = 0x4000000
+    }
+
+    public class Intent : Java.Lang.Object
+    {
+        private readonly Dictionary<string, object> _extras = new Dictionary<string, object>();
+
+        public Intent()
+        {
+        }
+
+        public Intent(Context packageContext, Type type)
+        {
+            ActivityType = type;
+        }
+
+        public Intent(string action, Android.Net.Uri uri)
+        {
+            Action = action;
+            Data = uri;
+        }
+
+        /// <summary>The activity class the intent starts.</summary>
+        public Type ActivityType { get; }
+        public string Action { get; }
+        public Android.Net.Uri Data { get; }
+        public ActivityFlags Flags { get; private set; }
+
+        public Intent AddFlags(ActivityFlags flags)
+        {
+            Flags |= flags;
+            return this;
+        }
+
+        public Intent PutExtra(string name, string value)
+        {
+            _extras[name] = value;
+            return this;
+        }
+
+        public Intent PutStringArrayListExtra(string name, IList<string> value)
+        {
+            _extras[name] = value;
+            return this;
+        }
+
+        public string GetStringExtra(string name)
+        {
+            return _extras.TryGetValue(name, out var value) ? value as string : null;
+        }
+
+        public int GetIntExtra(string name, int defaultValue)
+        {
+            return _extras.TryGetValue(name, out var value) && value is int i ? i : defaultValue;
+        }
+    }
+
+    public interface IDialogInterface : Android.Runtime.IJavaObject
+    {
+    }
+
+    public enum DialogButtonType
+    {
+        Negative = -2,
+        Neutral = -3,
+        Positive = -1
+    }
+
+    public class DialogClickEventArgs : EventArgs
+    {
+        public DialogClickEventArgs(int which)
+        {
+            Which = which;
+        }
+
+        public int Which { get; }
+    }
+
+    public interface ISharedPreferences : Android.Runtime.IJavaObject
+    {
+        bool GetBoolean(string key, bool defValue);
+
+        ISharedPreferencesEditor Edit();
+    }
+
+    public interface ISharedPreferencesEditor : Android.Runtime.IJavaObject
+    {
+        ISharedPreferencesEditor PutBoolean(string key, bool value);
+
+        bool Commit();
+    }
+}
+
+namespace Android.Content.PM
+{
+    public enum ScreenOrientation
+    {
+        Unspecified = -1,
+        Portrait = 1
+    }
+
+    public class PackageInfo : Java.Lang.Object
+    {
+        public string VersionName { get; set; } = "1.0";
+        public int VersionCode { get; set; } = 1;
+    }
+
+    public class PackageManager : Java.Lang.Object
+    {
+        public virtual PackageInfo GetPackageInfo(string packageName, int flags)
+        {
+            return new PackageInfo();
+        }
+
+        public virtual Intent GetLaunchIntentForPackage(string packageName)
+        {
+            return new Intent();
+        }
+    }
+}
+
+namespace Android.Content.Res
+{
+    /// <summary>The app's resources; their values come with the host.</summary>
+    public class Resources : Java.Lang.Object
+    {
+        public Android.Util.DisplayMetrics DisplayMetrics { get; } = new Android.Util.DisplayMetrics();
+
+        public virtual string GetString(int id)
+        {
+            return "";
+        }
+
+        public virtual string GetString(int id, params Java.Lang.Object[] formatArgs)
+        {
+            return "";
+        }
+
+        public virtual Java.Lang.ICharSequence GetTextFormatted(int id)
+        {
+            return new Java.Lang.String(GetString(id));
+        }
+
+        public virtual ColorStateList GetColorStateList(int id, Theme theme)
+        {
+            return new ColorStateList(new[] { new int[0] }, new[] { 0 });
+        }
+
+        public virtual string[] GetStringArray(int id)
+        {
+            return Array.Empty<string>();
+        }
+
+        public virtual string GetQuantityString(int id, int quantity, params Java.Lang.Object[] formatArgs)
+        {
+            return "";
+        }
+
+        public sealed class Theme : Java.Lang.Object
+        {
+        }
+    }
+
+    public class ColorStateList : Java.Lang.Object
+    {
+        public ColorStateList(int[][] states, int[] colors)
+        {
+            States = states;
+            Colors = colors;
+        }
+
+        public int[][] States { get; }
+        public int[] Colors { get; }
+    }
+}

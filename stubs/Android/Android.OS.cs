@@ -1,0 +1,110 @@
+// Stand-in for Android: Android.OS.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+
+namespace Android.OS
+{
+    /// <summary>Extras and saved state: a dictionary of values by key.</summary>
+    public class Bundle : Java.Lang.Object
+    {
+        private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+
+        public void PutString(string key, string value)
+        {
+            _values[key] = value;
+        }
+
+        public void PutInt(string key, int value)
+        {
+            _values[key] = value;
+        }
+
+        public void PutBoolean(string key, bool value)
+        {
+            _values[key] = value;
+        }
+
+        public int GetInt(string key, int defaultValue)
+        {
+            return _values.TryGetValue(key, out var value) && value is int i ? i : defaultValue;
+        }
+
+        public bool GetBoolean(string key)
+        {
+            return GetBoolean(key, false);
+        }
+
+        public bool GetBoolean(string key, bool defaultValue)
+        {
+            return _values.TryGetValue(key, out var value) && value is bool b ? b : defaultValue;
+        }
+
+        public string GetString(string key)
+        {
+            return _values.TryGetValue(key, out var value) ? value as string : null;
+        }
+    }
+
+    public interface IBinder : Android.Runtime.IJavaObject
+    {
+    }
+
+    public enum BuildVersionCodes
+    {
+        Q = 29
+    }
+
+    public static class Build
+    {
+        public static string Model { get; set; } = "Pixel";
+        public static string Manufacturer { get; set; } = "Google";
+        public static IList<string> Supported64BitAbis { get; set; } = new List<string> { "arm64-v8a" };
+
+        public static class VERSION
+        {
+            public static BuildVersionCodes SdkInt { get; set; } = BuildVersionCodes.Q;
+            public static string Release { get; set; } = "10";
+        }
+    }
+
+    public static class SystemClock
+    {
+        public static long ElapsedRealtime()
+        {
+            return Stopwatch.GetTimestamp() * 1000 / Stopwatch.Frequency;
+        }
+    }
+
+    public sealed class Looper : Java.Lang.Object
+    {
+        public static Looper MainLooper { get; } = new Looper();
+    }
+
+    /// <summary>Runs what is posted to it; the UI thread's queue comes with the host.</summary>
+    public class Handler : Java.Lang.Object
+    {
+        public Handler(Looper looper)
+        {
+        }
+
+        public bool Post(Action action)
+        {
+            action();
+            return true;
+        }
+    }
+
+    public static class Process
+    {
+        public static int MyPid()
+        {
+            return Environment.ProcessId;
+        }
+
+        public static void KillProcess(int pid)
+        {
+            System.Diagnostics.Process.GetProcessById(pid).Kill();
+        }
+    }
+}

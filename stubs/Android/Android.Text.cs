@@ -1,0 +1,198 @@
+// Stand-in for Android: Android.Text, Android.Text.Method and Android.Text.Style.
+using System;
+using System.Collections.Generic;
+using Android.Views;
+using Android.Widget;
+
+namespace Android.Text
+{
+    public interface ISpannable : Java.Lang.ICharSequence
+    {
+        Java.Lang.Object[] GetSpans(int start, int end, Java.Lang.Class type);
+    }
+
+    public enum SpanTypes
+    {
+        InclusiveExclusive = 17
+    }
+
+    [Flags]
+    public enum InputTypes
+    {
+        ClassText = 1,
+        ClassNumber = 2
+    }
+
+    public enum FromHtmlOptions
+    {
+        ModeLegacy = 0
+    }
+
+    /// <summary>Text with spans (objects marking a range of it).</summary>
+    public class SpannableString : Java.Lang.Object, ISpannable
+    {
+        private readonly string _text;
+        private readonly List<(Java.Lang.Object What, int Start, int End)> _spans = new List<(Java.Lang.Object, int, int)>();
+
+        public SpannableString(string text)
+        {
+            _text = text;
+        }
+
+        public int Length()
+        {
+            return _text.Length;
+        }
+
+        public void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags)
+        {
+            _spans.Add((what, start, end));
+        }
+
+        public Java.Lang.Object[] GetSpans(int start, int end, Java.Lang.Class type)
+        {
+            return _spans.FindAll(s => s.Start <= end && s.End >= start && type.Type.IsInstanceOfType(s.What))
+                .ConvertAll(s => s.What).ToArray();
+        }
+
+        public override string ToString()
+        {
+            return _text;
+        }
+    }
+
+    public static class Html
+    {
+        /// <summary>The text without its tags; links become URLSpans over their text.</summary>
+        public static ISpannable FromHtml(string source, FromHtmlOptions flags)
+        {
+            var text = new System.Text.StringBuilder();
+            var links = new List<(string Url, int Start, int End)>();
+            var linkStart = -1;
+            string url = null;
+            var i = 0;
+            while (i < source.Length)
+            {
+                if (source[i] != '<')
+                {
+                    text.Append(source[i++]);
+                    continue;
+                }
+                var close = source.IndexOf('>', i);
+                if (close < 0)
+                {
+                    text.Append(source, i, source.Length - i);
+                    break;
+                }
+                var tag = source.Substring(i + 1, close - i - 1).Trim();
+                var href = System.Text.RegularExpressions.Regex.Match(tag, "^a\\s.*href\\s*=\\s*[\"']([^\"']*)[\"']", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                if (href.Success)
+                {
+                    url = href.Groups[1].Value;
+                    linkStart = text.Length;
+                }
+                else if (tag.Equals("/a", StringComparison.OrdinalIgnoreCase) && url != null)
+                {
+                    links.Add((url, linkStart, text.Length));
+                    url = null;
+                }
+                else if (tag.StartsWith("br", StringComparison.OrdinalIgnoreCase))
+                {
+                    text.Append('\n');
+                }
+                i = close + 1;
+            }
+            var result = new SpannableString(System.Net.WebUtility.HtmlDecode(text.ToString()));
+            foreach (var (href, start, end) in links)
+            {
+                result.SetSpan(new Style.URLSpan(href), start, end, SpanTypes.InclusiveExclusive);
+            }
+            return result;
+        }
+    }
+
+    public static class TextUtils
+    {
+        public enum TruncateAt
+        {
+            End = 3
+        }
+    }
+
+    public class Layout : Java.Lang.Object
+    {
+        public int GetLineForVertical(int vertical)
+        {
+            return 0;
+        }
+
+        public int GetOffsetForHorizontal(int line, float horiz)
+        {
+            return 0;
+        }
+    }
+
+    public class TextChangedEventArgs : EventArgs
+    {
+        public TextChangedEventArgs(IEnumerable<char> text, int start, int before, int after)
+        {
+            Text = text;
+            Start = start;
+            BeforeCount = before;
+            AfterCount = after;
+        }
+
+        public IEnumerable<char> Text { get; }
+        public int Start { get; }
+        public int BeforeCount { get; }
+        public int AfterCount { get; }
+    }
+}
+
+namespace Android.Text.Method
+{
+    public interface IMovementMethod : Android.Runtime.IJavaObject
+    {
+    }
+
+    public class LinkMovementMethod : Java.Lang.Object, IMovementMethod
+    {
+        public virtual bool OnTouchEvent(TextView widget, ISpannable buffer, MotionEvent e)
+        {
+            return false;
+        }
+    }
+}
+
+namespace Android.Text.Style
+{
+    public class ForegroundColorSpan : Java.Lang.Object
+    {
+        public ForegroundColorSpan(Android.Graphics.Color color)
+        {
+            ForegroundColor = color;
+        }
+
+        public Android.Graphics.Color ForegroundColor { get; }
+    }
+
+    public class URLSpan : Java.Lang.Object
+    {
+        public URLSpan(string url)
+        {
+            URL = url;
+        }
+
+        public string URL { get; }
+    }
+
+    public class ImageSpan : Java.Lang.Object
+    {
+        public ImageSpan(Android.Graphics.Drawables.Drawable drawable)
+        {
+            Drawable = drawable;
+        }
+
+        public Android.Graphics.Drawables.Drawable Drawable { get; }
+    }
+}

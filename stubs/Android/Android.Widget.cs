@@ -1,0 +1,463 @@
+// Stand-in for Android: Android.Widget.
+using System;
+using System.Collections.Generic;
+using Android.Content;
+using Android.Graphics;
+using Android.Text;
+using Android.Text.Method;
+using Android.Views;
+using Android.Views.InputMethods;
+
+namespace Android.Widget
+{
+    public class TextView : View
+    {
+        private string _text = "";
+
+        public TextView(Context context) : base(context)
+        {
+        }
+
+        /// <summary>Setting it raises TextChanged, as Android does.</summary>
+        public string Text
+        {
+            get => _text;
+            set
+            {
+                var before = _text.Length;
+                _text = value ?? "";
+                TextChanged?.Invoke(this, new TextChangedEventArgs(_text, 0, before, _text.Length));
+            }
+        }
+
+        public Java.Lang.ICharSequence TextFormatted
+        {
+            get => new Java.Lang.String(Text);
+            set => Text = value?.ToString();
+        }
+
+        public Color TextColor { get; private set; }
+        public GravityFlags Gravity { get; set; }
+        public TextUtils.TruncateAt Ellipsize { get; set; }
+        public int MaxLines { get; private set; } = int.MaxValue;
+        public IMovementMethod MovementMethod { get; set; }
+        public Layout Layout => null;
+        public int TotalPaddingLeft => 0;
+        public int TotalPaddingTop => 0;
+
+        public event EventHandler<TextChangedEventArgs> TextChanged;
+        public event EventHandler<EditorActionEventArgs> EditorAction;
+
+        public void SetText(int resId)
+        {
+            Text = Context.GetString(resId);
+        }
+
+        public void SetTextColor(Color color)
+        {
+            TextColor = color;
+        }
+
+        public void SetMaxLines(int maxLines)
+        {
+            MaxLines = maxLines;
+        }
+
+        public void SetSingleLine(bool singleLine)
+        {
+            MaxLines = singleLine ? 1 : int.MaxValue;
+        }
+
+        public class EditorActionEventArgs : EventArgs
+        {
+            public EditorActionEventArgs(bool handled, ImeAction actionId, KeyEvent e)
+            {
+                Handled = handled;
+                ActionId = actionId;
+                Event = e;
+            }
+
+            public bool Handled { get; set; }
+            public ImeAction ActionId { get; }
+            public KeyEvent Event { get; }
+        }
+    }
+
+    public class Button : TextView
+    {
+        public Button(Context context) : base(context)
+        {
+        }
+    }
+
+    public abstract class CompoundButton : Button
+    {
+        private bool _checked;
+
+        protected CompoundButton(Context context) : base(context)
+        {
+        }
+
+        public bool Checked
+        {
+            get => _checked;
+            set
+            {
+                if (_checked != value)
+                {
+                    _checked = value;
+                    CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
+                }
+            }
+        }
+
+        public event EventHandler<CheckedChangeEventArgs> CheckedChange;
+
+        public class CheckedChangeEventArgs : EventArgs
+        {
+            public CheckedChangeEventArgs(bool isChecked)
+            {
+                IsChecked = isChecked;
+            }
+
+            public bool IsChecked { get; }
+        }
+    }
+
+    public class CheckBox : CompoundButton
+    {
+        public CheckBox(Context context) : base(context)
+        {
+        }
+    }
+
+    public class ToggleButton : CompoundButton
+    {
+        public ToggleButton(Context context) : base(context)
+        {
+        }
+
+        public ToggleButton(Context context, Android.Util.IAttributeSet attrs, int defStyleAttr) : base(context)
+        {
+        }
+
+        public string TextOn { get; set; }
+        public string TextOff { get; set; }
+    }
+
+    public class Switch : CompoundButton
+    {
+        public Switch(Context context) : base(context)
+        {
+        }
+    }
+
+    public class EditText : TextView
+    {
+        public EditText(Context context) : base(context)
+        {
+        }
+    }
+
+    public class AutoCompleteTextView : EditText
+    {
+        public AutoCompleteTextView(Context context) : base(context)
+        {
+        }
+
+        public IListAdapter Adapter { get; set; }
+
+        public event EventHandler<AdapterView.ItemClickEventArgs> ItemClick;
+
+        public void DismissDropDown()
+        {
+        }
+    }
+
+    public class ImageView : View
+    {
+        public ImageView(Context context) : base(context)
+        {
+        }
+
+        /// <summary>What the view shows: a resource id, or what Glide loaded into it.</summary>
+        public object Source { get; set; }
+
+        public void SetImageResource(int resId)
+        {
+            Source = resId;
+        }
+    }
+
+    public class ProgressBar : View
+    {
+        public ProgressBar(Context context) : base(context)
+        {
+        }
+
+        public int Progress { get; set; }
+        public int Max { get; set; } = 100;
+    }
+
+    public abstract class AbsSeekBar : ProgressBar
+    {
+        protected AbsSeekBar(Context context) : base(context)
+        {
+        }
+    }
+
+    public class SeekBar : AbsSeekBar
+    {
+        public SeekBar(Context context) : base(context)
+        {
+        }
+
+        public event EventHandler<ProgressChangedEventArgs> ProgressChanged;
+        public event EventHandler<StopTrackingTouchEventArgs> StopTrackingTouch;
+
+        public class ProgressChangedEventArgs : EventArgs
+        {
+            public ProgressChangedEventArgs(SeekBar seekBar, int progress, bool fromUser)
+            {
+                SeekBar = seekBar;
+                Progress = progress;
+                FromUser = fromUser;
+            }
+
+            public SeekBar SeekBar { get; }
+            public int Progress { get; }
+            public bool FromUser { get; }
+        }
+
+        public class StopTrackingTouchEventArgs : EventArgs
+        {
+            public StopTrackingTouchEventArgs(SeekBar seekBar)
+            {
+                SeekBar = seekBar;
+            }
+
+            public SeekBar SeekBar { get; }
+        }
+    }
+
+    public class RatingBar : AbsSeekBar
+    {
+        public RatingBar(Context context) : base(context)
+        {
+        }
+
+        public float Rating { get; set; }
+
+        public event EventHandler<RatingBarChangeEventArgs> RatingBarChange;
+
+        public class RatingBarChangeEventArgs : EventArgs
+        {
+            public RatingBarChangeEventArgs(RatingBar ratingBar, float rating, bool fromUser)
+            {
+                RatingBar = ratingBar;
+                Rating = rating;
+                FromUser = fromUser;
+            }
+
+            public RatingBar RatingBar { get; }
+            public float Rating { get; }
+            public bool FromUser { get; }
+        }
+    }
+
+    public class LinearLayout : ViewGroup
+    {
+        public LinearLayout(Context context) : base(context)
+        {
+        }
+    }
+
+    public class FrameLayout : ViewGroup
+    {
+        public FrameLayout(Context context) : base(context)
+        {
+        }
+    }
+
+    public class HorizontalScrollView : FrameLayout
+    {
+        public HorizontalScrollView(Context context) : base(context)
+        {
+        }
+    }
+
+    public abstract class AdapterView : ViewGroup
+    {
+        protected AdapterView(Context context) : base(context)
+        {
+        }
+
+        public event EventHandler<ItemClickEventArgs> ItemClick;
+        public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
+
+        public class ItemClickEventArgs : EventArgs
+        {
+            public ItemClickEventArgs(AdapterView parent, View view, int position, long id)
+            {
+                Parent = parent;
+                View = view;
+                Position = position;
+                Id = id;
+            }
+
+            public AdapterView Parent { get; }
+            public View View { get; }
+            public int Position { get; }
+            public long Id { get; }
+        }
+
+        public class ItemLongClickEventArgs : EventArgs
+        {
+            public ItemLongClickEventArgs(bool handled, AdapterView parent, View view, int position, long id)
+            {
+                Handled = handled;
+                Parent = parent;
+                View = view;
+                Position = position;
+                Id = id;
+            }
+
+            public bool Handled { get; set; }
+            public AdapterView Parent { get; }
+            public View View { get; }
+            public int Position { get; }
+            public long Id { get; }
+        }
+    }
+
+    public interface IListAdapter : Android.Runtime.IJavaObject
+    {
+        int Count { get; }
+
+        View GetView(int position, View convertView, ViewGroup parent);
+    }
+
+    public abstract class BaseAdapter : Java.Lang.Object, IListAdapter
+    {
+        public abstract int Count { get; }
+
+        public abstract View GetView(int position, View convertView, ViewGroup parent);
+
+        public event EventHandler DataSetChanged;
+
+        public void NotifyDataSetChanged()
+        {
+            DataSetChanged?.Invoke(this, EventArgs.Empty);
+        }
+    }
+
+    /// <summary>A list of items shown one a row, each as its text.</summary>
+    public class ArrayAdapter : BaseAdapter
+    {
+        private readonly List<object> _items = new List<object>();
+
+        public ArrayAdapter(Context context, int resource, System.Collections.IList objects)
+        {
+            Context = context;
+            foreach (var item in objects)
+            {
+                _items.Add(item);
+            }
+        }
+
+        public Context Context { get; }
+        public override int Count => _items.Count;
+
+        public override View GetView(int position, View convertView, ViewGroup parent)
+        {
+            return new TextView(Context) { Id = Android.Resource.Id.Text1, Text = _items[position]?.ToString() };
+        }
+    }
+
+    /// <summary>A list of items of T shown one a row; GetView is the app's.</summary>
+    public class ArrayAdapter<T> : BaseAdapter
+    {
+        private readonly List<T> _items = new List<T>();
+
+        public ArrayAdapter(Context context, int resource)
+        {
+            Context = context;
+        }
+
+        public Context Context { get; }
+        public override int Count => _items.Count;
+
+        public T GetItem(int position)
+        {
+            return _items[position];
+        }
+
+        public void Add(T item)
+        {
+            _items.Add(item);
+        }
+
+        public void AddAll(ICollection<T> collection)
+        {
+            _items.AddRange(collection);
+        }
+
+        public void Insert(T item, int index)
+        {
+            _items.Insert(index, item);
+        }
+
+        public void Remove(T item)
+        {
+            _items.Remove(item);
+        }
+
+        public override View GetView(int position, View convertView, ViewGroup parent)
+        {
+            return convertView ?? new TextView(Context) { Id = Android.Resource.Id.Text1, Text = _items[position]?.ToString() };
+        }
+    }
+
+    public class PopupMenu : Java.Lang.Object
+    {
+        public PopupMenu(Context context, View anchor)
+        {
+            Anchor = anchor;
+            Menu = new SimpleMenu(context);
+        }
+
+        public View Anchor { get; }
+        public IMenu Menu { get; }
+        public bool IsShowing { get; private set; }
+
+        public event EventHandler<MenuItemClickEventArgs> MenuItemClick;
+        public event EventHandler<DismissEventArgs> DismissEvent;
+
+        public void Show()
+        {
+            IsShowing = true;
+        }
+
+        public class MenuItemClickEventArgs : EventArgs
+        {
+            public MenuItemClickEventArgs(bool handled, IMenuItem item)
+            {
+                Handled = handled;
+                Item = item;
+            }
+
+            public bool Handled { get; set; }
+            public IMenuItem Item { get; }
+        }
+
+        public class DismissEventArgs : EventArgs
+        {
+            public DismissEventArgs(PopupMenu menu)
+            {
+                Menu = menu;
+            }
+
+            public PopupMenu Menu { get; }
+        }
+    }
+}

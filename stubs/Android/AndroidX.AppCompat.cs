@@ -1,0 +1,241 @@
+// Stand-in for AndroidX AppCompat (AndroidX.AppCompat.App, AndroidX.AppCompat.Widget).
+using System;
+using Android.Content;
+using Android.Views;
+using Android.Widget;
+
+namespace AndroidX.AppCompat.App
+{
+    public class AppCompatActivity : AndroidX.Fragment.App.FragmentActivity
+    {
+        public ActionBar SupportActionBar { get; private set; }
+
+        public void SetSupportActionBar(AndroidX.AppCompat.Widget.Toolbar toolbar)
+        {
+            SupportActionBar = new ActionBar(toolbar);
+        }
+    }
+
+    public class ActionBar : Java.Lang.Object
+    {
+        internal ActionBar(AndroidX.AppCompat.Widget.Toolbar toolbar)
+        {
+            Toolbar = toolbar;
+        }
+
+        public AndroidX.AppCompat.Widget.Toolbar Toolbar { get; }
+        public string Title { get; set; }
+        public bool DisplayHomeAsUpEnabled { get; private set; }
+        public bool HomeButtonEnabled { get; private set; }
+
+        public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp)
+        {
+            DisplayHomeAsUpEnabled = showHomeAsUp;
+        }
+
+        public void SetHomeButtonEnabled(bool enabled)
+        {
+            HomeButtonEnabled = enabled;
+        }
+    }
+
+    public class AppCompatDialog : Android.App.Dialog
+    {
+        public AppCompatDialog(Context context) : base(context)
+        {
+        }
+    }
+
+    /// <summary>A dialog built by its Builder: what it shows and the handlers of its buttons and items.</summary>
+    public class AlertDialog : AppCompatDialog
+    {
+        private readonly Builder _builder;
+        private readonly System.Collections.Generic.Dictionary<int, Button> _buttons = new System.Collections.Generic.Dictionary<int, Button>();
+
+        private AlertDialog(Builder builder) : base(builder.Context)
+        {
+            _builder = builder;
+            SetCancelable(builder.Cancelable);
+        }
+
+        /// <summary>The button, once the dialog is shown.</summary>
+        public Button GetButton(int whichButton)
+        {
+            if (!IsShowing || !_builder.Buttons.TryGetValue((DialogButtonType)whichButton, out var action))
+            {
+                return null;
+            }
+            if (!_buttons.TryGetValue(whichButton, out var button))
+            {
+                button = new Button(Context) { Text = action.Text };
+                _buttons[whichButton] = button;
+            }
+            return button;
+        }
+
+        public class Builder : Java.Lang.Object
+        {
+            public Builder(Context context)
+            {
+                Context = context;
+            }
+
+            public Context Context { get; }
+            internal string Title { get; private set; }
+            internal string Message { get; private set; }
+            internal View View { get; private set; }
+            internal bool Cancelable { get; private set; } = true;
+            internal string[] Items { get; private set; }
+            internal IListAdapter Adapter { get; private set; }
+            internal EventHandler<DialogClickEventArgs> ItemHandler { get; private set; }
+            internal System.Collections.Generic.Dictionary<DialogButtonType, (string Text, EventHandler<DialogClickEventArgs> Handler)> Buttons { get; } =
+                new System.Collections.Generic.Dictionary<DialogButtonType, (string, EventHandler<DialogClickEventArgs>)>();
+
+            public Builder SetTitle(int titleId)
+            {
+                return SetTitle(Context.GetString(titleId));
+            }
+
+            public Builder SetTitle(string title)
+            {
+                Title = title;
+                return this;
+            }
+
+            public Builder SetMessage(int messageId)
+            {
+                return SetMessage(Context.GetString(messageId));
+            }
+
+            public Builder SetMessage(string message)
+            {
+                Message = message;
+                return this;
+            }
+
+            public Builder SetView(View view)
+            {
+                View = view;
+                return this;
+            }
+
+            public Builder SetCancelable(bool cancelable)
+            {
+                Cancelable = cancelable;
+                return this;
+            }
+
+            public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler)
+            {
+                return SetPositiveButton(Context.GetString(textId), handler);
+            }
+
+            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler)
+            {
+                Buttons[DialogButtonType.Positive] = (text, handler);
+                return this;
+            }
+
+            public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler)
+            {
+                return SetNegativeButton(Context.GetString(textId), handler);
+            }
+
+            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler)
+            {
+                Buttons[DialogButtonType.Negative] = (text, handler);
+                return this;
+            }
+
+            public Builder SetNeutralButton(int textId, EventHandler<DialogClickEventArgs> handler)
+            {
+                Buttons[DialogButtonType.Neutral] = (Context.GetString(textId), handler);
+                return this;
+            }
+
+            public Builder SetItems(int itemsId, EventHandler<DialogClickEventArgs> handler)
+            {
+                return SetItems(Context.Resources.GetStringArray(itemsId), handler);
+            }
+
+            public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler)
+            {
+                Items = items;
+                ItemHandler = handler;
+                return this;
+            }
+
+            public Builder SetAdapter(IListAdapter adapter, EventHandler<DialogClickEventArgs> handler)
+            {
+                Adapter = adapter;
+                ItemHandler = handler;
+                return this;
+            }
+
+            public AlertDialog Create()
+            {
+                return new AlertDialog(this);
+            }
+
+            public AlertDialog Show()
+            {
+                var dialog = Create();
+                dialog.Show();
+                return dialog;
+            }
+        }
+    }
+}
+
+namespace AndroidX.AppCompat.Widget
+{
+    public class Toolbar : ViewGroup
+    {
+        public Toolbar(Context context) : base(context)
+        {
+        }
+    }
+
+    public class PopupMenu : Java.Lang.Object
+    {
+        public PopupMenu(Context context, View anchor)
+        {
+            Anchor = anchor;
+            Menu = new SimpleMenu(context);
+        }
+
+        public View Anchor { get; }
+        public IMenu Menu { get; }
+        public bool IsShowing { get; private set; }
+
+        public event EventHandler<MenuItemClickEventArgs> MenuItemClick;
+        public event EventHandler<DismissEventArgs> DismissEvent;
+
+        public void Show()
+        {
+            IsShowing = true;
+        }
+
+        public class MenuItemClickEventArgs : EventArgs
+        {
+            public MenuItemClickEventArgs(bool handled, IMenuItem item)
+            {
+                Handled = handled;
+                Item = item;
+            }
+
+            public bool Handled { get; set; }
+            public IMenuItem Item { get; }
+        }
+
+        public class DismissEventArgs : EventArgs
+        {
+            public DismissEventArgs(PopupMenu menu)
+            {
+                Menu = menu;
+            }
+
+            public PopupMenu Menu { get; }
+        }
+    }
+}

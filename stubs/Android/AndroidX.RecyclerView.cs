@@ -1,0 +1,260 @@
+// Stand-in for AndroidX RecyclerView (AndroidX.RecyclerView.Widget).
+using System.Collections.Generic;
+using Android.Content;
+using Android.Views;
+
+namespace AndroidX.RecyclerView.Widget
+{
+    /// <summary>A list whose item views are its children, in adapter order; scrolling comes with the host.</summary>
+    public class RecyclerView : ViewGroup
+    {
+        public const int ScrollStateIdle = 0;
+
+        private readonly List<OnScrollListener> _scrollListeners = new List<OnScrollListener>();
+        private Adapter _adapter;
+
+        public RecyclerView(Context context) : base(context)
+        {
+        }
+
+        public bool HasFixedSize { get; set; }
+        public bool NestedScrollingEnabled { get; set; } = true;
+        public int ScrollState { get; private set; }
+        public LayoutManager Layout { get; private set; }
+        public ItemAnimator Animator { get; private set; }
+        public int ScrollPosition { get; private set; }
+
+        public Adapter GetAdapter()
+        {
+            return _adapter;
+        }
+
+        public void SetAdapter(Adapter adapter)
+        {
+            _adapter = adapter;
+        }
+
+        public void SwapAdapter(Adapter adapter, bool removeAndRecycleExistingViews)
+        {
+            _adapter = adapter;
+        }
+
+        public void SetLayoutManager(LayoutManager layout)
+        {
+            Layout = layout;
+        }
+
+        public void SetItemAnimator(ItemAnimator animator)
+        {
+            Animator = animator;
+        }
+
+        public void AddOnScrollListener(OnScrollListener listener)
+        {
+            _scrollListeners.Add(listener);
+        }
+
+        public void ScrollToPosition(int position)
+        {
+            ScrollPosition = position;
+        }
+
+        public void SmoothScrollToPosition(int position)
+        {
+            ScrollPosition = position;
+        }
+
+        /// <summary>Whether it can scroll down (direction > 0) or up: not past its last or first item.</summary>
+        public bool CanScrollVertically(int direction)
+        {
+            var count = _adapter?.ItemCount ?? 0;
+            return direction > 0 ? ScrollPosition < count - 1 : ScrollPosition > 0;
+        }
+
+        public int ComputeVerticalScrollExtent()
+        {
+            return 1;
+        }
+
+        public int ComputeVerticalScrollOffset()
+        {
+            return ScrollPosition;
+        }
+
+        public int ComputeVerticalScrollRange()
+        {
+            return _adapter?.ItemCount ?? 0;
+        }
+
+        public int ComputeHorizontalScrollExtent()
+        {
+            return 0;
+        }
+
+        public int ComputeHorizontalScrollOffset()
+        {
+            return 0;
+        }
+
+        public int ComputeHorizontalScrollRange()
+        {
+            return 0;
+        }
+
+        /// <summary>The item view's position; it must be a child of this list.</summary>
+        public int GetChildAdapterPosition(View child)
+        {
+            if (child.Parent != this)
+            {
+                throw new System.ArgumentException($"View {child} is not a direct child of {this}");
+            }
+            return IndexOfChild(child);
+        }
+
+        public abstract class Adapter : Java.Lang.Object
+        {
+            public abstract int ItemCount { get; }
+
+            public abstract ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType);
+
+            public abstract void OnBindViewHolder(ViewHolder holder, int position);
+
+            public virtual int GetItemViewType(int position)
+            {
+                return 0;
+            }
+
+            public void NotifyDataSetChanged()
+            {
+            }
+
+            public void NotifyItemChanged(int position)
+            {
+            }
+
+            public void NotifyItemInserted(int position)
+            {
+            }
+
+            public void NotifyItemRemoved(int position)
+            {
+            }
+
+            public void NotifyItemRangeChanged(int positionStart, int itemCount)
+            {
+            }
+
+            public void NotifyItemRangeInserted(int positionStart, int itemCount)
+            {
+            }
+        }
+
+        public abstract class ViewHolder : Java.Lang.Object
+        {
+            protected ViewHolder(View itemView)
+            {
+                ItemView = itemView;
+            }
+
+            public View ItemView { get; set; }
+        }
+
+        public new class LayoutParams : MarginLayoutParams
+        {
+            public LayoutParams(int width, int height) : base(width, height)
+            {
+            }
+        }
+
+        public abstract class LayoutManager : Java.Lang.Object
+        {
+        }
+
+        public abstract class ItemAnimator : Java.Lang.Object
+        {
+        }
+
+        public abstract class OnScrollListener : Java.Lang.Object
+        {
+            public virtual void OnScrollStateChanged(RecyclerView recyclerView, int newState)
+            {
+            }
+
+            public virtual void OnScrolled(RecyclerView recyclerView, int dx, int dy)
+            {
+            }
+        }
+    }
+
+    public class LinearLayoutManager : RecyclerView.LayoutManager
+    {
+        public LinearLayoutManager(Context context)
+        {
+        }
+    }
+
+    public class GridLayoutManager : LinearLayoutManager
+    {
+        public GridLayoutManager(Context context, int spanCount) : base(context)
+        {
+            SpanCount = spanCount;
+        }
+
+        public int SpanCount { get; set; }
+        public SpanSizeLookup Lookup { get; private set; }
+
+        public void SetSpanSizeLookup(SpanSizeLookup spanSizeLookup)
+        {
+            Lookup = spanSizeLookup;
+        }
+
+        public abstract class SpanSizeLookup : Java.Lang.Object
+        {
+            public abstract int GetSpanSize(int position);
+        }
+    }
+
+    public class DefaultItemAnimator : RecyclerView.ItemAnimator
+    {
+    }
+
+    /// <summary>Drag and swipe on a list's rows; the moves come with the host's input.</summary>
+    public class ItemTouchHelper : Java.Lang.Object
+    {
+        public const int Up = 1;
+        public const int Down = 2;
+        public const int Left = 4;
+        public const int Right = 8;
+
+        public ItemTouchHelper(Callback callback)
+        {
+            TouchCallback = callback;
+        }
+
+        public Callback TouchCallback { get; }
+        public RecyclerView RecyclerView { get; private set; }
+
+        public void AttachToRecyclerView(RecyclerView recyclerView)
+        {
+            RecyclerView = recyclerView;
+        }
+
+        public abstract class Callback : Java.Lang.Object
+        {
+            public abstract int GetMovementFlags(RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder);
+
+            public abstract bool OnMove(RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder, RecyclerView.ViewHolder target);
+
+            public abstract void OnSwiped(RecyclerView.ViewHolder viewHolder, int direction);
+
+            public virtual void ClearView(RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder)
+            {
+            }
+
+            public static int MakeMovementFlags(int dragFlags, int swipeFlags)
+            {
+                return (swipeFlags << 8) | (dragFlags << 16);
+            }
+        }
+    }
+}

@@ -1,0 +1,65 @@
+// Stand-in for AndroidX layouts: CardView, ConstraintLayout, CoordinatorLayout and Transitions.
+using Android.Content;
+using Android.Views;
+using Android.Widget;
+
+namespace AndroidX.CardView.Widget
+{
+    public class CardView : FrameLayout
+    {
+        public CardView(Context context) : base(context)
+        {
+        }
+    }
+}
+
+namespace AndroidX.ConstraintLayout.Widget
+{
+    public class ConstraintLayout : ViewGroup
+    {
+        public ConstraintLayout(Context context) : base(context)
+        {
+        }
+    }
+
+    /// <summary>A layout's constraints: which layout they were cloned from.</summary>
+    public class ConstraintSet : Java.Lang.Object
+    {
+        /// <summary>The layout resource cloned, or 0 when cloned from a view.</summary>
+        public int LayoutResId { get; private set; }
+
+        public void Clone(ConstraintLayout constraintLayout)
+        {
+            LayoutResId = 0;
+        }
+
+        public void Clone(Context context, int constraintLayoutId)
+        {
+            LayoutResId = constraintLayoutId;
+        }
+
+        public void ApplyTo(ConstraintLayout constraintLayout)
+        {
+        }
+    }
+}
+
+namespace AndroidX.CoordinatorLayout.Widget
+{
+    public class CoordinatorLayout : ViewGroup
+    {
+        public CoordinatorLayout(Context context) : base(context)
+        {
+        }
+    }
+}
+
+namespace AndroidX.Transitions
+{
+    public static class TransitionManager
+    {
+        public static void BeginDelayedTransition(ViewGroup sceneRoot)
+        {
+        }
+    }
+}

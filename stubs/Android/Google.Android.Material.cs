@@ -1,0 +1,221 @@
+// Stand-in for the Material components (Google.Android.Material.*).
+using System;
+using System.Collections.Generic;
+using Android.Content;
+using Android.Views;
+using Android.Widget;
+
+namespace Google.Android.Material.AppBar
+{
+    public class AppBarLayout : LinearLayout
+    {
+        public AppBarLayout(Context context) : base(context)
+        {
+        }
+
+        public bool Expanded { get; private set; } = true;
+        public int TotalScrollRange { get; set; }
+
+        public event EventHandler<OffsetChangedEventArgs> OffsetChanged;
+
+        public void SetExpanded(bool expanded, bool animated)
+        {
+            Expanded = expanded;
+            OffsetChanged?.Invoke(this, new OffsetChangedEventArgs(this, expanded ? 0 : -TotalScrollRange));
+        }
+
+        public class OffsetChangedEventArgs : EventArgs
+        {
+            public OffsetChangedEventArgs(AppBarLayout appBarLayout, int verticalOffset)
+            {
+                AppBarLayout = appBarLayout;
+                VerticalOffset = verticalOffset;
+            }
+
+            public AppBarLayout AppBarLayout { get; }
+            public int VerticalOffset { get; }
+        }
+    }
+}
+
+namespace Google.Android.Material.BottomNavigation
+{
+    public class BottomNavigationView : FrameLayout
+    {
+        public BottomNavigationView(Context context) : base(context)
+        {
+        }
+
+        public int SelectedItemId { get; set; }
+    }
+}
+
+namespace Google.Android.Material.BottomSheet
+{
+    public class BottomSheetDialogFragment : AndroidX.Fragment.App.DialogFragment
+    {
+    }
+}
+
+namespace Google.Android.Material.Chip
+{
+    public class Chip : CheckBox
+    {
+        public Chip(Context context) : base(context)
+        {
+        }
+    }
+
+    /// <summary>Chips of which one at most is checked.</summary>
+    public class ChipGroup : ViewGroup
+    {
+        public ChipGroup(Context context) : base(context)
+        {
+        }
+
+        /// <summary>The checked chip's id, -1 when none is checked.</summary>
+        public int CheckedChipId
+        {
+            get
+            {
+                for (var i = 0; i < ChildCount; i++)
+                {
+                    if (GetChildAt(i) is Chip chip && chip.Checked)
+                    {
+                        return chip.Id;
+                    }
+                }
+                return -1;
+            }
+        }
+    }
+}
+
+namespace Google.Android.Material.FloatingActionButton
+{
+    public class FloatingActionButton : ImageView
+    {
+        public FloatingActionButton(Context context) : base(context)
+        {
+        }
+    }
+}
+
+namespace Google.Android.Material.Tabs
+{
+    public class TabLayout : HorizontalScrollView
+    {
+        private readonly List<Tab> _tabs = new List<Tab>();
+
+        public TabLayout(Context context) : base(context)
+        {
+        }
+
+        public AndroidX.ViewPager.Widget.ViewPager ViewPager { get; private set; }
+
+        public event EventHandler<TabSelectedEventArgs> TabSelected;
+
+        public Tab NewTab()
+        {
+            return new Tab(this);
+        }
+
+        public void AddTab(Tab tab)
+        {
+            AddTab(tab, _tabs.Count == 0);
+        }
+
+        public void AddTab(Tab tab, bool setSelected)
+        {
+            tab.Position = _tabs.Count;
+            _tabs.Add(tab);
+            if (setSelected)
+            {
+                tab.Select();
+            }
+        }
+
+        public Tab GetTabAt(int index)
+        {
+            return index >= 0 && index < _tabs.Count ? _tabs[index] : null;
+        }
+
+        public void RemoveAllTabs()
+        {
+            _tabs.Clear();
+        }
+
+        public void SetupWithViewPager(AndroidX.ViewPager.Widget.ViewPager viewPager)
+        {
+            SetupWithViewPager(viewPager, true);
+        }
+
+        /// <summary>One tab a page, titled by the adapter.</summary>
+        public void SetupWithViewPager(AndroidX.ViewPager.Widget.ViewPager viewPager, bool autoRefresh)
+        {
+            ViewPager = viewPager;
+            RemoveAllTabs();
+            var adapter = viewPager?.Adapter;
+            for (var i = 0; i < (adapter?.Count ?? 0); i++)
+            {
+                AddTab(NewTab().SetText(adapter.GetPageTitleFormatted(i)?.ToString()), false);
+            }
+        }
+
+        public class Tab : Java.Lang.Object
+        {
+            private readonly TabLayout _parent;
+
+            internal Tab(TabLayout parent)
+            {
+                _parent = parent;
+            }
+
+            public int Position { get; internal set; } = -1;
+            public string Text { get; private set; }
+
+            public Tab SetText(int resId)
+            {
+                return SetText(_parent.Context.GetString(resId));
+            }
+
+            public Tab SetText(string text)
+            {
+                Text = text;
+                return this;
+            }
+
+            public void Select()
+            {
+                if (_parent.ViewPager != null)
+                {
+                    _parent.ViewPager.CurrentItem = Position;
+                }
+                _parent.TabSelected?.Invoke(_parent, new TabSelectedEventArgs(this));
+            }
+        }
+
+        public class TabSelectedEventArgs : EventArgs
+        {
+            public TabSelectedEventArgs(Tab tab)
+            {
+                Tab = tab;
+            }
+
+            public Tab Tab { get; }
+        }
+    }
+}
+
+namespace Google.Android.Material.TextField
+{
+    public class TextInputLayout : LinearLayout
+    {
+        public TextInputLayout(Context context) : base(context)
+        {
+        }
+
+        public bool ErrorEnabled { get; set; }
+        public string Error { get; set; }
+    }
+}
