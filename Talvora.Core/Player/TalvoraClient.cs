@@ -97,6 +97,7 @@ namespace Talvora.Core.Player
                 return false;
             }
             _connected = true;
+            OpenLibrary();
             return true;
         }
 
