@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Talvora.Core.Contents;
 using Talvora.Core.Contents.Streaming;
 
 namespace Talvora.Core.Player
@@ -26,6 +27,13 @@ namespace Talvora.Core.Player
         /// <summary>Queues a file by its full path on the player.</summary>
         Task AddAsync(string path, OptionForAddPosition option = OptionForAddPosition.End);
         Task AddRangeAsync(IEnumerable<string> paths, OptionForAddPosition option = OptionForAddPosition.End);
+        /// <summary>Queues an album's songs in track order.</summary>
+        Task AddAlbumAsync(IAlbumFromDB album, OptionForAddPosition option);
+        /// <summary>Queues the songs of an artist, album by album (as ControllerUtil.GetAllSongsOf gives them).</summary>
+        Task AddArtistAsync(IArtistFromDB artist, IArtistManager manager, OptionForAddPosition option);
+        Task AddGenreAsync(IGenreFromDB genre, IGenreManager manager, OptionForAddPosition option);
+        Task AddComposerAsync(IComposerFromDB composer, IComposerManager manager, OptionForAddPosition option);
+        Task AddConductorAsync(IConductorFromDB conductor, IConductorManager manager, OptionForAddPosition option);
 
         Task ClearAsync();
         Task ClearExceptCurrentlyPlayingAsync();

@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
+using Talvora.Core.Contents;
 using Talvora.Core.Contents.Streaming;
 using Talvora.Core.Data.DB;
+using Talvora.Core.Utility;
 
 namespace Talvora.Core.Player
 {
@@ -77,6 +79,21 @@ namespace Talvora.Core.Player
             };
             return _talvora.RequestAsync("queue.add", new { paths, position });
         }
+
+        public Task AddAlbumAsync(IAlbumFromDB album, OptionForAddPosition option) =>
+            AddRangeAsync(ControllerUtil.GetSongs(album), option);
+
+        public Task AddArtistAsync(IArtistFromDB artist, IArtistManager manager, OptionForAddPosition option) =>
+            AddRangeAsync(ControllerUtil.GetAllSongsOf(manager, artist), option);
+
+        public Task AddGenreAsync(IGenreFromDB genre, IGenreManager manager, OptionForAddPosition option) =>
+            AddRangeAsync(ControllerUtil.GetAllSongsOf(manager, genre), option);
+
+        public Task AddComposerAsync(IComposerFromDB composer, IComposerManager manager, OptionForAddPosition option) =>
+            AddRangeAsync(ControllerUtil.GetAllSongsOf(manager, composer), option);
+
+        public Task AddConductorAsync(IConductorFromDB conductor, IConductorManager manager, OptionForAddPosition option) =>
+            AddRangeAsync(ControllerUtil.GetAllSongsOf(manager, conductor), option);
 
         public Task ClearAsync() => _talvora.RequestAsync("queue.clear");
         public Task ClearExceptCurrentlyPlayingAsync() => _talvora.RequestAsync("queue.clear", new { keepCurrent = true });

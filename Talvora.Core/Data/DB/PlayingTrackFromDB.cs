@@ -46,7 +46,7 @@ namespace Talvora.Core.Data.DB
             set
             {
                 _rating = value;
-                _ = _talvora.RequestAsync("library.rate", new { id = dbID, rating = value });
+                _ = _talvora.RequestAsync("library.rate", new { song = dbID, rating = value });
             }
         }
     }
