@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Talvora.Core.Contents;
 using Talvora.Core.Player;
 using Xunit;
 
@@ -127,6 +128,28 @@ namespace Conductor.Tests
             await controller.SeekCurrent(175);
             await WaitFor(() => controller.Queue.Count == 1);
             Assert.Equal(player.Device.FindSong(17).Title, status.CurrentSong.Title);
+        }
+
+        [Fact]
+        public async Task AnAlbumOrAnArtistQueuesItsSongsAndRandomPlayTheWholeLibrary()
+        {
+            using var player = await TestPlayer.ConnectAsync();
+            await WaitFor(() => player.Talvora.Database.IsOpen());
+            var talvora = player.Talvora;
+
+            await talvora.Controller.AddAlbumAsync(talvora.AlbumManager.GetAlbumByID(2), OptionForAddPosition.End);
+            Assert.Equal(Titles(player, 4, 5, 6), QueueTitles(talvora));
+            var mara = talvora.ArtistManager.First(a => a.ArtistName == "Mara Lindqvist");
+            await talvora.Controller.AddArtistAsync(mara, talvora.ArtistManager, OptionForAddPosition.ReplaceQueue);
+            Assert.Equal(Titles(player, 4, 5, 6, 22, 23, 3), QueueTitles(talvora));
+            var demos = talvora.AlbumManager.GetAlbumByID(9);
+            demos.LoadSongs();
+            await talvora.Controller.AddRangeAsync(demos.Songs);
+            Assert.Equal(8, talvora.Controller.Queue.Count);
+
+            await talvora.SongManager.PlayRandomAsync();
+            Assert.Equal(talvora.SongManager.Select(s => s.Title).OrderBy(t => t), QueueTitles(talvora).OrderBy(t => t));
+            Assert.Equal(PlayState.Playing, talvora.Status.State);
         }
 
         private static async Task WaitFor(Func<bool> condition)
