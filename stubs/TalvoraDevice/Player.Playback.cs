@@ -15,8 +15,9 @@ namespace TalvoraDevice
     public sealed partial class Player
     {
         private readonly List<QueueEntry> _queue = new List<QueueEntry>();
-        /// <summary>Entries played since random was turned on or last went round, and the order they played in.</summary>
+        /// <summary>Entries played since random was turned on or last went round.</summary>
         private readonly HashSet<QueueEntry> _playedInRound = new HashSet<QueueEntry>();
+        /// <summary>Entries in the order they played, for Previous in random order.</summary>
         private readonly List<QueueEntry> _history = new List<QueueEntry>();
         private int _nextEntryId = 1;
         private int _current = -1;
@@ -97,6 +98,8 @@ namespace TalvoraDevice
             return null;
         }
 
+        /// <summary>Back to the song before: in random order the one that played before; before the
+        /// first song, the last one with repeat all, otherwise the first one again.</summary>
         [Request("playback.previous")]
         private object PlaybackPrevious(Session session, JObject p)
         {
@@ -230,7 +233,7 @@ namespace TalvoraDevice
             {
                 dbId = song.Id,
                 title = song.Title,
-                artist = song.Artists.FirstOrDefault(),
+                artist = song.Artists.Count == 0 ? null : string.Join(", ", song.Artists),
                 album = Albums.FirstOrDefault(a => a.Id == song.Album)?.Title,
                 duration = song.Duration,
                 format = song.Format,
