@@ -131,6 +131,28 @@ namespace Conductor.Tests
         }
 
         [Fact]
+        public async Task InRandomOrderEachSongPlaysOnceThenItStops()
+        {
+            using var player = await TestPlayer.ConnectAsync();
+            var controller = player.Talvora.Controller;
+            var status = player.Talvora.Status;
+            await controller.AddRangeAsync(Paths(player, 17, 18, 19, 20), OptionForAddPosition.ReplaceQueue);
+            await controller.SetRandom(true);
+            var played = new System.Collections.Generic.List<string> { status.CurrentSong.Title };
+
+            for (var i = 0; i < 3; i++)
+            {
+                await controller.Next();
+                played.Add(status.CurrentSong.Title);
+            }
+            await controller.Next();
+
+            Assert.True(status.IsRandom);
+            Assert.Equal(Titles(player, 17, 18, 19, 20).OrderBy(t => t), played.OrderBy(t => t));
+            Assert.Equal(PlayState.Stopped, status.State);
+        }
+
+        [Fact]
         public async Task AnAlbumOrAnArtistQueuesItsSongsAndRandomPlayTheWholeLibrary()
         {
             using var player = await TestPlayer.ConnectAsync();
