@@ -46,7 +46,7 @@ namespace Talvora.Core.Player
             PlaylistUpdated?.Invoke(this, new PlaylistUpdatedEventArgs());
         }
 
-        /// <summary>Takes a "playlists" event.</summary>
+        /// <summary>Takes the playlist names, from a "playlists" event or the answer to playlist.names.</summary>
         internal void ApplyPlaylistNames(JToken names) => _playlistNames = names.ToObject<List<string>>();
 
         public Task Play() => _talvora.RequestAsync("playback.play");
