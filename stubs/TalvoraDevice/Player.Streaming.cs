@@ -1,0 +1,320 @@
+// Stand-in for the player device: streaming services. The player holds one account per service
+// (logged in with a user and password from streaming.json) and answers for its catalogue: the
+// category titles per view, lists a page at a time (the data's pageSize), items by id, keyword
+// search, bios, radio stations; favourites and own playlists are kept per account. A login or
+// logout is pushed to the connected phones as "streaming.account".
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace TalvoraDevice
+{
+    public sealed partial class Player
+    {
+        private JObject _streaming;
+        /// <summary>The account logged in, per service.</summary>
+        private readonly Dictionary<string, JObject> _streamingLogins = new Dictionary<string, JObject>();
+        private int _lastOwnPlaylist;
+
+        private JObject Streaming => _streaming ??= JObject.Parse(File.ReadAllText(DataFile("streaming.json")));
+
+        private JObject Catalogue(JObject p) =>
+            (JObject)Streaming["services"][(string)p["service"]] ?? throw new DeviceException($"no service {p["service"]}");
+
+        private JObject Account(JObject p)
+        {
+            Catalogue(p);
+            return _streamingLogins.TryGetValue((string)p["service"], out var account) ? account : throw new DeviceException("not logged in");
+        }
+
+        private object AccountInfo(string service, JObject account) => new
+        {
+            service,
+            user = (string)account["user"],
+            quality = (string)account["quality"],
+            titles = Streaming["services"][service]["categories"].Select(c => new
+            {
+                view = (string)c["view"],
+                title = (string)c["title"],
+                kind = (string)c["kind"] ?? (string)c["favorites"] ?? "playlist",
+            }),
+        };
+
+        [Request("streaming.accounts")]
+        private object StreamingAccounts(Session session, JObject p)
+        {
+            lock (Gate)
+                return _streamingLogins.Select(l => AccountInfo(l.Key, l.Value)).ToList();
+        }
+
+        [Request("streaming.login")]
+        private object StreamingLogin(Session session, JObject p)
+        {
+            var service = (string)p["service"];
+            object info;
+            lock (Gate)
+            {
+                var account = Catalogue(p)["accounts"].Cast<JObject>().FirstOrDefault(a => (string)a["user"] == (string)p["user"]);
+                if (account == null || (string)account["password"] != (string)p["password"])
+                    throw new DeviceException("wrong user or password");
+                _streamingLogins[service] = account;
+                info = AccountInfo(service, account);
+            }
+            Push("streaming.account", new { service, account = info });
+            return info;
+        }
+
+        [Request("streaming.logout")]
+        private object StreamingLogout(Session session, JObject p)
+        {
+            var service = (string)p["service"];
+            lock (Gate)
+                _streamingLogins.Remove(service);
+            Push("streaming.account", new { service, account = (object)null });
+            return null;
+        }
+
+        [Request("streaming.list")]
+        private object StreamingList(Session session, JObject p)
+        {
+            lock (Gate)
+            {
+                var (title, kind, ids, favorites) = StreamingListOf(p);
+                var offset = (int)p["offset"];
+                var size = (int)Streaming["pageSize"];
+                return new
+                {
+                    title,
+                    favorites,
+                    total = ids.Count,
+                    items = ids.Skip(offset).Take(size).Select(id => StreamingItem(p, kind, id)).ToList(),
+                };
+            }
+        }
+
+        /// <summary>The list a request names: its title, the kind of its items and their ids.</summary>
+        private (string, string, List<string>, bool) StreamingListOf(JObject p)
+        {
+            var catalogue = Catalogue(p);
+            var account = Account(p);
+            var id = (string)p["id"];
+            switch ((string)p["list"])
+            {
+                case "category":
+                    var category = catalogue["categories"].First(c => (string)c["view"] == (string)p["view"] && (string)c["title"] == (string)p["title"]);
+                    if (category["favorites"] != null)
+                        return ((string)category["title"], (string)category["favorites"], Favorites(account, (string)category["favorites"]), true);
+                    if (category["own"] != null)
+                        return ((string)category["title"], "playlist", OwnPlaylists(account).Select(o => (string)o["id"]).ToList(), false);
+                    return ((string)category["title"], (string)category["kind"], Ids(category["items"]), false);
+                case "album-tracks":
+                    return ((string)Find(p, "album", id)["title"], "track", Ids(Where(catalogue, "tracks", "album", id)), false);
+                case "playlist-tracks":
+                    return ((string)Find(p, "playlist", id)["name"], "track", Ids(Find(p, "playlist", id)["tracks"]), false);
+                case "artist-albums":
+                    return ((string)Find(p, "artist", id)["name"], "album", Ids(Where(catalogue, "albums", "artist", id)), false);
+                case "artist-tracks":
+                    return ((string)Find(p, "artist", id)["name"], "track", Ids(Where(catalogue, "tracks", "artist", id)), false);
+                case "similar-artists":
+                    return ((string)Find(p, "artist", id)["name"], "artist", Ids(Find(p, "artist", id)["similar"]), false);
+                case "genre-albums":
+                    var genres = GenreAndSubGenres(catalogue, id);
+                    return ((string)Find(p, "genre", id)["name"], "album", Ids(catalogue["albums"].Where(a => genres.Contains((string)a["genre"]))), false);
+                case "genre-tracks":
+                    var albums = GenreAndSubGenres(catalogue, id).SelectMany(g => Ids(Where(catalogue, "albums", "genre", g))).ToHashSet();
+                    return ((string)Find(p, "genre", id)["name"], "track", Ids(catalogue["tracks"].Where(t => albums.Contains((string)t["album"]))), false);
+                case "genre-playlists":
+                    return ((string)Find(p, "genre", id)["name"], "playlist", Ids(Where(catalogue, "playlists", "genre", id)), false);
+                case "subgenres":
+                    return ((string)Find(p, "genre", id)["name"], "genre", Ids(Find(p, "genre", id)["subGenres"]), false);
+                case "track-radio":
+                case "artist-radio":
+                    var seed = ((string)p["list"]).Replace("-radio", ":") + id;
+                    var radio = catalogue["radios"]?.FirstOrDefault(r => (string)r["seed"] == seed);
+                    return ("Radio", "track", radio == null ? new List<string>() : Ids(radio["tracks"]), false);
+                case "search":
+                    return ((string)p["keyword"], (string)p["kind"], Search(p, (string)p["kind"], (string)p["keyword"]), false);
+                default:
+                    throw new DeviceException($"no list {p["list"]}");
+            }
+        }
+
+        private static List<string> Ids(IEnumerable<JToken> items) =>
+            items.Select(i => i.Type == JTokenType.String ? (string)i : (string)i["id"]).ToList();
+
+        private static IEnumerable<JToken> Where(JObject catalogue, string items, string field, string value) =>
+            catalogue[items].Where(i => (string)i[field] == value);
+
+        private static HashSet<string> GenreAndSubGenres(JObject catalogue, string id)
+        {
+            var genre = catalogue["genres"].First(g => (string)g["id"] == id);
+            return new HashSet<string>(Ids(genre["subGenres"] ?? new JArray())) { id };
+        }
+
+        private static List<string> Favorites(JObject account, string kind)
+        {
+            var favorites = (JObject)(account["favorites"] ??= new JObject());
+            return Ids(favorites[kind] ??= new JArray());
+        }
+
+        private static JArray OwnPlaylists(JObject account)
+        {
+            var own = (JArray)(account["playlists"] ??= new JArray());
+            foreach (var playlist in own.Where(o => o["id"] == null))
+                playlist["id"] = "own-" + (string)account["user"] + "-" + (string)playlist["name"];
+            return own;
+        }
+
+        /// <summary>An item of the catalogue, or one of the account's own playlists; null when there is none.</summary>
+        private JObject Find(JObject p, string kind, string id)
+        {
+            var item = Catalogue(p)[kind + "s"].FirstOrDefault(i => (string)i["id"] == id)
+                ?? (kind == "playlist" ? OwnPlaylists(Account(p)).FirstOrDefault(o => (string)o["id"] == id) : null);
+            return (JObject)item;
+        }
+
+        /// <summary>The items of a kind whose own words or whose artist's or album's name hold the keyword.</summary>
+        private List<string> Search(JObject p, string kind, string keyword)
+        {
+            string Name(string of, JToken id) => (string)Find(p, of, (string)id)?[of == "artist" ? "name" : "title"];
+            IEnumerable<string> Words(JToken i) => kind switch
+            {
+                "track" => new[] { (string)i["title"], Name("artist", i["artist"]), Name("album", i["album"]) },
+                "album" => new[] { (string)i["title"], Name("artist", i["artist"]) },
+                "playlist" => new[] { (string)i["name"], (string)i["description"] },
+                _ => new[] { (string)i["name"] },
+            };
+            return Ids(Catalogue(p)[kind + "s"].Where(i => Words(i).Any(w => w != null && w.Contains(keyword, StringComparison.OrdinalIgnoreCase))));
+        }
+
+        /// <summary>An item as the phone gets it: its fields, the names it refers to, and the account's marks.</summary>
+        private JObject StreamingItem(JObject p, string kind, string id)
+        {
+            var item = Find(p, kind, id);
+            if (item == null)
+                return null;
+            var account = Account(p);
+            var catalogue = Catalogue(p);
+            var image = (string)item["image"];
+            var json = new JObject
+            {
+                ["kind"] = kind,
+                ["id"] = id,
+                ["favorite"] = Favorites(account, kind).Contains(id),
+            };
+            switch (kind)
+            {
+                case "track":
+                    var album = Find(p, "album", (string)item["album"]);
+                    image = (string)album["image"];
+                    json["title"] = item["title"];
+                    json["artistId"] = item["artist"];
+                    json["artist"] = Find(p, "artist", (string)item["artist"])["name"];
+                    json["albumId"] = item["album"];
+                    json["album"] = album["title"];
+                    foreach (var field in new[] { "format", "bitWidth", "bitrate", "size", "streamable" })
+                        json[field] = item[field];
+                    break;
+                case "album":
+                    json["title"] = item["title"];
+                    json["artistId"] = item["artist"];
+                    json["artist"] = item["artist"].Type == JTokenType.Null ? "Various Artists" : Find(p, "artist", (string)item["artist"])["name"];
+                    json["year"] = item["year"];
+                    break;
+                case "artist":
+                    json["name"] = item["name"];
+                    json["tracks"] = Where(catalogue, "tracks", "artist", id).Count();
+                    json["similar"] = item["similar"].Count();
+                    break;
+                case "playlist":
+                    json["name"] = item["name"];
+                    json["description"] = item["description"];
+                    json["mix"] = (bool?)item["mix"] ?? false;
+                    json["tracks"] = item["tracks"].Count();
+                    json["own"] = OwnPlaylists(account).Contains(item);
+                    break;
+                case "genre":
+                    json["name"] = item["name"];
+                    break;
+            }
+            json["image"] = image == null ? null : image + "_150.jpg";
+            json["imageMedium"] = image == null ? null : image + "_320.jpg";
+            json["imageLarge"] = image == null ? null : image + "_640.jpg";
+            return json;
+        }
+
+        [Request("streaming.get")]
+        private object StreamingGet(Session session, JObject p)
+        {
+            lock (Gate)
+                return StreamingItem(p, (string)p["kind"], (string)p["id"]);
+        }
+
+        /// <summary>The artist's bio, its {artist:ID} and {album:ID} marks written [artist=ID]Name[/artist].</summary>
+        [Request("streaming.bio")]
+        private object StreamingBio(Session session, JObject p)
+        {
+            lock (Gate)
+            {
+                Account(p);
+                var bio = (string)Find(p, "artist", (string)p["id"])?["bio"] ?? "";
+                return System.Text.RegularExpressions.Regex.Replace(bio, @"\{(artist|album):([^}]+)\}", m =>
+                {
+                    var (kind, id) = (m.Groups[1].Value, m.Groups[2].Value);
+                    var name = (string)Find(p, kind, id)[kind == "artist" ? "name" : "title"];
+                    return $"[{kind}={id}]{name}[/{kind}]";
+                });
+            }
+        }
+
+        [Request("streaming.favorite")]
+        private object StreamingFavorite(Session session, JObject p)
+        {
+            lock (Gate)
+            {
+                var (kind, id) = ((string)p["kind"], (string)p["id"]);
+                if (Find(p, kind, id) == null)
+                    throw new DeviceException($"no {kind} {id}");
+                var account = Account(p);
+                Favorites(account, kind);
+                var favorites = (JArray)account["favorites"][kind];
+                favorites.FirstOrDefault(f => (string)f == id)?.Remove();
+                if ((bool)p["favorite"])
+                    favorites.Insert(0, id);
+                return null;
+            }
+        }
+
+        [Request("streaming.playlist.create")]
+        private object StreamingPlaylistCreate(Session session, JObject p)
+        {
+            lock (Gate)
+            {
+                var playlist = new JObject
+                {
+                    ["id"] = "own-" + ++_lastOwnPlaylist,
+                    ["name"] = p["name"],
+                    ["description"] = "",
+                    ["image"] = null,
+                    ["tracks"] = new JArray(),
+                };
+                OwnPlaylists(Account(p)).Add(playlist);
+                return StreamingItem(p, "playlist", (string)playlist["id"]);
+            }
+        }
+
+        [Request("streaming.playlist.delete")]
+        private object StreamingPlaylistDelete(Session session, JObject p)
+        {
+            lock (Gate)
+            {
+                var playlist = OwnPlaylists(Account(p)).FirstOrDefault(o => (string)o["id"] == (string)p["id"])
+                    ?? throw new DeviceException("not an own playlist");
+                playlist.Remove();
+                return null;
+            }
+        }
+    }
+}
