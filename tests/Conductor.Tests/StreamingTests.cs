@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Talvora.Core;
+using Talvora.Core.Abstractions;
 using Talvora.Core.Contents.Streaming;
 using Talvora.Core.Data.Services;
 using Talvora.Core.Utility;
@@ -19,7 +20,7 @@ namespace Conductor.Tests
         private static async Task<TestPlayer> ConnectAsync()
         {
             var player = await TestPlayer.ConnectAsync();
-            ServiceManager.GetCurrentTalvora = () => player.Talvora;
+            Abstraction.Init(() => player.Talvora, task => task);
             return player;
         }
 
@@ -64,7 +65,7 @@ namespace Conductor.Tests
             // Another phone of the same player finds the account the player holds.
             var other = TestPlayer.Phone(player.Device);
             Assert.True(await other.ConnectAsync(TestPlayer.Ssid));
-            ServiceManager.GetCurrentTalvora = () => other;
+            Abstraction.Init(() => other, task => task);
             for (var i = 0; i < 50 && !Services.LoggedInServices().Contains(tidal); i++)
                 await Task.Delay(100);
             Assert.Contains(tidal, Services.LoggedInServices());

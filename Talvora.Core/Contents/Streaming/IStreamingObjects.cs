@@ -50,14 +50,11 @@ namespace Talvora.Core.Contents.Streaming
         string ArtistName { get; }
     }
 
-    public interface IStreamingAlbum : IStreamingServiceObjectWithImage, IStreamingFavoritable
+    /// <summary>AlbumArtistName is "Various Artists" for a compilation; FrontCover is the medium image's URL.</summary>
+    public interface IStreamingAlbum : IAlbum, IStreamingServiceObjectWithImage, IStreamingFavoritable
     {
-        string AlbumTitle { get; }
-        /// <summary>"Various Artists" for a compilation.</summary>
-        string AlbumArtistName { get; }
         string StreamingArtistID { get; }
         int ReleaseYear { get; }
-        string FrontCover { get; }
 
         /// <summary>The album's tracks, first page loaded.</summary>
         Task<IStreamingObjectCollection<IStreamingTrack>> LoadSongsAsync();
@@ -102,10 +99,8 @@ namespace Talvora.Core.Contents.Streaming
         Task DeleteAsync();
     }
 
-    public interface IStreamingTrack : IPlayableItem, IStreamingServiceObjectWithImage, IStreamingFavoritable
+    public interface IStreamingTrack : IPlayableItem, ISong, IStreamingServiceObjectWithImage, IStreamingFavoritable
     {
-        /// <summary>Both bases have it: this one answers for a track.</summary>
-        new ContentType ServiceType { get; }
         string StreamingArtistID { get; }
         string StreamingAlbumID { get; }
         /// <summary>False for a track the service lists but does not stream to this account.</summary>

@@ -109,7 +109,7 @@ namespace Talvora.Core.Contents.Streaming
         public string AlbumArtistName => (string)Json["artist"];
         public string StreamingArtistID => (string)Json["artistId"];
         public int ReleaseYear => (int)Json["year"];
-        public string FrontCover => ImageUrlForMediumSize;
+        public object FrontCover => ImageUrlForMediumSize;
     }
 
     internal sealed class RadioAlbum : StreamingAlbum, IStreamingAlbumWithRadioStation

@@ -1,19 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
+using Talvora.Core.Abstractions;
 using Talvora.Core.Contents.Streaming;
 using Talvora.Core.Player;
-
-[assembly: InternalsVisibleTo("Conductor.Tests")]
 
 namespace Talvora.Core.Data.Services
 {
     /// <summary>
     /// The streaming services of the connected player, which holds the accounts. It follows the
-    /// current player: on a new one it reads which services are logged in, and then keeps up with
+    /// current player (Abstraction.Init's): on a new one it reads which services are logged in, and then keeps up with
     /// the logins the player pushes ("streaming.account").
     /// </summary>
     public sealed class ServiceManager : IStreamingServiceManager
@@ -32,9 +30,6 @@ namespace Talvora.Core.Data.Services
         }
 
         public static ServiceManager it { get; } = new ServiceManager();
-
-        /// <summary>The connected player; Abstraction.Init sets it from the app's.</summary>
-        internal static Func<ITalvora> GetCurrentTalvora { get; set; }
 
         /// <summary>The service browsed; null while browsing the player's own library.</summary>
         public IStreamingService CurrentService { get; private set; }
@@ -114,7 +109,7 @@ namespace Talvora.Core.Data.Services
         /// <summary>The current player; on a new one, forgets the accounts and reads them from it.</summary>
         private TalvoraClient Follow()
         {
-            var player = GetCurrentTalvora?.Invoke() as TalvoraClient;
+            var player = Abstraction.GetCurrentTalvora?.Invoke() as TalvoraClient;
             List<StreamingService> loggedOut;
             lock (_gate)
             {
