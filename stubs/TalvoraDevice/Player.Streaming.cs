@@ -2,7 +2,8 @@
 // (logged in with a user and password from streaming.json) and answers for its catalogue: the
 // category titles per view, lists a page at a time (the data's pageSize), items by id, keyword
 // search, bios, radio stations; favourites and own playlists are kept per account. A login or
-// logout is pushed to the connected phones as "streaming.account".
+// logout is pushed to the connected phones as "streaming.account". My Library: a service's tracks
+// added to the player's library (their paths "SERVICE://track/ID"), and removed from it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -315,6 +316,77 @@ namespace TalvoraDevice
                 playlist.Remove();
                 return null;
             }
+        }
+
+        /// <summary>Adds a track, album or playlist's tracks to the library; "related" adds a track's whole album.</summary>
+        [Request("library.streaming.add")]
+        private object AddToMyLibrary(Session session, JObject p)
+        {
+            lock (Gate)
+            {
+                var catalogue = Catalogue(p);
+                Account(p);
+                var (kind, id) = ((string)p["kind"], (string)p["id"]);
+                var item = Find(p, kind, id) ?? throw new DeviceException($"no {kind} {id}");
+                var tracks = kind switch
+                {
+                    "track" when (bool)p["related"] => Ids(Where(catalogue, "tracks", "album", (string)item["album"])),
+                    "track" => new List<string> { id },
+                    "album" => Ids(Where(catalogue, "tracks", "album", id)),
+                    _ => Ids(item["tracks"]),
+                };
+                foreach (var track in tracks.Select(t => Find(p, "track", t)))
+                    AddToLibrary(p, track);
+            }
+            Push("database.updated", new { reason = "library" });
+            return null;
+        }
+
+        private void AddToLibrary(JObject p, JObject track)
+        {
+            var path = $"{p["service"]}://track/{track["id"]}";
+            if (Songs.Any(s => s.Path == path))
+                return;
+            var album = Find(p, "album", (string)track["album"]);
+            var artist = (string)Find(p, "artist", (string)track["artist"])["name"];
+            var albumArtist = album["artist"].Type == JTokenType.Null ? "Various Artists" : (string)Find(p, "artist", (string)album["artist"])["name"];
+            var libraryAlbum = Albums.FirstOrDefault(a => a.Title == (string)album["title"] && a.Artist == albumArtist);
+            if (libraryAlbum == null)
+            {
+                libraryAlbum = new LibraryAlbum { Id = Albums.Max(a => a.Id) + 1, Title = (string)album["title"], Artist = albumArtist, Year = (int)album["year"] };
+                Albums.Add(libraryAlbum);
+            }
+            Songs.Add(new LibrarySong
+            {
+                Id = Songs.Max(s => s.Id) + 1,
+                Title = (string)track["title"],
+                Artists = new List<string> { artist },
+                Album = libraryAlbum.Id,
+                Genre = (string)Find(p, "genre", (string)album["genre"])["name"],
+                Year = libraryAlbum.Year,
+                Disc = 1,
+                Track = Ids(Where(Catalogue(p), "tracks", "album", (string)album["id"])).IndexOf((string)track["id"]) + 1,
+                Format = (string)track["format"],
+                BitWidth = (int)track["bitWidth"],
+                Bitrate = (int)track["bitrate"],
+                Size = (long)track["size"],
+                Added = DateTime.Now,
+                Path = path,
+            });
+        }
+
+        /// <summary>Removes a service's tracks from the library, and their albums left empty.</summary>
+        [Request("library.streaming.remove")]
+        private object RemoveFromMyLibrary(Session session, JObject p)
+        {
+            lock (Gate)
+            {
+                var paths = p["paths"].Select(t => (string)t).Where(t => t.Contains("://")).ToHashSet();
+                Songs.RemoveAll(s => paths.Contains(s.Path));
+                Albums.RemoveAll(a => Songs.All(s => s.Album != a.Id));
+            }
+            Push("database.updated", new { reason = "library" });
+            return null;
         }
     }
 }

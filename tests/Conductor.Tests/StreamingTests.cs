@@ -6,6 +6,7 @@ using Talvora.Core;
 using Talvora.Core.Abstractions;
 using Talvora.Core.Contents.Streaming;
 using Talvora.Core.Data.Services;
+using Talvora.Core.Setting;
 using Talvora.Core.Utility;
 using Xunit;
 
@@ -221,6 +222,27 @@ namespace Conductor.Tests
             var (_, _, none) = ArtistUtility.GetTasks(await service.GetArtistWithIDAsync("q-ar4"));
             Assert.Null(none);
             Assert.Equal(string.Empty, await ArtistUtility.LoadBio(await service.GetArtistWithIDAsync("q-ar4")));
+        }
+
+        [Fact]
+        public async Task MyLibraryGetsAServicesTracks()
+        {
+            using var player = await ConnectAsync();
+            var service = await LoginAsync();
+            var album = await service.GetAlbumWithIDAsync("q-al2");
+            Assert.Equal(MyLibraryStatus.CanAdd, AddToMyLibraryUtility.GetMyLibraryStatus(player.Talvora, album));
+            Assert.Equal(MyLibraryStatus.NotAvailable, AddToMyLibraryUtility.GetMyLibraryStatus(null, album));
+
+            await AddToMyLibraryUtility.AddToMyLibraryAsync(player.Talvora, album);
+            // With the related songs asked for, a track brings its album.
+            UserSetting.Setting.App.Set(FieldsForAppConfig.shouldAddRelatingSongsToMyLibrary, true);
+            var track = (await (await service.GetAlbumWithIDAsync("q-al3")).LoadSongsAsync())[1];
+            await AddToMyLibraryUtility.AddToMyLibraryAsync(player.Talvora, track);
+            UserSetting.Setting.App.Set(FieldsForAppConfig.shouldAddRelatingSongsToMyLibrary, false);
+
+            var added = player.Device.Songs.Where(s => s.Path.ServiceForPrefix() == ContentType.Qobuz);
+            Assert.Equal(new[] { "q-t5", "q-t6", "q-t7", "q-t8" }, added.Select(s => s.Path.Replace("qobuz://track/", "")));
+            Assert.Equal("Night Trumpet", player.Device.Albums.Single(a => a.Id == added.Last().Album).Title);
         }
 
         [Fact]
