@@ -19,6 +19,15 @@ namespace TalvoraDevice
         private readonly Dictionary<string, JObject> _streamingLogins = new Dictionary<string, JObject>();
         private int _lastOwnPlaylist;
 
+        /// <summary>The orders an account's favourites can be listed in, per kind; the first is newest first.</summary>
+        private static readonly Dictionary<string, string[]> FavoriteOrderings = new Dictionary<string, string[]>
+        {
+            ["track"] = new[] { "DateAdded", "Title", "Artist", "Album" },
+            ["album"] = new[] { "DateAdded", "Title", "Artist", "Year" },
+            ["artist"] = new[] { "DateAdded", "Title" },
+            ["playlist"] = new[] { "DateAdded", "Title" },
+        };
+
         private JObject Streaming => _streaming ??= JObject.Parse(File.ReadAllText(DataFile("streaming.json")));
 
         private JObject Catalogue(JObject p) =>
@@ -40,6 +49,7 @@ namespace TalvoraDevice
                 view = (string)c["view"],
                 title = (string)c["title"],
                 kind = (string)c["kind"] ?? (string)c["favorites"] ?? "playlist",
+                orderings = c["favorites"] == null ? null : FavoriteOrderings[(string)c["favorites"]],
             }),
         };
 
@@ -106,7 +116,10 @@ namespace TalvoraDevice
                 case "category":
                     var category = catalogue["categories"].First(c => (string)c["view"] == (string)p["view"] && (string)c["title"] == (string)p["title"]);
                     if (category["favorites"] != null)
-                        return ((string)category["title"], (string)category["favorites"], Favorites(account, (string)category["favorites"]), true);
+                    {
+                        var kind = (string)category["favorites"];
+                        return ((string)category["title"], kind, Sorted(p, kind, Favorites(account, kind), (string)p["order"]), true);
+                    }
                     if (category["own"] != null)
                         return ((string)category["title"], "playlist", OwnPlaylists(account).Select(o => (string)o["id"]).ToList(), false);
                     return ((string)category["title"], (string)category["kind"], Ids(category["items"]), false);
@@ -140,6 +153,21 @@ namespace TalvoraDevice
                 default:
                     throw new DeviceException($"no list {p["list"]}");
             }
+        }
+
+        /// <summary>Favourites in an order: as added (newest first), by title or name, artist, album, or year (newest first).</summary>
+        private List<string> Sorted(JObject p, string kind, List<string> ids, string order)
+        {
+            var items = ids.Select(id => StreamingItem(p, kind, id));
+            var sorted = order switch
+            {
+                "Title" => items.OrderBy(i => (string)(i["title"] ?? i["name"]), StringComparer.OrdinalIgnoreCase),
+                "Artist" => items.OrderBy(i => (string)i["artist"], StringComparer.OrdinalIgnoreCase),
+                "Album" => items.OrderBy(i => (string)i["album"], StringComparer.OrdinalIgnoreCase),
+                "Year" => items.OrderByDescending(i => (int)i["year"]),
+                _ => items,
+            };
+            return Ids(sorted);
         }
 
         private static List<string> Ids(IEnumerable<JToken> items) =>

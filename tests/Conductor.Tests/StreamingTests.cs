@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Talvora.Core;
 using Talvora.Core.Abstractions;
+using Talvora.Core.Contents;
 using Talvora.Core.Contents.Streaming;
 using Talvora.Core.Data.Services;
 using Talvora.Core.Setting;
@@ -164,6 +165,27 @@ namespace Conductor.Tests
             Assert.Equal(new[] { "Night Trumpet" }, (await LoadAllAsync(favorites)).Select(a => a.AlbumTitle));
             Assert.True(favorites.IsFavoritesCollection());
             Assert.True(favorites[0].IsFavorite);
+        }
+
+        [Fact]
+        public async Task FavoritesAreListedInTheOrderChosen()
+        {
+            using var player = await ConnectAsync();
+            var service = await LoginAsync();
+            await (await service.GetAlbumWithIDAsync("q-al6")).SetFavorite(true);
+
+            var favorites = service.GetCollectionForTitle<IStreamingAlbum>(EViewType.Album, "Favorites");
+            var sortable = (ISortable)favorites;
+            Assert.Equal(Ordering.DateAdded, sortable.CurrentOrder);
+            Assert.Equal(new[] { "Winter Songs", "Goldberg Variations" }, (await LoadAllAsync(favorites)).Select(a => a.AlbumTitle));
+            sortable.OrderBy(Ordering.Title);
+            Assert.Equal(new[] { "Goldberg Variations", "Winter Songs" }, (await LoadAllAsync(favorites)).Select(a => a.AlbumTitle));
+
+            // The order the browser keeps for the service's view is the one its favourites open in.
+            service.Settings.Set(EViewType.Album.ToFieldForService(), Ordering.Year);
+            Assert.Equal(Ordering.Year, ((ISortable)service.GetCollectionForTitle<IStreamingAlbum>(EViewType.Album, "Favorites")).CurrentOrder);
+            service.Settings.Set(EViewType.Album.ToFieldForService(), Ordering.DateAdded);
+            Assert.Equal(Ordering.Default, ((ISortable)service.GetCollectionForTitle<IStreamingAlbum>(EViewType.Album, "Best Sellers")).CurrentOrder);
         }
 
         [Fact]

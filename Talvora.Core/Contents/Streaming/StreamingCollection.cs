@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Talvora.Core.Data.Services;
+using Talvora.Core.Contents;
 
 namespace Talvora.Core.Contents.Streaming
 {
@@ -14,20 +15,39 @@ namespace Talvora.Core.Contents.Streaming
 
     /// <summary>
     /// One of the player's streaming lists ("streaming.list" with the list's name and key), read a
-    /// page at a time; the player decides the page size and gives the whole list's size.
+    /// page at a time; the player decides the page size and gives the whole list's size. A list the
+    /// player can sort (an account's favourites) has orderings; the others are in Default order.
     /// </summary>
-    internal class StreamingCollection<T> : IStreamingObjectCollection<T>, IStreamingSource where T : IStreamingServiceObject
+    internal class StreamingCollection<T> : IStreamingObjectCollection<T>, IStreamingSource, ISortable where T : IStreamingServiceObject
     {
         private readonly StreamingService _service;
         private readonly JObject _list;
         private readonly List<T> _items = new List<T>();
         private int _total = -1;
 
-        public StreamingCollection(StreamingService service, JObject list, string title)
+        public StreamingCollection(StreamingService service, JObject list, string title, IReadOnlyList<Ordering> orderings = null, Ordering order = Ordering.Default)
         {
             _service = service;
             _list = list;
             Title = title;
+            SupportedOrderings = orderings ?? new Ordering[0];
+            CurrentOrder = order;
+            _list["order"] = order.ToString();
+        }
+
+        public IEnumerable<Ordering> SupportedOrderings { get; }
+        public Ordering CurrentOrder { get; private set; }
+
+        /// <summary>Puts the list in the new order: it is read again from its first page.</summary>
+        public void OrderBy(Ordering ordering)
+        {
+            lock (_items)
+            {
+                CurrentOrder = ordering;
+                _list["order"] = ordering.ToString();
+                _items.Clear();
+                _total = -1;
+            }
         }
 
         public ContentType ServiceType => _service.ServiceType;

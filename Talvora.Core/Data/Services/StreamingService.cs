@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
+using Talvora.Core.Contents;
 using Talvora.Core.Contents.Streaming;
 
 namespace Talvora.Core.Data.Services
@@ -92,18 +93,20 @@ namespace Talvora.Core.Data.Services
             if (category == null)
                 return null;
             var list = new JObject { ["list"] = "category", ["view"] = category["view"], ["title"] = title };
-            return Collection((string)category["kind"], list, title);
+            var orderings = (category["orderings"] as JArray)?.Select(o => Enum.Parse<Ordering>((string)o)).ToList();
+            var order = orderings == null ? Ordering.Default : Settings.Get(viewType.ToFieldForService(), orderings[0]);
+            return Collection((string)category["kind"], list, title, orderings, order);
         }
 
-        private IStreamingObjectCollection<IStreamingServiceObject> Collection(string kind, JObject list, string title)
+        private IStreamingObjectCollection<IStreamingServiceObject> Collection(string kind, JObject list, string title, IReadOnlyList<Ordering> orderings = null, Ordering order = Ordering.Default)
         {
             switch (kind)
             {
-                case "track": return new StreamingCollection<IStreamingTrack>(this, list, title);
-                case "album": return new StreamingCollection<IStreamingAlbum>(this, list, title);
-                case "artist": return new StreamingCollection<IStreamingArtist>(this, list, title);
-                case "playlist": return new StreamingCollection<IStreamingPlaylist>(this, list, title);
-                default: return new StreamingCollection<IStreamingGenre>(this, list, title);
+                case "track": return new StreamingCollection<IStreamingTrack>(this, list, title, orderings, order);
+                case "album": return new StreamingCollection<IStreamingAlbum>(this, list, title, orderings, order);
+                case "artist": return new StreamingCollection<IStreamingArtist>(this, list, title, orderings, order);
+                case "playlist": return new StreamingCollection<IStreamingPlaylist>(this, list, title, orderings, order);
+                default: return new StreamingCollection<IStreamingGenre>(this, list, title, orderings, order);
             }
         }
 
