@@ -151,9 +151,9 @@ namespace TalvoraDevice
             return null;
         }
 
-        /// <summary>Every folder of the disks, by its full path: those holding songs or created, and the folders above them.</summary>
+        /// <summary>Every folder of the disks, by its full path: those holding songs or created, and the folders above them (a service's songs in the library are on no disk).</summary>
         private HashSet<string> Folders() =>
-            Songs.Select(s => Parent(s.Path)).Concat(_createdFolders).SelectMany(Ancestors).ToHashSet();
+            Songs.Where(s => s.Path.StartsWith(Root)).Select(s => Parent(s.Path)).Concat(_createdFolders).SelectMany(Ancestors).ToHashSet();
 
         private static IEnumerable<string> Ancestors(string folder)
         {

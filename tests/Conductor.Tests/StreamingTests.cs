@@ -262,9 +262,19 @@ namespace Conductor.Tests
             await AddToMyLibraryUtility.AddToMyLibraryAsync(player.Talvora, track);
             UserSetting.Setting.App.Set(FieldsForAppConfig.shouldAddRelatingSongsToMyLibrary, false);
 
-            var added = player.Device.Songs.Where(s => s.Path.ServiceForPrefix() == ContentType.Qobuz);
-            Assert.Equal(new[] { "q-t5", "q-t6", "q-t7", "q-t8" }, added.Select(s => s.Path.Replace("qobuz://track/", "")));
-            Assert.Equal("Night Trumpet", player.Device.Albums.Single(a => a.Id == added.Last().Album).Title);
+            IEnumerable<string> Added() => player.Device.Songs.Where(s => s.Path.ServiceForPrefix() == ContentType.Qobuz).Select(s => s.Path.Replace("qobuz://track/", ""));
+            Assert.Equal(new[] { "q-t5", "q-t6", "q-t7", "q-t8" }, Added());
+
+            // Once in the library, the album can be removed from it.
+            ISongFromDB song = null;
+            for (var i = 0; i < 100 && song == null; i++)
+            {
+                await Task.Delay(50);
+                song = player.Talvora.SongManager?.FirstOrDefault(s => s.ItemPath == "qobuz://track/q-t8");
+            }
+            Assert.Equal(MyLibraryStatus.CanRemove, AddToMyLibraryUtility.GetMyLibraryStatus(player.Talvora, song.GetAlbum()));
+            await AddToMyLibraryUtility.RemoveFromMyLibraryAsync(player.Talvora.ConnectionInfo, song.GetAlbum());
+            Assert.Equal(new[] { "q-t5", "q-t6" }, Added());
         }
 
         [Fact]
