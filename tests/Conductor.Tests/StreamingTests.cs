@@ -142,6 +142,23 @@ namespace Conductor.Tests
             Assert.Equal(new[] { "Aria", "Partita No. 2: Sarabande", "First Snow", "Variatio 1", "Aria da capo" }, tracks.Select(t => t.Title));
             Assert.Equal(("Clara Voss", "Goldberg Variations", "qobuz://track/q-t1"), (tracks[0].ArtistName, tracks[0].AlbumTitle, tracks[0].ItemPath));
             Assert.Equal(ContentType.Qobuz, tracks[0].ItemPath.ServiceForPrefix());
+            Assert.Equal((true, false), (tracks[0].CanBePlayed(null), tracks[4].CanBePlayed(null)));
+        }
+
+        [Fact]
+        public async Task RadioStationsWhereTheServiceHasThem()
+        {
+            using var player = await ConnectAsync();
+            var tidal = await LoginAsync(ContentType.Tidal, "anna@example.com", "wave-7");
+
+            var album = await tidal.GetAlbumWithIDAsync("t-al1");
+            var station = await LoadAllAsync(await (await album.LoadSongsAsync())[0].LoadRadioStationAsync());
+            Assert.Equal(new[] { "Low Tide", "Drift", "Salt", "Undertow" }, station.Select(t => t.Title));
+            var artistStation = await ((IStreamingAlbumWithRadioStation)album).LoadRadioStationForArtistAsync();
+            Assert.Equal(3, artistStation.Count);
+
+            var qobuz = await LoginAsync();
+            Assert.IsNotAssignableFrom<IStreamingArtistWithRadioStation>(await qobuz.GetArtistWithIDAsync("q-ar1"));
         }
 
         [Fact]
