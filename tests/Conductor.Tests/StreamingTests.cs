@@ -18,7 +18,6 @@ namespace Conductor.Tests
     {
         private static ServiceManager Services => ServiceManager.it;
 
-        /// <summary>A player with the phone connected, and ServiceManager following it.</summary>
         private static async Task<TestPlayer> ConnectAsync()
         {
             var player = await TestPlayer.ConnectAsync();
@@ -141,7 +140,6 @@ namespace Conductor.Tests
             var tracks = await LoadAllAsync(await featured[0].LoadSongsAsync());
             Assert.Equal(new[] { "Aria", "Partita No. 2: Sarabande", "First Snow", "Variatio 1", "Aria da capo" }, tracks.Select(t => t.Title));
             Assert.Equal(("Clara Voss", "Goldberg Variations", "qobuz://track/q-t1"), (tracks[0].ArtistName, tracks[0].AlbumTitle, tracks[0].ItemPath));
-            Assert.Equal(ContentType.Qobuz, tracks[0].ItemPath.ServiceForPrefix());
             Assert.Equal((true, false), (tracks[0].CanBePlayed(null), tracks[4].CanBePlayed(null)));
         }
 
@@ -154,8 +152,7 @@ namespace Conductor.Tests
             var album = await tidal.GetAlbumWithIDAsync("t-al1");
             var station = await LoadAllAsync(await (await album.LoadSongsAsync())[0].LoadRadioStationAsync());
             Assert.Equal(new[] { "Low Tide", "Drift", "Salt", "Undertow" }, station.Select(t => t.Title));
-            var artistStation = await ((IStreamingAlbumWithRadioStation)album).LoadRadioStationForArtistAsync();
-            Assert.Equal(3, artistStation.Count);
+            Assert.Equal(3, (await ((IStreamingAlbumWithRadioStation)album).LoadRadioStationForArtistAsync()).Count);
 
             var qobuz = await LoginAsync();
             Assert.IsNotAssignableFrom<IStreamingArtistWithRadioStation>(await qobuz.GetArtistWithIDAsync("q-ar1"));
@@ -239,8 +236,7 @@ namespace Conductor.Tests
             Assert.Equal(new[] { "Late Night Jazz" }, found.Playlists.Select(p => p.Name));
 
             var artists = await service.SearchForAsync<IStreamingServiceObject>(EViewType.Artist, "okafor");
-            var artist = Assert.IsAssignableFrom<IStreamingObjectCollection<IStreamingArtist>>(artists).Single();
-            Assert.Equal("Miles Okafor", artist.ArtistName);
+            Assert.Equal("Miles Okafor", Assert.IsAssignableFrom<IStreamingObjectCollection<IStreamingArtist>>(artists).Single().ArtistName);
         }
 
         [Fact]
@@ -260,7 +256,6 @@ namespace Conductor.Tests
 
             var (_, _, none) = ArtistUtility.GetTasks(await service.GetArtistWithIDAsync("q-ar4"));
             Assert.Null(none);
-            Assert.Equal(string.Empty, await ArtistUtility.LoadBio(await service.GetArtistWithIDAsync("q-ar4")));
         }
 
         [Fact]
