@@ -28,6 +28,7 @@ namespace Talvora.Core.Contents
         }
 
         public string ItemPath { get; }
+        public ContentType ServiceType => ItemPath.ServiceForPrefix();
         public string Title => System.IO.Path.GetFileNameWithoutExtension(ItemPath);
         public string ContainerFormat => System.IO.Path.GetExtension(ItemPath).TrimStart('.').ToUpperInvariant();
         public string ArtistName => null;

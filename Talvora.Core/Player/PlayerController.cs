@@ -6,6 +6,7 @@ using Newtonsoft.Json.Linq;
 using Talvora.Core.Contents;
 using Talvora.Core.Contents.Streaming;
 using Talvora.Core.Data.DB;
+using Talvora.Core.Data.Services;
 using Talvora.Core.Utility;
 
 namespace Talvora.Core.Player
@@ -41,7 +42,7 @@ namespace Talvora.Core.Player
             var known = _entries.ToDictionary(e => e.Id, e => e.Item);
             _entries = queue["entries"].Cast<JObject>()
                 .Select(e => new QueueEntry((int)e["entry"], (int)e["duration"],
-                    known.TryGetValue((int)e["entry"], out var item) ? item : new PlayingTrackFromDB(_talvora, e)))
+                    known.TryGetValue((int)e["entry"], out var item) ? item : ServiceManager.it.TrackOf(e) ?? new PlayingTrackFromDB(_talvora, e)))
                 .ToList();
             PlaylistUpdated?.Invoke(this, new PlaylistUpdatedEventArgs());
         }

@@ -223,12 +223,12 @@ namespace TalvoraDevice
             return new QueueEntry { Id = _nextEntryId++, Path = path, Duration = (int)song["duration"], Song = song };
         }
 
-        /// <summary>What the phone is told of the library's song at this path, or null for none.</summary>
+        /// <summary>What the phone is told of the library's song at this path, or of a service's track; null for none.</summary>
         private JObject SongForQueue(string path)
         {
             var song = Songs.FirstOrDefault(s => s.Path == path);
             if (song == null)
-                return null;
+                return StreamingTrackForQueue(path);
             return JObject.FromObject(new
             {
                 dbId = song.Id,

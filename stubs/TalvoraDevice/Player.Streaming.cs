@@ -3,7 +3,8 @@
 // category titles per view, lists a page at a time (the data's pageSize), items by id, keyword
 // search, bios, radio stations; favourites and own playlists are kept per account. A login or
 // logout is pushed to the connected phones as "streaming.account". My Library: a service's tracks
-// added to the player's library (their paths "SERVICE://track/ID"), and removed from it.
+// added to the player's library (their paths "SERVICE://track/ID"), and removed from it. A
+// service's track can be queued by its path.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -243,7 +244,7 @@ namespace TalvoraDevice
                     json["artist"] = Find(p, "artist", (string)item["artist"])["name"];
                     json["albumId"] = item["album"];
                     json["album"] = album["title"];
-                    foreach (var field in new[] { "format", "bitWidth", "bitrate", "size", "streamable" })
+                    foreach (var field in new[] { "duration", "format", "sampleRate", "bitWidth", "bitrate", "size", "streamable" })
                         json[field] = item[field];
                     break;
                 case "album":
@@ -272,6 +273,19 @@ namespace TalvoraDevice
             json["imageMedium"] = image == null ? null : image + "_320.jpg";
             json["imageLarge"] = image == null ? null : image + "_640.jpg";
             return json;
+        }
+
+        /// <summary>
+        /// A service's track as the queue takes it (its path "SERVICE://track/ID"), while its
+        /// service is logged in; null for any other path. Call it under Gate.
+        /// </summary>
+        private JObject StreamingTrackForQueue(string path)
+        {
+            var separator = path.IndexOf("://track/", StringComparison.Ordinal);
+            var service = separator < 0 ? null : path.Substring(0, separator);
+            if (service == null || !_streamingLogins.ContainsKey(service))
+                return null;
+            return StreamingItem(new JObject { ["service"] = service }, "track", path.Substring(separator + "://track/".Length));
         }
 
         [Request("streaming.get")]
@@ -394,7 +408,9 @@ namespace TalvoraDevice
                 Year = libraryAlbum.Year,
                 Disc = 1,
                 Track = Ids(Where(Catalogue(p), "tracks", "album", (string)album["id"])).IndexOf((string)track["id"]) + 1,
+                Duration = (int)track["duration"],
                 Format = (string)track["format"],
+                SampleRate = (int)track["sampleRate"],
                 BitWidth = (int)track["bitWidth"],
                 Bitrate = (int)track["bitrate"],
                 Size = (long)track["size"],

@@ -7,6 +7,7 @@ using Talvora.Core.Abstractions;
 using Talvora.Core.Contents;
 using Talvora.Core.Contents.Streaming;
 using Talvora.Core.Data.Services;
+using Talvora.Core.Player;
 using Talvora.Core.Setting;
 using Talvora.Core.Utility;
 using Xunit;
@@ -141,6 +142,20 @@ namespace Conductor.Tests
             Assert.Equal(new[] { "Aria", "Partita No. 2: Sarabande", "First Snow", "Variatio 1", "Aria da capo" }, tracks.Select(t => t.Title));
             Assert.Equal(("Clara Voss", "Goldberg Variations", "qobuz://track/q-t1"), (tracks[0].ArtistName, tracks[0].AlbumTitle, tracks[0].ItemPath));
             Assert.Equal((true, false), (tracks[0].CanBePlayed(null), tracks[4].CanBePlayed(null)));
+        }
+
+        [Fact]
+        public async Task AServicesTrackPlays()
+        {
+            using var player = await ConnectAsync();
+            var service = await LoginAsync();
+            var track = (await (await service.GetAlbumWithIDAsync("q-al3")).LoadSongsAsync())[1];
+            var changed = new TaskCompletionSource<IPlayableItem>();
+            player.Talvora.Status.CurrentSongChanged += (s, e) => changed.TrySetResult(e.Song);
+
+            await player.Talvora.Controller.AddAsync(track, OptionForAddPosition.PlayNow);
+            var playing = Assert.IsAssignableFrom<IStreamingTrack>(await changed.Task.WaitAsync(TimeSpan.FromSeconds(5)));
+            Assert.Equal(("Harbour Lights", ContentType.Qobuz, track), (playing.Title, playing.ServiceType, playing));
         }
 
         [Fact]

@@ -15,6 +15,8 @@ namespace Talvora.Core.Contents.Streaming
         long FileSize { get; }
         /// <summary>The file's full path on the player.</summary>
         string ItemPath { get; }
+        /// <summary>Music for the library's songs; for a file, the service its path names (Local for one on the player's disks).</summary>
+        ContentType ServiceType { get; }
         /// <summary>The cover's bytes, or its URL, or null.</summary>
         object FrontCover { get; }
     }

@@ -101,6 +101,8 @@ namespace Talvora.Core.Contents.Streaming
 
     public interface IStreamingTrack : IPlayableItem, ISong, IStreamingServiceObjectWithImage, IStreamingFavoritable
     {
+        /// <summary>Both bases have it; a track's is its service.</summary>
+        new ContentType ServiceType { get; }
         string StreamingArtistID { get; }
         string StreamingAlbumID { get; }
         /// <summary>False for a track the service lists but does not stream to this account.</summary>

@@ -36,6 +36,7 @@ namespace Talvora.Core.Data.DB
         public DateTime Added { get; set; }
         [JsonProperty("path")]
         public string ItemPath { get; set; }
+        public ContentType ServiceType => ContentType.Music;
 
         public byte Rating
         {

@@ -28,6 +28,7 @@ namespace Talvora.Core.Data.DB
 
         public int dbID { get; }
         public string ItemPath { get; }
+        public ContentType ServiceType => ContentType.Music;
         public string Title { get; }
         /// <summary>Null when the song names no artist.</summary>
         public string ArtistName { get; }

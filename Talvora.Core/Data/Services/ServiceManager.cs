@@ -100,6 +100,10 @@ namespace Talvora.Core.Data.Services
             return await player.RequestAsync(method, parameters).ConfigureAwait(false);
         }
 
+        /// <summary>A queue entry the player describes as a service's track, or null.</summary>
+        internal IPlayableItem TrackOf(JObject entry) =>
+            (string)entry["kind"] == "track" ? (IPlayableItem)((StreamingService)this[((string)entry["path"]).ServiceForPrefix()]).CreateItem(entry) : null;
+
         internal void OnFavoriteChanged(IStreamingService service, IStreamingFavoritable item, bool favorite) =>
             FavoriteItemStatusChanged?.Invoke(service, item, favorite);
 
