@@ -11,8 +11,8 @@ namespace Talvora.Core.Data.Services
 {
     /// <summary>
     /// The streaming services of the connected player, which holds the accounts. It follows the
-    /// current player (Abstraction.Init's): on a new one it reads which services are logged in, and then keeps up with
-    /// the logins the player pushes ("streaming.account").
+    /// current player (Abstraction.Init's): on a new one it reads which services are logged in,
+    /// and then keeps up with the logins the player pushes ("streaming.account").
     /// </summary>
     public sealed class ServiceManager : IStreamingServiceManager
     {
