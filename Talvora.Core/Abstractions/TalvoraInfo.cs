@@ -24,7 +24,7 @@ namespace Talvora.Core.Abstractions
         {
             Name = talvora.Name,
             IPAddress = talvora.IPAddress.ToString(),
-            Model = Enum.TryParse(talvora.ModelCode, out Model model) ? model : Core.Model.Unknown,
+            Model = Enum.TryParse(talvora.ModelCode, out Model model) ? model : Player.Model.Unknown,
             SoftwareVersion = talvora.Version,
         };
     }

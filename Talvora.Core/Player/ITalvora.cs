@@ -12,7 +12,7 @@ namespace Talvora.Core.Player
         string Name { get; }
         ConnectionInfo ConnectionInfo { get; }
         Model Model { get; }
-        string SystemSoftwareVersion { get; }
+        Version SystemSoftwareVersion { get; }
 
         /// <summary>Connects a registered phone; false when the player can't be reached or refuses.</summary>
         Task<bool> ConnectAsync(string ssid);

@@ -28,7 +28,7 @@ namespace Talvora.Core.Player
         public string Name { get; private set; }
         public ConnectionInfo ConnectionInfo { get; }
         public Model Model { get; private set; }
-        public string SystemSoftwareVersion { get; private set; }
+        public Version SystemSoftwareVersion { get; private set; }
 
         /// <summary>HTTP to the player's file port (library database, covers, lyrics).</summary>
         internal HttpClient Http { get; }
@@ -81,7 +81,7 @@ namespace Talvora.Core.Player
             var info = await RequestAsync("info").ConfigureAwait(false);
             Name = (string)info["name"];
             Model = Enum.TryParse((string)info["model"], out Model model) ? model : default;
-            SystemSoftwareVersion = (string)info["version"];
+            SystemSoftwareVersion = Version.TryParse(((string)info["version"])?.TrimStart('v'), out var version) ? version : null;
         }
 
         public async Task<bool> ConnectAsync(string ssid)

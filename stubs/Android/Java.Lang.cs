@@ -18,6 +18,11 @@ namespace Java.Lang
             return new Boxed(value);
         }
 
+        public static implicit operator Object(double value)
+        {
+            return new Boxed(value);
+        }
+
         public static implicit operator Object(bool value)
         {
             return new Boxed(value);
@@ -43,7 +48,7 @@ namespace Java.Lang
             return (bool)((Boxed)value).Value;
         }
 
-        /// <summary>A .NET value passed as a Java object (Integer, Float, Boolean).</summary>
+        /// <summary>A .NET value passed as a Java object (Integer, Double, Float, Boolean).</summary>
         private sealed class Boxed : Object
         {
             public Boxed(object value)

@@ -24,7 +24,7 @@ namespace Conductor.Tests
             Assert.True(await talvora.ConnectAsync(TestPlayer.Ssid));
             Assert.True(talvora.IsConnected());
             Assert.Equal("Talvora Den", talvora.Name);
-            Assert.Equal(Talvora.Core.Model.A100, talvora.Model);
+            Assert.Equal(Model.A100, talvora.Model);
             await talvora.DisconnectAsync();
         }
 

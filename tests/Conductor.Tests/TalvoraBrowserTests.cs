@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Talvora.Core;
 using Talvora.Core.Abstractions;
+using Talvora.Core.Player;
 using TalvoraDevice;
 using Xunit;
 

@@ -1,4 +1,4 @@
-namespace Talvora.Core
+namespace Talvora.Core.Player
 {
     /// <summary>The player models; a player's discovery reply and its identity give the name.</summary>
     public enum Model
