@@ -69,6 +69,9 @@ namespace Talvora.Core.Player
 
         /// <summary>Queues the items where the option says; null appends them.</summary>
         Task AddRangeAsync(IEnumerable<IPlayableItem> items, OptionForAddPosition? option = null);
+        /// <summary>Moves the entry at this place of the queue to another place.</summary>
+        Task MoveAsync(int fromIndex, int toIndex);
+        Task RemoveAtAsync(int index);
     }
 
     /// <summary>

@@ -147,6 +147,10 @@ namespace AndroidX.RecyclerView.Widget
             public void NotifyItemRangeInserted(int positionStart, int itemCount)
             {
             }
+
+            public void NotifyItemMoved(int fromPosition, int toPosition)
+            {
+            }
         }
 
         public abstract class ViewHolder : Java.Lang.Object
@@ -157,6 +161,9 @@ namespace AndroidX.RecyclerView.Widget
             }
 
             public View ItemView { get; set; }
+
+            /// <summary>The row's place in the list, or -1 while it is not in one.</summary>
+            public int AdapterPosition => ItemView.Parent is RecyclerView list ? list.GetChildAdapterPosition(ItemView) : -1;
         }
 
         public new class LayoutParams : MarginLayoutParams

@@ -1,0 +1,42 @@
+using System;
+using System.Collections.Generic;
+using Android.Views;
+using AndroidX.RecyclerView.Widget;
+using Talvora.Core;
+namespace Conductor.Adapters.SearchAdapters
+{
+    /// <summary>
+    /// Albums found in the library, in the album grid (ItemClick, ItemLongClick).
+    /// </summary>
+    class SearchAlbumAdapter : AlbumAdapter, ISearchAdapter
+    {
+        public SearchAlbumAdapter(IReadOnlyList<IAlbumFromDB> albums) : base(albums)
+        {
+        }
+
+        public string Header { get; set; }
+        public string Footer { get; set; }
+        public bool HasHeader { get; set; }
+        public bool HasFooter { get; set; }
+        public EventHandler ShowMore { get; set; }
+
+        public override int ItemCount => SearchAdapterCommon.GetItemCount(this, albums.Count);
+
+        public override int GetItemViewType(int position)
+        {
+            var type = SearchAdapterCommon.GetExtraType(this, position, albums.Count);
+            return type.HasValue ? (int)type.Value : (int)SearchAdapterCommon.ItemType.Item;
+        }
+
+        public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
+        {
+            return SearchAdapterCommon.CreateViewHolder(this, parent, viewType) ?? base.OnCreateViewHolder(parent, viewType);
+        }
+
+        public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
+        {
+            if (!SearchAdapterCommon.BindViewHolder(this, holder))
+                base.OnBindViewHolder(holder, SearchAdapterCommon.GetIndex(this, position));
+        }
+    }
+}
