@@ -47,7 +47,9 @@ namespace Conductor.Adapters
                 viewHolder.Detail.Text = item.ArtistName;
                 viewHolder.ExtraImage.Visibility = ViewStates.Gone;
 
-                bool playing = position == TalvoraHelper.CurrentTalvora?.Status?.CurrentTrackIndex;
+                // The playing entry is found by item, so the highlight stays on it while dragging.
+                int current = TalvoraHelper.CurrentTalvora?.Status?.CurrentTrackIndex ?? -1;
+                bool playing = current >= 0 && current < queue.Count && item == queue[current];
                 viewHolder.CellBackground.Background = playing ? new ColorDrawable(Colors.QueueHighlightedColor) : null;
 
                 if (item is IStreamingTrack track)
