@@ -13,12 +13,97 @@ namespace Android.App
     {
         public string Label { get; set; }
         public bool MainLauncher { get; set; }
+        public LaunchMode LaunchMode { get; set; }
         public ScreenOrientation ScreenOrientation { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ServiceAttribute : Attribute
     {
+    }
+
+    public enum NotificationImportance
+    {
+        Low = 2,
+        Default = 3
+    }
+
+    public class NotificationChannel : Java.Lang.Object
+    {
+        public NotificationChannel(string id, string name, NotificationImportance importance)
+        {
+            Id = id;
+            Name = name;
+        }
+
+        public string Id { get; }
+        public string Name { get; }
+    }
+
+    public class Notification : Java.Lang.Object
+    {
+        public string ChannelId { get; private set; }
+        public string Title { get; private set; }
+        public string Text { get; private set; }
+        public int SmallIcon { get; private set; }
+        public bool Ongoing { get; private set; }
+
+        public class Builder : Java.Lang.Object
+        {
+            private readonly Notification _notification = new Notification();
+
+            public Builder(Context context, string channelId)
+            {
+                _notification.ChannelId = channelId;
+            }
+
+            public Builder SetContentTitle(string title)
+            {
+                _notification.Title = title;
+                return this;
+            }
+
+            public Builder SetContentText(string text)
+            {
+                _notification.Text = text;
+                return this;
+            }
+
+            public Builder SetSmallIcon(int icon)
+            {
+                _notification.SmallIcon = icon;
+                return this;
+            }
+
+            public Builder SetOngoing(bool ongoing)
+            {
+                _notification.Ongoing = ongoing;
+                return this;
+            }
+
+            public Notification Build()
+            {
+                return _notification;
+            }
+        }
+    }
+
+    /// <summary>The notifications posted, by id; the host shows them.</summary>
+    public class NotificationManager : Java.Lang.Object
+    {
+        public static System.Collections.Generic.Dictionary<int, Notification> Posted { get; } = new System.Collections.Generic.Dictionary<int, Notification>();
+
+        public void CreateNotificationChannel(NotificationChannel channel)
+        {
+        }
+
+        public void Notify(int id, Notification notification)
+        {
+            lock (Posted)
+            {
+                Posted[id] = notification;
+            }
+        }
     }
 
     public sealed class ActivityManager : Java.Lang.Object
@@ -78,6 +163,16 @@ namespace Android.App
         public virtual void OnBackPressed()
         {
             Finish();
+        }
+
+        public virtual bool OnKeyDown(Keycode keyCode, KeyEvent e)
+        {
+            return false;
+        }
+
+        public virtual bool OnOptionsItemSelected(IMenuItem item)
+        {
+            return false;
         }
 
         public virtual void Finish()
@@ -152,6 +247,12 @@ namespace Android.App
 
         public void StopSelf()
         {
+        }
+
+        public void StartForeground(int id, Notification notification)
+        {
+            var manager = new NotificationManager();
+            manager.Notify(id, notification);
         }
     }
 

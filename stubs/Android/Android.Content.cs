@@ -11,6 +11,7 @@ namespace Android.Content
     {
         public const string ConnectivityService = "connectivity";
         public const string WifiService = "wifi";
+        public const string NotificationService = "notification";
 
         private static readonly Android.Net.Wifi.WifiManager _wifi = new Android.Net.Wifi.WifiManager();
 
@@ -39,6 +40,8 @@ namespace Android.Content
                     return _wifi;
                 case ConnectivityService:
                     return new Android.Net.ConnectivityManager(_wifi);
+                case NotificationService:
+                    return new Android.App.NotificationManager();
                 default:
                     return null;
             }
@@ -47,9 +50,18 @@ namespace Android.Content
         public virtual void StartActivity(Intent intent)
         {
         }
+
+        public virtual ComponentName StartService(Intent service)
+        {
+            return null;
+        }
     }
 
     public class ContextWrapper : Context
+    {
+    }
+
+    public sealed class ComponentName : Java.Lang.Object
     {
     }
 
@@ -67,9 +79,20 @@ namespace Android.Content
         {
         }
 
+        public const string ActionSend = "android.intent.action.SEND";
+        public const string ActionView = "android.intent.action.VIEW";
+        public const string ExtraEmail = "android.intent.extra.EMAIL";
+        public const string ExtraSubject = "android.intent.extra.SUBJECT";
+        public const string ExtraText = "android.intent.extra.TEXT";
+
         public Intent(Context packageContext, Type type)
         {
             ActivityType = type;
+        }
+
+        public Intent(string action)
+        {
+            Action = action;
         }
 
         public Intent(string action, Android.Net.Uri uri)
@@ -83,6 +106,20 @@ namespace Android.Content
         public string Action { get; }
         public Android.Net.Uri Data { get; }
         public ActivityFlags Flags { get; private set; }
+        public string Type { get; private set; }
+        public string Package { get; private set; }
+
+        public Intent SetType(string type)
+        {
+            Type = type;
+            return this;
+        }
+
+        public Intent SetPackage(string packageName)
+        {
+            Package = packageName;
+            return this;
+        }
 
         public Intent AddFlags(ActivityFlags flags)
         {
@@ -96,10 +133,21 @@ namespace Android.Content
             return this;
         }
 
+        public Intent PutExtra(string name, string[] value)
+        {
+            _extras[name] = value;
+            return this;
+        }
+
         public Intent PutStringArrayListExtra(string name, IList<string> value)
         {
             _extras[name] = value;
             return this;
+        }
+
+        public IList<string> GetStringArrayListExtra(string name)
+        {
+            return _extras.TryGetValue(name, out var value) ? value as IList<string> : null;
         }
 
         public string GetStringExtra(string name)
@@ -151,6 +199,13 @@ namespace Android.Content
 
 namespace Android.Content.PM
 {
+    public enum LaunchMode
+    {
+        Multiple = 0,
+        SingleTop = 1,
+        SingleTask = 2
+    }
+
     public enum ScreenOrientation
     {
         Unspecified = -1,
@@ -165,14 +220,28 @@ namespace Android.Content.PM
 
     public class PackageManager : Java.Lang.Object
     {
+        /// <summary>The packages on the phone (a host setting); the app's own is one of them.</summary>
+        public static ISet<string> InstalledPackages { get; } = new HashSet<string> { "com.example.conductor" };
+
         public virtual PackageInfo GetPackageInfo(string packageName, int flags)
         {
+            if (!InstalledPackages.Contains(packageName))
+            {
+                throw new NameNotFoundException(packageName);
+            }
             return new PackageInfo();
         }
 
         public virtual Intent GetLaunchIntentForPackage(string packageName)
         {
-            return new Intent();
+            return InstalledPackages.Contains(packageName) ? new Intent().SetPackage(packageName) : null;
+        }
+
+        public class NameNotFoundException : Exception
+        {
+            public NameNotFoundException(string name) : base(name)
+            {
+            }
         }
     }
 }

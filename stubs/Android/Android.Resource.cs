@@ -12,6 +12,7 @@ namespace Android
 
         public static class Id
         {
+            public const int Home = 16908332;
             public const int Text1 = 16908308;
             public const int Text2 = 16908309;
             public const int Title = 16908310;

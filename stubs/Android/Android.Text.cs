@@ -193,6 +193,17 @@ namespace Android.Text.Style
             Drawable = drawable;
         }
 
-        public Android.Graphics.Drawables.Drawable Drawable { get; }
+        public virtual Android.Graphics.Drawables.Drawable Drawable { get; }
+
+        /// <summary>The span's width; it may widen the line's font metrics to fit the image.</summary>
+        public virtual int GetSize(Android.Graphics.Paint paint, Java.Lang.ICharSequence text, int start, int end, Android.Graphics.Paint.FontMetricsInt fm)
+        {
+            return Drawable.Bounds.Right;
+        }
+
+        public virtual void Draw(Android.Graphics.Canvas canvas, Java.Lang.ICharSequence text, int start, int end, float x, int top, int y, int bottom, Android.Graphics.Paint paint)
+        {
+            Drawable.Draw(canvas);
+        }
     }
 }

@@ -160,7 +160,8 @@ namespace AndroidX.Fragment.App
             Add,
             Replace,
             Remove,
-            Hide
+            Hide,
+            Show
         }
 
         internal FragmentActivity Activity { get; }
@@ -206,7 +207,7 @@ namespace AndroidX.Fragment.App
                 }
                 else
                 {
-                    fragment.IsHidden = false;
+                    fragment.IsHidden = op == Op.Show;
                 }
             }
             BackStackChanged?.Invoke(this, EventArgs.Empty);
@@ -251,6 +252,10 @@ namespace AndroidX.Fragment.App
                     case Op.Hide:
                         fragment.IsHidden = true;
                         done.Add((Op.Hide, fragment));
+                        break;
+                    case Op.Show:
+                        fragment.IsHidden = false;
+                        done.Add((Op.Show, fragment));
                         break;
                 }
             }
@@ -315,6 +320,12 @@ namespace AndroidX.Fragment.App
         public FragmentTransaction Hide(Fragment fragment)
         {
             _ops.Add((FragmentManager.Op.Hide, 0, fragment));
+            return this;
+        }
+
+        public FragmentTransaction Show(Fragment fragment)
+        {
+            _ops.Add((FragmentManager.Op.Show, 0, fragment));
             return this;
         }
 

@@ -42,11 +42,53 @@ namespace Google.Android.Material.BottomNavigation
 {
     public class BottomNavigationView : FrameLayout
     {
+        private int _selectedItemId;
+
         public BottomNavigationView(Context context) : base(context)
         {
+            Menu = new SimpleMenu(context);
         }
 
-        public int SelectedItemId { get; set; }
+        public IMenu Menu { get; }
+
+        /// <summary>Setting it selects that item as a tap would: NavigationItemSelected first.</summary>
+        public int SelectedItemId
+        {
+            get => _selectedItemId;
+            set
+            {
+                var item = Menu.FindItem(value);
+                if (item == null)
+                {
+                    return;
+                }
+                var args = new NavigationItemSelectedEventArgs(true, item);
+                NavigationItemSelected?.Invoke(this, args);
+                if (args.Handled)
+                {
+                    _selectedItemId = value;
+                }
+            }
+        }
+
+        public event EventHandler<NavigationItemSelectedEventArgs> NavigationItemSelected;
+
+        public void InflateMenu(int resId)
+        {
+            new MenuInflater().Inflate(resId, Menu);
+        }
+
+        public class NavigationItemSelectedEventArgs : EventArgs
+        {
+            public NavigationItemSelectedEventArgs(bool handled, IMenuItem item)
+            {
+                Handled = handled;
+                Item = item;
+            }
+
+            public bool Handled { get; set; }
+            public IMenuItem Item { get; }
+        }
     }
 }
 
