@@ -8,5 +8,11 @@ namespace Talvora.Core.Setting
         hasVisitedAutomaticSyncDialog,
         shouldAddRelatingSongsToMyLibrary,
         search_recentKeywords_map,
+        SongOrdering,
+        AlbumOrdering,
+        ArtistOrdering,
+        GenreOrdering,
+        ComposerOrdering,
+        ConductorOrdering,
     }
 }

@@ -76,8 +76,41 @@ namespace Android.Animation
 
     public class ValueAnimator : Animator
     {
+        private readonly List<IAnimatorUpdateListener> _updateListeners = new List<IAnimatorUpdateListener>();
+        private float[] _values = new float[0];
+
         public Java.Lang.Object AnimatedValue { get; protected set; }
         public float AnimatedFraction { get; protected set; }
+        public long Duration { get; private set; }
+
+        public static ValueAnimator OfFloat(params float[] values)
+        {
+            return new ValueAnimator { _values = values };
+        }
+
+        public ValueAnimator SetDuration(long duration)
+        {
+            Duration = duration;
+            return this;
+        }
+
+        public void AddUpdateListener(IAnimatorUpdateListener listener)
+        {
+            _updateListeners.Add(listener);
+        }
+
+        /// <summary>Goes straight to the last value, tells the update listeners, then ends.</summary>
+        public override void Start()
+        {
+            base.Start();
+            AnimatedFraction = 1;
+            AnimatedValue = _values.Length > 0 ? Java.Lang.Object.Box(_values[_values.Length - 1]) : null;
+            foreach (var listener in _updateListeners.ToArray())
+            {
+                listener.OnAnimationUpdate(this);
+            }
+            End();
+        }
 
         public interface IAnimatorUpdateListener : Android.Runtime.IJavaObject
         {

@@ -11,6 +11,9 @@ namespace Android.Content
     {
         public const string ConnectivityService = "connectivity";
         public const string WifiService = "wifi";
+        public const string InputMethodService = "input_method";
+
+        private static readonly Android.Views.InputMethods.InputMethodManager _inputMethod = new Android.Views.InputMethods.InputMethodManager();
 
         private static readonly Android.Net.Wifi.WifiManager _wifi = new Android.Net.Wifi.WifiManager();
 
@@ -39,6 +42,8 @@ namespace Android.Content
                     return _wifi;
                 case ConnectivityService:
                     return new Android.Net.ConnectivityManager(_wifi);
+                case InputMethodService:
+                    return _inputMethod;
                 default:
                     return null;
             }
@@ -61,6 +66,10 @@ namespace Android.Content
 
     public class Intent : Java.Lang.Object
     {
+        public const string ActionSendto = "android.intent.action.SENDTO";
+        public const string ExtraSubject = "android.intent.extra.SUBJECT";
+        public const string ExtraText = "android.intent.extra.TEXT";
+
         private readonly Dictionary<string, object> _extras = new Dictionary<string, object>();
 
         public Intent()

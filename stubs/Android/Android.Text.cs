@@ -147,6 +147,19 @@ namespace Android.Text
         public int BeforeCount { get; }
         public int AfterCount { get; }
     }
+    public interface IInputFilter : Android.Runtime.IJavaObject
+    {
+    }
+
+    public class InputFilterLengthFilter : Java.Lang.Object, IInputFilter
+    {
+        public InputFilterLengthFilter(int max)
+        {
+            Max = max;
+        }
+
+        public int Max { get; }
+    }
 }
 
 namespace Android.Text.Method

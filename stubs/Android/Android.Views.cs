@@ -127,6 +127,29 @@ namespace Android.Views
             return 0;
         }
 
+        public Android.OS.IBinder WindowToken => null;
+        public float X { get; set; }
+        public float Y { get; set; }
+        public int PaddingLeft { get; private set; }
+        public int PaddingTop { get; private set; }
+        public int PaddingRight { get; private set; }
+        public int PaddingBottom { get; private set; }
+
+        public void SetPadding(int left, int top, int right, int bottom)
+        {
+            PaddingLeft = left;
+            PaddingTop = top;
+            PaddingRight = right;
+            PaddingBottom = bottom;
+        }
+
+        /// <summary>Runs the click handlers, as a tap does.</summary>
+        public virtual bool PerformClick()
+        {
+            Click?.Invoke(this, EventArgs.Empty);
+            return Click != null;
+        }
+
         public bool RequestFocus()
         {
             return FocusableInTouchMode;
@@ -137,6 +160,10 @@ namespace Android.Views
         }
 
         public void Invalidate()
+        {
+        }
+
+        protected virtual void OnDraw(Android.Graphics.Canvas canvas)
         {
         }
 
@@ -602,5 +629,35 @@ namespace Android.Views.InputMethods
         Send = 4,
         Next = 5,
         Done = 6
+    }
+
+    public enum ShowFlags
+    {
+        Implicit = 1,
+        Forced = 2
+    }
+
+    public enum HideSoftInputFlags
+    {
+        None = 0,
+        ImplicitOnly = 1
+    }
+
+    /// <summary>The soft keyboard: whether it is shown.</summary>
+    public class InputMethodManager : Java.Lang.Object
+    {
+        public bool IsShowing { get; private set; }
+
+        public bool ShowSoftInput(View view, ShowFlags flags)
+        {
+            IsShowing = true;
+            return true;
+        }
+
+        public bool HideSoftInputFromWindow(Android.OS.IBinder windowToken, HideSoftInputFlags flags)
+        {
+            IsShowing = false;
+            return true;
+        }
     }
 }

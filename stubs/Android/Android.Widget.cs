@@ -113,6 +113,13 @@ namespace Android.Widget
 
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
 
+        /// <summary>A tap flips the check before the click handlers run.</summary>
+        public override bool PerformClick()
+        {
+            Checked = !Checked;
+            return base.PerformClick();
+        }
+
         public class CheckedChangeEventArgs : EventArgs
         {
             public CheckedChangeEventArgs(bool isChecked)
@@ -156,6 +163,14 @@ namespace Android.Widget
     {
         public EditText(Context context) : base(context)
         {
+        }
+
+        public Android.Text.InputTypes InputType { get; set; }
+        public Android.Text.IInputFilter[] Filters { get; private set; }
+
+        public void SetFilters(Android.Text.IInputFilter[] filters)
+        {
+            Filters = filters;
         }
     }
 
@@ -265,8 +280,16 @@ namespace Android.Widget
         }
     }
 
+    public enum Orientation
+    {
+        Horizontal = 0,
+        Vertical = 1
+    }
+
     public class LinearLayout : ViewGroup
     {
+        public Orientation Orientation { get; set; }
+
         public LinearLayout(Context context) : base(context)
         {
         }

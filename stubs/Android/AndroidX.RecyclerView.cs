@@ -168,6 +168,25 @@ namespace AndroidX.RecyclerView.Widget
 
         public abstract class LayoutManager : Java.Lang.Object
         {
+            public SmoothScroller CurrentSmoothScroller { get; private set; }
+
+            public virtual void SmoothScrollToPosition(RecyclerView recyclerView, State state, int position)
+            {
+            }
+
+            public void StartSmoothScroll(SmoothScroller smoothScroller)
+            {
+                CurrentSmoothScroller = smoothScroller;
+            }
+        }
+
+        public class State : Java.Lang.Object
+        {
+        }
+
+        public abstract class SmoothScroller : Java.Lang.Object
+        {
+            public int TargetPosition { get; set; } = -1;
         }
 
         public abstract class ItemAnimator : Java.Lang.Object
@@ -190,6 +209,21 @@ namespace AndroidX.RecyclerView.Widget
     {
         public LinearLayoutManager(Context context)
         {
+        }
+    }
+
+    public class LinearSmoothScroller : RecyclerView.SmoothScroller
+    {
+        public const int SnapToStart = -1;
+
+        public LinearSmoothScroller(Context context)
+        {
+        }
+
+        /// <summary>The distance that brings the view into the box, by the snap preference.</summary>
+        public virtual int CalculateDtToFit(int viewStart, int viewEnd, int boxStart, int boxEnd, int snapPreference)
+        {
+            return boxStart - viewStart;
         }
     }
 

@@ -68,6 +68,12 @@ namespace Bumptech.Glide
             return new RequestBuilder(model);
         }
 
+        /// <summary>Cancels what the view was loading and clears it.</summary>
+        public void Clear(View view)
+        {
+            ((ImageView)view).Source = null;
+        }
+
         /// <summary>A resource id (an Integer or an int) or any other model.</summary>
         public RequestBuilder Load(Java.Lang.Object model)
         {
@@ -89,6 +95,35 @@ namespace Bumptech.Glide
         public RequestBuilder FitCenter()
         {
             IsFitCenter = true;
+            return this;
+        }
+
+        public int PlaceholderId { get; private set; }
+        public int ErrorId { get; private set; }
+        public Load.ITransformation Transformation { get; private set; }
+        public Java.Lang.Object TransitionOptions { get; private set; }
+
+        public RequestBuilder Placeholder(int resourceId)
+        {
+            PlaceholderId = resourceId;
+            return this;
+        }
+
+        public RequestBuilder Error(int resourceId)
+        {
+            ErrorId = resourceId;
+            return this;
+        }
+
+        public RequestBuilder Transform(Load.ITransformation transformation)
+        {
+            Transformation = transformation;
+            return this;
+        }
+
+        public RequestBuilder Transition(Java.Lang.Object transitionOptions)
+        {
+            TransitionOptions = transitionOptions;
             return this;
         }
 
@@ -169,6 +204,19 @@ namespace Bumptech.Glide.Util
         private static bool IsValidDimension(int dimen)
         {
             return dimen > 0 || dimen == int.MinValue;
+        }
+    }
+}
+
+namespace Bumptech.Glide.Load.Resource.Drawable
+{
+    public class DrawableTransitionOptions : Java.Lang.Object
+    {
+        public bool CrossFade { get; private set; }
+
+        public static DrawableTransitionOptions WithCrossFade()
+        {
+            return new DrawableTransitionOptions { CrossFade = true };
         }
     }
 }

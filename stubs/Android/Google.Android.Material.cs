@@ -215,6 +215,7 @@ namespace Google.Android.Material.TextField
         {
         }
 
+        public string Hint { get; set; }
         public bool ErrorEnabled { get; set; }
         public string Error { get; set; }
     }

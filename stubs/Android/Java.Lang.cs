@@ -13,6 +13,11 @@ namespace Java.Lang
             return base.Equals(obj);
         }
 
+        internal static Object Box(object value)
+        {
+            return new Boxed(value);
+        }
+
         public static implicit operator Object(int value)
         {
             return new Boxed(value);
