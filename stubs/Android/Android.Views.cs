@@ -124,7 +124,7 @@ namespace Android.Views
 
         public float GetX()
         {
-            return 0;
+            return X;
         }
 
         public Android.OS.IBinder WindowToken => null;
