@@ -59,8 +59,10 @@ namespace AndroidX.RecyclerView.Widget
             ScrollPosition = position;
         }
 
+        /// <summary>The layout manager runs the scroll; the list ends at the position.</summary>
         public void SmoothScrollToPosition(int position)
         {
+            Layout?.SmoothScrollToPosition(this, new State(), position);
             ScrollPosition = position;
         }
 
