@@ -55,6 +55,7 @@ namespace Talvora.Core.Contents
         int GetAlbumCountOfGenre(int genreId, DataFilter filter);
         /// <summary>Whether the album has a front (kind 0) or back (kind 1) cover.</summary>
         bool HasImageForAlbumID(int albumId, int kind);
+        bool HasImageForAlbumID(int albumId, bool BackSide) => HasImageForAlbumID(albumId, BackSide ? 1 : 0);
         /// <summary>The cover's URL on the player, or null when it has none.</summary>
         string GetLargeSizeFrontCoverURLByAlbumID(int albumId);
         string GetLargeSizeBackCoverURLByAlbumID(int albumId);

@@ -12,6 +12,9 @@ namespace Android.Content
         public const string ConnectivityService = "connectivity";
         public const string WifiService = "wifi";
         public const string NotificationService = "notification";
+        public const string InputMethodService = "input_method";
+
+        private static readonly Android.Views.InputMethods.InputMethodManager _inputMethod = new Android.Views.InputMethods.InputMethodManager();
 
         private static readonly Android.Net.Wifi.WifiManager _wifi = new Android.Net.Wifi.WifiManager();
 
@@ -42,6 +45,8 @@ namespace Android.Content
                     return new Android.Net.ConnectivityManager(_wifi);
                 case NotificationService:
                     return new Android.App.NotificationManager();
+                case InputMethodService:
+                    return _inputMethod;
                 default:
                     return null;
             }
@@ -73,17 +78,17 @@ namespace Android.Content
 
     public class Intent : Java.Lang.Object
     {
+        public const string ActionSendto = "android.intent.action.SENDTO";
+        public const string ExtraSubject = "android.intent.extra.SUBJECT";
+        public const string ExtraText = "android.intent.extra.TEXT";
+
         private readonly Dictionary<string, object> _extras = new Dictionary<string, object>();
 
         public Intent()
         {
         }
 
-        public const string ActionSend = "android.intent.action.SEND";
         public const string ActionView = "android.intent.action.VIEW";
-        public const string ExtraEmail = "android.intent.extra.EMAIL";
-        public const string ExtraSubject = "android.intent.extra.SUBJECT";
-        public const string ExtraText = "android.intent.extra.TEXT";
 
         public Intent(Context packageContext, Type type)
         {

@@ -59,8 +59,10 @@ namespace AndroidX.RecyclerView.Widget
             ScrollPosition = position;
         }
 
+        /// <summary>The layout manager runs the scroll; the list ends at the position.</summary>
         public void SmoothScrollToPosition(int position)
         {
+            Layout?.SmoothScrollToPosition(this, new State(), position);
             ScrollPosition = position;
         }
 
@@ -175,6 +177,25 @@ namespace AndroidX.RecyclerView.Widget
 
         public abstract class LayoutManager : Java.Lang.Object
         {
+            public SmoothScroller CurrentSmoothScroller { get; private set; }
+
+            public virtual void SmoothScrollToPosition(RecyclerView recyclerView, State state, int position)
+            {
+            }
+
+            public void StartSmoothScroll(SmoothScroller smoothScroller)
+            {
+                CurrentSmoothScroller = smoothScroller;
+            }
+        }
+
+        public class State : Java.Lang.Object
+        {
+        }
+
+        public abstract class SmoothScroller : Java.Lang.Object
+        {
+            public int TargetPosition { get; set; } = -1;
         }
 
         public abstract class ItemAnimator : Java.Lang.Object
@@ -197,6 +218,21 @@ namespace AndroidX.RecyclerView.Widget
     {
         public LinearLayoutManager(Context context)
         {
+        }
+    }
+
+    public class LinearSmoothScroller : RecyclerView.SmoothScroller
+    {
+        public const int SnapToStart = -1;
+
+        public LinearSmoothScroller(Context context)
+        {
+        }
+
+        /// <summary>The distance that brings the view into the box, by the snap preference.</summary>
+        public virtual int CalculateDtToFit(int viewStart, int viewEnd, int boxStart, int boxEnd, int snapPreference)
+        {
+            return boxStart - viewStart;
         }
     }
 

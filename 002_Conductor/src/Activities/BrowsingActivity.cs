@@ -15,7 +15,6 @@ using Talvora.Core.Contents.Streaming;
 using Talvora.Core.Data.Services;
 using Conductor.Fragments;
 using Conductor.Fragments.Details;
-using Conductor.Helpers;
 using Fragment = AndroidX.Fragment.App.Fragment;
 using FragmentManager = AndroidX.Fragment.App.FragmentManager;
 using FragmentTransaction = AndroidX.Fragment.App.FragmentTransaction;

@@ -49,7 +49,7 @@ namespace Conductor.Activities
             Window.SetFlags(Android.Views.WindowManagerFlags.Fullscreen, Android.Views.WindowManagerFlags.Fullscreen);
             Window.DecorView.SystemUiVisibility = Android.Views.StatusBarVisibility.Hidden;
 
-            var talvora = Util.TalvoraHelper.CurrentTalvora;
+            var talvora = TalvoraHelper.CurrentTalvora;
             var song = talvora?.Status?.CurrentSong;
             var manager = talvora?.SongManager;
             
@@ -111,7 +111,7 @@ namespace Conductor.Activities
             {
                 InitSummary(e.Song);
                 InitCover(e.Song);
-                InitLyrics(e.Song, Util.TalvoraHelper.CurrentTalvora?.SongManager);
+                InitLyrics(e.Song, TalvoraHelper.CurrentTalvora?.SongManager);
             });
         }
 

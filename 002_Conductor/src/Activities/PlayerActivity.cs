@@ -24,7 +24,6 @@ using Talvora.Core.Utility;
 using Bumptech.Glide;
 using Conductor.Adapters;
 using Conductor.Fragments;
-using Conductor.Services;
 using Conductor.UI;
 using Conductor.Util;
 using Google.Android.Material.Tabs;
@@ -412,7 +411,7 @@ namespace Conductor.Activities
             {
                 var completionSource = new TaskCompletionSource<bool>();
                 DialogBuilder.Create(this)
-                             .SetTitle(StreamingServiceType.GetName())
+                             .SetTitle(status.CurrentSong?.ServiceType.GetName())
                              .SetMessage("고객님의 ID로 지금 다른 기기에서 스트리밍 이용 중입니다.\n" +
                                          "현재 기기에서 스트리밍 하시면 다른 기기의 스트리밍이 중단됩니다.\n" +
                                         "현재 기기에서 스트리밍 하시겠습니까?")
@@ -532,7 +531,7 @@ namespace Conductor.Activities
             long size = song.FileSize;
             if (size > 0)
             {
-                string sizeString = ByteConverter.ToSize(size);
+                string sizeString = Talvora.Core.Utility.ByteConverter.ToSize(size);
                 AppendSongData(sizeString);
             }
         }

@@ -8,8 +8,6 @@ using AndroidX.RecyclerView.Widget;
 using Talvora.Core;
 using Talvora.Core.UI;
 using Bumptech.Glide;
-using Conductor.Items;
-using Conductor.Events;
 using Conductor.Util;
 using Conductor.ViewHolders;
 using System;

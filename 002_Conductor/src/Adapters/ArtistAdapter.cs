@@ -7,9 +7,7 @@ using AndroidX.RecyclerView.Widget;
 using Android.Views;
 using Android.Widget;
 using Conductor.Util;
-using Conductor.Items;
 using Conductor.ViewHolders;
-using Conductor.Events;
 
 namespace Conductor.Adapters
 {

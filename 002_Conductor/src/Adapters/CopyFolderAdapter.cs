@@ -1,6 +1,5 @@
 using AndroidX.RecyclerView.Widget;
 using Android.Views;
-using Conductor.Events;
 using Conductor.ViewHolders;
 using Talvora.Core;
 

@@ -8,7 +8,6 @@ using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using Talvora.Core.Contents.Streaming;
 using Bumptech.Glide;
-using Com.Google.Android.Material.Chip;
 using Conductor.Util;
 using Conductor.ViewHolders;
 

@@ -88,7 +88,7 @@ namespace Conductor.Adapters
             TalvoraInfo talvoraInfo = GetItem(e.Position);
             // Resolving starts before the confirmation dialog, so it runs while the user reads it.
             Task<ITalvoraEndPoint> endPointTask = talvoraInfo.ResolveAsync(browser);
-            AlertDialog.Builder builder = DialogBuilder.Create(this.Context)
+            var builder = DialogBuilder.Create(this.Context)
                 .SetTitle(talvoraInfo.Name)
                 .SetMessage(Resource.String.sendDeviceInfo);
             // If the user cancels, nothing more happens; the resolve task keeps running, but its

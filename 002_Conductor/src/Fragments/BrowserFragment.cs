@@ -16,7 +16,6 @@ using Talvora.Core.Player;
 using Talvora.Core.Setting;
 using Talvora.Core.UI;
 using Talvora.Core.Utility;
-using BottomSheet;
 using Conductor.Activities;
 using Conductor.Fragments.ViewTypeFragments;
 using Conductor.Util;
@@ -684,7 +683,7 @@ namespace Conductor.Fragments
                 return;
             // Spotify is not offered in this popup; returning AppDownLoad means nothing was
             // chosen.
-            var serviceType = await MainActivityHelper.ShowServicePopup(Activity, anchor, ServiceManager.it, enableSpotifyButton: false);
+            var serviceType = await MainActivityHelper.ShowServicePopup(Activity, anchor, ServiceManager.it);
             if (serviceType == ContentType.AppDownLoad)
                 return;
             ChangeService(serviceType);

@@ -3,7 +3,6 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using Conductor.Activities;
-using Conductor.Lists;
 using Conductor.Util;
 using Talvora.Core;
 using Talvora.Core.Contents;

@@ -4,7 +4,6 @@ using Talvora.Core;
 using Talvora.Core.Contents;
 using Talvora.Core.Contents.Streaming;
 using Talvora.Core.Data.Services;
-using Talvora.Core.Extensions;
 using AndroidX.Fragment.App;
 using AndroidX.RecyclerView.Widget;
 
@@ -109,7 +108,7 @@ namespace Conductor.Util
         /// Adding puts the item at the top of the list; removing an item that is not in the list
         /// does nothing.
         /// </summary>
-        public static void UpdateFavorites<T>(T item, bool favorite, List<T> items, RecyclerView.Adapter adapter, Action<Action> runOnUiThread, Action updateSummary) where T : IStreamingServiceObject
+        public static void UpdateFavorites<T>(T item, bool favorite, List<T> items, RecyclerView.Adapter adapter, Action<Action> runOnUiThread, Action updateFragmentTitle) where T : IStreamingServiceObject
         {
             if (favorite)
             {
@@ -121,7 +120,7 @@ namespace Conductor.Util
                 runOnUiThread(() =>
                 {
                     adapter.NotifyItemInserted(index);
-                    updateSummary();
+                    updateFragmentTitle();
                 });
             }
             else
@@ -135,7 +134,7 @@ namespace Conductor.Util
                 runOnUiThread(() =>
                 {
                     adapter.NotifyItemRemoved(index);
-                    updateSummary();
+                    updateFragmentTitle();
                 });
             }
         }

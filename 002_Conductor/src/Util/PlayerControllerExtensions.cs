@@ -1,58 +1,56 @@
+using System;
 using System.Threading.Tasks;
-using Android.App;
 using Android.Content;
 using Talvora.Core.Player;
 
 namespace Conductor.Util
 {
-    /// <summary>
-    /// The shuffle and repeat buttons: each press gives the next state at once, for the button to
-    /// show, and sends it to the player; a refusal from the player is told in a dialog.
-    /// </summary>
+    /// <summary>The shuffle and repeat buttons: the next state is sent to the player and returned at once; a refusal is shown in a dialog.</summary>
     public static class PlayerControllerExtensions
     {
-        /// <summary>Off, then All, then One, then Off again.</summary>
-        public static OptionForRepeat NextRepeatModeWithDialog(this IPlayerController controller, Context context)
-        {
-            var mode = TalvoraHelper.CurrentTalvora?.Status?.RepeatMode ?? OptionForRepeat.Off;
-            var next = mode switch
-            {
-                OptionForRepeat.Off => OptionForRepeat.All,
-                OptionForRepeat.All => OptionForRepeat.One,
-                _ => OptionForRepeat.Off,
-            };
-            ShowDialogOnFailure(controller.SetRepeatMode(next), context);
-            return next;
-        }
+        /// <summary>The most songs the player plays in random order.</summary>
+        private const int ShuffleMax = 2000;
 
+        /// <summary>Turns random play over. Turning it on for a longer queue tells how many songs it takes.</summary>
         public static bool ToggleRandomWithDialog(this IPlayerController controller, Context context)
         {
-            var random = !(TalvoraHelper.CurrentTalvora?.Status?.IsRandom ?? false);
-            ShowDialogOnFailure(controller.SetRandom(random), context);
+            var status = TalvoraHelper.CurrentTalvora?.Status;
+            var random = !(status?.IsRandom ?? false);
+            Send(context, controller.SetRandom(random));
+            if (random && status?.PlaylistLength > ShuffleMax)
+            {
+                DialogBuilder.Create(context)
+                    .SetMessage(context.GetString(Resource.String.message_shuffle_max, ShuffleMax))
+                    .SetPositiveButton(Resource.String.ok, (s, e) => { })
+                    .Show();
+            }
             return random;
         }
 
-        private static async void ShowDialogOnFailure(Task task, Context context)
+        /// <summary>Off, then all, then one song, then off again.</summary>
+        public static OptionForRepeat NextRepeatModeWithDialog(this IPlayerController controller, Context context)
+        {
+            var current = TalvoraHelper.CurrentTalvora?.Status?.RepeatMode ?? OptionForRepeat.Off;
+            var next = current == OptionForRepeat.Off ? OptionForRepeat.All
+                : current == OptionForRepeat.All ? OptionForRepeat.One
+                : OptionForRepeat.Off;
+            Send(context, controller.SetRepeatMode(next));
+            return next;
+        }
+
+        private static async void Send(Context context, Task request)
         {
             try
             {
-                await task;
+                await request;
             }
-            catch (System.Exception ex)
+            catch (Exception e)
             {
-                var activity = context as Activity;
-                activity?.RunOnUiThread(() =>
-                {
-                    if (activity.IsFinishing)
-                    {
-                        return;
-                    }
-                    DialogBuilder.Create(activity)
-                        .SetTitle(Resource.String.error)
-                        .SetMessage(ex.Message)
-                        .SetPositiveButton(Resource.String.okay, (s, e) => { })
-                        .Show();
-                });
+                DialogBuilder.Create(context)
+                    .SetTitle(Resource.String.error)
+                    .SetMessage(e.Message)
+                    .SetPositiveButton(Resource.String.ok, (s, ev) => { })
+                    .Show();
             }
         }
     }

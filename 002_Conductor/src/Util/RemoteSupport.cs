@@ -7,35 +7,27 @@ namespace Conductor.Util
 {
     public static class RemoteSupport
     {
-        private const string SupportAddress = "support@talvora.example";
-
         /// <summary>
-        /// An e-mail to support, for the mail app, with this phone's and the player's information;
-        /// the player's identity must be loaded (LoadInformationAsync).
+        /// An e-mail to write, with what support needs to know of this phone and of the player
+        /// (its information loaded first).
         /// </summary>
         public static Task<Intent> CreateRemoteSupportEmailAsync(this Context context, ITalvora talvora)
         {
             var body = new StringBuilder()
-                .AppendLine("Player")
-                .AppendLine($"Name: {talvora.Name}")
+                .AppendLine($"Player: {talvora.Name}")
                 .AppendLine($"Model: {talvora.Model}")
                 .AppendLine($"Software version: {talvora.SystemSoftwareVersion}")
-                .AppendLine($"IP address: {talvora.ConnectionInfo?.IPV4Address}")
-                .AppendLine()
-                .AppendLine("Phone")
-                .AppendLine($"Device: {DeviceUtility.DeviceName}")
-                .AppendLine($"OS: {DeviceUtility.OSVersion}")
+                .AppendLine($"Player IP: {talvora.ConnectionInfo?.IPV4Address}")
                 .AppendLine($"App version: {context.GetAppVersion(true)}")
-                .AppendLine($"Wi-Fi: {context.GetSSID()}")
-                .AppendLine($"IP address: {context.GetIPAddress()}")
-                .AppendLine($"MAC address: {context.GetMACAddress()}");
+                .AppendLine($"Phone: {DeviceUtility.DeviceName}")
+                .AppendLine($"Android: {DeviceUtility.OSVersion}")
+                .AppendLine($"Phone IP: {context.GetIPAddress()}")
+                .AppendLine($"Phone MAC: {context.GetMACAddress()}")
+                .AppendLine($"Wi-Fi: {context.GetSSID()}");
 
-            var intent = new Intent(Intent.ActionSend);
-            intent.SetType("message/rfc822");
-            intent.PutExtra(Intent.ExtraEmail, new[] { SupportAddress });
-            intent.PutExtra(Intent.ExtraSubject, $"Remote support: {talvora.Name} ({talvora.Model})");
+            var intent = new Intent(Intent.ActionSendto, Android.Net.Uri.Parse("mailto:"));
+            intent.PutExtra(Intent.ExtraSubject, $"Remote support: {talvora.Name}");
             intent.PutExtra(Intent.ExtraText, body.ToString());
-
             return Task.FromResult(intent);
         }
     }

@@ -6,7 +6,6 @@ using Talvora.Core.Player;
 using Conductor.Adapters;
 using Conductor.Fragments.Details;
 using Conductor.Util;
-using AndroidX.Core.View;
 using AndroidX.Fragment.App;
 using Android.OS;
 using Android.Views;

@@ -582,7 +582,7 @@ namespace Conductor.Fragments.Search {
             else {
                 var service = ServiceManager.it[_currentService];
                 var result = service != null
-                    ? await service.SearchForAsync<IStreamingServiceObject>(viewType, keyword).RunOnBackgroundWithDialog(Context)
+                    ? await Context.RunOnBackgroundWithDialog(service.SearchForAsync<IStreamingServiceObject>(viewType, keyword))
                     : null;
                 // Picks the fragment by the runtime type of the result; a null result or an
                 // unknown collection type opens nothing.

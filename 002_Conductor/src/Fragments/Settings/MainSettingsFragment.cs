@@ -10,7 +10,6 @@ using AndroidX.Fragment.App;
 using AndroidX.Preference;
 
 using Talvora.Core;
-using Talvora.Core.Helper;
 using Talvora.Core.Player;
 
 using Fragment = AndroidX.Fragment.App.Fragment;

@@ -15,7 +15,6 @@ using Fragment = AndroidX.Fragment.App.Fragment;
 using Talvora.Core.Utility;
 using Talvora.Core.UI;
 using Conductor.UI;
-using Conductor.Fragments.Bottomsheet;
 using Talvora.Core.Player;
 
 namespace Conductor.Fragments.ViewTypeFragments

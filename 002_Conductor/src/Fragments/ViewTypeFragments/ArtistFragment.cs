@@ -7,7 +7,6 @@ using Talvora.Core;
 using Talvora.Core.Contents;
 using Talvora.Core.Player;
 using Conductor.Adapters;
-using Conductor.Fragments.Bottomsheet;
 
 namespace Conductor.Fragments.ViewTypeFragments
 {

@@ -11,7 +11,6 @@ using Conductor.Adapters;
 using Talvora.Core.Utility.SmartCopier;
 using System.Diagnostics;
 using Conductor.Util;
-using Conductor.Fragments.Bottomsheet;
 using System.Linq;
 using Talvora.Core.Utility;
 using Conductor.UI;

@@ -8,7 +8,6 @@ using Talvora.Core;
 using Talvora.Core.Contents;
 using Talvora.Core.Player;
 using Conductor.Adapters;
-using Conductor.Fragments.Bottomsheet;
 using Conductor.UI;
 using Fragment = AndroidX.Fragment.App.Fragment;
 

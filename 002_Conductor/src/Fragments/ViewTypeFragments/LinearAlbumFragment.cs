@@ -8,8 +8,6 @@ using AndroidX.RecyclerView.Widget;
 using Talvora.Core;
 using Talvora.Core.Player;
 using Conductor.Adapters;
-using Conductor.Data;
-using Conductor.Fragments.Dialogs;
 using System.Collections.Generic;
 using System.Linq;
 using System;

@@ -6,8 +6,6 @@ using Talvora.Core;
 using Talvora.Core.Contents;
 using Talvora.Core.Player;
 using Conductor.Adapters;
-using Conductor.Data;
-using Conductor.Fragments.Dialogs;
 using System;
 using Fragment = AndroidX.Fragment.App.Fragment;
 

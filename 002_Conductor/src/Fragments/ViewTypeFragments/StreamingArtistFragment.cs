@@ -7,8 +7,6 @@ using Talvora.Core.Contents;
 using Talvora.Core.Contents.Streaming;
 using Talvora.Core.Data.Services;
 using Conductor.Adapters;
-using Conductor.Data;
-using Conductor.Fragments.Dialogs;
 using Conductor.UI;
 using Conductor.Util;
 using System.Collections.Generic;

@@ -13,7 +13,6 @@ using Talvora.Core.Utility;
 using Conductor.Adapters;
 using Conductor.Fragments.Details;
 using Conductor.UI;
-using Conductor.UI.Actions;
 using Conductor.Util;
 
 namespace Conductor.Fragments.ViewTypeFragments

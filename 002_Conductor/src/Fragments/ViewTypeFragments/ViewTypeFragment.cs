@@ -150,7 +150,7 @@ namespace Conductor.Fragments.ViewTypeFragments
             ParentFragmentManager.BackStackChanged -= OnFragmentManagerBackStackChanged;
         }
 
-        void OnFragmentManagerBackStackChanged(object sender, EventArgs e) => ((Activity as IFragmentNavigator)?.OnBackStackChanged((FragmentManager)sender));
+        void OnFragmentManagerBackStackChanged(object sender, EventArgs e) => (Activity as IFragmentNavigator)?.OnBackStackChanged((FragmentManager)sender);
 
         public override void OnViewCreated(View view, Bundle savedInstanceState)
         {

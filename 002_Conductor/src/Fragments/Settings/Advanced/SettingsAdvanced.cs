@@ -922,7 +922,7 @@ namespace Conductor.Fragments.Settings.Advanced
         /// This overload hides unsupported parts of the screen. The bool overload only enables or
         /// disables the DSD-to-PCM sub-options.
         /// </summary>
-        private void UpdateCapability(Version syso)
+        private void UpdateCapability(System.Version syso)
         {
             if (rootPreference == null)
             {

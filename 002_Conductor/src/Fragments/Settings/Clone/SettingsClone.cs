@@ -1,5 +1,4 @@
 using Talvora.Core.Player;
-using Conductor.Extensions;
 using Conductor.UI;
 using System;
 using Xamarin.Essentials;

@@ -1,5 +1,4 @@
 using AndroidX.Preference;
-using Conductor.Extensions;
 using Conductor.UI;
 using Conductor.Util;
 using System;
