@@ -1,5 +1,6 @@
 // Stand-in for Android: Android.App.
 using System;
+using System.Linq;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
@@ -132,6 +133,8 @@ namespace Android.App
     public class Activity : ContextThemeWrapper
     {
         private View _contentView;
+        private Activity _caller;
+        private int _requestCode = -1;
 
         public Intent Intent { get; set; }
         public bool IsFinishing { get; private set; }
@@ -143,6 +146,9 @@ namespace Android.App
         /// <summary>The result SetResult gave: code and data.</summary>
         public Result ResultCode { get; private set; }
         public Intent ResultData { get; private set; }
+
+        /// <summary>The view SetContentView set, for the host to show.</summary>
+        public View ContentView => _contentView;
 
         protected virtual void OnCreate(Bundle savedInstanceState)
         {
@@ -156,7 +162,19 @@ namespace Android.App
         {
         }
 
+        protected virtual void OnPause()
+        {
+        }
+
+        protected virtual void OnStop()
+        {
+        }
+
         protected virtual void OnDestroy()
+        {
+        }
+
+        protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
         }
 
@@ -175,9 +193,28 @@ namespace Android.App
             return false;
         }
 
+        /// <summary>Ends the activity (OnPause, OnStop, OnDestroy) and resumes the one below, which gets the result if it asked for one.</summary>
         public virtual void Finish()
         {
+            if (IsFinishing)
+            {
+                return;
+            }
             IsFinishing = true;
+            Host.Post(() =>
+            {
+                var wasTop = Host.Current == this;
+                Destroy();
+                if (_caller != null && _requestCode >= 0 && !_caller.IsDestroyed)
+                {
+                    _caller.OnActivityResult(_requestCode, ResultCode, ResultData);
+                }
+                var below = Host.Current;
+                if (wasTop && below != null)
+                {
+                    below.Resume();
+                }
+            });
         }
 
         public virtual void SetContentView(int layoutResId)
@@ -192,7 +229,24 @@ namespace Android.App
 
         public void RunOnUiThread(Action action)
         {
-            action();
+            if (Host.IsUiThread)
+            {
+                action();
+            }
+            else
+            {
+                Host.Post(action);
+            }
+        }
+
+        public override void StartActivity(Intent intent)
+        {
+            Host.StartActivity(this, intent);
+        }
+
+        public void StartActivityForResult(Intent intent, int requestCode)
+        {
+            Host.StartActivity(this, intent, requestCode);
         }
 
         public void SetResult(Result resultCode, Intent data)
@@ -203,6 +257,91 @@ namespace Android.App
 
         public void OverridePendingTransition(int enterAnim, int exitAnim)
         {
+        }
+
+        /// <summary>Tells the fragments of the activity the step it reached.</summary>
+        internal virtual void DispatchState(ActivityState state)
+        {
+        }
+
+        /// <summary>
+        /// Starts the activity the Intent names on top of the stack; with ClearTop, the ones above
+        /// an activity of that type end first and it is made again. An Intent for no activity of
+        /// the app goes to another app: the host records it.
+        /// </summary>
+        internal static void Launch(Activity from, Intent intent, int requestCode)
+        {
+            if (intent.ActivityType == null)
+            {
+                Host.StartOutside(intent);
+                return;
+            }
+            if ((intent.Flags & ActivityFlags.ClearTop) != 0)
+            {
+                var stack = Host.Activities;
+                var index = stack.ToList().FindLastIndex(a => a.GetType() == intent.ActivityType);
+                if (index >= 0)
+                {
+                    for (var i = stack.Count - 1; i >= index; i--)
+                    {
+                        stack[i].IsFinishing = true;
+                        stack[i].Destroy();
+                    }
+                }
+            }
+            var top = Host.Current;
+            if (top != null && !top.IsFinishing)
+            {
+                top.Pause();
+            }
+            var activity = (Activity)Activator.CreateInstance(intent.ActivityType);
+            activity.Intent = intent;
+            activity._caller = from;
+            activity._requestCode = requestCode;
+            Host.Push(activity);
+            Application.Context ??= activity;
+            activity.OnCreate(null);
+            activity.DispatchState(ActivityState.Created);
+            activity.OnStart();
+            activity.DispatchState(ActivityState.Started);
+            activity.OnResume();
+            activity.DispatchState(ActivityState.Resumed);
+        }
+
+        internal void Resume()
+        {
+            OnStart();
+            DispatchState(ActivityState.Started);
+            OnResume();
+            DispatchState(ActivityState.Resumed);
+        }
+
+        private void Pause()
+        {
+            OnPause();
+            DispatchState(ActivityState.Paused);
+            OnStop();
+            DispatchState(ActivityState.Stopped);
+        }
+
+        private void Destroy()
+        {
+            if (IsDestroyed)
+            {
+                return;
+            }
+            if (Host.Current == this)
+            {
+                Pause();
+            }
+            OnDestroy();
+            DispatchState(ActivityState.Destroyed);
+            IsDestroyed = true;
+            Host.Remove(this);
+            foreach (var dialog in Host.Dialogs.OfType<Dialog>().Where(d => d.Context == this))
+            {
+                Host.DismissDialog(dialog);
+            }
         }
 
         private sealed class WindowManagerImpl : Java.Lang.Object, IWindowManager
@@ -226,6 +365,29 @@ namespace Android.App
 
     public abstract class Service : ContextWrapper
     {
+        private static readonly System.Collections.Generic.Dictionary<Type, Service> _running = new System.Collections.Generic.Dictionary<Type, Service>();
+        private int _startId;
+
+        internal static void Start(Intent intent)
+        {
+            Service service;
+            bool created;
+            lock (_running)
+            {
+                created = !_running.TryGetValue(intent.ActivityType, out service);
+                if (created)
+                {
+                    service = (Service)Activator.CreateInstance(intent.ActivityType);
+                    _running[intent.ActivityType] = service;
+                }
+            }
+            if (created)
+            {
+                service.OnCreate();
+            }
+            service.OnStartCommand(intent, 0, ++service._startId);
+        }
+
         public virtual void OnCreate()
         {
         }
@@ -247,6 +409,14 @@ namespace Android.App
 
         public void StopSelf()
         {
+            lock (_running)
+            {
+                if (!_running.Remove(GetType()))
+                {
+                    return;
+                }
+            }
+            OnDestroy();
         }
 
         public void StartForeground(int id, Notification notification)
@@ -259,6 +429,7 @@ namespace Android.App
     public class Dialog : Java.Lang.Object, IDialogInterface
     {
         private View _contentView;
+        private bool _created;
 
         public Dialog(Context context)
         {
@@ -307,7 +478,13 @@ namespace Android.App
 
         public virtual void Show()
         {
+            if (!_created)
+            {
+                _created = true;
+                OnCreate(null);
+            }
             IsShowing = true;
+            Host.ShowDialog(this);
         }
 
         public virtual void Dismiss()
@@ -315,6 +492,7 @@ namespace Android.App
             if (IsShowing)
             {
                 IsShowing = false;
+                Host.DismissDialog(this);
                 DismissEvent?.Invoke(this, EventArgs.Empty);
             }
         }

@@ -23,7 +23,7 @@ namespace Android.Content
         public virtual Resources.Theme Theme { get; } = new Resources.Theme();
         public virtual PackageManager PackageManager { get; } = new PackageManager();
         public virtual string PackageName => "com.example.conductor";
-        public virtual Java.IO.File FilesDir => new Java.IO.File("files");
+        public virtual Java.IO.File FilesDir => new Java.IO.File(Android.App.Host.Settings.FilesDir);
 
         public string GetString(int resId)
         {
@@ -54,11 +54,14 @@ namespace Android.Content
 
         public virtual void StartActivity(Intent intent)
         {
+            Android.App.Host.StartActivity(this, intent);
         }
 
+        /// <summary>Makes the service the Intent names, once (OnCreate), and passes it the Intent (OnStartCommand).</summary>
         public virtual ComponentName StartService(Intent service)
         {
-            return null;
+            Android.App.Service.Start(service);
+            return new ComponentName();
         }
     }
 
@@ -219,8 +222,8 @@ namespace Android.Content.PM
 
     public class PackageInfo : Java.Lang.Object
     {
-        public string VersionName { get; set; } = "1.0";
-        public int VersionCode { get; set; } = 1;
+        public string VersionName { get; set; } = Android.App.Host.Settings.Version;
+        public int VersionCode { get; set; } = Android.App.Host.Settings.VersionCode;
     }
 
     public class PackageManager : Java.Lang.Object

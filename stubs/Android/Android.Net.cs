@@ -1,5 +1,6 @@
-// Stand-in for Android: Android.Net and Android.Net.Wifi. The phone's Wi-Fi state is settable
-// (the host sets it); the defaults are a phone joined to a Wi-Fi network with address 127.0.0.1.
+// Stand-in for Android: Android.Net and Android.Net.Wifi. The phone's Wi-Fi state comes from the
+// host's settings (Android.App.Host.Settings); the defaults are a phone joined to a Wi-Fi network
+// "Home" with address 127.0.0.1.
 using System.Collections.Generic;
 
 namespace Android.Net
@@ -100,17 +101,17 @@ namespace Android.Net.Wifi
     public class WifiInfo : Java.Lang.Object
     {
         /// <summary>The SSID in quotes, as Android gives it.</summary>
-        public string SSID { get; set; } = "\"Home\"";
+        public string SSID => "\"" + Android.App.Host.Settings.Ssid + "\"";
         /// <summary>IPv4 with the first octet in the lowest byte; 0 when there is none.</summary>
-        public int IpAddress { get; set; } = 0x0100007F;
+        public int IpAddress => System.Net.IPAddress.TryParse(Android.App.Host.Settings.IpAddress, out var ip) ? System.BitConverter.ToInt32(ip.GetAddressBytes(), 0) : 0;
         public string MacAddress { get; set; } = "02:00:00:00:00:00";
         public int NetworkId { get; set; } = 1;
     }
 
     public class WifiManager : Java.Lang.Object
     {
-        public bool IsWifiEnabled { get; set; } = true;
-        public WifiInfo ConnectionInfo { get; set; } = new WifiInfo();
+        public bool IsWifiEnabled => Android.App.Host.Settings.WifiOn;
+        public WifiInfo ConnectionInfo { get; } = new WifiInfo();
 
         internal bool IsJoined => IsWifiEnabled && ConnectionInfo != null && ConnectionInfo.NetworkId != -1;
     }

@@ -59,7 +59,8 @@ namespace Android.OS
     {
         public static string Model { get; set; } = "Pixel";
         public static string Manufacturer { get; set; } = "Google";
-        public static IList<string> Supported64BitAbis { get; set; } = new List<string> { "arm64-v8a" };
+        /// <summary>arm64-v8a on a 64-bit phone (a host setting), none on a 32-bit one.</summary>
+        public static IList<string> Supported64BitAbis => Android.App.Host.Settings.Is64Bit ? new List<string> { "arm64-v8a" } : new List<string>();
 
         public static class VERSION
         {
@@ -76,12 +77,13 @@ namespace Android.OS
         }
     }
 
+    /// <summary>The UI thread's queue (the host's).</summary>
     public sealed class Looper : Java.Lang.Object
     {
         public static Looper MainLooper { get; } = new Looper();
     }
 
-    /// <summary>Runs what is posted to it; the UI thread's queue comes with the host.</summary>
+    /// <summary>Queues work on the UI thread.</summary>
     public class Handler : Java.Lang.Object
     {
         public Handler(Looper looper)
@@ -90,7 +92,13 @@ namespace Android.OS
 
         public bool Post(Action action)
         {
-            action();
+            Android.App.Host.Post(action);
+            return true;
+        }
+
+        public bool PostDelayed(Action action, long delayMillis)
+        {
+            Android.App.Host.PostDelayed(action, delayMillis);
             return true;
         }
     }
