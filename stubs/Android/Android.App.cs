@@ -439,6 +439,8 @@ namespace Android.App
         public Context Context { get; }
         public Window Window { get; } = new Window();
         public bool IsShowing { get; private set; }
+        /// <summary>The view SetContentView set, for the host to show.</summary>
+        public View ContentView => _contentView;
         public bool Cancelable { get; private set; } = true;
 
         public event EventHandler CancelEvent;
@@ -515,7 +517,7 @@ namespace Android.App
             Message = message;
         }
 
-        internal string Message { get; private set; }
+        public string Message { get; private set; }
     }
 
     public enum ProgressDialogStyle

@@ -58,6 +58,43 @@ namespace AndroidX.AppCompat.App
             SetCancelable(builder.Cancelable);
         }
 
+        public string Title => _builder.Title;
+        public string Message => _builder.Message;
+        public View View => _builder.View;
+        public string[] Items => _builder.Items;
+        public IListAdapter Adapter => _builder.Adapter;
+
+        /// <summary>The text of the button of that kind, or null when the dialog has none.</summary>
+        public string ButtonText(DialogButtonType which)
+        {
+            return _builder.Buttons.TryGetValue(which, out var action) ? action.Text : null;
+        }
+
+        /// <summary>A press of the button (the host's input): its handler runs, then the dialog closes. A disabled button does nothing.</summary>
+        public bool Press(DialogButtonType which)
+        {
+            if (!_builder.Buttons.TryGetValue(which, out var action) || _buttons.TryGetValue((int)which, out var button) && !button.Enabled)
+            {
+                return false;
+            }
+            action.Handler?.Invoke(this, new DialogClickEventArgs((int)which));
+            Dismiss();
+            return true;
+        }
+
+        /// <summary>A tap on the item at that position: the item handler runs, then the dialog closes.</summary>
+        public bool PressItem(int position)
+        {
+            var count = Items?.Length ?? Adapter?.Count ?? 0;
+            if (position < 0 || position >= count)
+            {
+                return false;
+            }
+            _builder.ItemHandler?.Invoke(this, new DialogClickEventArgs(position));
+            Dismiss();
+            return true;
+        }
+
         /// <summary>The button, once the dialog is shown.</summary>
         public Button GetButton(int whichButton)
         {
@@ -214,6 +251,24 @@ namespace AndroidX.AppCompat.Widget
         public void Show()
         {
             IsShowing = true;
+            Android.App.Host.ShowDialog(this);
+        }
+
+        public void Dismiss()
+        {
+            if (IsShowing)
+            {
+                IsShowing = false;
+                Android.App.Host.DismissDialog(this);
+                DismissEvent?.Invoke(this, new DismissEventArgs(this));
+            }
+        }
+
+        /// <summary>A tap on the item (the host's input): the click handler runs, then the menu closes.</summary>
+        public void Click(IMenuItem item)
+        {
+            MenuItemClick?.Invoke(this, new MenuItemClickEventArgs(true, item));
+            Dismiss();
         }
 
         public class MenuItemClickEventArgs : EventArgs

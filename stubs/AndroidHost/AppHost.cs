@@ -1,0 +1,266 @@
+// The host's part: it does what Android does for the app and no more. It starts the activity marked
+// [Activity(MainLauncher = true)] on the UI thread, runs the user's commands as input to the views,
+// dialogs and menus on screen, lets the UI settle after each and shows the screen as text (Screen).
+// The console program and the tests drive it alike.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Android.App;
+using Android.Content;
+using Android.Views;
+using Android.Widget;
+
+namespace AndroidHost
+{
+    public sealed class AppHost
+    {
+        private readonly HostSettings _settings;
+        private readonly List<Exception> _crashes = new List<Exception>();
+
+        public AppHost(HostSettings settings = null)
+        {
+            _settings = settings ?? new HostSettings();
+            App = Assembly.Load("Conductor");
+            Screen = new Screen(App);
+        }
+
+        public Assembly App { get; }
+        public Screen Screen { get; }
+
+        /// <summary>Starts the launcher activity, lets the UI settle and gives the screen.</summary>
+        public string Start()
+        {
+            Host.Start(_settings);
+            Host.Crashed -= OnCrashed;
+            Host.Crashed += OnCrashed;
+            System.IO.Directory.CreateDirectory(_settings.FilesDir);
+            var launcher = App.GetTypes().Single(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+            Host.StartActivity(null, new Intent(null, launcher));
+            Settle();
+            return Show();
+        }
+
+        /// <summary>Runs one command, lets the UI settle and gives the screen (after the error, when the command failed).</summary>
+        public string Run(string command)
+        {
+            string error = null;
+            try
+            {
+                error = Execute(command);
+            }
+            catch (Exception e)
+            {
+                error = (e is AggregateException a ? a.InnerException : e).ToString();
+            }
+            if (error == null)
+            {
+                Settle();
+            }
+            var screen = Show();
+            return error == null ? screen : "! " + error + Environment.NewLine + screen;
+        }
+
+        /// <summary>Waits until the screen shows the text; false when it has not within the timeout.</summary>
+        public bool WaitFor(string text, int timeoutMillis = 20000)
+        {
+            var end = DateTime.UtcNow.AddMilliseconds(timeoutMillis);
+            while (DateTime.UtcNow < end)
+            {
+                if (Show().Contains(text))
+                {
+                    return true;
+                }
+                Thread.Sleep(100);
+            }
+            return false;
+        }
+
+        public string Show()
+        {
+            string screen = null;
+            Host.Invoke(() => screen = Screen.Print());
+            lock (_crashes)
+            {
+                foreach (var crash in _crashes)
+                {
+                    screen += "crash: " + crash.GetType().Name + ": " + crash.Message + Environment.NewLine;
+                }
+            }
+            return screen;
+        }
+
+        /// <summary>Lets the UI settle: its queue empty and no work for a short while, and no progress dialog left up.</summary>
+        private static void Settle()
+        {
+            var end = DateTime.UtcNow.AddSeconds(15);
+            do
+            {
+                Host.WaitIdle(400, 15000);
+            }
+            while (Host.Dialogs.OfType<ProgressDialog>().Any() && DateTime.UtcNow < end && Sleep());
+        }
+
+        private static bool Sleep()
+        {
+            Thread.Sleep(100);
+            return true;
+        }
+
+        private void OnCrashed(object sender, Exception e)
+        {
+            lock (_crashes)
+            {
+                _crashes.Add(e);
+            }
+        }
+
+        /// <summary>Returns null when done, or why the command could not run.</summary>
+        private string Execute(string command)
+        {
+            var parts = command.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            var verb = parts[0];
+            var rest = parts.Length > 1 ? parts[1].Trim() : "";
+            switch (verb)
+            {
+                case "screen":
+                    return null;
+                case "wait":
+                    return WaitFor(rest) ? null : $"\"{rest}\" not on screen";
+                case "back":
+                    return OnUi(Back);
+                case "dialog":
+                    return OnUi(() => PressDialog(rest));
+                case "tap":
+                    return OnUi(() => Tap(rest));
+                case "type":
+                    var typed = rest.Split(' ', 2);
+                    return OnUi(() => Type(typed[0], typed.Length > 1 ? typed[1] : ""));
+                case "menu":
+                    return OnUi(() => Menu(rest));
+                case "key":
+                    return OnUi(() => Key(rest));
+                default:
+                    return $"unknown command {verb}";
+            }
+        }
+
+        private static string OnUi(Func<string> action)
+        {
+            string result = null;
+            Host.Invoke(() => result = action());
+            return result;
+        }
+
+        private static object TopDialog => Host.Dialogs.LastOrDefault();
+
+        private static string Back()
+        {
+            switch (TopDialog)
+            {
+                case Dialog dialog:
+                    if (dialog.Cancelable)
+                    {
+                        dialog.Cancel();
+                    }
+                    return null;
+                case AndroidX.AppCompat.Widget.PopupMenu popup:
+                    popup.Dismiss();
+                    return null;
+            }
+            var activity = Host.Current;
+            if (activity == null)
+            {
+                return "no activity";
+            }
+            activity.OnBackPressed();
+            return null;
+        }
+
+        private static string PressDialog(string which)
+        {
+            if (TopDialog is not AndroidX.AppCompat.App.AlertDialog dialog)
+            {
+                return "no alert dialog on screen";
+            }
+            var parts = which.Split(' ');
+            switch (parts[0])
+            {
+                case "positive":
+                    return dialog.Press(DialogButtonType.Positive) ? null : "no positive button";
+                case "negative":
+                    return dialog.Press(DialogButtonType.Negative) ? null : "no negative button";
+                case "neutral":
+                    return dialog.Press(DialogButtonType.Neutral) ? null : "no neutral button";
+                case "item":
+                    return parts.Length > 1 && int.TryParse(parts[1], out var position) && dialog.PressItem(position) ? null : "no such item";
+                default:
+                    return "dialog positive|negative|neutral|item N";
+            }
+        }
+
+        private string Tap(string id)
+        {
+            var view = Screen.Find(id);
+            if (view == null)
+            {
+                return $"no view {id}";
+            }
+            if (!view.Enabled)
+            {
+                return $"{id} is disabled";
+            }
+            view.PerformClick();
+            return null;
+        }
+
+        private string Type(string id, string text)
+        {
+            if (Screen.Find(id) is not TextView view)
+            {
+                return $"no text field {id}";
+            }
+            view.Text = text;
+            return null;
+        }
+
+        private static string Menu(string title)
+        {
+            if (TopDialog is AndroidX.AppCompat.Widget.PopupMenu popup)
+            {
+                var item = Screen.MenuItems(popup.Menu).FirstOrDefault(i => i.ToString() == title);
+                if (item == null)
+                {
+                    return $"no menu item {title}";
+                }
+                popup.Click(item);
+                return null;
+            }
+            return "no menu on screen";
+        }
+
+        private static string Key(string key)
+        {
+            Keycode code;
+            switch (key)
+            {
+                case "volumeup":
+                    code = Keycode.VolumeUp;
+                    break;
+                case "volumedown":
+                    code = Keycode.VolumeDown;
+                    break;
+                default:
+                    return "key volumeup|volumedown";
+            }
+            var e = new KeyEvent(KeyEventActions.Down, code);
+            if (TopDialog is Dialog dialog && dialog.DispatchKeyEvent(e))
+            {
+                return null;
+            }
+            Host.Current?.OnKeyDown(code, e);
+            return null;
+        }
+    }
+}
