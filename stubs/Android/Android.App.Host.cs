@@ -90,6 +90,7 @@ namespace Android.App
             lock (_gate)
             {
                 Settings = settings ?? new HostSettings();
+                Application.Context = new Application();
                 _activities.Clear();
                 _dialogs.Clear();
                 _queue.Clear();

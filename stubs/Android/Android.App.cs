@@ -299,7 +299,6 @@ namespace Android.App
             activity._caller = from;
             activity._requestCode = requestCode;
             Host.Push(activity);
-            Application.Context ??= activity;
             activity.OnCreate(null);
             activity.DispatchState(ActivityState.Created);
             activity.OnStart();

@@ -6,13 +6,16 @@ using Android.OS;
 
 namespace Xamarin.Essentials
 {
+    /// <summary>After Init it follows the activities, as Essentials does: the current one is the top activity.</summary>
     public static class Platform
     {
-        public static Activity CurrentActivity { get; set; }
+        private static bool _initialized;
+
+        public static Activity CurrentActivity => _initialized ? Host.Current : null;
 
         public static void Init(Activity activity, Bundle bundle)
         {
-            CurrentActivity = activity;
+            _initialized = true;
         }
     }
 

@@ -85,7 +85,8 @@ namespace AndroidHost
             {
                 foreach (var crash in _crashes)
                 {
-                    screen += "crash: " + crash.GetType().Name + ": " + crash.Message + Environment.NewLine;
+                    var at = crash.StackTrace?.Split('\n').FirstOrDefault()?.Trim();
+                    screen += $"crash: {crash.GetType().Name}: {crash.Message} {at}{Environment.NewLine}";
                 }
             }
             return screen;
