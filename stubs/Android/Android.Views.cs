@@ -1,9 +1,14 @@
 // Stand-in for Android: Android.Views and Android.Views.InputMethods.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
 using Android.Content;
+using Android.Content.Res;
 using Android.Graphics.Drawables;
 using Android.Util;
+using Android.Widget;
 
 namespace Android.Views
 {
@@ -377,9 +382,17 @@ namespace Android.Views
         }
     }
 
-    /// <summary>Builds views from layout resources; the layouts come with the host.</summary>
+    /// <summary>
+    /// Builds views from the app's layout XML: each element becomes the stand-in class of its name
+    /// (short android.widget names, full androidx and material names, the app's own views), with
+    /// android:id, text, visibility, checked and the like; include and merge; Android's
+    /// simple_list_item_1 and _2 built in.
+    /// </summary>
     public class LayoutInflater : Java.Lang.Object
     {
+        private static readonly XNamespace _android = "http://schemas.android.com/apk/res/android";
+        private static readonly Dictionary<string, Type> _types = new Dictionary<string, Type>();
+
         internal LayoutInflater(Context context)
         {
             Context = context;
@@ -397,15 +410,180 @@ namespace Android.Views
             return Inflate(resource, root, root != null);
         }
 
+        /// <summary>With attachToRoot the view is added to root and root is returned, as on Android.</summary>
         public View Inflate(int resource, ViewGroup root, bool attachToRoot)
         {
-            var view = new ViewGroup(Context);
+            var view = Build(resource, attachToRoot ? root : null);
+            if (view == null)
+            {
+                return root;
+            }
             if (root != null && attachToRoot)
             {
                 root.AddView(view);
                 return root;
             }
             return view;
+        }
+
+        /// <summary>The layout's root view; for a merge, its children go into parent and null is returned.</summary>
+        private View Build(int resource, ViewGroup parent)
+        {
+            if (resource == Android.Resource.Layout.SimpleListItem1)
+            {
+                return new TextView(Context) { Id = Android.Resource.Id.Text1 };
+            }
+            if (resource == Android.Resource.Layout.SimpleListItem2)
+            {
+                var twoLine = new LinearLayout(Context) { Orientation = Orientation.Vertical };
+                twoLine.AddView(new TextView(Context) { Id = Android.Resource.Id.Text1 });
+                twoLine.AddView(new TextView(Context) { Id = Android.Resource.Id.Text2 });
+                return twoLine;
+            }
+            var file = AppResources.File(resource) ?? throw new AppResources.NotFoundException(resource);
+            var element = XDocument.Load(file).Root;
+            if (element.Name.LocalName == "merge")
+            {
+                if (parent == null)
+                {
+                    throw new InvalidOperationException("<merge /> can be used only with a valid ViewGroup root and attachToRoot=true");
+                }
+                AddChildren(element, parent);
+                return null;
+            }
+            return Create(element);
+        }
+
+        private View Create(XElement element)
+        {
+            var view = (View)Activator.CreateInstance(ViewType(element), Context);
+            Apply(element, view);
+            if (view is ViewGroup group)
+            {
+                AddChildren(element, group);
+            }
+            return view;
+        }
+
+        private void AddChildren(XElement element, ViewGroup group)
+        {
+            foreach (var child in element.Elements())
+            {
+                if (child.Name.LocalName == "include")
+                {
+                    var included = Build(AppResources.Reference((string)child.Attribute("layout")), group);
+                    if (included != null)
+                    {
+                        var id = AppResources.Reference((string)child.Attribute(_android + "id"));
+                        if (id != 0)
+                        {
+                            included.Id = id;
+                        }
+                        group.AddView(included);
+                    }
+                }
+                else
+                {
+                    group.AddView(Create(child));
+                }
+            }
+        }
+
+        private static void Apply(XElement element, View view)
+        {
+            foreach (var attribute in element.Attributes().Where(a => a.Name.Namespace == _android))
+            {
+                var value = attribute.Value;
+                switch (attribute.Name.LocalName)
+                {
+                    case "id":
+                        view.Id = AppResources.Reference(value);
+                        break;
+                    case "visibility":
+                        view.Visibility = value == "gone" ? ViewStates.Gone : value == "invisible" ? ViewStates.Invisible : ViewStates.Visible;
+                        break;
+                    case "enabled":
+                        view.Enabled = value != "false";
+                        break;
+                    case "text" when view is TextView textView:
+                        textView.Text = AppResources.Text(value);
+                        break;
+                    case "checked" when view is CompoundButton button:
+                        button.Checked = value == "true";
+                        break;
+                    case "textOn" when view is ToggleButton toggle:
+                        toggle.TextOn = AppResources.Text(value);
+                        break;
+                    case "textOff" when view is ToggleButton toggle:
+                        toggle.TextOff = AppResources.Text(value);
+                        break;
+                    case "orientation" when view is LinearLayout linear:
+                        linear.Orientation = value == "vertical" ? Orientation.Vertical : Orientation.Horizontal;
+                        break;
+                    case "max" when view is ProgressBar bar:
+                        bar.Max = int.Parse(value);
+                        break;
+                    case "src" when view is ImageView image:
+                        image.SetImageResource(AppResources.Reference(value));
+                        break;
+                }
+            }
+            view.LayoutParameters = new ViewGroup.MarginLayoutParams(Size((string)element.Attribute(_android + "layout_width")), Size((string)element.Attribute(_android + "layout_height")));
+        }
+
+        private static int Size(string value)
+        {
+            switch (value)
+            {
+                case "match_parent":
+                case "fill_parent":
+                    return ViewGroup.LayoutParams.MatchParent;
+                case null:
+                case "wrap_content":
+                    return ViewGroup.LayoutParams.WrapContent;
+                default:
+                    return (int)float.Parse(Regex.Match(value, @"^[\d.]+").Value, System.Globalization.CultureInfo.InvariantCulture);
+            }
+        }
+
+        /// <summary>
+        /// "TextView" is Android.Widget.TextView, "androidx.recyclerview.widget.RecyclerView" is
+        /// AndroidX.RecyclerView.Widget.RecyclerView, "Conductor.FastScroller" the app's own; a name
+        /// the stand-in lacks is found by its class name alone.
+        /// </summary>
+        private static Type ViewType(XElement element)
+        {
+            var name = element.Name.LocalName;
+            lock (_types)
+            {
+                if (_types.TryGetValue(name, out var known))
+                {
+                    return known;
+                }
+                var views = AppDomain.CurrentDomain.GetAssemblies()
+                    .Where(a => !a.IsDynamic)
+                    .SelectMany(a =>
+                    {
+                        try
+                        {
+                            return a.GetExportedTypes();
+                        }
+                        catch (Exception)
+                        {
+                            return Type.EmptyTypes;
+                        }
+                    })
+                    .Where(t => typeof(View).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(new[] { typeof(Context) }) != null)
+                    .ToList();
+                var wanted = name.Contains('.')
+                    ? new[] { Regex.Replace(name, @"^com\.", "") }
+                    : new[] { "android.widget." + name, "android.views." + name, "android.webkit." + name };
+                var type = views.FirstOrDefault(t => wanted.Contains(t.FullName, StringComparer.OrdinalIgnoreCase))
+                    ?? views.FirstOrDefault(t => t.Name == name.Substring(name.LastIndexOf('.') + 1))
+                    ?? (element.HasElements ? typeof(FrameLayout) : typeof(View));
+                _types[name] = type;
+                return type;
+            }
         }
     }
 
@@ -558,7 +736,7 @@ namespace Android.Views
 
         public IMenuItem Add(int groupId, int itemId, int order, int titleRes)
         {
-            return Add(groupId, itemId, order, new Java.Lang.String(_context.GetString(titleRes)));
+            return Add(groupId, itemId, order, new Java.Lang.String(AppResources.Value("string", titleRes)));
         }
 
         public IMenuItem Add(int groupId, int itemId, int order, Java.Lang.ICharSequence title)
@@ -610,10 +788,28 @@ namespace Android.Views
         }
     }
 
+    /// <summary>Fills a menu from the app's menu XML: each item with its id, title and icon, groups flattened.</summary>
     public class MenuInflater : Java.Lang.Object
     {
+        private static readonly XNamespace _android = "http://schemas.android.com/apk/res/android";
+
         public void Inflate(int menuRes, IMenu menu)
         {
+            var file = AppResources.File(menuRes) ?? throw new AppResources.NotFoundException(menuRes);
+            foreach (var element in XDocument.Load(file).Root.Descendants("item"))
+            {
+                var title = AppResources.Text((string)element.Attribute(_android + "title"));
+                var item = menu.Add(0, AppResources.Reference((string)element.Attribute(_android + "id")), 0, new Java.Lang.String(title));
+                var icon = (string)element.Attribute(_android + "icon");
+                if (icon != null)
+                {
+                    item.SetIcon(AppResources.Reference(icon));
+                }
+                if ((string)element.Attribute(_android + "visible") == "false")
+                {
+                    item.SetVisible(false);
+                }
+            }
         }
     }
 }

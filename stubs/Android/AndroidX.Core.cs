@@ -7,10 +7,10 @@ namespace AndroidX.Core.Content
 {
     public static class ContextCompat
     {
-        /// <summary>The colour resource as ARGB; resource values come with the host.</summary>
+        /// <summary>The colour resource as ARGB.</summary>
         public static int GetColor(Context context, int id)
         {
-            return 0;
+            return Android.Content.Res.AppResources.Color(id);
         }
 
         public static Drawable GetDrawable(Context context, int id)

@@ -8,11 +8,46 @@ using Android.Views;
 
 namespace AndroidX.Fragment.App
 {
+    /// <summary>An activity with fragments: its manager follows the activity's lifecycle.</summary>
     public class FragmentActivity : Android.App.Activity
     {
         private FragmentManager _supportFragmentManager;
 
-        public FragmentManager SupportFragmentManager => _supportFragmentManager ??= new FragmentManager(this);
+        public FragmentManager SupportFragmentManager => _supportFragmentManager ??= new FragmentManager(this, null);
+
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            SupportFragmentManager.DispatchState(FragmentState.Created);
+        }
+
+        protected override void OnStart()
+        {
+            base.OnStart();
+            SupportFragmentManager.DispatchState(FragmentState.Started);
+        }
+
+        protected override void OnResume()
+        {
+            base.OnResume();
+            SupportFragmentManager.DispatchState(FragmentState.Resumed);
+        }
+
+        protected override void OnDestroy()
+        {
+            SupportFragmentManager.DispatchState(FragmentState.Initializing);
+            base.OnDestroy();
+        }
+    }
+
+    /// <summary>How far a fragment has come: Android's order, each step including those below.</summary>
+    internal enum FragmentState
+    {
+        Initializing = 0,
+        Created = 1,
+        ViewCreated = 2,
+        Started = 3,
+        Resumed = 4
     }
 
     public class Fragment : Java.Lang.Object
@@ -23,15 +58,19 @@ namespace AndroidX.Fragment.App
         public Context Context => Activity;
         public Resources Resources => Context.Resources;
         public FragmentManager ParentFragmentManager { get; internal set; }
-        public FragmentManager ChildFragmentManager => _childFragmentManager ??= new FragmentManager(Activity);
+        public FragmentManager ChildFragmentManager => _childFragmentManager ??= new FragmentManager(null, this);
         public Bundle Arguments { get; set; }
         public View View { get; internal set; }
         public bool HasOptionsMenu { get; set; }
         public int ContainerId { get; internal set; }
-        public bool IsAdded => ParentFragmentManager != null;
+        public bool IsAdded => ParentFragmentManager != null && !IsRemoving;
         public bool IsHidden { get; internal set; }
-        public bool IsVisible => IsAdded && !IsHidden;
+        public bool IsVisible => IsAdded && !IsHidden && View != null;
         public bool IsStateSaved { get; internal set; }
+        internal string Tag { get; set; }
+
+        internal FragmentState State { get; set; }
+        internal bool IsRemoving { get; set; }
 
         public string GetString(int resId)
         {
@@ -124,8 +163,78 @@ namespace AndroidX.Fragment.App
         {
             return false;
         }
+
+        /// <summary>The view goes into its container; a dialog fragment's into a dialog, in its override.</summary>
+        internal virtual void AttachView(ViewGroup container)
+        {
+            container?.AddView(View);
+        }
+
+        internal virtual void DetachView()
+        {
+            (View?.Parent as ViewGroup)?.RemoveView(View);
+        }
+
+        /// <summary>Moves the fragment up or down to the state, one step at a time, its children following it.</summary>
+        internal void MoveToState(FragmentState target)
+        {
+            while (State < target)
+            {
+                switch (State)
+                {
+                    case FragmentState.Initializing:
+                        OnAttach(Context);
+                        OnCreate(null);
+                        break;
+                    case FragmentState.Created:
+                        var container = ParentFragmentManager.FindContainer(ContainerId);
+                        View = OnCreateView(new LayoutInflater(Context), container, null);
+                        if (View != null)
+                        {
+                            if (IsHidden)
+                            {
+                                View.Visibility = ViewStates.Gone;
+                            }
+                            AttachView(container);
+                            OnViewCreated(View, null);
+                        }
+                        break;
+                    case FragmentState.Started:
+                        OnResume();
+                        break;
+                }
+                State++;
+                _childFragmentManager?.DispatchState(State);
+            }
+            while (State > target)
+            {
+                _childFragmentManager?.DispatchState(State - 1);
+                switch (State)
+                {
+                    case FragmentState.Resumed:
+                        OnPause();
+                        break;
+                    case FragmentState.Started:
+                        OnStop();
+                        break;
+                    case FragmentState.ViewCreated:
+                        OnDestroyView();
+                        DetachView();
+                        View = null;
+                        break;
+                    case FragmentState.Created:
+                        OnDestroy();
+                        break;
+                }
+                State--;
+            }
+        }
     }
 
+    /// <summary>
+    /// A fragment shown as a dialog: the host gets the fragment itself and shows its view until it
+    /// is dismissed; it is in no container.
+    /// </summary>
     public class DialogFragment : Fragment
     {
         public void Show(FragmentTransaction transaction, string tag)
@@ -135,24 +244,45 @@ namespace AndroidX.Fragment.App
 
         public void Dismiss()
         {
-            ParentFragmentManager?.BeginTransaction().Remove(this).Commit();
+            if (IsAdded)
+            {
+                ParentFragmentManager.BeginTransaction().Remove(this).Commit();
+            }
         }
 
         public void DismissAllowingStateLoss()
         {
             Dismiss();
         }
+
+        internal override void AttachView(ViewGroup container)
+        {
+            Android.App.Host.ShowDialog(this);
+        }
+
+        internal override void DetachView()
+        {
+            Android.App.Host.DismissDialog(this);
+        }
     }
 
-    /// <summary>The fragments added to an activity or a fragment, and its back stack.</summary>
+    /// <summary>
+    /// The fragments added to an activity (or a fragment: its child manager) and its back stack.
+    /// Its fragments follow its state, which follows the activity's lifecycle (or the parent
+    /// fragment's); a transaction runs at Commit.
+    /// </summary>
     public class FragmentManager : Java.Lang.Object
     {
+        private readonly FragmentActivity _activity;
+        private readonly Fragment _parent;
         private readonly List<Fragment> _fragments = new List<Fragment>();
-        private readonly Stack<List<(Op Op, Fragment Fragment)>> _backStack = new Stack<List<(Op, Fragment)>>();
+        private readonly List<List<(Op Op, Fragment Fragment)>> _backStack = new List<List<(Op, Fragment)>>();
+        private FragmentState _state;
 
-        internal FragmentManager(FragmentActivity activity)
+        internal FragmentManager(FragmentActivity activity, Fragment parent)
         {
-            Activity = activity;
+            _activity = activity;
+            _parent = parent;
         }
 
         internal enum Op
@@ -164,7 +294,7 @@ namespace AndroidX.Fragment.App
             Show
         }
 
-        internal FragmentActivity Activity { get; }
+        internal FragmentActivity Activity => _activity ?? _parent?.Activity;
 
         public IList<Fragment> Fragments => _fragments.AsReadOnly();
         public int BackStackEntryCount => _backStack.Count;
@@ -181,6 +311,27 @@ namespace AndroidX.Fragment.App
             return _fragments.FindLast(fragment => fragment.ContainerId == id);
         }
 
+        /// <summary>The activity calls it at each step of its lifecycle, a fragment for its child manager.</summary>
+        internal void DispatchState(FragmentState state)
+        {
+            _state = state;
+            foreach (var fragment in _fragments.ToArray())
+            {
+                fragment.MoveToState(state);
+            }
+        }
+
+        internal ViewGroup FindContainer(int id)
+        {
+            if (id == 0)
+            {
+                return null;
+            }
+            var root = _parent != null ? _parent.View : Activity.FindViewById<View>(id);
+            var container = _parent != null ? root?.FindViewById<ViewGroup>(id) : root as ViewGroup;
+            return container ?? throw new Java.Lang.IllegalArgumentException("No view found for id 0x" + id.ToString("x") + " for fragment");
+        }
+
         public void PopBackStack()
         {
             PopBackStackImmediate();
@@ -193,21 +344,25 @@ namespace AndroidX.Fragment.App
             {
                 return false;
             }
-            var ops = _backStack.Pop();
+            var ops = _backStack[_backStack.Count - 1];
+            _backStack.RemoveAt(_backStack.Count - 1);
             for (var i = ops.Count - 1; i >= 0; i--)
             {
                 var (op, fragment) = ops[i];
-                if (op == Op.Add)
+                switch (op)
                 {
-                    Detach(fragment);
-                }
-                else if (op == Op.Remove)
-                {
-                    Attach(fragment.ContainerId, fragment);
-                }
-                else
-                {
-                    fragment.IsHidden = op == Op.Show;
+                    case Op.Add:
+                        Detach(fragment, false);
+                        break;
+                    case Op.Remove:
+                        Attach(fragment.ContainerId, fragment, fragment.Tag);
+                        break;
+                    case Op.Hide:
+                        SetHidden(fragment, false);
+                        break;
+                    case Op.Show:
+                        SetHidden(fragment, true);
+                        break;
                 }
             }
             BackStackChanged?.Invoke(this, EventArgs.Empty);
@@ -225,58 +380,84 @@ namespace AndroidX.Fragment.App
             return popped;
         }
 
-        internal void Commit(List<(Op Op, int ContainerId, Fragment Fragment)> ops, bool addToBackStack)
+        internal void Commit(List<(Op Op, int ContainerId, Fragment Fragment, string Tag)> ops, bool addToBackStack)
         {
             var done = new List<(Op, Fragment)>();
-            foreach (var (op, containerId, fragment) in ops)
+            foreach (var (op, containerId, fragment, tag) in ops)
             {
                 switch (op)
                 {
                     case Op.Replace:
                         foreach (var old in _fragments.FindAll(f => f.ContainerId == containerId))
                         {
-                            Detach(old);
+                            Detach(old, addToBackStack);
                             done.Add((Op.Remove, old));
                         }
-                        Attach(containerId, fragment);
+                        Attach(containerId, fragment, tag);
                         done.Add((Op.Add, fragment));
                         break;
                     case Op.Add:
-                        Attach(containerId, fragment);
+                        Attach(containerId, fragment, tag);
                         done.Add((Op.Add, fragment));
                         break;
                     case Op.Remove:
-                        Detach(fragment);
+                        Detach(fragment, addToBackStack);
                         done.Add((Op.Remove, fragment));
                         break;
                     case Op.Hide:
-                        fragment.IsHidden = true;
+                        SetHidden(fragment, true);
                         done.Add((Op.Hide, fragment));
                         break;
                     case Op.Show:
-                        fragment.IsHidden = false;
+                        SetHidden(fragment, false);
                         done.Add((Op.Show, fragment));
                         break;
                 }
             }
             if (addToBackStack)
             {
-                _backStack.Push(done);
+                _backStack.Add(done);
                 BackStackChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 
-        private void Attach(int containerId, Fragment fragment)
+        private void Attach(int containerId, Fragment fragment, string tag)
         {
             fragment.ContainerId = containerId;
+            fragment.Tag = tag;
             fragment.ParentFragmentManager = this;
+            fragment.IsRemoving = false;
             _fragments.Add(fragment);
+            fragment.MoveToState(_state);
         }
 
-        private void Detach(Fragment fragment)
+        /// <summary>A fragment removed on the back stack keeps its state without its view, to come back on a pop.</summary>
+        private void Detach(Fragment fragment, bool keep)
         {
-            _fragments.Remove(fragment);
-            fragment.ParentFragmentManager = null;
+            if (!_fragments.Remove(fragment))
+            {
+                return;
+            }
+            fragment.IsRemoving = true;
+            fragment.MoveToState(keep ? FragmentState.Created : FragmentState.Initializing);
+            if (!keep)
+            {
+                fragment.ParentFragmentManager = null;
+            }
+        }
+
+        private static void SetHidden(Fragment fragment, bool hidden)
+        {
+            if (fragment.IsHidden == hidden)
+            {
+                return;
+            }
+            fragment.IsHidden = hidden;
+            if (fragment.View != null)
+            {
+                fragment.View.Visibility = hidden ? ViewStates.Gone : ViewStates.Visible;
+            }
+            fragment.OnHiddenChanged(hidden);
         }
     }
 
@@ -286,7 +467,7 @@ namespace AndroidX.Fragment.App
         public const int TransitFragmentOpen = 4097;
 
         private readonly FragmentManager _manager;
-        private readonly List<(FragmentManager.Op, int, Fragment)> _ops = new List<(FragmentManager.Op, int, Fragment)>();
+        private readonly List<(FragmentManager.Op, int, Fragment, string)> _ops = new List<(FragmentManager.Op, int, Fragment, string)>();
         private bool _addToBackStack;
 
         internal FragmentTransaction(FragmentManager manager)
@@ -301,31 +482,31 @@ namespace AndroidX.Fragment.App
 
         public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag)
         {
-            _ops.Add((FragmentManager.Op.Add, containerViewId, fragment));
+            _ops.Add((FragmentManager.Op.Add, containerViewId, fragment, tag));
             return this;
         }
 
         public FragmentTransaction Replace(int containerViewId, Fragment fragment)
         {
-            _ops.Add((FragmentManager.Op.Replace, containerViewId, fragment));
+            _ops.Add((FragmentManager.Op.Replace, containerViewId, fragment, null));
             return this;
         }
 
         public FragmentTransaction Remove(Fragment fragment)
         {
-            _ops.Add((FragmentManager.Op.Remove, 0, fragment));
+            _ops.Add((FragmentManager.Op.Remove, 0, fragment, null));
             return this;
         }
 
         public FragmentTransaction Hide(Fragment fragment)
         {
-            _ops.Add((FragmentManager.Op.Hide, 0, fragment));
+            _ops.Add((FragmentManager.Op.Hide, 0, fragment, null));
             return this;
         }
 
         public FragmentTransaction Show(Fragment fragment)
         {
-            _ops.Add((FragmentManager.Op.Show, 0, fragment));
+            _ops.Add((FragmentManager.Op.Show, 0, fragment, null));
             return this;
         }
 

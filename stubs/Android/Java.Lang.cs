@@ -18,6 +18,12 @@ namespace Java.Lang
             return new Boxed(value);
         }
 
+        /// <summary>The .NET value a Java object passed in stands for: the boxed value, or the text of a string.</summary>
+        internal static object Unbox(Object value)
+        {
+            return value is Boxed boxed ? boxed.Value : value?.ToString();
+        }
+
         public static implicit operator Object(int value)
         {
             return new Boxed(value);
