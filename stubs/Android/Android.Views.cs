@@ -458,6 +458,7 @@ namespace Android.Views
         {
             var view = (View)Activator.CreateInstance(ViewType(element), Context);
             Apply(element, view);
+            (view as CompoundButton)?.SyncText();
             if (view is ViewGroup group)
             {
                 AddChildren(element, group);

@@ -106,12 +106,17 @@ namespace Android.Widget
                 if (_checked != value)
                 {
                     _checked = value;
+                    SyncText();
                     CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
                 }
             }
         }
 
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
+
+        internal virtual void SyncText()
+        {
+        }
 
         /// <summary>A tap flips the check before the click handlers run.</summary>
         public override bool PerformClick()
@@ -150,6 +155,12 @@ namespace Android.Widget
 
         public string TextOn { get; set; }
         public string TextOff { get; set; }
+
+        /// <summary>The text follows the check: TextOn or TextOff, as Android does.</summary>
+        internal override void SyncText()
+        {
+            Text = (Checked ? TextOn : TextOff) ?? Text;
+        }
     }
 
     public class Switch : CompoundButton

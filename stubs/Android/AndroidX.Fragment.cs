@@ -1,6 +1,7 @@
 // Stand-in for AndroidX Fragment (AndroidX.Fragment.App).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 using Android.Content.Res;
 using Android.OS;
@@ -15,28 +16,27 @@ namespace AndroidX.Fragment.App
 
         public FragmentManager SupportFragmentManager => _supportFragmentManager ??= new FragmentManager(this, null);
 
-        protected override void OnCreate(Bundle savedInstanceState)
+        internal override void DispatchState(Android.App.ActivityState state)
         {
-            base.OnCreate(savedInstanceState);
-            SupportFragmentManager.DispatchState(FragmentState.Created);
-        }
-
-        protected override void OnStart()
-        {
-            base.OnStart();
-            SupportFragmentManager.DispatchState(FragmentState.Started);
-        }
-
-        protected override void OnResume()
-        {
-            base.OnResume();
-            SupportFragmentManager.DispatchState(FragmentState.Resumed);
-        }
-
-        protected override void OnDestroy()
-        {
-            SupportFragmentManager.DispatchState(FragmentState.Initializing);
-            base.OnDestroy();
+            switch (state)
+            {
+                case Android.App.ActivityState.Created:
+                    SupportFragmentManager.DispatchState(FragmentState.Created);
+                    break;
+                case Android.App.ActivityState.Started:
+                case Android.App.ActivityState.Paused:
+                    SupportFragmentManager.DispatchState(FragmentState.Started);
+                    break;
+                case Android.App.ActivityState.Resumed:
+                    SupportFragmentManager.DispatchState(FragmentState.Resumed);
+                    break;
+                case Android.App.ActivityState.Stopped:
+                    SupportFragmentManager.DispatchState(FragmentState.ViewCreated);
+                    break;
+                case Android.App.ActivityState.Destroyed:
+                    SupportFragmentManager.DispatchState(FragmentState.Initializing);
+                    break;
+            }
         }
     }
 
@@ -71,6 +71,10 @@ namespace AndroidX.Fragment.App
 
         internal FragmentState State { get; set; }
         internal bool IsRemoving { get; set; }
+        internal bool KeptOnBackStack { get; set; }
+
+        /// <summary>Hidden or shown since the last move: OnHiddenChanged is due once the fragment has moved.</summary>
+        internal bool HiddenChanged { get; set; }
 
         public string GetString(int resId)
         {
@@ -228,6 +232,11 @@ namespace AndroidX.Fragment.App
                 }
                 State--;
             }
+            if (HiddenChanged && State >= FragmentState.Created)
+            {
+                HiddenChanged = false;
+                OnHiddenChanged(IsHidden);
+            }
         }
     }
 
@@ -277,6 +286,7 @@ namespace AndroidX.Fragment.App
         private readonly Fragment _parent;
         private readonly List<Fragment> _fragments = new List<Fragment>();
         private readonly List<List<(Op Op, Fragment Fragment)>> _backStack = new List<List<(Op, Fragment)>>();
+        private readonly List<Action> _pending = new List<Action>();
         private FragmentState _state;
 
         internal FragmentManager(FragmentActivity activity, Fragment parent)
@@ -311,13 +321,39 @@ namespace AndroidX.Fragment.App
             return _fragments.FindLast(fragment => fragment.ContainerId == id);
         }
 
-        /// <summary>The activity calls it at each step of its lifecycle, a fragment for its child manager.</summary>
+        /// <summary>The activity calls it after each step of its lifecycle, a fragment for its child manager.</summary>
         internal void DispatchState(FragmentState state)
         {
             _state = state;
             foreach (var fragment in _fragments.ToArray())
             {
                 fragment.MoveToState(state);
+            }
+            // On Android the step to Created comes before the activity's (or fragment's) own
+            // OnCreate, so what it commits there runs from the next step on, with views.
+            if (state != FragmentState.Created)
+            {
+                ExecutePendingActions();
+            }
+        }
+
+        /// <summary>Commits and PopBackStack wait for the UI thread's next turn, or the manager's next step, as on Android.</summary>
+        private void Enqueue(Action action)
+        {
+            _pending.Add(action);
+            if (_pending.Count == 1)
+            {
+                Android.App.Host.Post(ExecutePendingActions);
+            }
+        }
+
+        private void ExecutePendingActions()
+        {
+            while (_pending.Count > 0)
+            {
+                var action = _pending[0];
+                _pending.RemoveAt(0);
+                action();
             }
         }
 
@@ -334,7 +370,7 @@ namespace AndroidX.Fragment.App
 
         public void PopBackStack()
         {
-            PopBackStackImmediate();
+            Enqueue(() => PopBackStackImmediate());
         }
 
         /// <summary>Undoes the last transaction put on the back stack.</summary>
@@ -365,6 +401,7 @@ namespace AndroidX.Fragment.App
                         break;
                 }
             }
+            MoveAll(ops.Select(o => o.Fragment));
             BackStackChanged?.Invoke(this, EventArgs.Empty);
             return true;
         }
@@ -381,6 +418,11 @@ namespace AndroidX.Fragment.App
         }
 
         internal void Commit(List<(Op Op, int ContainerId, Fragment Fragment, string Tag)> ops, bool addToBackStack)
+        {
+            Enqueue(() => Execute(ops, addToBackStack));
+        }
+
+        private void Execute(List<(Op Op, int ContainerId, Fragment Fragment, string Tag)> ops, bool addToBackStack)
         {
             var done = new List<(Op, Fragment)>();
             foreach (var (op, containerId, fragment, tag) in ops)
@@ -414,10 +456,31 @@ namespace AndroidX.Fragment.App
                         break;
                 }
             }
+            MoveAll(done.Select(o => o.Item2));
             if (addToBackStack)
             {
                 _backStack.Add(done);
                 BackStackChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        /// <summary>The fragments a transaction touched go to the manager's state, a removed one below it.</summary>
+        private void MoveAll(IEnumerable<Fragment> fragments)
+        {
+            foreach (var fragment in fragments.Distinct().ToList())
+            {
+                if (_fragments.Contains(fragment))
+                {
+                    fragment.MoveToState(_state);
+                }
+                else if (fragment.IsRemoving)
+                {
+                    fragment.MoveToState(fragment.KeptOnBackStack ? FragmentState.Created : FragmentState.Initializing);
+                    if (!fragment.KeptOnBackStack)
+                    {
+                        fragment.ParentFragmentManager = null;
+                    }
+                }
             }
         }
 
@@ -428,21 +491,15 @@ namespace AndroidX.Fragment.App
             fragment.ParentFragmentManager = this;
             fragment.IsRemoving = false;
             _fragments.Add(fragment);
-            fragment.MoveToState(_state);
         }
 
         /// <summary>A fragment removed on the back stack keeps its state without its view, to come back on a pop.</summary>
         private void Detach(Fragment fragment, bool keep)
         {
-            if (!_fragments.Remove(fragment))
+            if (_fragments.Remove(fragment))
             {
-                return;
-            }
-            fragment.IsRemoving = true;
-            fragment.MoveToState(keep ? FragmentState.Created : FragmentState.Initializing);
-            if (!keep)
-            {
-                fragment.ParentFragmentManager = null;
+                fragment.IsRemoving = true;
+                fragment.KeptOnBackStack = keep;
             }
         }
 
@@ -453,11 +510,11 @@ namespace AndroidX.Fragment.App
                 return;
             }
             fragment.IsHidden = hidden;
+            fragment.HiddenChanged = !fragment.HiddenChanged;
             if (fragment.View != null)
             {
                 fragment.View.Visibility = hidden ? ViewStates.Gone : ViewStates.Visible;
             }
-            fragment.OnHiddenChanged(hidden);
         }
     }
 
