@@ -41,6 +41,12 @@ namespace AndroidX.Preference
         {
         }
 
+        /// <summary>A tap on the preference (the host's input).</summary>
+        internal void Click()
+        {
+            PreferenceClick?.Invoke(this, new PreferenceClickEventArgs(true, this));
+        }
+
         internal virtual Preference Find(string key)
         {
             return Key == key ? this : null;

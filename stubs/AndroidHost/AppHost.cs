@@ -42,6 +42,19 @@ namespace AndroidHost
             return Show();
         }
 
+        /// <summary>Ends the app: each activity finishes, the top one first.</summary>
+        public void Stop()
+        {
+            Host.Invoke(() =>
+            {
+                foreach (var activity in Host.Activities.Reverse())
+                {
+                    activity.Finish();
+                }
+            });
+            Host.WaitIdle();
+        }
+
         /// <summary>Runs one command, lets the UI settle and gives the screen (after the error, when the command failed).</summary>
         public string Run(string command)
         {
@@ -65,10 +78,16 @@ namespace AndroidHost
         /// <summary>Waits until the screen shows the text; false when it has not within the timeout.</summary>
         public bool WaitFor(string text, int timeoutMillis = 20000)
         {
+            return WaitFor(screen => screen.Contains(text), timeoutMillis);
+        }
+
+        /// <summary>Waits until the screen passes the check; false when it has not within the timeout.</summary>
+        public bool WaitFor(Func<string, bool> check, int timeoutMillis = 20000)
+        {
             var end = DateTime.UtcNow.AddMilliseconds(timeoutMillis);
             while (DateTime.UtcNow < end)
             {
-                if (Show().Contains(text))
+                if (check(Show()))
                 {
                     return true;
                 }
@@ -140,6 +159,8 @@ namespace AndroidHost
                     return OnUi(() => Type(typed[0], typed.Length > 1 ? typed[1] : ""));
                 case "menu":
                     return OnUi(() => Menu(rest));
+                case "pref":
+                    return OnUi(() => Pref(rest));
                 case "key":
                     return OnUi(() => Key(rest));
                 default:
@@ -238,7 +259,29 @@ namespace AndroidHost
                 popup.Click(item);
                 return null;
             }
-            return "no menu on screen";
+            var navigation = Host.Current?.ContentView == null ? null : Screen.Visible(Host.Current.ContentView).OfType<Google.Android.Material.BottomNavigation.BottomNavigationView>().FirstOrDefault();
+            var tab = navigation == null ? null : Screen.MenuItems(navigation.Menu).FirstOrDefault(i => i.ToString() == title);
+            if (tab != null)
+            {
+                navigation.SelectedItemId = tab.ItemId;
+                return null;
+            }
+            return $"no menu item {title} on screen";
+        }
+
+        private static string Pref(string key)
+        {
+            var preference = Screen.Preferences().FirstOrDefault(p => p.Key == key);
+            if (preference == null)
+            {
+                return $"no preference {key} on screen";
+            }
+            if (!preference.Enabled)
+            {
+                return $"{key} is disabled";
+            }
+            preference.Click();
+            return null;
         }
 
         private static string Key(string key)

@@ -62,7 +62,7 @@ namespace AndroidHost
             return views.FirstOrDefault(v => IdName(v.Id) == name) ?? views.FirstOrDefault(v => v.GetType().Name == name);
         }
 
-        private static IEnumerable<View> Visible(View view)
+        internal static IEnumerable<View> Visible(View view)
         {
             if (view.Visibility != ViewStates.Visible)
             {
@@ -89,6 +89,11 @@ namespace AndroidHost
             if (activity?.ContentView != null)
             {
                 PrintView(text, activity.ContentView, 1);
+            }
+            foreach (var preference in Preferences())
+            {
+                var state = preference is AndroidX.Preference.SwitchPreferenceCompat check ? (check.Checked ? " [on]" : " [off]") : preference is AndroidX.Preference.ListPreference list ? $" ={list.Value}" : "";
+                text.AppendLine($"  pref {preference.Key} \"{preference.Title}\" {preference.Summary}{state}{(preference.Enabled ? "" : " [disabled]")}");
             }
             foreach (var dialog in Host.Dialogs)
             {
@@ -187,6 +192,44 @@ namespace AndroidHost
             }
         }
 
+        /// <summary>The preferences with a key of the preference pages shown in the top activity.</summary>
+        internal static IEnumerable<AndroidX.Preference.Preference> Preferences()
+        {
+            var manager = (Host.Current as AndroidX.Fragment.App.FragmentActivity)?.SupportFragmentManager;
+            return manager == null ? Enumerable.Empty<AndroidX.Preference.Preference>() : ShownFragments(manager)
+                .OfType<AndroidX.Preference.PreferenceFragmentCompat>()
+                .Where(f => f.PreferenceScreen != null)
+                .SelectMany(f => Flatten(f.PreferenceScreen))
+                .Where(p => p.Key != null && p.Visible);
+        }
+
+        private static IEnumerable<AndroidX.Fragment.App.Fragment> ShownFragments(AndroidX.Fragment.App.FragmentManager manager)
+        {
+            foreach (var fragment in manager.Fragments.Where(f => f.IsVisible))
+            {
+                yield return fragment;
+                foreach (var child in ShownFragments(fragment.ChildFragmentManager))
+                {
+                    yield return child;
+                }
+            }
+        }
+
+        private static IEnumerable<AndroidX.Preference.Preference> Flatten(AndroidX.Preference.Preference preference)
+        {
+            yield return preference;
+            if (preference is AndroidX.Preference.PreferenceGroup group)
+            {
+                for (var i = 0; i < group.PreferenceCount; i++)
+                {
+                    foreach (var child in Flatten(group.GetPreference(i)))
+                    {
+                        yield return child;
+                    }
+                }
+            }
+        }
+
         internal static IEnumerable<IMenuItem> MenuItems(IMenu menu)
         {
             return menu is SimpleMenu simple ? simple.Items.Where(i => i.IsVisible) : Enumerable.Empty<IMenuItem>();
@@ -246,6 +289,10 @@ namespace AndroidHost
                     break;
                 case ProgressBar progress:
                     parts.Add($"progress={progress.Progress}/{progress.Max}");
+                    shows = true;
+                    break;
+                case Google.Android.Material.BottomNavigation.BottomNavigationView navigation:
+                    parts.AddRange(MenuItems(navigation.Menu).Select(i => i.ItemId == navigation.SelectedItemId ? $"[{i}]" : i.ToString()));
                     shows = true;
                     break;
                 case ImageView image when image.Source != null:
