@@ -484,8 +484,13 @@ namespace Android.App
                 _created = true;
                 OnCreate(null);
             }
+            var attached = IsShowing;
             IsShowing = true;
             Host.ShowDialog(this);
+            if (!attached)
+            {
+                OnAttachedToWindow();
+            }
         }
 
         public virtual void Dismiss()

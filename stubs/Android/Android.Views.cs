@@ -155,6 +155,14 @@ namespace Android.Views
             return Click != null;
         }
 
+        /// <summary>A long press (the host's input): LongClick's handlers run.</summary>
+        public bool PerformLongClick()
+        {
+            var args = new LongClickEventArgs(true);
+            LongClick?.Invoke(this, args);
+            return LongClick != null && args.Handled;
+        }
+
         public bool RequestFocus()
         {
             return FocusableInTouchMode;

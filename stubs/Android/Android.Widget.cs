@@ -48,6 +48,12 @@ namespace Android.Widget
         public event EventHandler<TextChangedEventArgs> TextChanged;
         public event EventHandler<EditorActionEventArgs> EditorAction;
 
+        /// <summary>The keyboard's action key (the host's input): EditorAction's handlers run.</summary>
+        internal void PerformEditorAction(ImeAction action)
+        {
+            EditorAction?.Invoke(this, new EditorActionEventArgs(true, action, null));
+        }
+
         public void SetText(int resId)
         {
             Text = Context.GetString(resId);
@@ -241,6 +247,14 @@ namespace Android.Widget
         public event EventHandler<ProgressChangedEventArgs> ProgressChanged;
         public event EventHandler<StopTrackingTouchEventArgs> StopTrackingTouch;
 
+        /// <summary>The user drags the bar to the progress (the host's input) and lets go.</summary>
+        internal void Seek(int progress)
+        {
+            Progress = Math.Clamp(progress, 0, Max);
+            ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(this, Progress, true));
+            StopTrackingTouch?.Invoke(this, new StopTrackingTouchEventArgs(this));
+        }
+
         public class ProgressChangedEventArgs : EventArgs
         {
             public ProgressChangedEventArgs(SeekBar seekBar, int progress, bool fromUser)
@@ -275,6 +289,13 @@ namespace Android.Widget
         public float Rating { get; set; }
 
         public event EventHandler<RatingBarChangeEventArgs> RatingBarChange;
+
+        /// <summary>The user sets the rating (the host's input).</summary>
+        internal void Rate(float rating)
+        {
+            Rating = rating;
+            RatingBarChange?.Invoke(this, new RatingBarChangeEventArgs(this, rating, true));
+        }
 
         public class RatingBarChangeEventArgs : EventArgs
         {

@@ -157,6 +157,16 @@ namespace AndroidHost
                 case "type":
                     var typed = rest.Split(' ', 2);
                     return OnUi(() => Type(typed[0], typed.Length > 1 ? typed[1] : ""));
+                case "longtap":
+                    return OnUi(() => LongTap(rest));
+                case "seek":
+                case "rate":
+                    var set = rest.Split(' ');
+                    return set.Length == 2 && float.TryParse(set[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var value)
+                        ? OnUi(() => verb == "seek" ? Seek(set[0], (int)value) : Rate(set[0], value))
+                        : $"{verb} ID N";
+                case "row":
+                    return OnUi(() => Row(rest.Split(' ')));
                 case "menu":
                     return OnUi(() => Menu(rest));
                 case "pref":
@@ -237,6 +247,58 @@ namespace AndroidHost
             return null;
         }
 
+        private string LongTap(string id)
+        {
+            var view = Screen.Find(id);
+            if (view == null)
+            {
+                return $"no view {id}";
+            }
+            view.PerformLongClick();
+            return null;
+        }
+
+        private string Seek(string id, int progress)
+        {
+            if (Screen.Find(id) is not SeekBar bar)
+            {
+                return $"no seek bar {id}";
+            }
+            bar.Seek(progress);
+            return null;
+        }
+
+        private string Rate(string id, float rating)
+        {
+            if (Screen.Find(id) is not RatingBar bar)
+            {
+                return $"no rating bar {id}";
+            }
+            bar.Rate(rating);
+            return null;
+        }
+
+        /// <summary>Taps row N of a list (its item view), or the view ID in that row.</summary>
+        private string Row(string[] args)
+        {
+            if (args.Length < 2 || !int.TryParse(args[1], out var position))
+            {
+                return "row LIST N [ID]";
+            }
+            if (Screen.Find(args[0]) is not ViewGroup list || position < 0 || position >= list.ChildCount)
+            {
+                return $"no row {args[1]} in {args[0]}";
+            }
+            var row = list.GetChildAt(position);
+            var target = args.Length > 2 ? Screen.Visible(row).FirstOrDefault(v => Screen.IdName(v.Id) == args[2]) : row;
+            if (target == null)
+            {
+                return $"no view {args[2]} in that row";
+            }
+            target.PerformClick();
+            return null;
+        }
+
         private string Type(string id, string text)
         {
             if (Screen.Find(id) is not TextView view)
@@ -284,11 +346,18 @@ namespace AndroidHost
             return null;
         }
 
-        private static string Key(string key)
+        private string Key(string key)
         {
             Keycode code;
             switch (key)
             {
+                case "search":
+                    if (Screen.Shown().OfType<EditText>().FirstOrDefault() is not EditText field)
+                    {
+                        return "no text field on screen";
+                    }
+                    field.PerformEditorAction(Android.Views.InputMethods.ImeAction.Search);
+                    return null;
                 case "volumeup":
                     code = Keycode.VolumeUp;
                     break;
@@ -296,7 +365,7 @@ namespace AndroidHost
                     code = Keycode.VolumeDown;
                     break;
                 default:
-                    return "key volumeup|volumedown";
+                    return "key search|volumeup|volumedown";
             }
             var e = new KeyEvent(KeyEventActions.Down, code);
             if (TopDialog is Dialog dialog && dialog.DispatchKeyEvent(e))

@@ -55,10 +55,16 @@ namespace AndroidHost
             return content == null ? Enumerable.Empty<View>() : new[] { content };
         }
 
+        /// <summary>The visible views input goes to.</summary>
+        public IEnumerable<View> Shown()
+        {
+            return Roots().SelectMany(Visible);
+        }
+
         /// <summary>The visible view with that id name, or else the first of that type name.</summary>
         public View Find(string name)
         {
-            var views = Roots().SelectMany(Visible).ToList();
+            var views = Shown().ToList();
             return views.FirstOrDefault(v => IdName(v.Id) == name) ?? views.FirstOrDefault(v => v.GetType().Name == name);
         }
 
