@@ -1,5 +1,6 @@
 // Stand-in for Android: Android.App.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
 using Android.Content.PM;
@@ -257,6 +258,52 @@ namespace Android.App
 
         public void OverridePendingTransition(int enterAnim, int exitAnim)
         {
+        }
+
+        private SimpleMenu _optionsMenu;
+        private List<AndroidX.Fragment.App.Fragment> _menuFragments = new List<AndroidX.Fragment.App.Fragment>();
+
+        /// <summary>
+        /// The options menu: the items the shown fragments with HasOptionsMenu put in it
+        /// (OnCreateOptionsMenu), made again when those fragments change.
+        /// </summary>
+        public IMenu OptionsMenu
+        {
+            get
+            {
+                var fragments = MenuFragments((this as AndroidX.Fragment.App.FragmentActivity)?.SupportFragmentManager).ToList();
+                if (_optionsMenu == null || !fragments.SequenceEqual(_menuFragments))
+                {
+                    _menuFragments = fragments;
+                    _optionsMenu = new SimpleMenu(this);
+                    foreach (var fragment in fragments)
+                    {
+                        fragment.OnCreateOptionsMenu(_optionsMenu, new MenuInflater());
+                    }
+                }
+                return _optionsMenu;
+            }
+        }
+
+        /// <summary>A tap on an options menu item: the activity's handler first, then the fragments'.</summary>
+        public bool SelectOptionsItem(IMenuItem item)
+        {
+            return OnOptionsItemSelected(item) || _menuFragments.Any(f => f.OnOptionsItemSelected(item));
+        }
+
+        private static IEnumerable<AndroidX.Fragment.App.Fragment> MenuFragments(AndroidX.Fragment.App.FragmentManager manager)
+        {
+            foreach (var fragment in manager?.Fragments.Where(f => f.IsVisible) ?? Enumerable.Empty<AndroidX.Fragment.App.Fragment>())
+            {
+                if (fragment.HasOptionsMenu)
+                {
+                    yield return fragment;
+                }
+                foreach (var child in MenuFragments(fragment.ChildFragmentManager))
+                {
+                    yield return child;
+                }
+            }
         }
 
         /// <summary>Tells the fragments of the activity the step it reached.</summary>

@@ -328,6 +328,18 @@ namespace AndroidHost
                 navigation.SelectedItemId = tab.ItemId;
                 return null;
             }
+            var activity = Host.Current;
+            if (title == "up" && (activity as AndroidX.AppCompat.App.AppCompatActivity)?.SupportActionBar?.DisplayHomeAsUpEnabled == true)
+            {
+                activity.SelectOptionsItem(new SimpleMenuItem(Android.Resource.Id.Home, "up"));
+                return null;
+            }
+            var option = activity == null ? null : Screen.MenuItems(activity.OptionsMenu).FirstOrDefault(i => i.ToString() == title);
+            if (option != null)
+            {
+                activity.SelectOptionsItem(option);
+                return null;
+            }
             return $"no menu item {title} on screen";
         }
 

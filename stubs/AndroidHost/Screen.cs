@@ -96,6 +96,18 @@ namespace AndroidHost
             {
                 PrintView(text, activity.ContentView, 1);
             }
+            if (activity != null)
+            {
+                var options = MenuItems(activity.OptionsMenu).Select(i => i.ToString()).ToList();
+                if ((activity as AndroidX.AppCompat.App.AppCompatActivity)?.SupportActionBar?.DisplayHomeAsUpEnabled == true)
+                {
+                    options.Insert(0, "up");
+                }
+                if (options.Count > 0)
+                {
+                    text.AppendLine("  options: " + string.Join(" | ", options));
+                }
+            }
             foreach (var preference in Preferences())
             {
                 var state = preference is AndroidX.Preference.SwitchPreferenceCompat check ? (check.Checked ? " [on]" : " [off]") : preference is AndroidX.Preference.ListPreference list ? $" ={list.Value}" : "";
