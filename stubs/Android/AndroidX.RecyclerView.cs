@@ -1,17 +1,25 @@
 // Stand-in for AndroidX RecyclerView (AndroidX.RecyclerView.Widget).
+using System;
 using System.Collections.Generic;
 using Android.Content;
 using Android.Views;
 
 namespace AndroidX.RecyclerView.Widget
 {
-    /// <summary>A list whose item views are its children, in adapter order; scrolling comes with the host.</summary>
+    /// <summary>
+    /// A list that binds every item of its adapter: the item views are its children, in adapter
+    /// order. A new adapter or a Notify* binds them all again on the UI thread's next turn, holders
+    /// reused by view type. Scrolling comes with the host's input.
+    /// </summary>
     public class RecyclerView : ViewGroup
     {
         public const int ScrollStateIdle = 0;
+        public const int ScrollStateDragging = 1;
 
         private readonly List<OnScrollListener> _scrollListeners = new List<OnScrollListener>();
+        private readonly List<ViewHolder> _holders = new List<ViewHolder>();
         private Adapter _adapter;
+        private bool _layoutPending;
 
         public RecyclerView(Context context) : base(context)
         {
@@ -31,12 +39,79 @@ namespace AndroidX.RecyclerView.Widget
 
         public void SetAdapter(Adapter adapter)
         {
+            _adapter?.Lists.Remove(this);
             _adapter = adapter;
+            _adapter?.Lists.Add(this);
+            _holders.Clear();
+            RequestLayout();
         }
 
         public void SwapAdapter(Adapter adapter, bool removeAndRecycleExistingViews)
         {
-            _adapter = adapter;
+            SetAdapter(adapter);
+        }
+
+        internal void RequestLayout()
+        {
+            if (_layoutPending)
+            {
+                return;
+            }
+            _layoutPending = true;
+            Android.App.Host.Post(Bind);
+        }
+
+        /// <summary>Binds every item: its view type, a holder of that type (made when none is free), OnBindViewHolder.</summary>
+        private void Bind()
+        {
+            _layoutPending = false;
+            var free = new List<ViewHolder>(_holders);
+            _holders.Clear();
+            RemoveAllViews();
+            if (_adapter == null)
+            {
+                return;
+            }
+            for (var position = 0; position < _adapter.ItemCount; position++)
+            {
+                var viewType = _adapter.GetItemViewType(position);
+                var holder = free.Find(h => h.ItemViewType == viewType);
+                if (holder != null)
+                {
+                    free.Remove(holder);
+                }
+                else
+                {
+                    holder = _adapter.OnCreateViewHolder(this, viewType);
+                    holder.ItemViewType = viewType;
+                }
+                _holders.Add(holder);
+                AddView(holder.ItemView);
+                _adapter.OnBindViewHolder(holder, position);
+            }
+        }
+
+        /// <summary>The host's input: the user scrolls the list to its last item and lets go.</summary>
+        public void ScrollToEnd()
+        {
+            var last = Math.Max(0, (_adapter?.ItemCount ?? 0) - 1);
+            var dy = last - ScrollPosition;
+            SetScrollState(ScrollStateDragging);
+            ScrollPosition = last;
+            foreach (var listener in _scrollListeners.ToArray())
+            {
+                listener.OnScrolled(this, 0, dy);
+            }
+            SetScrollState(ScrollStateIdle);
+        }
+
+        private void SetScrollState(int state)
+        {
+            ScrollState = state;
+            foreach (var listener in _scrollListeners.ToArray())
+            {
+                listener.OnScrollStateChanged(this, state);
+            }
         }
 
         public void SetLayoutManager(LayoutManager layout)
@@ -115,6 +190,9 @@ namespace AndroidX.RecyclerView.Widget
 
         public abstract class Adapter : Java.Lang.Object
         {
+            /// <summary>The lists showing this adapter; a change binds them again.</summary>
+            internal List<RecyclerView> Lists { get; } = new List<RecyclerView>();
+
             public abstract int ItemCount { get; }
 
             public abstract ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType);
@@ -126,32 +204,47 @@ namespace AndroidX.RecyclerView.Widget
                 return 0;
             }
 
+            private void Changed()
+            {
+                foreach (var list in Lists.ToArray())
+                {
+                    list.RequestLayout();
+                }
+            }
+
             public void NotifyDataSetChanged()
             {
+                Changed();
             }
 
             public void NotifyItemChanged(int position)
             {
+                Changed();
             }
 
             public void NotifyItemInserted(int position)
             {
+                Changed();
             }
 
             public void NotifyItemRemoved(int position)
             {
+                Changed();
             }
 
             public void NotifyItemRangeChanged(int positionStart, int itemCount)
             {
+                Changed();
             }
 
             public void NotifyItemRangeInserted(int positionStart, int itemCount)
             {
+                Changed();
             }
 
             public void NotifyItemMoved(int fromPosition, int toPosition)
             {
+                Changed();
             }
         }
 
@@ -163,6 +256,7 @@ namespace AndroidX.RecyclerView.Widget
             }
 
             public View ItemView { get; set; }
+            internal int ItemViewType { get; set; }
 
             /// <summary>The row's place in the list, or -1 while it is not in one.</summary>
             public int AdapterPosition => ItemView.Parent is RecyclerView list ? list.GetChildAdapterPosition(ItemView) : -1;

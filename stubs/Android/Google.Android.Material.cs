@@ -67,15 +67,45 @@ namespace Google.Android.Material.BottomNavigation
                 if (args.Handled)
                 {
                     _selectedItemId = value;
+                    for (var i = 0; i < ChildCount; i++)
+                    {
+                        if (GetChildAt(i) is ItemView view)
+                        {
+                            view.Checked = view.Id == value;
+                        }
+                    }
                 }
             }
         }
 
         public event EventHandler<NavigationItemSelectedEventArgs> NavigationItemSelected;
 
+        /// <summary>The menu's items become its item views, with the items' ids; the first is selected.</summary>
         public void InflateMenu(int resId)
         {
             new MenuInflater().Inflate(resId, Menu);
+            foreach (var item in ((SimpleMenu)Menu).Items)
+            {
+                AddView(new ItemView(Context, this) { Id = item.ItemId, Text = item.Title, Checked = ChildCount == 0 });
+            }
+            _selectedItemId = ((SimpleMenu)Menu).Items.Count > 0 ? ((SimpleMenu)Menu).Items[0].ItemId : 0;
+        }
+
+        /// <summary>An item on screen: its title, checked while selected; a tap selects it.</summary>
+        internal sealed class ItemView : CompoundButton
+        {
+            private readonly BottomNavigationView _parent;
+
+            public ItemView(Context context, BottomNavigationView parent) : base(context)
+            {
+                _parent = parent;
+            }
+
+            public override bool PerformClick()
+            {
+                _parent.SelectedItemId = Id;
+                return true;
+            }
         }
 
         public class NavigationItemSelectedEventArgs : EventArgs
@@ -145,9 +175,11 @@ namespace Google.Android.Material.FloatingActionButton
 
 namespace Google.Android.Material.Tabs
 {
+    /// <summary>Tabs shown as its children (one TabView a tab, checked when selected); a tap on one selects it.</summary>
     public class TabLayout : HorizontalScrollView
     {
         private readonly List<Tab> _tabs = new List<Tab>();
+        private Tab _selected;
 
         public TabLayout(Context context) : base(context)
         {
@@ -171,6 +203,7 @@ namespace Google.Android.Material.Tabs
         {
             tab.Position = _tabs.Count;
             _tabs.Add(tab);
+            AddView(tab.View);
             if (setSelected)
             {
                 tab.Select();
@@ -185,6 +218,8 @@ namespace Google.Android.Material.Tabs
         public void RemoveAllTabs()
         {
             _tabs.Clear();
+            _selected = null;
+            RemoveAllViews();
         }
 
         public void SetupWithViewPager(AndroidX.ViewPager.Widget.ViewPager viewPager)
@@ -192,16 +227,49 @@ namespace Google.Android.Material.Tabs
             SetupWithViewPager(viewPager, true);
         }
 
-        /// <summary>One tab a page, titled by the adapter.</summary>
+        /// <summary>One tab a page, titled by the adapter; the pager's page is the selected tab, and the other way round.</summary>
         public void SetupWithViewPager(AndroidX.ViewPager.Widget.ViewPager viewPager, bool autoRefresh)
         {
+            if (ViewPager != null)
+            {
+                ViewPager.PageSelected -= OnPageSelected;
+            }
             ViewPager = viewPager;
             RemoveAllTabs();
             var adapter = viewPager?.Adapter;
             for (var i = 0; i < (adapter?.Count ?? 0); i++)
             {
-                AddTab(NewTab().SetText(adapter.GetPageTitleFormatted(i)?.ToString()), false);
+                AddTab(NewTab().SetText(adapter.GetPageTitleFormatted(i)?.ToString()), i == viewPager.CurrentItem);
             }
+            if (viewPager != null)
+            {
+                viewPager.PageSelected += OnPageSelected;
+            }
+        }
+
+        private void OnPageSelected(object sender, AndroidX.ViewPager.Widget.ViewPager.PageSelectedEventArgs e)
+        {
+            GetTabAt(e.Position)?.Select();
+        }
+
+        /// <summary>Selecting the selected tab again does nothing, as on Android (no TabReselected here).</summary>
+        private void Select(Tab tab)
+        {
+            if (_selected == tab)
+            {
+                return;
+            }
+            if (_selected != null)
+            {
+                _selected.View.Checked = false;
+            }
+            _selected = tab;
+            tab.View.Checked = true;
+            if (ViewPager != null)
+            {
+                ViewPager.CurrentItem = tab.Position;
+            }
+            TabSelected?.Invoke(this, new TabSelectedEventArgs(tab));
         }
 
         public class Tab : Java.Lang.Object
@@ -211,10 +279,13 @@ namespace Google.Android.Material.Tabs
             internal Tab(TabLayout parent)
             {
                 _parent = parent;
+                View = new TabView(parent.Context, this);
             }
 
             public int Position { get; internal set; } = -1;
             public string Text { get; private set; }
+
+            internal TabView View { get; }
 
             public Tab SetText(int resId)
             {
@@ -224,16 +295,30 @@ namespace Google.Android.Material.Tabs
             public Tab SetText(string text)
             {
                 Text = text;
+                View.Text = text;
                 return this;
             }
 
             public void Select()
             {
-                if (_parent.ViewPager != null)
-                {
-                    _parent.ViewPager.CurrentItem = Position;
-                }
-                _parent.TabSelected?.Invoke(_parent, new TabSelectedEventArgs(this));
+                _parent.Select(this);
+            }
+        }
+
+        /// <summary>The tab on screen: its text, checked while selected.</summary>
+        internal sealed class TabView : CompoundButton
+        {
+            private readonly Tab _tab;
+
+            public TabView(Context context, Tab tab) : base(context)
+            {
+                _tab = tab;
+            }
+
+            public override bool PerformClick()
+            {
+                _tab.Select();
+                return true;
             }
         }
 
