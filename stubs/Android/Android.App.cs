@@ -299,7 +299,6 @@ namespace Android.App
             activity._caller = from;
             activity._requestCode = requestCode;
             Host.Push(activity);
-            Application.Context ??= activity;
             activity.OnCreate(null);
             activity.DispatchState(ActivityState.Created);
             activity.OnStart();
@@ -485,8 +484,13 @@ namespace Android.App
                 _created = true;
                 OnCreate(null);
             }
+            var attached = IsShowing;
             IsShowing = true;
             Host.ShowDialog(this);
+            if (!attached)
+            {
+                OnAttachedToWindow();
+            }
         }
 
         public virtual void Dismiss()
