@@ -165,6 +165,8 @@ namespace AndroidHost
                     return set.Length == 2 && float.TryParse(set[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var value)
                         ? OnUi(() => verb == "seek" ? Seek(set[0], (int)value) : Rate(set[0], value))
                         : $"{verb} ID N";
+                case "scroll":
+                    return OnUi(() => Scroll(rest));
                 case "row":
                     return OnUi(() => Row(rest.Split(' ')));
                 case "menu":
@@ -275,6 +277,21 @@ namespace AndroidHost
                 return $"no rating bar {id}";
             }
             bar.Rate(rating);
+            return null;
+        }
+
+        private string Scroll(string args)
+        {
+            var parts = args.Split(' ');
+            if (parts.Length != 2 || parts[1] != "end")
+            {
+                return "scroll LIST end";
+            }
+            if (Screen.Find(parts[0]) is not AndroidX.RecyclerView.Widget.RecyclerView list)
+            {
+                return $"no list {parts[0]}";
+            }
+            list.ScrollToEnd();
             return null;
         }
 

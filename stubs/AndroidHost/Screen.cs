@@ -275,9 +275,26 @@ namespace AndroidHost
             {
                 for (var i = 0; i < group.ChildCount; i++)
                 {
+                    if (view is AndroidX.RecyclerView.Widget.RecyclerView)
+                    {
+                        text.Append(' ', depth * 2).AppendLine($"row {i}");
+                        PrintView(text, group.GetChildAt(i), depth + 1);
+                        continue;
+                    }
                     PrintView(text, group.GetChildAt(i), depth);
                 }
             }
+        }
+
+        /// <summary>What an image shows: a resource by its name, bytes by their count, a URL or file as itself.</summary>
+        private string ImageName(object source)
+        {
+            if (source is byte[] bytes)
+            {
+                return $"bytes({bytes.Length})";
+            }
+            var text = source.ToString();
+            return int.TryParse(text, out var id) && _resources.TryGetValue(id, out var name) ? name : text;
         }
 
         /// <summary>One line for a view that has something to show: an id, a text, a state or an image; null for a plain layout.</summary>
@@ -309,12 +326,8 @@ namespace AndroidHost
                     parts.Add($"progress={progress.Progress}/{progress.Max}");
                     shows = true;
                     break;
-                case Google.Android.Material.BottomNavigation.BottomNavigationView navigation:
-                    parts.AddRange(MenuItems(navigation.Menu).Select(i => i.ItemId == navigation.SelectedItemId ? $"[{i}]" : i.ToString()));
-                    shows = true;
-                    break;
                 case ImageView image when image.Source != null:
-                    parts.Add("image=" + (image.Source is int res && _resources.TryGetValue(res, out var name) ? name : image.Source.ToString()));
+                    parts.Add("image=" + ImageName(image.Source));
                     shows = true;
                     break;
             }
