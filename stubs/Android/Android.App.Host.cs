@@ -238,9 +238,9 @@ namespace Android.App
         }
 
         /// <summary>Creates the activity the Intent names and takes it through OnCreate, OnStart and OnResume, on the UI thread.</summary>
-        public static void StartActivity(Context from, Intent intent, int requestCode = -1)
+        public static void StartActivity(Context from, Intent intent, int requestCode = -1, AndroidX.Fragment.App.Fragment fragment = null)
         {
-            Post(() => Activity.Launch(from as Activity, intent, requestCode));
+            Post(() => Activity.Launch(from as Activity, intent, requestCode, fragment));
         }
 
         internal static void Push(Activity activity)

@@ -135,6 +135,7 @@ namespace Android.App
     {
         private View _contentView;
         private Activity _caller;
+        private AndroidX.Fragment.App.Fragment _callerFragment;
         private int _requestCode = -1;
 
         public Intent Intent { get; set; }
@@ -206,7 +207,11 @@ namespace Android.App
             {
                 var wasTop = Host.Current == this;
                 Destroy();
-                if (_caller != null && _requestCode >= 0 && !_caller.IsDestroyed)
+                if (_callerFragment != null && _requestCode >= 0)
+                {
+                    _callerFragment.OnActivityResult(_requestCode, (int)ResultCode, ResultData);
+                }
+                else if (_caller != null && _requestCode >= 0 && !_caller.IsDestroyed)
                 {
                     _caller.OnActivityResult(_requestCode, ResultCode, ResultData);
                 }
@@ -316,7 +321,7 @@ namespace Android.App
         /// an activity of that type end first and it is made again. An Intent for no activity of
         /// the app goes to another app: the host records it.
         /// </summary>
-        internal static void Launch(Activity from, Intent intent, int requestCode)
+        internal static void Launch(Activity from, Intent intent, int requestCode, AndroidX.Fragment.App.Fragment fragment)
         {
             if (intent.ActivityType == null)
             {
@@ -345,6 +350,7 @@ namespace Android.App
             activity.Intent = intent;
             activity._caller = from;
             activity._requestCode = requestCode;
+            activity._callerFragment = fragment;
             Host.Push(activity);
             activity.OnCreate(null);
             activity.DispatchState(ActivityState.Created);

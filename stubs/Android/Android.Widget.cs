@@ -491,6 +491,24 @@ namespace Android.Widget
         public void Show()
         {
             IsShowing = true;
+            Android.App.Host.ShowDialog(this);
+        }
+
+        public void Dismiss()
+        {
+            if (IsShowing)
+            {
+                IsShowing = false;
+                Android.App.Host.DismissDialog(this);
+                DismissEvent?.Invoke(this, new DismissEventArgs(this));
+            }
+        }
+
+        /// <summary>A tap on the item (the host's input): the click handler runs, then the menu closes.</summary>
+        public void Click(IMenuItem item)
+        {
+            MenuItemClick?.Invoke(this, new MenuItemClickEventArgs(true, item));
+            Dismiss();
         }
 
         public class MenuItemClickEventArgs : EventArgs

@@ -96,9 +96,10 @@ namespace AndroidX.Fragment.App
             Context.StartActivity(intent);
         }
 
+        /// <summary>The result comes back to this fragment's OnActivityResult.</summary>
         public void StartActivityForResult(Intent intent, int requestCode)
         {
-            Context.StartActivity(intent);
+            Android.App.Host.StartActivity(Activity, intent, requestCode, this);
         }
 
         public void RegisterForContextMenu(View view)

@@ -202,6 +202,9 @@ namespace AndroidHost
                 case AndroidX.AppCompat.Widget.PopupMenu popup:
                     popup.Dismiss();
                     return null;
+                case PopupMenu popup:
+                    popup.Dismiss();
+                    return null;
             }
             var activity = Host.Current;
             if (activity == null)
@@ -336,6 +339,16 @@ namespace AndroidHost
                     return $"no menu item {title}";
                 }
                 popup.Click(item);
+                return null;
+            }
+            if (TopDialog is PopupMenu widgetPopup)
+            {
+                var item = Screen.MenuItems(widgetPopup.Menu).FirstOrDefault(i => i.ToString() == title);
+                if (item == null)
+                {
+                    return $"no menu item {title}";
+                }
+                widgetPopup.Click(item);
                 return null;
             }
             var navigation = Host.Current?.ContentView == null ? null : Screen.Visible(Host.Current.ContentView).OfType<Google.Android.Material.BottomNavigation.BottomNavigationView>().FirstOrDefault();

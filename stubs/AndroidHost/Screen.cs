@@ -200,6 +200,13 @@ namespace AndroidHost
                         text.AppendLine("  " + item);
                     }
                     break;
+                case PopupMenu popup:
+                    text.AppendLine("-- menu");
+                    foreach (var item in MenuItems(popup.Menu))
+                    {
+                        text.AppendLine("  " + item);
+                    }
+                    break;
                 case AndroidX.Fragment.App.Fragment fragment:
                     text.AppendLine("-- dialog: " + fragment.GetType().Name);
                     if (fragment.View != null)
