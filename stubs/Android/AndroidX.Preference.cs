@@ -1,6 +1,10 @@
 // Stand-in for AndroidX Preference (AndroidX.Preference).
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using System.Xml.Linq;
 using Android.Content;
 using Android.OS;
 using Android.Views;
@@ -41,10 +45,42 @@ namespace AndroidX.Preference
         {
         }
 
-        /// <summary>A tap on the preference (the host's input).</summary>
+        /// <summary>Whether its value is kept in the default shared preferences (android:persistent).</summary>
+        internal bool Persistent { get; set; } = true;
+
+        /// <summary>A tap on the preference (the host's input): its own click first (a switch flips), then PreferenceClick.</summary>
         internal void Click()
         {
+            OnClick();
             PreferenceClick?.Invoke(this, new PreferenceClickEventArgs(true, this));
+        }
+
+        internal virtual void OnClick()
+        {
+        }
+
+        /// <summary>
+        /// The user picks a new value (the host's input): PreferenceChange runs before it is
+        /// stored, and Handled = false rejects it. Gives whether it was stored.
+        /// </summary>
+        internal bool Change(object newValue)
+        {
+            var args = new PreferenceChangeEventArgs(true, this, newValue is string text ? new Java.Lang.String(text) : Java.Lang.Object.Box(newValue));
+            PreferenceChange?.Invoke(this, args);
+            if (!args.Handled)
+            {
+                return false;
+            }
+            SetValue(newValue);
+            if (Persistent && Key != null)
+            {
+                PreferenceManager.Default.Put(Key, newValue);
+            }
+            return true;
+        }
+
+        internal virtual void SetValue(object value)
+        {
         }
 
         internal virtual Preference Find(string key)
@@ -159,6 +195,16 @@ namespace AndroidX.Preference
         }
 
         public bool Checked { get; set; }
+
+        internal override void OnClick()
+        {
+            Change(!Checked);
+        }
+
+        internal override void SetValue(object value)
+        {
+            Checked = (bool)value;
+        }
     }
 
     public class ListPreference : Preference
@@ -171,6 +217,11 @@ namespace AndroidX.Preference
         }
 
         public string Value { get; set; }
+
+        internal override void SetValue(object value)
+        {
+            Value = (string)value;
+        }
 
         public string[] GetEntries()
         {
@@ -229,9 +280,15 @@ namespace AndroidX.Preference
         }
     }
 
+    /// <summary>
+    /// A page of preferences: OnCreatePreferences runs in OnCreate, with the root key of its
+    /// arguments; AddPreferencesFromResource reads the xml screen.
+    /// </summary>
     public abstract class PreferenceFragmentCompat : AndroidX.Fragment.App.Fragment
     {
         public const string ArgPreferenceRoot = "androidx.preference.PreferenceFragmentCompat.PREFERENCE_ROOT";
+
+        private static readonly XNamespace _android = "http://schemas.android.com/apk/res/android";
 
         public abstract void OnCreatePreferences(Bundle savedInstanceState, string rootKey);
 
@@ -239,10 +296,99 @@ namespace AndroidX.Preference
 
         public virtual AndroidX.Fragment.App.Fragment CallbackFragment => null;
 
-        /// <summary>Sets the screen of the preferences xml; its content comes with the host.</summary>
+        public override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            OnCreatePreferences(savedInstanceState, Arguments?.GetString(ArgPreferenceRoot));
+        }
+
+        /// <summary>The list the preferences are shown in; the host shows the preferences themselves.</summary>
+        public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+        {
+            return new AndroidX.RecyclerView.Widget.RecyclerView(Context);
+        }
+
+        /// <summary>Adds the xml screen's preferences to the page's screen (made from it when there is none).</summary>
         public void AddPreferencesFromResource(int preferencesResId)
         {
-            PreferenceScreen = new PreferenceScreen(Context);
+            var file = Android.Content.Res.AppResources.File(preferencesResId) ?? throw new Android.Content.Res.AppResources.NotFoundException(preferencesResId);
+            var root = XDocument.Load(file).Root;
+            if (PreferenceScreen == null)
+            {
+                var screen = new PreferenceScreen(Context);
+                Apply(root, screen);
+                AddChildren(root, screen);
+                PreferenceScreen = screen;
+            }
+            else
+            {
+                AddChildren(root, PreferenceScreen);
+            }
+        }
+
+        private void AddChildren(XElement element, PreferenceGroup group)
+        {
+            foreach (var child in element.Elements())
+            {
+                Preference preference;
+                switch (child.Name.LocalName)
+                {
+                    case "PreferenceCategory":
+                        preference = new PreferenceCategory(Context);
+                        break;
+                    case "PreferenceScreen":
+                        preference = new PreferenceScreen(Context);
+                        break;
+                    case "SwitchPreferenceCompat":
+                        preference = new SwitchPreferenceCompat(Context);
+                        break;
+                    case "ListPreference":
+                        preference = new ListPreference(Context);
+                        break;
+                    default:
+                        preference = new Preference(Context);
+                        break;
+                }
+                Apply(child, preference);
+                group.AddPreference(preference);
+                if (preference is PreferenceGroup inner)
+                {
+                    AddChildren(child, inner);
+                }
+            }
+        }
+
+        /// <summary>key, title, summary, enabled, persistent, entries and entryValues; a kept value is read back.</summary>
+        private void Apply(XElement element, Preference preference)
+        {
+            string Attribute(string name) => Android.Content.Res.AppResources.Text((string)element.Attribute(_android + name));
+            preference.Key = Attribute("key");
+            preference.Title = Attribute("title");
+            preference.Summary = Attribute("summary");
+            preference.Enabled = Attribute("enabled") != "false";
+            preference.Persistent = Attribute("persistent") != "false";
+            if (preference is ListPreference list)
+            {
+                var entries = (string)element.Attribute(_android + "entries");
+                var values = (string)element.Attribute(_android + "entryValues");
+                if (entries != null)
+                {
+                    list.SetEntries(Android.Content.Res.AppResources.Reference(entries));
+                }
+                if (values != null)
+                {
+                    list.SetEntryValues(Android.Content.Res.AppResources.Reference(values));
+                }
+            }
+            var defaultValue = Attribute("defaultValue");
+            if (defaultValue != null)
+            {
+                preference.SetValue(preference is SwitchPreferenceCompat ? defaultValue == "true" : defaultValue);
+            }
+            if (preference.Persistent && preference.Key != null && PreferenceManager.Default.TryGet(preference.Key, out var kept))
+            {
+                preference.SetValue(kept);
+            }
         }
 
         /// <summary>The preference with that key in the screen (the screen itself too), null if none.</summary>
@@ -254,41 +400,93 @@ namespace AndroidX.Preference
 
     public static class PreferenceManager
     {
-        private static readonly SharedPreferences _default = new SharedPreferences();
+        internal static SharedPreferences Default { get; } = new SharedPreferences();
 
         public static ISharedPreferences GetDefaultSharedPreferences(Context context)
         {
-            return _default;
+            return Default;
         }
 
-        private sealed class SharedPreferences : Java.Lang.Object, ISharedPreferences, ISharedPreferencesEditor
+        /// <summary>
+        /// The app's default shared preferences, kept as JSON in the app's files folder
+        /// (shared_prefs.json); an editor's changes are written at Commit.
+        /// </summary>
+        internal sealed class SharedPreferences : Java.Lang.Object, ISharedPreferences
         {
-            private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+            private readonly object _lock = new object();
+
+            private static string FilePath => Path.Combine(Android.App.Host.Settings.FilesDir, "shared_prefs.json");
 
             public bool GetBoolean(string key, bool defValue)
             {
-                lock (_values)
-                {
-                    return _values.TryGetValue(key, out var value) && value is bool b ? b : defValue;
-                }
+                return TryGet(key, out var value) && value is bool b ? b : defValue;
             }
 
             public ISharedPreferencesEditor Edit()
             {
-                return this;
+                return new Editor(this);
+            }
+
+            internal bool TryGet(string key, out object value)
+            {
+                if (Read().TryGetValue(key, out var element))
+                {
+                    value = element.ValueKind == JsonValueKind.True || element.ValueKind == JsonValueKind.False ? element.GetBoolean() : (object)element.ToString();
+                    return true;
+                }
+                value = null;
+                return false;
+            }
+
+            internal void Put(string key, object value)
+            {
+                Write(new Dictionary<string, object> { { key, value } });
+            }
+
+            private Dictionary<string, JsonElement> Read()
+            {
+                lock (_lock)
+                {
+                    return File.Exists(FilePath)
+                        ? JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(FilePath))
+                        : new Dictionary<string, JsonElement>();
+                }
+            }
+
+            internal void Write(Dictionary<string, object> changes)
+            {
+                lock (_lock)
+                {
+                    var values = Read().ToDictionary(pair => pair.Key, pair => (object)pair.Value);
+                    foreach (var change in changes)
+                    {
+                        values[change.Key] = change.Value;
+                    }
+                    Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
+                    File.WriteAllText(FilePath, JsonSerializer.Serialize(values));
+                }
+            }
+        }
+
+        private sealed class Editor : Java.Lang.Object, ISharedPreferencesEditor
+        {
+            private readonly SharedPreferences _preferences;
+            private readonly Dictionary<string, object> _changes = new Dictionary<string, object>();
+
+            public Editor(SharedPreferences preferences)
+            {
+                _preferences = preferences;
             }
 
             public ISharedPreferencesEditor PutBoolean(string key, bool value)
             {
-                lock (_values)
-                {
-                    _values[key] = value;
-                }
+                _changes[key] = value;
                 return this;
             }
 
             public bool Commit()
             {
+                _preferences.Write(_changes);
                 return true;
             }
         }

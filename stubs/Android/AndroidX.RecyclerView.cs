@@ -92,7 +92,7 @@ namespace AndroidX.RecyclerView.Widget
         }
 
         /// <summary>The host's input: the user scrolls the list to its last item and lets go.</summary>
-        public void ScrollToEnd()
+        internal void ScrollToEnd()
         {
             var last = Math.Max(0, (_adapter?.ItemCount ?? 0) - 1);
             var dy = last - ScrollPosition;

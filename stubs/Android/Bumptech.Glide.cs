@@ -127,9 +127,10 @@ namespace Bumptech.Glide
             return this;
         }
 
+        /// <summary>The view shows the model: a resource id as an int, a URL, or the bytes.</summary>
         public void Into(ImageView view)
         {
-            view.Source = Model;
+            view.Source = Model is Java.Lang.Integer id ? id.Value : Model;
         }
     }
 }
