@@ -165,6 +165,8 @@ namespace AndroidHost
                     return set.Length == 2 && float.TryParse(set[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var value)
                         ? OnUi(() => verb == "seek" ? Seek(set[0], (int)value) : Rate(set[0], value))
                         : $"{verb} ID N";
+                case "scroll":
+                    return OnUi(() => Scroll(rest));
                 case "row":
                     return OnUi(() => Row(rest.Split(' ')));
                 case "menu":
@@ -278,6 +280,21 @@ namespace AndroidHost
             return null;
         }
 
+        private string Scroll(string args)
+        {
+            var parts = args.Split(' ');
+            if (parts.Length != 2 || parts[1] != "end")
+            {
+                return "scroll LIST end";
+            }
+            if (Screen.Find(parts[0]) is not AndroidX.RecyclerView.Widget.RecyclerView list)
+            {
+                return $"no list {parts[0]}";
+            }
+            list.ScrollToEnd();
+            return null;
+        }
+
         /// <summary>Taps row N of a list (its item view), or the view ID in that row.</summary>
         private string Row(string[] args)
         {
@@ -326,6 +343,18 @@ namespace AndroidHost
             if (tab != null)
             {
                 navigation.SelectedItemId = tab.ItemId;
+                return null;
+            }
+            var activity = Host.Current;
+            if (title == "up" && (activity as AndroidX.AppCompat.App.AppCompatActivity)?.SupportActionBar?.DisplayHomeAsUpEnabled == true)
+            {
+                activity.SelectOptionsItem(new SimpleMenuItem(Android.Resource.Id.Home, "up"));
+                return null;
+            }
+            var option = activity == null ? null : Screen.MenuItems(activity.OptionsMenu).FirstOrDefault(i => i.ToString() == title);
+            if (option != null)
+            {
+                activity.SelectOptionsItem(option);
                 return null;
             }
             return $"no menu item {title} on screen";
