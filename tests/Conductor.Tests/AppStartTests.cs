@@ -55,7 +55,8 @@ namespace Conductor.Tests
             Assert.True(_host.WaitFor("Register this phone with Talvora Den"));
             _host.Run("type EditText 000000");
             Assert.Contains("Registration failed", _host.Run("dialog positive"));
-            Assert.Contains("Register this phone with Talvora Den", _host.Run("dialog positive"));
+            _host.Run("dialog positive");
+            Assert.True(_host.WaitFor("Register this phone with Talvora Den"));
 
             _host.Run("type EditText " + _device.ShownPasscode);
             _host.Run("dialog positive");
