@@ -89,15 +89,15 @@ namespace Conductor.Tests
             Assert.Contains("Enter a valid IP address.", _host.Run("dialog positive"));
             Assert.DoesNotContain("-- dialog", _host.Run("dialog positive"));
 
-            _host.Stop();
-            Start("Manual Wifi");
+            _host.Run("tap ic_settings");
+            Assert.Contains("Select a player", _host.Run("pref settings_talvora"));
             _host.Run("dialog neutral");
             _host.Run("type EditText 127.0.0.1");
             _host.Run("dialog positive");
             Assert.True(_host.WaitFor("Register this phone with 127.0.0.1"));
             _host.Run("type EditText " + _device.ShownPasscode);
             _host.Run("dialog positive");
-            AssertLibraryShown();
+            Assert.True(_host.WaitFor("pref settings_talvora \"Player\" Talvora Den"), _host.Show());
         }
     }
 }
