@@ -65,7 +65,7 @@ namespace AndroidX.Fragment.App
         public int ContainerId { get; internal set; }
         public bool IsAdded => ParentFragmentManager != null && !IsRemoving;
         public bool IsHidden { get; internal set; }
-        public bool IsVisible => IsAdded && !IsHidden && View != null;
+        public bool IsVisible => IsAdded && !IsHidden && View != null && View.Visibility == ViewStates.Visible;
         public bool IsStateSaved { get; internal set; }
         internal string Tag { get; set; }
 
@@ -590,12 +590,45 @@ namespace AndroidX.Fragment.App
         }
     }
 
+    /// <summary>Pages that are fragments: added to the manager in the pager's view, taken out when the pager drops the adapter.</summary>
     public abstract class FragmentStatePagerAdapter : AndroidX.ViewPager.Widget.PagerAdapter
     {
+        private readonly FragmentManager _manager;
+        private readonly List<Fragment> _pages = new List<Fragment>();
+
         protected FragmentStatePagerAdapter(FragmentManager fm)
         {
+            _manager = fm;
         }
 
         public abstract Fragment GetItem(int position);
+
+        internal override View PageView(int position)
+        {
+            return position < _pages.Count ? _pages[position].View : null;
+        }
+
+        internal override void Instantiate(AndroidX.ViewPager.Widget.ViewPager pager)
+        {
+            var transaction = _manager.BeginTransaction();
+            for (var i = 0; i < Count; i++)
+            {
+                var fragment = GetItem(i);
+                _pages.Add(fragment);
+                transaction.Add(pager.Id, fragment);
+            }
+            transaction.CommitAllowingStateLoss();
+        }
+
+        internal override void Destroy(AndroidX.ViewPager.Widget.ViewPager pager)
+        {
+            var transaction = _manager.BeginTransaction();
+            foreach (var fragment in _pages)
+            {
+                transaction.Remove(fragment);
+            }
+            _pages.Clear();
+            transaction.CommitAllowingStateLoss();
+        }
     }
 }

@@ -130,9 +130,13 @@ namespace AndroidX.Preference
             return _preferences[index];
         }
 
-        /// <summary>A preference that has a parent already can't be added.</summary>
+        /// <summary>One already in the group stays as it is; one in another group can't be added.</summary>
         public bool AddPreference(Preference preference)
         {
+            if (_preferences.Contains(preference))
+            {
+                return true;
+            }
             if (preference.Parent != null)
             {
                 throw new InvalidOperationException("Preference already has a parent.");
