@@ -296,6 +296,13 @@ namespace Android.Views
             ChildViewAdded?.Invoke(this, new ChildViewAddedEventArgs(this, child));
         }
 
+        internal void InsertView(View child, int index)
+        {
+            child.Parent = this;
+            _children.Insert(index, child);
+            ChildViewAdded?.Invoke(this, new ChildViewAddedEventArgs(this, child));
+        }
+
         public void RemoveView(View child)
         {
             if (_children.Remove(child))

@@ -91,6 +91,24 @@ namespace AndroidX.RecyclerView.Widget
             }
         }
 
+        /// <summary>The helper that takes the host's drags and swipes on its rows.</summary>
+        internal ItemTouchHelper TouchHelper { get; set; }
+
+        internal ViewHolder HolderAt(int position)
+        {
+            return position >= 0 && position < _holders.Count ? _holders[position] : null;
+        }
+
+        /// <summary>A row dragged one place: its view and holder move there before the list binds again.</summary>
+        internal void MoveRow(int from, int to)
+        {
+            var holder = _holders[from];
+            _holders.RemoveAt(from);
+            _holders.Insert(to, holder);
+            RemoveView(holder.ItemView);
+            InsertView(holder.ItemView, to);
+        }
+
         /// <summary>The host's input: the user scrolls the list to its last item and lets go.</summary>
         internal void ScrollToEnd()
         {
@@ -374,6 +392,49 @@ namespace AndroidX.RecyclerView.Widget
         public void AttachToRecyclerView(RecyclerView recyclerView)
         {
             RecyclerView = recyclerView;
+            recyclerView.TouchHelper = this;
+        }
+
+        /// <summary>
+        /// The host's input: the user drags the row at from to to, one place at a time (OnMove for
+        /// each, where the callback allows dragging that way), and lets go (ClearView).
+        /// </summary>
+        internal bool Drag(int from, int to)
+        {
+            var holder = RecyclerView?.HolderAt(from);
+            if (holder == null || RecyclerView.HolderAt(to) == null)
+            {
+                return false;
+            }
+            var dragFlags = TouchCallback.GetMovementFlags(RecyclerView, holder) >> 16;
+            if ((dragFlags & (to > from ? Down : Up)) == 0)
+            {
+                return false;
+            }
+            for (var position = from; position != to; position += to > from ? 1 : -1)
+            {
+                var next = position + (to > from ? 1 : -1);
+                if (!TouchCallback.OnMove(RecyclerView, holder, RecyclerView.HolderAt(next)))
+                {
+                    break;
+                }
+                RecyclerView.MoveRow(position, next);
+            }
+            TouchCallback.ClearView(RecyclerView, holder);
+            return true;
+        }
+
+        /// <summary>The host's input: the user swipes the row away (Left or Right, where the callback allows it).</summary>
+        internal bool Swipe(int position, int direction)
+        {
+            var holder = RecyclerView?.HolderAt(position);
+            if (holder == null || ((TouchCallback.GetMovementFlags(RecyclerView, holder) >> 8) & 0xff & direction) == 0)
+            {
+                return false;
+            }
+            TouchCallback.OnSwiped(holder, direction);
+            TouchCallback.ClearView(RecyclerView, holder);
+            return true;
         }
 
         public abstract class Callback : Java.Lang.Object

@@ -205,6 +205,9 @@ namespace AndroidHost
                 case PopupMenu popup:
                     popup.Dismiss();
                     return null;
+                case AndroidX.Fragment.App.DialogFragment fragment:
+                    fragment.Dismiss();
+                    return null;
             }
             var activity = Host.Current;
             if (activity == null)
