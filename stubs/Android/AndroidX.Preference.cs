@@ -130,7 +130,7 @@ namespace AndroidX.Preference
             return _preferences[index];
         }
 
-        /// <summary>A preference in the group already stays as it is; one in another group can't be added.</summary>
+        /// <summary>One already in the group stays as it is; one in another group can't be added.</summary>
         public bool AddPreference(Preference preference)
         {
             if (_preferences.Contains(preference))
