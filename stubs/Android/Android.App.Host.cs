@@ -1,6 +1,6 @@
 // Stand-in for Android: what the phone itself does for the app, kept for the host (stubs/AndroidHost)
 // to drive and to show: the UI thread and its queue, the activity stack, the shown dialogs and
-// popup menus, toasts, notifications, Intents for other apps, and the phone's settings.
+// popup menus, notifications, Intents for other apps, and the phone's settings.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,7 +30,7 @@ namespace Android.App
         public string Version { get; set; } = "1.0";
         public int VersionCode { get; set; } = 1;
         /// <summary>The app's files folder (Context.FilesDir); the app keeps its data there.</summary>
-        public string FilesDir { get; set; } = System.IO.Path.GetFullPath("files");
+        public string FilesDir { get; set; } = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "conductor-files");
     }
 
     public static class Host
@@ -42,7 +42,7 @@ namespace Android.App
         private static readonly List<object> _dialogs = new List<object>();
         private static Thread _thread;
         private static DateTime _lastWork = DateTime.UtcNow;
-        private static bool _running;
+        private static bool _busy;
 
         public static HostSettings Settings { get; private set; } = new HostSettings();
 
@@ -74,8 +74,6 @@ namespace Android.App
             }
         }
 
-        public static List<string> Toasts { get; } = new List<string>();
-
         public static IDictionary<int, Notification> Notifications => NotificationManager.Posted;
 
         /// <summary>The Intents started for other apps (browser, e-mail, store).</summary>
@@ -97,14 +95,9 @@ namespace Android.App
                 _delayed.Clear();
                 if (_thread == null)
                 {
-                    _running = true;
                     _thread = new Thread(Loop) { IsBackground = true, Name = "UI" };
                     _thread.Start();
                 }
-            }
-            lock (Toasts)
-            {
-                Toasts.Clear();
             }
             lock (OutsideIntents)
             {
@@ -189,12 +182,10 @@ namespace Android.App
             }
         }
 
-        private static bool _busy;
-
         private static void Loop()
         {
             SynchronizationContext.SetSynchronizationContext(new UiSynchronizationContext());
-            while (_running)
+            while (true)
             {
                 Action action;
                 lock (_gate)
@@ -273,14 +264,6 @@ namespace Android.App
             lock (_gate)
             {
                 _dialogs.Remove(dialog);
-            }
-        }
-
-        public static void Toast(string text)
-        {
-            lock (Toasts)
-            {
-                Toasts.Add(text);
             }
         }
 

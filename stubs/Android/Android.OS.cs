@@ -96,11 +96,6 @@ namespace Android.OS
             return true;
         }
 
-        public bool PostDelayed(Action action, long delayMillis)
-        {
-            Android.App.Host.PostDelayed(action, delayMillis);
-            return true;
-        }
     }
 
     public static class Process

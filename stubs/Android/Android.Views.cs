@@ -186,15 +186,16 @@ namespace Android.Views
         }
 
         /// <summary>Runs the action; the UI thread's queue comes with the host.</summary>
+        /// <summary>Queues the action on the UI thread.</summary>
         public bool Post(Action action)
         {
-            action();
+            Android.App.Host.Post(action);
             return true;
         }
 
         public bool PostDelayed(Action action, long delayMillis)
         {
-            action();
+            Android.App.Host.PostDelayed(action, delayMillis);
             return true;
         }
 

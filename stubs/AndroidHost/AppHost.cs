@@ -376,8 +376,11 @@ namespace AndroidHost
             return $"no menu item {title} on screen";
         }
 
-        private static string Pref(string key)
+        /// <summary>Taps the preference; with a value, sets it (a switch: on or off; a list: an entry or its value).</summary>
+        private static string Pref(string args)
         {
+            var parts = args.Split(' ', 2);
+            var key = parts[0];
             var preference = Screen.Preferences().FirstOrDefault(p => p.Key == key);
             if (preference == null)
             {
@@ -387,8 +390,23 @@ namespace AndroidHost
             {
                 return $"{key} is disabled";
             }
-            preference.Click();
-            return null;
+            if (parts.Length == 1)
+            {
+                preference.Click();
+                return null;
+            }
+            switch (preference)
+            {
+                case AndroidX.Preference.SwitchPreferenceCompat:
+                    preference.Change(parts[1] == "on" || parts[1] == "true");
+                    return null;
+                case AndroidX.Preference.ListPreference list:
+                    var index = Array.IndexOf(list.GetEntries(), parts[1]);
+                    preference.Change(index >= 0 ? list.GetEntryValues()[index] : parts[1]);
+                    return null;
+                default:
+                    return $"{key} takes no value";
+            }
         }
 
         private string Key(string key)

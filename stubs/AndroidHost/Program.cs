@@ -1,6 +1,7 @@
 // The host as a console program: starts the app, prints its screen, then runs the commands read
 // one a line from standard input and prints the screen after each, until "quit" or the input ends.
-// Options: --ssid NAME, --ip ADDRESS, --no-wifi, --32bit, --files FOLDER (the app's data folder).
+// Options: --ssid NAME (Home), --ip ADDRESS (127.0.0.1), --no-wifi, --32bit, --files FOLDER (the
+// app's files folder, where it keeps its data; conductor-files in the temp folder by default).
 using System;
 using Android.App;
 

@@ -1,5 +1,5 @@
 // The screen as text: the top activity's visible views, one a line and indented by depth (type, id
-// name, text, state, image), then the shown dialogs and menus, toasts, notifications and Intents
+// name, text, state, image), then the shown dialogs and menus, notifications and Intents
 // for other apps. Also finds a view on screen by its id name (or type name) for the commands.
 using System;
 using System.Collections.Generic;
@@ -116,13 +116,6 @@ namespace AndroidHost
             foreach (var dialog in Host.Dialogs)
             {
                 PrintDialog(text, dialog);
-            }
-            lock (Host.Toasts)
-            {
-                foreach (var toast in Host.Toasts)
-                {
-                    text.AppendLine("toast: " + toast);
-                }
             }
             lock (Host.Notifications)
             {
