@@ -95,6 +95,7 @@ namespace Android.Content.Res
 
         private static readonly object _lock = new object();
         private static Dictionary<int, (string Type, string Name)> _names;
+        private static bool _complete;
         private static Dictionary<(string Type, string Name), int> _ids;
         private static Dictionary<(string Type, string Name), XElement> _values;
         private static string _folder;
@@ -306,7 +307,7 @@ namespace Android.Content.Res
         {
             lock (_lock)
             {
-                if (_names != null)
+                if (_complete)
                 {
                     return;
                 }
@@ -361,6 +362,8 @@ namespace Android.Content.Res
                 _values = values;
                 _ids = ids;
                 _names = names;
+                // Without the app loaded yet the table is empty, and is read again next time.
+                _complete = resource != null;
             }
         }
 

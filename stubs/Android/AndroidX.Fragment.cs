@@ -341,19 +341,30 @@ namespace AndroidX.Fragment.App
         /// <summary>Commits and PopBackStack wait for the UI thread's next turn, or the manager's next step, as on Android.</summary>
         private void Enqueue(Action action)
         {
-            _pending.Add(action);
-            if (_pending.Count == 1)
+            lock (_pending)
             {
-                Android.App.Host.Post(ExecutePendingActions);
+                _pending.Add(action);
+                if (_pending.Count == 1)
+                {
+                    Android.App.Host.Post(ExecutePendingActions);
+                }
             }
         }
 
         private void ExecutePendingActions()
         {
-            while (_pending.Count > 0)
+            while (true)
             {
-                var action = _pending[0];
-                _pending.RemoveAt(0);
+                Action action;
+                lock (_pending)
+                {
+                    if (_pending.Count == 0)
+                    {
+                        return;
+                    }
+                    action = _pending[0];
+                    _pending.RemoveAt(0);
+                }
                 action();
             }
         }
