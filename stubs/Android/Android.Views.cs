@@ -752,7 +752,7 @@ namespace Android.Views
 
         public IMenuItem Add(int groupId, int itemId, int order, int titleRes)
         {
-            return Add(groupId, itemId, order, new Java.Lang.String(AppResources.Value("string", titleRes)));
+            return Add(groupId, itemId, order, new Java.Lang.String(_context.GetString(titleRes)));
         }
 
         public IMenuItem Add(int groupId, int itemId, int order, Java.Lang.ICharSequence title)
