@@ -1,5 +1,5 @@
 // Stand-in for App Center (Microsoft.AppCenter, .Analytics, .Crashes): it writes to a local log
-// file, appcenter.log in the working folder, one line an entry.
+// file, appcenter.log in the app's files folder, one line an entry.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,7 +18,8 @@ namespace Microsoft.AppCenter
         {
             lock (typeof(AppCenter))
             {
-                File.AppendAllText("appcenter.log", $"{DateTime.UtcNow:O} {line}{Environment.NewLine}");
+                Directory.CreateDirectory(Android.App.Host.Settings.FilesDir);
+                File.AppendAllText(Path.Combine(Android.App.Host.Settings.FilesDir, "appcenter.log"), $"{DateTime.UtcNow:O} {line}{Environment.NewLine}");
             }
         }
 
