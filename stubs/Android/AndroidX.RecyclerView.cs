@@ -389,10 +389,18 @@ namespace AndroidX.RecyclerView.Widget
         public Callback TouchCallback { get; }
         public RecyclerView RecyclerView { get; private set; }
 
+        /// <summary>Null detaches it from its list.</summary>
         public void AttachToRecyclerView(RecyclerView recyclerView)
         {
+            if (RecyclerView != null)
+            {
+                RecyclerView.TouchHelper = null;
+            }
             RecyclerView = recyclerView;
-            recyclerView.TouchHelper = this;
+            if (recyclerView != null)
+            {
+                recyclerView.TouchHelper = this;
+            }
         }
 
         /// <summary>
