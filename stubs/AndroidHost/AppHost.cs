@@ -332,48 +332,38 @@ namespace AndroidHost
             return null;
         }
 
+        /// <summary>Taps the item of the popup menu on top, or else of the activity's options menu (or its up arrow).</summary>
         private static string Menu(string title)
         {
-            if (TopDialog is AndroidX.AppCompat.Widget.PopupMenu popup)
+            switch (TopDialog)
             {
-                var item = Screen.MenuItems(popup.Menu).FirstOrDefault(i => i.ToString() == title);
-                if (item == null)
-                {
-                    return $"no menu item {title}";
-                }
-                popup.Click(item);
-                return null;
-            }
-            if (TopDialog is PopupMenu widgetPopup)
-            {
-                var item = Screen.MenuItems(widgetPopup.Menu).FirstOrDefault(i => i.ToString() == title);
-                if (item == null)
-                {
-                    return $"no menu item {title}";
-                }
-                widgetPopup.Click(item);
-                return null;
-            }
-            var navigation = Host.Current?.ContentView == null ? null : Screen.Visible(Host.Current.ContentView).OfType<Google.Android.Material.BottomNavigation.BottomNavigationView>().FirstOrDefault();
-            var tab = navigation == null ? null : Screen.MenuItems(navigation.Menu).FirstOrDefault(i => i.ToString() == title);
-            if (tab != null)
-            {
-                navigation.SelectedItemId = tab.ItemId;
-                return null;
+                case AndroidX.AppCompat.Widget.PopupMenu popup:
+                    return Tap(popup.Menu, title, popup.Click);
+                case PopupMenu popup:
+                    return Tap(popup.Menu, title, popup.Click);
             }
             var activity = Host.Current;
+            if (activity == null)
+            {
+                return "no activity";
+            }
             if (title == "up" && (activity as AndroidX.AppCompat.App.AppCompatActivity)?.SupportActionBar?.DisplayHomeAsUpEnabled == true)
             {
                 activity.SelectOptionsItem(new SimpleMenuItem(Android.Resource.Id.Home, "up"));
                 return null;
             }
-            var option = activity == null ? null : Screen.MenuItems(activity.OptionsMenu).FirstOrDefault(i => i.ToString() == title);
-            if (option != null)
+            return Tap(activity.OptionsMenu, title, item => activity.SelectOptionsItem(item));
+        }
+
+        private static string Tap(IMenu menu, string title, Action<IMenuItem> click)
+        {
+            var item = Screen.MenuItems(menu).FirstOrDefault(i => i.ToString()?.Trim() == title);
+            if (item == null)
             {
-                activity.SelectOptionsItem(option);
-                return null;
+                return $"no menu item {title} on screen";
             }
-            return $"no menu item {title} on screen";
+            click(item);
+            return null;
         }
 
         /// <summary>Taps the preference; with a value, sets it (a switch: on or off; a list: an entry or its value).</summary>

@@ -98,7 +98,7 @@ namespace AndroidHost
             }
             if (activity != null)
             {
-                var options = MenuItems(activity.OptionsMenu).Select(i => i.ToString()).ToList();
+                var options = MenuItems(activity.OptionsMenu).Select(i => i.ToString()?.Trim()).ToList();
                 if ((activity as AndroidX.AppCompat.App.AppCompatActivity)?.SupportActionBar?.DisplayHomeAsUpEnabled == true)
                 {
                     options.Insert(0, "up");
@@ -190,14 +190,14 @@ namespace AndroidHost
                     text.AppendLine("-- menu");
                     foreach (var item in MenuItems(popup.Menu))
                     {
-                        text.AppendLine("  " + item);
+                        text.AppendLine("  " + item.ToString()?.Trim());
                     }
                     break;
                 case PopupMenu popup:
                     text.AppendLine("-- menu");
                     foreach (var item in MenuItems(popup.Menu))
                     {
-                        text.AppendLine("  " + item);
+                        text.AppendLine("  " + item.ToString()?.Trim());
                     }
                     break;
                 case AndroidX.Fragment.App.Fragment fragment:

@@ -24,10 +24,10 @@ namespace Conductor.Tests
         }
 
         /// <summary>Starts the app on that Wi-Fi, with its data in the folder (a new one by default); gives the folder.</summary>
-        private string Start(string ssid, string folder = null)
+        private string Start(string ssid, string folder = null, bool wifiOn = true)
         {
             folder ??= Path.Combine(Path.GetTempPath(), "conductor-app-" + Guid.NewGuid().ToString("N"));
-            _host = new AppHost(new HostSettings { Ssid = ssid, FilesDir = folder });
+            _host = new AppHost(new HostSettings { Ssid = ssid, FilesDir = folder, WifiOn = wifiOn });
             _host.Start();
             return folder;
         }
@@ -98,6 +98,15 @@ namespace Conductor.Tests
             _host.Run("type EditText " + _device.ShownPasscode);
             _host.Run("dialog positive");
             Assert.True(_host.WaitFor("pref settings_talvora \"Player\" Talvora Den"), _host.Show());
+        }
+
+        [Fact]
+        public void WithoutWifiTheAppSaysSoAndLooksForNoPlayer()
+        {
+            Start("Home", wifiOn: false);
+            var screen = _host.Show();
+            Assert.Contains("No Wi-Fi connection", screen);
+            Assert.DoesNotContain("Select a player", screen);
         }
     }
 }
