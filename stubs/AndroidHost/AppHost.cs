@@ -33,7 +33,6 @@ namespace AndroidHost
         public string Start()
         {
             Host.Start(_settings);
-            Host.Crashed -= OnCrashed;
             Host.Crashed += OnCrashed;
             System.IO.Directory.CreateDirectory(_settings.FilesDir);
             var launcher = App.GetTypes().Single(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
@@ -53,6 +52,7 @@ namespace AndroidHost
                 }
             });
             Host.WaitIdle();
+            Host.Crashed -= OnCrashed;
         }
 
         /// <summary>Runs one command, lets the UI settle and gives the screen (after the error, when the command failed).</summary>
@@ -65,7 +65,7 @@ namespace AndroidHost
             }
             catch (Exception e)
             {
-                error = (e is AggregateException a ? a.InnerException : e).ToString();
+                error = Describe(e is AggregateException a ? a.InnerException : e);
             }
             if (error == null)
             {
@@ -104,28 +104,28 @@ namespace AndroidHost
             {
                 foreach (var crash in _crashes)
                 {
-                    var at = crash.StackTrace?.Split('\n').FirstOrDefault()?.Trim();
-                    screen += $"crash: {crash.GetType().Name}: {crash.Message} {at}{Environment.NewLine}";
+                    screen += "crash: " + Describe(crash) + Environment.NewLine;
                 }
             }
             return screen;
         }
 
-        /// <summary>Lets the UI settle: its queue empty and no work for a short while, and no progress dialog left up.</summary>
+        /// <summary>The exception's type and message, and where it was thrown.</summary>
+        private static string Describe(Exception e)
+        {
+            return $"{e.GetType().Name}: {e.Message} {e.StackTrace?.Split('\n').FirstOrDefault()?.Trim()}";
+        }
+
+        /// <summary>Lets the UI settle: its queue empty and no work for a short while, and no progress dialog left up (15 s at most).</summary>
         private static void Settle()
         {
             var end = DateTime.UtcNow.AddSeconds(15);
-            do
+            Host.WaitIdle(400, 15000);
+            while (Host.Dialogs.OfType<ProgressDialog>().Any() && DateTime.UtcNow < end)
             {
+                Thread.Sleep(100);
                 Host.WaitIdle(400, 15000);
             }
-            while (Host.Dialogs.OfType<ProgressDialog>().Any() && DateTime.UtcNow < end && Sleep());
-        }
-
-        private static bool Sleep()
-        {
-            Thread.Sleep(100);
-            return true;
         }
 
         private void OnCrashed(object sender, Exception e)
