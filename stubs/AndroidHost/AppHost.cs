@@ -33,7 +33,6 @@ namespace AndroidHost
         public string Start()
         {
             Host.Start(_settings);
-            Host.Crashed -= OnCrashed;
             Host.Crashed += OnCrashed;
             System.IO.Directory.CreateDirectory(_settings.FilesDir);
             var launcher = App.GetTypes().Single(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
@@ -53,6 +52,7 @@ namespace AndroidHost
                 }
             });
             Host.WaitIdle();
+            Host.Crashed -= OnCrashed;
         }
 
         /// <summary>Runs one command, lets the UI settle and gives the screen (after the error, when the command failed).</summary>
@@ -65,7 +65,7 @@ namespace AndroidHost
             }
             catch (Exception e)
             {
-                error = (e is AggregateException a ? a.InnerException : e).ToString();
+                error = Describe(e is AggregateException a ? a.InnerException : e);
             }
             if (error == null)
             {
@@ -104,28 +104,28 @@ namespace AndroidHost
             {
                 foreach (var crash in _crashes)
                 {
-                    var at = crash.StackTrace?.Split('\n').FirstOrDefault()?.Trim();
-                    screen += $"crash: {crash.GetType().Name}: {crash.Message} {at}{Environment.NewLine}";
+                    screen += "crash: " + Describe(crash) + Environment.NewLine;
                 }
             }
             return screen;
         }
 
-        /// <summary>Lets the UI settle: its queue empty and no work for a short while, and no progress dialog left up.</summary>
+        /// <summary>The exception's type and message, and where it was thrown.</summary>
+        private static string Describe(Exception e)
+        {
+            return $"{e.GetType().Name}: {e.Message} {e.StackTrace?.Split('\n').FirstOrDefault()?.Trim()}";
+        }
+
+        /// <summary>Lets the UI settle: its queue empty and no work for a short while, and no progress dialog left up (15 s at most).</summary>
         private static void Settle()
         {
             var end = DateTime.UtcNow.AddSeconds(15);
-            do
+            Host.WaitIdle(400, 15000);
+            while (Host.Dialogs.OfType<ProgressDialog>().Any() && DateTime.UtcNow < end)
             {
+                Thread.Sleep(100);
                 Host.WaitIdle(400, 15000);
             }
-            while (Host.Dialogs.OfType<ProgressDialog>().Any() && DateTime.UtcNow < end && Sleep());
-        }
-
-        private static bool Sleep()
-        {
-            Thread.Sleep(100);
-            return true;
         }
 
         private void OnCrashed(object sender, Exception e)
@@ -332,48 +332,38 @@ namespace AndroidHost
             return null;
         }
 
+        /// <summary>Taps the item of the popup menu on top, or else of the activity's options menu (or its up arrow).</summary>
         private static string Menu(string title)
         {
-            if (TopDialog is AndroidX.AppCompat.Widget.PopupMenu popup)
+            switch (TopDialog)
             {
-                var item = Screen.MenuItems(popup.Menu).FirstOrDefault(i => i.ToString() == title);
-                if (item == null)
-                {
-                    return $"no menu item {title}";
-                }
-                popup.Click(item);
-                return null;
-            }
-            if (TopDialog is PopupMenu widgetPopup)
-            {
-                var item = Screen.MenuItems(widgetPopup.Menu).FirstOrDefault(i => i.ToString() == title);
-                if (item == null)
-                {
-                    return $"no menu item {title}";
-                }
-                widgetPopup.Click(item);
-                return null;
-            }
-            var navigation = Host.Current?.ContentView == null ? null : Screen.Visible(Host.Current.ContentView).OfType<Google.Android.Material.BottomNavigation.BottomNavigationView>().FirstOrDefault();
-            var tab = navigation == null ? null : Screen.MenuItems(navigation.Menu).FirstOrDefault(i => i.ToString() == title);
-            if (tab != null)
-            {
-                navigation.SelectedItemId = tab.ItemId;
-                return null;
+                case AndroidX.AppCompat.Widget.PopupMenu popup:
+                    return Tap(popup.Menu, title, popup.Click);
+                case PopupMenu popup:
+                    return Tap(popup.Menu, title, popup.Click);
             }
             var activity = Host.Current;
+            if (activity == null)
+            {
+                return "no activity";
+            }
             if (title == "up" && (activity as AndroidX.AppCompat.App.AppCompatActivity)?.SupportActionBar?.DisplayHomeAsUpEnabled == true)
             {
                 activity.SelectOptionsItem(new SimpleMenuItem(Android.Resource.Id.Home, "up"));
                 return null;
             }
-            var option = activity == null ? null : Screen.MenuItems(activity.OptionsMenu).FirstOrDefault(i => i.ToString() == title);
-            if (option != null)
+            return Tap(activity.OptionsMenu, title, item => activity.SelectOptionsItem(item));
+        }
+
+        private static string Tap(IMenu menu, string title, Action<IMenuItem> click)
+        {
+            var item = Screen.MenuItems(menu).FirstOrDefault(i => i.ToString()?.Trim() == title);
+            if (item == null)
             {
-                activity.SelectOptionsItem(option);
-                return null;
+                return $"no menu item {title} on screen";
             }
-            return $"no menu item {title} on screen";
+            click(item);
+            return null;
         }
 
         /// <summary>Taps the preference; with a value, sets it (a switch: on or off; a list: an entry or its value).</summary>
