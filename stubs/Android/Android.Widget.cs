@@ -48,6 +48,12 @@ namespace Android.Widget
         public event EventHandler<TextChangedEventArgs> TextChanged;
         public event EventHandler<EditorActionEventArgs> EditorAction;
 
+        /// <summary>The keyboard's action key (the host's input): EditorAction's handlers run.</summary>
+        internal void PerformEditorAction(ImeAction action)
+        {
+            EditorAction?.Invoke(this, new EditorActionEventArgs(true, action, null));
+        }
+
         public void SetText(int resId)
         {
             Text = Context.GetString(resId);
@@ -106,12 +112,17 @@ namespace Android.Widget
                 if (_checked != value)
                 {
                     _checked = value;
+                    SyncText();
                     CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
                 }
             }
         }
 
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
+
+        internal virtual void SyncText()
+        {
+        }
 
         /// <summary>A tap flips the check before the click handlers run.</summary>
         public override bool PerformClick()
@@ -150,6 +161,12 @@ namespace Android.Widget
 
         public string TextOn { get; set; }
         public string TextOff { get; set; }
+
+        /// <summary>The text follows the check: TextOn or TextOff, as Android does.</summary>
+        internal override void SyncText()
+        {
+            Text = (Checked ? TextOn : TextOff) ?? Text;
+        }
     }
 
     public class Switch : CompoundButton
@@ -230,6 +247,14 @@ namespace Android.Widget
         public event EventHandler<ProgressChangedEventArgs> ProgressChanged;
         public event EventHandler<StopTrackingTouchEventArgs> StopTrackingTouch;
 
+        /// <summary>The user drags the bar to the progress (the host's input) and lets go.</summary>
+        internal void Seek(int progress)
+        {
+            Progress = Math.Clamp(progress, 0, Max);
+            ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(this, Progress, true));
+            StopTrackingTouch?.Invoke(this, new StopTrackingTouchEventArgs(this));
+        }
+
         public class ProgressChangedEventArgs : EventArgs
         {
             public ProgressChangedEventArgs(SeekBar seekBar, int progress, bool fromUser)
@@ -264,6 +289,13 @@ namespace Android.Widget
         public float Rating { get; set; }
 
         public event EventHandler<RatingBarChangeEventArgs> RatingBarChange;
+
+        /// <summary>The user sets the rating (the host's input).</summary>
+        internal void Rate(float rating)
+        {
+            Rating = rating;
+            RatingBarChange?.Invoke(this, new RatingBarChangeEventArgs(this, rating, true));
+        }
 
         public class RatingBarChangeEventArgs : EventArgs
         {
@@ -459,6 +491,24 @@ namespace Android.Widget
         public void Show()
         {
             IsShowing = true;
+            Android.App.Host.ShowDialog(this);
+        }
+
+        public void Dismiss()
+        {
+            if (IsShowing)
+            {
+                IsShowing = false;
+                Android.App.Host.DismissDialog(this);
+                DismissEvent?.Invoke(this, new DismissEventArgs(this));
+            }
+        }
+
+        /// <summary>A tap on the item (the host's input): the click handler runs, then the menu closes.</summary>
+        public void Click(IMenuItem item)
+        {
+            MenuItemClick?.Invoke(this, new MenuItemClickEventArgs(true, item));
+            Dismiss();
         }
 
         public class MenuItemClickEventArgs : EventArgs
