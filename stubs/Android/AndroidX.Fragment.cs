@@ -229,6 +229,8 @@ namespace AndroidX.Fragment.App
                         break;
                     case FragmentState.Created:
                         OnDestroy();
+                        // Made again, it starts with no children, as on Android.
+                        _childFragmentManager = null;
                         break;
                 }
                 State--;
