@@ -332,6 +332,14 @@ namespace AndroidX.Fragment.App
             {
                 fragment.MoveToState(state);
             }
+            if (state == FragmentState.Initializing)
+            {
+                // Those kept on the back stack go with the manager.
+                foreach (var fragment in _backStack.SelectMany(entry => entry).Select(o => o.Fragment).Where(f => f.IsRemoving).Distinct().ToList())
+                {
+                    fragment.MoveToState(state);
+                }
+            }
             // On Android the step to Created comes before the activity's (or fragment's) own
             // OnCreate, so what it commits there runs from the next step on, with views.
             if (state != FragmentState.Created)
