@@ -229,6 +229,8 @@ namespace AndroidX.Fragment.App
                         break;
                     case FragmentState.Created:
                         OnDestroy();
+                        // Made again, it starts with no children, as on Android.
+                        _childFragmentManager = null;
                         break;
                 }
                 State--;
@@ -329,6 +331,14 @@ namespace AndroidX.Fragment.App
             foreach (var fragment in _fragments.ToArray())
             {
                 fragment.MoveToState(state);
+            }
+            if (state == FragmentState.Initializing)
+            {
+                // Those kept on the back stack go with the manager.
+                foreach (var fragment in _backStack.SelectMany(entry => entry).Select(o => o.Fragment).Where(f => f.IsRemoving).Distinct().ToList())
+                {
+                    fragment.MoveToState(state);
+                }
             }
             // On Android the step to Created comes before the activity's (or fragment's) own
             // OnCreate, so what it commits there runs from the next step on, with views.
