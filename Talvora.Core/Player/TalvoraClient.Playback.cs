@@ -41,6 +41,8 @@ namespace Talvora.Core.Player
             switch (name)
             {
                 case "queue":
+                    // Those following the queue read the status's length with it.
+                    _status.ApplyLength(((JArray)data["entries"]).Count);
                     PlayerController.ApplyQueue(data);
                     break;
                 case "status":

@@ -80,6 +80,9 @@ namespace Talvora.Core.Player
                 CurrentSongChanged?.Invoke(this, new SongChangedEventArgs(_currentSong, previousIndex, index));
         }
 
+        /// <summary>Takes the length of a "queue" event, which comes before its "status".</summary>
+        public void ApplyLength(int length) => Set(ref _playlistLength, length, nameof(PlaylistLength));
+
         private void Set<T>(ref T field, T value, string name)
         {
             if (EqualityComparer<T>.Default.Equals(field, value))

@@ -459,6 +459,20 @@ namespace Android.App
         {
         }
 
+        /// <summary>The user removed the app's task from the recent apps: each running service is told.</summary>
+        internal static void RemoveTask(Intent rootIntent)
+        {
+            System.Collections.Generic.List<Service> running;
+            lock (_running)
+            {
+                running = new System.Collections.Generic.List<Service>(_running.Values);
+            }
+            foreach (var service in running)
+            {
+                service.OnTaskRemoved(rootIntent);
+            }
+        }
+
         public void StopSelf()
         {
             lock (_running)

@@ -296,6 +296,8 @@ namespace AndroidX.Fragment.App
         {
             _activity = activity;
             _parent = parent;
+            // A fragment's child manager, made when first asked for, is at once at the fragment's state.
+            _state = parent?.State ?? FragmentState.Initializing;
         }
 
         internal enum Op
@@ -536,6 +538,26 @@ namespace AndroidX.Fragment.App
             if (fragment.View != null)
             {
                 fragment.View.Visibility = hidden ? ViewStates.Gone : ViewStates.Visible;
+                if (!hidden)
+                {
+                    LayOutLists(fragment.View);
+                }
+            }
+        }
+
+        /// <summary>A view shown again is laid out again: its lists bind their adapter's items anew, as they are now.</summary>
+        private static void LayOutLists(View view)
+        {
+            if (view is AndroidX.RecyclerView.Widget.RecyclerView list)
+            {
+                list.RequestLayout();
+            }
+            if (view is ViewGroup group)
+            {
+                for (var i = 0; i < group.ChildCount; i++)
+                {
+                    LayOutLists(group.GetChildAt(i));
+                }
             }
         }
     }

@@ -20,6 +20,9 @@ namespace AndroidX.ConstraintLayout.Widget
         public ConstraintLayout(Context context) : base(context)
         {
         }
+
+        /// <summary>The layout resource of the constraints last applied, or 0 for those cloned from a view.</summary>
+        internal int AppliedLayout { get; set; }
     }
 
     /// <summary>A layout's constraints: which layout they were cloned from.</summary>
@@ -40,6 +43,7 @@ namespace AndroidX.ConstraintLayout.Widget
 
         public void ApplyTo(ConstraintLayout constraintLayout)
         {
+            constraintLayout.AppliedLayout = LayoutResId;
         }
     }
 }

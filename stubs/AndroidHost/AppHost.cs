@@ -169,6 +169,14 @@ namespace AndroidHost
                     return OnUi(() => Scroll(rest));
                 case "row":
                     return OnUi(() => Row(rest.Split(' ')));
+                case "removetask":
+                    return OnUi(() =>
+                    {
+                        Service.RemoveTask(Host.Activities.FirstOrDefault()?.Intent);
+                        return null;
+                    });
+                case "drag":
+                    return OnUi(() => Drag(rest.Split(' ')));
                 case "menu":
                     return OnUi(() => Menu(rest));
                 case "pref":
@@ -320,6 +328,17 @@ namespace AndroidHost
             }
             target.PerformClick();
             return null;
+        }
+
+        /// <summary>Drags row FROM of a list to TO and lets go.</summary>
+        private string Drag(string[] args)
+        {
+            if (args.Length != 3 || !int.TryParse(args[1], out var from) || !int.TryParse(args[2], out var to))
+            {
+                return "drag LIST FROM TO";
+            }
+            var helper = (Screen.Find(args[0]) as AndroidX.RecyclerView.Widget.RecyclerView)?.TouchHelper;
+            return helper != null && helper.Drag(from, to) ? null : $"cannot drag row {from} of {args[0]} to {to}";
         }
 
         private string Type(string id, string text)

@@ -326,6 +326,10 @@ namespace AndroidHost
                     parts.Add($"progress={progress.Progress}/{progress.Max}");
                     shows = true;
                     break;
+                case AndroidX.ConstraintLayout.Widget.ConstraintLayout constraints when constraints.AppliedLayout != 0:
+                    parts.Add("constraints=" + ImageName(constraints.AppliedLayout));
+                    shows = true;
+                    break;
                 case ImageView image when image.Source != null:
                     parts.Add("image=" + ImageName(image.Source));
                     shows = true;
@@ -334,6 +338,15 @@ namespace AndroidHost
             if (!view.Enabled)
             {
                 parts.Add("[disabled]");
+            }
+            if (view.Background is Android.Graphics.Drawables.ColorDrawable)
+            {
+                parts.Add("[highlighted]");
+                shows = true;
+            }
+            if (shows && view.Alpha < 1)
+            {
+                parts.Add($"alpha={view.Alpha}");
             }
             return shows ? string.Join(" ", parts) : null;
         }

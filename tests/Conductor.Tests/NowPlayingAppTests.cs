@@ -1,0 +1,269 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Android.App;
+using AndroidHost;
+using Talvora.Core;
+using Talvora.Core.Data.Services;
+using Talvora.Core.Player;
+using Talvora.Core.Setting;
+using TalvoraDevice;
+using Xunit;
+
+namespace Conductor.Tests
+{
+    /// <summary>The app in the host: now playing, the queue, playlists, volume and the notification.</summary>
+    [Collection(Network.Name)]
+    public sealed class NowPlayingAppTests : IDisposable
+    {
+        private const string BlueHour = "/Music/Jazz/Mara Lindqvist/Blue Hours/1-01 Blue Hour.flac";
+        private const string HarbourLights = "/Music/Jazz/Mara Lindqvist/Blue Hours/1-02 Harbour Lights.flac";
+        private const string QuietRain = "/Music/Jazz/Mara Lindqvist/Blue Hours/1-03 Quiet Rain.flac";
+
+        private readonly Player _device;
+        private AppHost _host;
+
+        public NowPlayingAppTests()
+        {
+            var options = Network.Player("Talvora Den", "A100", "127.0.0.1");
+            options.HttpPort = 80;
+            _device = new Player(options).Start();
+        }
+
+        public void Dispose()
+        {
+            _host?.Stop();
+            TalvoraHelper.DisconnectAsync().Wait();
+            _device.Dispose();
+        }
+
+        private static IPlayerController Controller => TalvoraHelper.CurrentTalvora.Controller;
+
+        /// <summary>Starts the app, pairs it with the player, and has the player play these songs as its queue.</summary>
+        private void Connect(params string[] songs)
+        {
+            // A Wi-Fi of its own: the app would connect at once to the last player of a Wi-Fi it knows.
+            var id = Guid.NewGuid().ToString("N");
+            _host = new AppHost(new HostSettings { Ssid = "Now Playing " + id, FilesDir = Path.Combine(Path.GetTempPath(), "conductor-app-" + id) });
+            // The app's settings are one per process: read them anew, from the app's new folder,
+            // not as other tests left them.
+            UserSetting.Reload();
+            _host.Start();
+            Assert.True(_host.WaitFor("item 0: Talvora Den"));
+            _host.Run("dialog item 0");
+            Assert.True(_host.WaitFor("Register this phone"));
+            _host.Run("type EditText " + _device.ShownPasscode);
+            _host.Run("dialog positive");
+            Assert.True(_host.WaitFor(screen => Regex.IsMatch(screen, "toolbarTitle \"[1-9][0-9]* ")), _host.Show());
+            if (songs.Length > 0)
+            {
+                Controller.AddRangeAsync(songs, OptionForAddPosition.ReplaceQueue).Wait();
+                Assert.True(_host.WaitFor("current_song_title \"Blue Hour\""), _host.Show());
+            }
+        }
+
+        private static void Has(string text, string screen) => Assert.True(screen.Contains(text), text + " is not on the screen:\n" + screen);
+
+        /// <summary>Taps a button of the player screen until it shows the text: the screen takes one tap a second.</summary>
+        private void Press(string id, string text)
+        {
+            for (var tries = 0; tries < 3 && !_host.Run("tap " + id).Contains(text); tries++)
+            {
+                if (_host.WaitFor(text, 1500))
+                {
+                    return;
+                }
+            }
+            WaitFor(text);
+        }
+
+        private void WaitFor(string text) => Assert.True(_host.WaitFor(text), _host.Show());
+
+        private void WaitFor(Regex pattern) => Assert.True(_host.WaitFor(pattern.IsMatch), _host.Show());
+
+        [Fact]
+        public void MiniPlayerShowsTheSongAndPlaysPausesSkipsAndOpensThePlayer()
+        {
+            Connect(BlueHour, HarbourLights);
+            var screen = _host.Show();
+            Has("current_song_detail \"Mara Lindqvist\"", screen);
+            Has("current_song_cover image=bytes", screen);
+            WaitFor(new Regex("current_song_progress progress=[1-9][0-9]*/254"));
+
+            _host.Run("tap play_button");
+            WaitFor("play_button image=drawable/ic_play_circle_35dp");
+            _host.Run("tap play_button");
+            WaitFor("play_button image=drawable/ic_pause_circle_35dp");
+
+            _host.Run("tap next");
+            WaitFor("current_song_title \"Harbour Lights\"");
+            _host.Run("tap previous");
+            WaitFor("current_song_title \"Blue Hour\"");
+
+            // Past 4 seconds, previous starts the song again.
+            Controller.SeekCurrent(100).Wait();
+            WaitFor(new Regex("progress=10[0-9]/254"));
+            _host.Run("tap previous");
+            WaitFor(new Regex("progress=[0-3]/254"));
+            Has("current_song_title \"Blue Hour\"", _host.Show());
+
+            Has("== PlayerActivity", _host.Run("tap player_container"));
+        }
+
+        [Fact]
+        public void PlayerScreenShowsTheSongAndDrivesThePlayer()
+        {
+            Connect(BlueHour, HarbourLights);
+            var screen = _host.Run("tap player_container");
+            Has("currentsongTextview \"Blue Hour\"", screen);
+            Has("currentsongArtistAlbum \"Mara Lindqvist\"", screen);
+            Has("currentsongAlbum \"Blue Hours\"", screen);
+            Has("data_container \"FLAC · 96kHz · Jazz · 3100kbps · 24bit · 93.9 MB\"", screen);
+
+            Has("cover image=http://127.0.0.1/cover/2/back", _host.Run("row tab_layout 1"));
+            Has("constraints=layout/expanded_player_layout", _host.Run("tap cover"));
+            Assert.DoesNotContain("constraints=", _host.Run("tap cover"));
+
+            _host.Run("seek seekbar 100");
+            WaitFor(new Regex("elapsed \"1:4[0-9]\""));
+            Has("ImageView shuffle alpha=0.5", _host.Show());
+            Press("shuffle", "ImageView shuffle" + Environment.NewLine);
+            Has("repeat image=drawable/ic_repeat_all alpha=0.5", _host.Show());
+            Press("repeat", "repeat image=drawable/ic_repeat_all" + Environment.NewLine);
+            Press("repeat", "repeat image=drawable/ic_repeat_track");
+            Press("repeat", "repeat image=drawable/ic_repeat_all alpha=0.5");
+
+            _host.Run("rate ratingBar 4");
+            _host.Run("tap close");
+            Has("ratingBar rating=4", _host.Run("tap player_container"));
+
+            Has("The city turns to blue", _host.Run("tap currentsongLyrics"));
+            Controller.Next().Wait();
+            WaitFor("title \"Harbour Lights\"");
+            _host.Run("back");
+            WaitFor("currentsongTextview \"Harbour Lights\"");
+            Assert.DoesNotContain("currentsongLyrics", _host.Show());
+
+            screen = _host.Run("tap more");
+            Has("== PlayerDetailActivity", screen);
+            Has("textViewValue \"Harbour Lights\"", screen);
+        }
+
+        [Fact]
+        public void PlayerScreenFavouritesAStreamingTrack()
+        {
+            Connect();
+            ServiceManager.it.LoginAsync(ContentType.Qobuz, "anna", "sonata-42").Wait();
+            Controller.AddAsync("qobuz://track/q-t1", OptionForAddPosition.PlayNow).Wait();
+            WaitFor("current_song_title \"Aria\"");
+
+            var screen = _host.Run("tap player_container");
+            Assert.DoesNotContain("ratingBar", screen);
+            var before = Regex.Match(screen, "ImageView favorite image=\\S+").Value;
+            Assert.NotEmpty(before);
+            _host.Run("tap favorite");
+            Assert.True(_host.WaitFor(s => !s.Contains(before)), _host.Show());
+        }
+
+        [Fact]
+        public void QueueListsMarksPlaysMovesAndClears()
+        {
+            Connect(BlueHour, HarbourLights, QuietRain);
+            Has("badge_number \"3\"", _host.Show());
+            Controller.AddRangeAsync(Enumerable.Repeat(HarbourLights, 7)).Wait();
+            WaitFor("badge_number \"9+\"");
+
+            var screen = _host.Run("tap ic_queue");
+            Assert.DoesNotContain("badge_number", screen);
+            Has("queue_playtime \"48:58, 1/10\"", screen);
+            Assert.Matches("row 0\\s+LinearLayout linearLayoutContent \\[highlighted\\]", screen);
+
+            _host.Run("row queue_recyclerview 2");
+            WaitFor("queue_playtime \"48:58, 3/10\"");
+            Assert.Matches("row 2\\s+LinearLayout linearLayoutContent \\[highlighted\\]", _host.Show());
+            Has("textViewTitle \"Blue Hour\"", _host.Run("row queue_recyclerview 0 imageViewMore"));
+            _host.Run("back");
+
+            _host.Run("drag queue_recyclerview 2 0");
+            WaitFor("queue_playtime \"48:58, 1/10\"");
+            Assert.Matches("row 0\\s+LinearLayout linearLayoutContent \\[highlighted\\]\\s+\\S+ \\S+ \\S+\\s+TextView textViewQueueTitle \"Quiet Rain\"", _host.Show());
+
+            _host.Run("tap queue_swap");
+            _host.Run("dialog positive");
+            _host.Run("tap queue_consume");
+            WaitFor("\"Consume\" [on]");
+            _host.Run("tap queue_repeat");
+            WaitFor(new Regex("queue_repeat image=drawable/baseline_repeat_24\r?\n"));
+            _host.Run("tap queue_shuffle");
+            WaitFor(new Regex("queue_shuffle\r?\n"));
+
+            _host.Run("tap queue_save");
+            _host.Run("type playlist_name Evening");
+            _host.Run("tap playlist_save");
+            Assert.Contains("Evening", Controller.PlaylistNames.ToList());
+
+            _host.Run("tap queue_clear");
+            _host.Run("menu Clear all but the playing song");
+            WaitFor("queue_playtime \"4:36, 1/1\"");
+            _host.Run("tap queue_clear");
+            _host.Run("menu Clear");
+            WaitFor("queue_playtime \"\"");
+            Assert.DoesNotContain("row 0", _host.Show());
+        }
+
+        [Fact]
+        public void PlaylistsListRecentFirstLoadIntoTheQueueAndDeleteAfterAsking()
+        {
+            Connect(BlueHour, HarbourLights);
+            Controller.AddToPlaylistAsync("Evening", new[] { QuietRain, HarbourLights }).Wait();
+            _host.Run("tap ic_queue");
+            var screen = _host.Run("row queue_tab 1");
+            Assert.Matches("row 0\\s+TextView textViewPlaylist \"Recently played[^\"]*\"\\s+row 1\\s+TextView textViewPlaylist \"Evening\"", screen);
+
+            screen = _host.Run("row recycler_view 1");
+            Has("TabView \"Queue\" [on]", screen);
+            WaitFor("queue_playtime \"9:37, 1/2\"");
+            Has("current_song_title \"Quiet Rain\"", _host.Show());
+
+            _host.Run("row queue_tab 1");
+            Has("Delete this playlist?", _host.Run("row recycler_view 1 imageViewDelete"));
+            _host.Run("dialog positive");
+            WaitFor("Recently played");
+            Assert.DoesNotContain("Evening", _host.Show());
+        }
+
+        [Fact]
+        public void VolumeKeysOpenTheDialogThatSetsThePlayerAndCloses()
+        {
+            Connect();
+            var screen = _host.Run("key volumeup");
+            Has("VolumeText \"40\"", screen);
+            Has("VolumeText \"41\"", _host.Run("tap VolumeUp"));
+            Has("VolumeText \"40\"", _host.Run("tap VolumeDown"));
+            Has("VolumeMuteIcon image=drawable/ic_volume_off", _host.Run("tap VolumeMute"));
+            _host.Run("tap VolumeInput");
+            Has("VolumeInputText \"Optical\"", _host.Run("menu Optical"));
+            Has("PhaseText \"Phase-\"", _host.Run("tap Phase"));
+            _host.Run("tap VolumeOutput");
+            Has("VolumeOutputText \"Headphone\"", _host.Run("menu Headphone"));
+
+            Has("VolumeDialog", _host.Show());
+            Assert.True(_host.WaitFor(s => !s.Contains("VolumeDialog"), 8000), _host.Show());
+        }
+
+        [Fact]
+        public void NotificationFollowsTheSongAndRemovingTheTaskLogsOutAndDisconnects()
+        {
+            Connect(BlueHour, HarbourLights);
+            WaitFor("notification: Blue Hour | Mara Lindqvist");
+            Controller.Next().Wait();
+            WaitFor("notification: Harbour Lights | Mara Lindqvist");
+
+            ServiceManager.it.LoginAsync(ContentType.Qobuz, "anna", "sonata-42").Wait();
+            _host.Run("removetask");
+            Assert.True(_host.WaitFor(_ => TalvoraHelper.CurrentTalvora == null), _host.Show());
+            Assert.Empty(ServiceManager.it.LoggedInServices());
+        }
+    }
+}
