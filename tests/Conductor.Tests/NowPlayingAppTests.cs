@@ -127,12 +127,17 @@ namespace Conductor.Tests
 
             _host.Run("seek seekbar 100");
             WaitFor(new Regex("elapsed \"1:4[0-9]\""));
+            Press("play", "play image=drawable/ic_play" + Environment.NewLine);
+            Press("play", "play image=drawable/ic_pause");
+            Press("next", "currentsongTextview \"Harbour Lights\"");
+            Press("previous", "currentsongTextview \"Blue Hour\"");
             Has("ImageView shuffle alpha=0.5", _host.Show());
             Press("shuffle", "ImageView shuffle" + Environment.NewLine);
             Has("repeat image=drawable/ic_repeat_all alpha=0.5", _host.Show());
             Press("repeat", "repeat image=drawable/ic_repeat_all" + Environment.NewLine);
             Press("repeat", "repeat image=drawable/ic_repeat_track");
             Press("repeat", "repeat image=drawable/ic_repeat_all alpha=0.5");
+            Press("shuffle", "ImageView shuffle alpha=0.5");
 
             _host.Run("rate ratingBar 4");
             _host.Run("tap close");
