@@ -44,15 +44,15 @@ namespace Conductor.Tests
         [Fact]
         public void AppSettingsArePersisted()
         {
-            var keywords = new Dictionary<DayOfWeek, List<string>> { [DayOfWeek.Monday] = new List<string> { "bach", "ravel" } };
+            var keywords = new Dictionary<EViewType, List<string>> { [EViewType.Composer] = new List<string> { "bach", "ravel" } };
             UserSetting.Setting.App.Set(FieldsForAppConfig.search_recentKeywords_map, keywords);
-            UserSetting.Setting.App.Set(FieldsForAppConfig.ViewType, DayOfWeek.Friday);
+            UserSetting.Setting.App.Set(FieldsForAppConfig.ViewType, EViewType.Albums);
             UserSetting.Reload();
 
             var app = UserSetting.Setting.App;
 
-            Assert.Equal(keywords, app.Get(FieldsForAppConfig.search_recentKeywords_map, new Dictionary<DayOfWeek, List<string>>()));
-            Assert.Equal(DayOfWeek.Friday, app.Get(FieldsForAppConfig.ViewType, DayOfWeek.Sunday));
+            Assert.Equal(keywords, app.Get(FieldsForAppConfig.search_recentKeywords_map, new Dictionary<EViewType, List<string>>()));
+            Assert.Equal(EViewType.Albums, app.Get(FieldsForAppConfig.ViewType, EViewType.Song));
         }
 
         private sealed record EndPoint(string Name, ConnectionInfo ConnectionInfo) : ITalvoraEndPoint;
