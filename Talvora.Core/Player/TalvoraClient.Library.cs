@@ -77,6 +77,7 @@ namespace Talvora.Core.Player
                 OnDatabaseOpened?.Invoke(this, false);
                 return;
             }
+            await FileBrowser.Refresh().ConfigureAwait(false);
             if (updated)
                 OnDatabaseUpdated?.Invoke(this, new DatabaseUpdatedEventArgs());
             OnDatabaseOpened?.Invoke(this, true);

@@ -583,7 +583,7 @@ namespace Android.Views
                     {
                         try
                         {
-                            return a.GetExportedTypes();
+                            return a.GetTypes();
                         }
                         catch (Exception)
                         {

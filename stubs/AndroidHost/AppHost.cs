@@ -169,6 +169,8 @@ namespace AndroidHost
                     return OnUi(() => Scroll(rest));
                 case "row":
                     return OnUi(() => Row(rest.Split(' ')));
+                case "longrow":
+                    return OnUi(() => Row(rest.Split(' '), longPress: true));
                 case "menu":
                     return OnUi(() => Menu(rest));
                 case "pref":
@@ -302,7 +304,7 @@ namespace AndroidHost
         }
 
         /// <summary>Taps row N of a list (its item view), or the view ID in that row.</summary>
-        private string Row(string[] args)
+        private string Row(string[] args, bool longPress = false)
         {
             if (args.Length < 2 || !int.TryParse(args[1], out var position))
             {
@@ -317,6 +319,11 @@ namespace AndroidHost
             if (target == null)
             {
                 return $"no view {args[2]} in that row";
+            }
+            if (longPress)
+            {
+                target.PerformLongClick();
+                return null;
             }
             target.PerformClick();
             return null;

@@ -98,7 +98,7 @@ namespace AndroidHost
             }
             if (activity != null)
             {
-                var options = MenuItems(activity.OptionsMenu).Select(i => i.ToString()?.Trim()).ToList();
+                var options = MenuItems(activity.OptionsMenu).Select(i => i.ToString()?.Trim() + (((SimpleMenuItem)i).IconRes != 0 ? " image=" + ImageName(((SimpleMenuItem)i).IconRes) : "")).ToList();
                 if ((activity as AndroidX.AppCompat.App.AppCompatActivity)?.SupportActionBar?.DisplayHomeAsUpEnabled == true)
                 {
                     options.Insert(0, "up");
@@ -316,6 +316,10 @@ namespace AndroidHost
                     break;
                 case TextView textView:
                     parts.Add($"\"{textView.Text}\"");
+                    shows = true;
+                    break;
+                case Google.Android.Material.TextField.TextInputLayout input when input.ErrorEnabled:
+                    parts.Add($"error=\"{input.Error}\"");
                     shows = true;
                     break;
                 case RatingBar rating:

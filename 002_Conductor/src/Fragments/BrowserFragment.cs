@@ -230,9 +230,9 @@ namespace Conductor.Fragments
             UpdateAlbumLayoutTypeIcon(CurrentAlbumLayoutType);
 
             var ratingFilter = Filter.RatingFilter;
-            // A rating range other than 1 to 5 stars counts as an active filter and switches the
-            // filter icon to its enabled form.
-            var isRatingFilterExist = !(ratingFilter.Item1 == RatingFilter.Star1 && ratingFilter.Item2 == RatingFilter.Star5);
+            // A rating range other than the whole slider (1 star to not rated) counts as an active
+            // filter and switches the filter icon to its enabled form.
+            var isRatingFilterExist = !(ratingFilter.Item1 == RatingFilter.OneStar && ratingFilter.Item2 == RatingFilter.NotRated);
             // Any added-date value above zero or any audio property other than the default also
             // counts as an active filter.
             var isAddedFilterExist = Filter.AddedDateFilter > 0 || Filter.AudioPropertyFilter != default;

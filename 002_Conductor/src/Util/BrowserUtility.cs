@@ -18,10 +18,10 @@ namespace Conductor.Util
         static readonly (int, int)[] localViewtypeResource = { (Resource.Plurals.Browser_MenuItemCount_AllTracks,      Resource.String.AllTracks),
                                                                (Resource.Plurals.Browser_MenuItemCount_Albums,         Resource.String.AllAlbums),
                                                                (Resource.Plurals.Browser_MenuItemCount_Artists,        Resource.String.AllArtists),
+                                                               (Resource.Plurals.Browser_MenuItemCount_Genres,         Resource.String.AllGenres),
                                                                (Resource.Plurals.Browser_MenuItemCount_Composers,      Resource.String.AllComposers),
-                                                               (Resource.Plurals.Browser_MenuItemCount_AlbumArtists,   Resource.String.AlbumArtists),
-                                                               (Resource.Plurals.Browser_MenuItemCount_SongArtists,    Resource.String.SongArtists),
-                                                               (Resource.Plurals.Browser_MenuItemCount_Genres,         Resource.String.AllGenres) };
+                                                               (Resource.Plurals.Browser_MenuItemCount_Conductors,     Resource.String.AllConductors),
+                                                               (0,                                                     Resource.String.Folders) };
 
         /// <summary>
         /// Streaming services have no album artist, song artist or genre entries, so Playlists
