@@ -55,6 +55,8 @@ namespace Android.Text
                 .ConvertAll(s => s.What).ToArray();
         }
 
+        internal bool HasSpans => _spans.Count > 0;
+
         public override string ToString()
         {
             return _text;

@@ -180,9 +180,29 @@ namespace Android.Views
         {
         }
 
+        /// <summary>The fragment that registered the view for a context menu.</summary>
+        internal AndroidX.Fragment.App.Fragment ContextMenuOwner { get; set; }
+
+        /// <summary>Shows the menu its registering fragment fills in; false when there is none or it stays empty.</summary>
         public bool ShowContextMenu(float x, float y)
         {
-            return false;
+            if (ContextMenuOwner == null)
+            {
+                return false;
+            }
+            var popup = new ContextMenuPopup(ContextMenuOwner, this);
+            if (popup.Menu.Items.Count == 0)
+            {
+                return false;
+            }
+            Android.App.Host.ShowDialog(popup);
+            return true;
+        }
+
+        /// <summary>A touch of the view (the host's input, before a tap's click): Touch's handlers run.</summary>
+        internal void DispatchTouch(MotionEventActions action)
+        {
+            Touch?.Invoke(this, new TouchEventArgs(true, new MotionEvent(action, X, Y)));
         }
 
         /// <summary>Runs the action; the UI thread's queue comes with the host.</summary>
@@ -734,6 +754,28 @@ namespace Android.Views
     {
     }
 
+    /// <summary>A view's context menu on screen: the fragment that registered the view fills it and is told of the pick.</summary>
+    internal sealed class ContextMenuPopup
+    {
+        private readonly AndroidX.Fragment.App.Fragment _owner;
+
+        public ContextMenuPopup(AndroidX.Fragment.App.Fragment owner, View view)
+        {
+            _owner = owner;
+            Menu = new SimpleMenu(owner.Context);
+            owner.OnCreateContextMenu(Menu, view, null);
+        }
+
+        public SimpleMenu Menu { get; }
+
+        /// <summary>A tap on the item (the host's input): the menu closes, then the fragment gets the item.</summary>
+        public void Click(IMenuItem item)
+        {
+            Android.App.Host.DismissDialog(this);
+            _owner.OnContextItemSelected(item);
+        }
+    }
+
     /// <summary>A menu: its items in the order added.</summary>
     internal sealed class SimpleMenu : Java.Lang.Object, IContextMenu
     {
@@ -758,7 +800,7 @@ namespace Android.Views
 
         public IMenuItem Add(int groupId, int itemId, int order, Java.Lang.ICharSequence title)
         {
-            var item = new SimpleMenuItem(itemId, title?.ToString());
+            var item = new SimpleMenuItem(itemId, title?.ToString()) { Marked = title is Android.Text.SpannableString { HasSpans: true } };
             Items.Add(item);
             return item;
         }
@@ -786,6 +828,8 @@ namespace Android.Views
         public string Title { get; }
         public bool IsVisible { get; private set; } = true;
         public int IconRes { get; private set; }
+        /// <summary>The title carries a span (a colour, ...) that sets it apart.</summary>
+        public bool Marked { get; init; }
 
         public IMenuItem SetIcon(int iconRes)
         {

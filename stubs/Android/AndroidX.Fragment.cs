@@ -104,6 +104,7 @@ namespace AndroidX.Fragment.App
 
         public void RegisterForContextMenu(View view)
         {
+            view.ContextMenuOwner = this;
         }
 
         public virtual void OnAttach(Context context)

@@ -207,6 +207,9 @@ namespace AndroidHost
                 case PopupMenu popup:
                     popup.Dismiss();
                     return null;
+                case ContextMenuPopup contextMenu:
+                    Host.DismissDialog(contextMenu);
+                    return null;
                 case AndroidX.Fragment.App.DialogFragment fragment:
                     fragment.Dismiss();
                     return null;
@@ -253,6 +256,8 @@ namespace AndroidHost
             {
                 return $"{id} is disabled";
             }
+            view.DispatchTouch(MotionEventActions.Down);
+            view.DispatchTouch(MotionEventActions.Up);
             view.PerformClick();
             return null;
         }
@@ -348,6 +353,8 @@ namespace AndroidHost
                     return Tap(popup.Menu, title, popup.Click);
                 case PopupMenu popup:
                     return Tap(popup.Menu, title, popup.Click);
+                case ContextMenuPopup contextMenu:
+                    return Tap(contextMenu.Menu, title, contextMenu.Click);
             }
             var activity = Host.Current;
             if (activity == null)

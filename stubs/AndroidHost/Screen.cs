@@ -200,6 +200,13 @@ namespace AndroidHost
                         text.AppendLine("  " + item.ToString()?.Trim());
                     }
                     break;
+                case ContextMenuPopup contextMenu:
+                    text.AppendLine("-- menu");
+                    foreach (SimpleMenuItem item in MenuItems(contextMenu.Menu))
+                    {
+                        text.AppendLine("  " + item.ToString()?.Trim() + (item.Marked ? " [marked]" : ""));
+                    }
+                    break;
                 case AndroidX.Fragment.App.Fragment fragment:
                     text.AppendLine("-- dialog: " + fragment.GetType().Name);
                     if (fragment.View != null)
@@ -312,6 +319,11 @@ namespace AndroidHost
                 case CompoundButton check:
                     parts.Add($"\"{check.Text}\"");
                     parts.Add(check.Checked ? "[on]" : "[off]");
+                    shows = true;
+                    break;
+                case AutoCompleteTextView field when field.Adapter?.Count > 0:
+                    parts.Add($"\"{field.Text}\"");
+                    parts.Add("suggestions: " + string.Join(" | ", Enumerable.Range(0, field.Adapter.Count).Select(i => (field.Adapter.GetView(i, null, null) as TextView)?.Text)));
                     shows = true;
                     break;
                 case TextView textView:

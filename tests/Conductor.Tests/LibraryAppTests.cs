@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Android.App;
 using AndroidHost;
+using Talvora.Core;
+using Talvora.Core.Setting;
 using TalvoraDevice;
 using Xunit;
 
@@ -19,6 +22,8 @@ namespace Conductor.Tests
         /// <summary>A player and the app connected to it, showing the library's albums.</summary>
         public LibraryAppTests()
         {
+            // UserSettingTests leaves keywords of another key type in the shared app settings.
+            UserSetting.Setting.App.Set(FieldsForAppConfig.search_recentKeywords_map, new Dictionary<EViewType, List<string>>());
             var options = Network.Player("Talvora Den", "W20SE", "127.0.0.1");
             options.HttpPort = 80;
             _device = new Player(options).Start();
@@ -47,6 +52,21 @@ namespace Conductor.Tests
             _host.Run("row viewTypeTabs " + index);
             Assert.True(_host.WaitFor(shows), _host.Show());
             return _host.Show();
+        }
+
+        /// <summary>The row of the list on screen that shows the text.</summary>
+        private int RowOf(string text)
+        {
+            var row = -1;
+            foreach (var line in _host.Show().Split('\n'))
+            {
+                var trimmed = line.Trim();
+                if (trimmed.StartsWith("row "))
+                    row = int.Parse(trimmed.Substring(4));
+                else if (line.Contains($"\"{text}\""))
+                    return row;
+            }
+            return -1;
         }
 
         private static Talvora.Core.Player.IPlayerController Controller => TalvoraHelper.CurrentTalvora.Controller;
@@ -120,13 +140,13 @@ namespace Conductor.Tests
         public void ASongTapQueuesItAtTheEndAndACoverTapAfterTheCurrentSong()
         {
             Tab(0, "recycler_view");
-            _host.Run("row recycler_view 0 imageViewMore");
+            _host.Run($"row recycler_view {RowOf("After Hours")} imageViewMore");
             _host.Run("tap buttonPlayNow");
             Assert.True(_host.WaitFor("current_song_title \"After Hours\""), _host.Show());
 
-            _host.Run("row recycler_view 1");
+            _host.Run($"row recycler_view {RowOf("Aurora")}");
             Assert.True(_host.WaitFor(_ => Controller.Queue.Count == 2));
-            _host.Run("row recycler_view 2 imageViewCover");
+            _host.Run($"row recycler_view {RowOf("Blue Hour")} imageViewCover");
             Assert.True(_host.WaitFor(_ => Controller.Queue.Count == 3));
             Assert.Equal(new[] { "After Hours", "Blue Hour", "Aurora" }, Enumerable.Range(0, 3).Select(i => Controller.Queue[i].Title));
         }
@@ -159,16 +179,16 @@ namespace Conductor.Tests
         public void TheItemSheetPlaysQueuesRatesMakesPlaylistsAndGoesToTheItem()
         {
             Tab(0, "recycler_view");
-            _host.Run("row recycler_view 0 imageViewMore");
+            _host.Run($"row recycler_view {RowOf("After Hours")} imageViewMore");
             Assert.Contains("rating=3", _host.Run("rate ratingBar 3"));
             _host.Run("back");
-            Assert.Contains("rating=3", _host.Run("row recycler_view 0 imageViewMore"));
+            Assert.Contains("rating=3", _host.Run($"row recycler_view {RowOf("After Hours")} imageViewMore"));
 
             _host.Run("tap buttonCreatePlaylist");
             Assert.True(_host.WaitFor("EditText \"Playlist 1\""), _host.Show());
             _host.Run("dialog positive");
             Assert.True(_host.WaitFor(_ => !_host.Show().Contains("-- dialog")));
-            _host.Run("row recycler_view 1 imageViewMore");
+            _host.Run($"row recycler_view {RowOf("Aurora")} imageViewMore");
             _host.Run("tap buttonCreatePlaylist");
             Assert.True(_host.WaitFor("EditText \"Playlist 2\""), _host.Show());
             Assert.Contains("error=\"", _host.Run("type EditText Playlist 1"));
@@ -176,20 +196,20 @@ namespace Conductor.Tests
             Controller.LoadPlaylistNamesAsync().Wait();
             Assert.Equal(new[] { "Playlist 1" }, Controller.PlaylistNames);
 
-            _host.Run("row recycler_view 1 imageViewMore");
+            _host.Run($"row recycler_view {RowOf("Aurora")} imageViewMore");
             _host.Run("tap buttonAddToPlaylist");
             _host.Run("dialog item 0");
-            _host.Run("row recycler_view 2 imageViewMore");
+            _host.Run($"row recycler_view {RowOf("Blue Hour")} imageViewMore");
             _host.Run("tap buttonReplaceQueue");
             Assert.True(_host.WaitFor("current_song_title \"Blue Hour\""), _host.Show());
-            _host.Run("row recycler_view 0 imageViewMore");
+            _host.Run($"row recycler_view {RowOf("After Hours")} imageViewMore");
             _host.Run("tap buttonAddNextQueue");
-            _host.Run("row recycler_view 1 imageViewMore");
+            _host.Run($"row recycler_view {RowOf("Aurora")} imageViewMore");
             _host.Run("tap buttonAddEndPlayback");
             Assert.True(_host.WaitFor(_ => Controller.Queue.Count == 3));
             Assert.Equal(new[] { "Blue Hour", "After Hours", "Aurora" }, Enumerable.Range(0, 3).Select(i => Controller.Queue[i].Title));
 
-            _host.Run("row recycler_view 0 imageViewMore");
+            _host.Run($"row recycler_view {RowOf("After Hours")} imageViewMore");
             Assert.Contains("albumDetail_title \"Late Night Sessions\"", _host.Run("tap buttonGoToAlbum"));
         }
 
@@ -215,6 +235,87 @@ namespace Conductor.Tests
             Assert.Contains("buttonReplaceQueue", sheet);
             _host.Run("tap buttonReplaceQueue");
             Assert.True(_host.WaitFor(_ => Controller.Queue.Count == 25));
+        }
+
+        [Fact]
+        public void FiltersNarrowTheListsAndBackWithChangesAsksFirst()
+        {
+            Tab(0, "toolbarTitle \"25 tracks\"");
+            _host.Run("row filterTabs 1");
+            Assert.True(_host.WaitFor("toolbarTitle \"10 tracks\""), _host.Show());
+            _host.Run("row filterTabs 0");
+            Assert.True(_host.WaitFor("toolbarTitle \"25 tracks\""), _host.Show());
+
+            _host.Run("menu Filter");
+            Assert.True(_host.WaitFor("== FilterActivity"), _host.Show());
+            Assert.Contains("sampling384kHz \"384 kHz\" [on]", _host.Run("tap selectAll"));
+            _host.Run("tap selectAll");
+            _host.Run("tap dsd64");
+            Assert.Contains("Discard the changes to this filter?", _host.Run("back"));
+            Assert.Contains("== FilterActivity", _host.Run("dialog negative"));
+            _host.Run("tap apply");
+            Assert.True(_host.WaitFor("toolbarTitle \"3 tracks\""), _host.Show());
+            Assert.Contains("Filter image=drawable/ic_filter_activated", _host.Show());
+
+            _host.Run("menu Filter");
+            Assert.True(_host.WaitFor("== FilterActivity"), _host.Show());
+            _host.Run("tap dsd64");
+            _host.Run("tap apply");
+            Assert.True(_host.WaitFor("toolbarTitle \"25 tracks\""), _host.Show());
+            Assert.DoesNotContain("ic_filter_activated", _host.Show());
+        }
+
+        [Fact]
+        public void TheSortMenuMarksTheCurrentOrderAndKeepsTheChosenOne()
+        {
+            Tab(1, "album_recycler_view");
+            _host.Run("menu Layout");
+            _host.Run("menu List");
+            Assert.Contains("  Title [marked]", _host.Run("tap toolbar"));
+            _host.Run("menu Year");
+            Assert.True(_host.WaitFor(screen => screen.IndexOf("\"Cello Suites\"") < screen.IndexOf("\"Blue Hours\"")), _host.Show());
+
+            Tab(0, "toolbarTitle \"25 tracks\"");
+            Tab(1, "album_recycler_view");
+            Assert.Contains("  Year [marked]", _host.Run("tap toolbar"));
+            _host.Run("menu Title");
+            Assert.True(_host.WaitFor(screen => screen.IndexOf("\"Blue Hours\"") < screen.IndexOf("\"Cello Suites\"")), _host.Show());
+            _host.Run("menu Layout");
+            _host.Run("menu Medium grid");
+        }
+
+        [Fact]
+        public void SearchShowsResultsSuggestionsAndRecentKeywordsPerCategory()
+        {
+            if (!_host.Run("tap ic_search").Contains("view1 \"Songs\" [on]"))
+                _host.Run("tap view1");
+            _host.Run("tap remove_all_keywords");
+            _host.Run("type search_view pia");
+            Assert.True(_host.WaitFor("suggestions: Piano Concerto No. 20: I. Allegro"), _host.Show());
+            _host.Run("type search_view e");
+            Assert.True(_host.WaitFor("Button textViewFooter \"Show more songs\""), _host.Show());
+            Assert.Contains("row 9\n", _host.Show());
+            _host.Run("row recycler_view 10 textViewFooter");
+            Assert.True(_host.WaitFor("album_title \"Results for e\""), _host.Show());
+            Assert.Contains("\"Tromsø Blues\"", _host.Show());
+            _host.Run("back");
+
+            foreach (var keyword in new[] { "piano", "suite" })
+            {
+                _host.Run("type search_view " + keyword);
+                _host.Run("key search");
+            }
+            Assert.True(_host.WaitFor("textViewSongTitle \"Suite No. 1: Prelude\""), _host.Show());
+            var keywords = _host.Run("tap searchview_clearkeyword");
+            Assert.Contains("textViewKeyword \"piano\"", keywords);
+            Assert.Contains("textViewKeyword \"suite\"", keywords);
+            Assert.DoesNotContain("textViewKeyword", _host.Run("tap view2"));
+            _host.Run("tap view1");
+            var row = _host.Show().Split('\n').Where(l => l.Contains("textViewKeyword")).ToList().FindIndex(l => l.Contains("\"piano\""));
+            keywords = _host.Run($"row keyword_recycler_view {row} imageViewRemove");
+            Assert.DoesNotContain("\"piano\"", keywords);
+            Assert.Contains("textViewKeyword \"suite\"", keywords);
+            Assert.DoesNotContain("textViewKeyword", _host.Run("tap remove_all_keywords"));
         }
     }
 }

@@ -296,6 +296,9 @@ namespace Conductor.Fragments.Search {
             if (index == 3 && !_currentService.GetCapability().HasFlag(StreamingServiceFeatures.HasAlbumArtist))
                 index = 2;
 
+            // The button's own type, so the touch below only checks it (a browser type without a
+            // button, such as folders, would otherwise switch lists before the views exist).
+            _selectedViewType = GetViewTypeFromIndex(index);
             viewTypes[index].TouchView();
         }
 
