@@ -177,6 +177,8 @@ namespace AndroidHost
                     });
                 case "drag":
                     return OnUi(() => Drag(rest.Split(' ')));
+                case "longrow":
+                    return OnUi(() => Row(rest.Split(' '), longPress: true));
                 case "menu":
                     return OnUi(() => Menu(rest));
                 case "pref":
@@ -212,6 +214,9 @@ namespace AndroidHost
                     return null;
                 case PopupMenu popup:
                     popup.Dismiss();
+                    return null;
+                case ContextMenuPopup contextMenu:
+                    Host.DismissDialog(contextMenu);
                     return null;
                 case AndroidX.Fragment.App.DialogFragment fragment:
                     fragment.Dismiss();
@@ -259,6 +264,8 @@ namespace AndroidHost
             {
                 return $"{id} is disabled";
             }
+            view.DispatchTouch(MotionEventActions.Down);
+            view.DispatchTouch(MotionEventActions.Up);
             view.PerformClick();
             return null;
         }
@@ -310,7 +317,7 @@ namespace AndroidHost
         }
 
         /// <summary>Taps row N of a list (its item view), or the view ID in that row.</summary>
-        private string Row(string[] args)
+        private string Row(string[] args, bool longPress = false)
         {
             if (args.Length < 2 || !int.TryParse(args[1], out var position))
             {
@@ -325,6 +332,11 @@ namespace AndroidHost
             if (target == null)
             {
                 return $"no view {args[2]} in that row";
+            }
+            if (longPress)
+            {
+                target.PerformLongClick();
+                return null;
             }
             target.PerformClick();
             return null;
@@ -360,6 +372,8 @@ namespace AndroidHost
                     return Tap(popup.Menu, title, popup.Click);
                 case PopupMenu popup:
                     return Tap(popup.Menu, title, popup.Click);
+                case ContextMenuPopup contextMenu:
+                    return Tap(contextMenu.Menu, title, contextMenu.Click);
             }
             var activity = Host.Current;
             if (activity == null)

@@ -98,7 +98,7 @@ namespace AndroidHost
             }
             if (activity != null)
             {
-                var options = MenuItems(activity.OptionsMenu).Select(i => i.ToString()?.Trim()).ToList();
+                var options = MenuItems(activity.OptionsMenu).Select(i => i.ToString()?.Trim() + (((SimpleMenuItem)i).IconRes != 0 ? " image=" + ImageName(((SimpleMenuItem)i).IconRes) : "")).ToList();
                 if ((activity as AndroidX.AppCompat.App.AppCompatActivity)?.SupportActionBar?.DisplayHomeAsUpEnabled == true)
                 {
                     options.Insert(0, "up");
@@ -198,6 +198,13 @@ namespace AndroidHost
                     foreach (var item in MenuItems(popup.Menu))
                     {
                         text.AppendLine("  " + item.ToString()?.Trim());
+                    }
+                    break;
+                case ContextMenuPopup contextMenu:
+                    text.AppendLine("-- menu");
+                    foreach (SimpleMenuItem item in MenuItems(contextMenu.Menu))
+                    {
+                        text.AppendLine("  " + item.ToString()?.Trim() + (item.Marked ? " [marked]" : ""));
                     }
                     break;
                 case AndroidX.Fragment.App.Fragment fragment:
@@ -314,8 +321,17 @@ namespace AndroidHost
                     parts.Add(check.Checked ? "[on]" : "[off]");
                     shows = true;
                     break;
+                case AutoCompleteTextView field when field.Adapter?.Count > 0:
+                    parts.Add($"\"{field.Text}\"");
+                    parts.Add("suggestions: " + string.Join(" | ", Enumerable.Range(0, field.Adapter.Count).Select(i => (field.Adapter.GetView(i, null, null) as TextView)?.Text)));
+                    shows = true;
+                    break;
                 case TextView textView:
                     parts.Add($"\"{textView.Text}\"");
+                    shows = true;
+                    break;
+                case Google.Android.Material.TextField.TextInputLayout input when input.ErrorEnabled:
+                    parts.Add($"error=\"{input.Error}\"");
                     shows = true;
                     break;
                 case RatingBar rating:

@@ -1,0 +1,321 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Android.App;
+using AndroidHost;
+using Talvora.Core;
+using Talvora.Core.Setting;
+using TalvoraDevice;
+using Xunit;
+
+namespace Conductor.Tests
+{
+    /// <summary>Browsing the player's library in the app, and the item sheet for its items, as a user drives them.</summary>
+    [Collection(Network.Name)]
+    public sealed class LibraryAppTests : IDisposable
+    {
+        private readonly Player _device;
+        private readonly AppHost _host;
+
+        /// <summary>A player and the app connected to it, showing the library's albums.</summary>
+        public LibraryAppTests()
+        {
+            // UserSettingTests leaves keywords of another key type in the shared app settings.
+            UserSetting.Setting.App.Set(FieldsForAppConfig.search_recentKeywords_map, new Dictionary<EViewType, List<string>>());
+            var options = Network.Player("Talvora Den", "W20SE", "127.0.0.1");
+            options.HttpPort = 80;
+            _device = new Player(options).Start();
+            var folder = Path.Combine(Path.GetTempPath(), "conductor-app-" + Guid.NewGuid().ToString("N"));
+            _host = new AppHost(new HostSettings { Ssid = "Library Wifi", FilesDir = folder });
+            _host.Start();
+            Assert.True(_host.WaitFor(screen => screen.Contains("item 0: Talvora Den") || screen.Contains("Register this phone"), 60000), _host.Show());
+            if (!_host.Show().Contains("Register this phone"))
+                _host.Run("dialog item 0");
+            Assert.True(_host.WaitFor("Register this phone"));
+            _host.Run("type EditText " + _device.ShownPasscode);
+            _host.Run("dialog positive");
+            Assert.True(_host.WaitFor(screen => Regex.IsMatch(screen, "toolbarTitle \"[1-9/]")), _host.Show());
+        }
+
+        public void Dispose()
+        {
+            _host.Stop();
+            TalvoraHelper.DisconnectAsync().Wait();
+            _device.Dispose();
+        }
+
+        /// <summary>Selects tab N of the browser and waits for its list.</summary>
+        private string Tab(int index, string shows)
+        {
+            _host.Run("row viewTypeTabs " + index);
+            Assert.True(_host.WaitFor(shows), _host.Show());
+            return _host.Show();
+        }
+
+        /// <summary>The row of the list on screen that shows the text.</summary>
+        private int RowOf(string text)
+        {
+            var row = -1;
+            foreach (var line in _host.Show().Split('\n'))
+            {
+                var trimmed = line.Trim();
+                if (trimmed.StartsWith("row "))
+                    row = int.Parse(trimmed.Substring(4));
+                else if (line.Contains($"\"{text}\""))
+                    return row;
+            }
+            return -1;
+        }
+
+        private static Talvora.Core.Player.IPlayerController Controller => TalvoraHelper.CurrentTalvora.Controller;
+
+        [Fact]
+        public void TabsShowEachListWithItsTitleAndCount()
+        {
+            var screen = _host.Show();
+            foreach (var title in new[] { "All tracks", "All albums", "All artists", "All genres", "All composers", "All conductors", "Folders" })
+                Assert.Contains($"TabView \"{title}\"", screen);
+
+            Tab(0, "toolbarTitle \"25 tracks\"");
+            Tab(1, "toolbarTitle \"9 albums\"");
+            Tab(2, "toolbarTitle \"8 artists\"");
+            Tab(3, "toolbarTitle \"4 genres\"");
+            Tab(4, "toolbarTitle \"7 composers\"");
+            Tab(5, "toolbarTitle \"2 conductors\"");
+            Assert.Contains("textViewTitle \"Music\"", Tab(6, "toolbarTitle \"/\""));
+        }
+
+        [Fact]
+        public void AlbumLayoutPopupSwitchesBetweenItsThreeLayouts()
+        {
+            Tab(1, "album_recycler_view");
+            _host.Run("menu Layout");
+            Assert.Contains("textViewSongTitle \"Blue Hours\"", _host.Run("menu List"));
+            _host.Run("menu Layout");
+            Assert.Contains("AlbumTile \"Blue Hours\"", _host.Run("menu Large grid"));
+            _host.Run("menu Layout");
+            var screen = _host.Run("menu Medium grid");
+            Assert.Contains("AlbumCover", screen);
+            Assert.DoesNotContain("AlbumTile", screen);
+        }
+
+        [Fact]
+        public void ArtistsComposersConductorsAndGenresOpenTheirAlbumsOnATitledPage()
+        {
+            foreach (var (tab, list, name) in new[] { (2, "artist_recyclr_view", "ArtistName"), (3, "genre_recycler_view", "textViewGenre"), (4, "composer_recycler_view", "ArtistName"), (5, "conductor_recycler_view", "ArtistName") })
+            {
+                var first = Tab(tab, list).Split('\n').First(l => l.Contains(name + " \"")).Split('"')[1];
+                _host.Run($"row {list} 0");
+                Assert.True(_host.WaitFor($"album_title \"{first}\""), _host.Show());
+                Assert.Contains("viewpager_change_view_type", _host.Show());
+                _host.Run("back");
+            }
+
+            Tab(2, "artist_recyclr_view");
+            _host.Run("row artist_recyclr_view 0");
+            var rows = _host.Run("tap viewpager_change_view_type");
+            Assert.Contains("AutoCompleteTextView search_view", rows);
+            Assert.Contains("textViewHeader \"Symphonies 5 & 7\"", rows);
+            Assert.Contains("textViewSongTitle \"Symphony No. 5: I. Allegro con brio\"", rows);
+        }
+
+        [Fact]
+        public void AnAlbumOpensItsDetailsAndPlaysAll()
+        {
+            Tab(1, "album_recycler_view");
+            var screen = _host.Run("row album_recycler_view 0");
+            Assert.Contains("albumDetail_title \"Blue Hours\"", screen);
+            Assert.Contains("albumDetail_subTitle \"2021\"", screen);
+            Assert.Contains("albumDetail_artist \"Mara Lindqvist\"", screen);
+            Assert.Contains("textViewSongTitle \"Harbour Lights\"", screen);
+
+            _host.Run("tap albumDetail_playButton");
+            Assert.True(_host.WaitFor(_ => Controller.Queue.Count == 3));
+            Assert.Equal(new[] { "Blue Hour", "Harbour Lights", "Quiet Rain" }, Enumerable.Range(0, 3).Select(i => Controller.Queue[i].Title));
+        }
+
+        [Fact]
+        public void ASongTapQueuesItAtTheEndAndACoverTapAfterTheCurrentSong()
+        {
+            Tab(0, "recycler_view");
+            _host.Run($"row recycler_view {RowOf("After Hours")} imageViewMore");
+            _host.Run("tap buttonPlayNow");
+            Assert.True(_host.WaitFor("current_song_title \"After Hours\""), _host.Show());
+
+            _host.Run($"row recycler_view {RowOf("Aurora")}");
+            Assert.True(_host.WaitFor(_ => Controller.Queue.Count == 2));
+            _host.Run($"row recycler_view {RowOf("Blue Hour")} imageViewCover");
+            Assert.True(_host.WaitFor(_ => Controller.Queue.Count == 3));
+            Assert.Equal(new[] { "After Hours", "Blue Hour", "Aurora" }, Enumerable.Range(0, 3).Select(i => Controller.Queue[i].Title));
+        }
+
+        [Fact]
+        public void FoldersEnterGoUpAndBackQueueASongAndOpenTheSheet()
+        {
+            Tab(6, "textViewTitle \"Music\"");
+            foreach (var name in new[] { "Music", "Jazz", "Mara Lindqvist", "Blue Hours" })
+            {
+                var row = _host.Show().Split('\n').Where(l => l.Contains("textViewTitle")).ToList().FindIndex(l => l.Contains($"\"{name}\""));
+                _host.Run("row folder_recycler_view " + row);
+                Assert.True(_host.WaitFor($"toolbarTitle \"{name}\""), _host.Show());
+            }
+            Assert.Contains("textViewTitle \"1-02 Harbour Lights.flac\"", _host.Show());
+
+            _host.Run("row folder_recycler_view 1");
+            Assert.True(_host.WaitFor(_ => Controller.Queue.Count == 1 && Controller.Queue[0].Title == "Harbour Lights"));
+
+            var sheet = _host.Run("tap more_button");
+            Assert.Contains("textViewTitle \"\"/Music/Jazz/Mara Lindqvist/Blue Hours\"\"", sheet);
+            Assert.Contains("textViewDetail \"3 files\"", sheet);
+            _host.Run("back");
+
+            Assert.Contains("toolbarTitle \"Mara Lindqvist\"", _host.Run("back"));
+            Assert.Contains("toolbarTitle \"Jazz\"", _host.Run("tap folderUp"));
+        }
+
+        [Fact]
+        public void TheItemSheetPlaysQueuesRatesMakesPlaylistsAndGoesToTheItem()
+        {
+            Tab(0, "recycler_view");
+            _host.Run($"row recycler_view {RowOf("After Hours")} imageViewMore");
+            Assert.Contains("rating=3", _host.Run("rate ratingBar 3"));
+            _host.Run("back");
+            Assert.Contains("rating=3", _host.Run($"row recycler_view {RowOf("After Hours")} imageViewMore"));
+
+            _host.Run("tap buttonCreatePlaylist");
+            Assert.True(_host.WaitFor("EditText \"Playlist 1\""), _host.Show());
+            _host.Run("dialog positive");
+            Assert.True(_host.WaitFor(_ => !_host.Show().Contains("-- dialog")));
+            _host.Run($"row recycler_view {RowOf("Aurora")} imageViewMore");
+            _host.Run("tap buttonCreatePlaylist");
+            Assert.True(_host.WaitFor("EditText \"Playlist 2\""), _host.Show());
+            Assert.Contains("error=\"", _host.Run("type EditText Playlist 1"));
+            _host.Run("dialog positive");
+            Controller.LoadPlaylistNamesAsync().Wait();
+            Assert.Equal(new[] { "Playlist 1" }, Controller.PlaylistNames);
+
+            _host.Run($"row recycler_view {RowOf("Aurora")} imageViewMore");
+            _host.Run("tap buttonAddToPlaylist");
+            _host.Run("dialog item 0");
+            _host.Run($"row recycler_view {RowOf("Blue Hour")} imageViewMore");
+            _host.Run("tap buttonReplaceQueue");
+            Assert.True(_host.WaitFor("current_song_title \"Blue Hour\""), _host.Show());
+            _host.Run($"row recycler_view {RowOf("After Hours")} imageViewMore");
+            _host.Run("tap buttonAddNextQueue");
+            _host.Run($"row recycler_view {RowOf("Aurora")} imageViewMore");
+            _host.Run("tap buttonAddEndPlayback");
+            Assert.True(_host.WaitFor(_ => Controller.Queue.Count == 3));
+            Assert.Equal(new[] { "Blue Hour", "After Hours", "Aurora" }, Enumerable.Range(0, 3).Select(i => Controller.Queue[i].Title));
+
+            _host.Run($"row recycler_view {RowOf("After Hours")} imageViewMore");
+            Assert.Contains("albumDetail_title \"Late Night Sessions\"", _host.Run("tap buttonGoToAlbum"));
+        }
+
+        [Fact]
+        public void EachKindOfItemHasItsSheet()
+        {
+            Tab(1, "album_recycler_view");
+            _host.Run("row album_recycler_view 0");
+            Assert.Contains("buttonGoToArtist", _host.Run("tap more"));
+            _host.Run("tap buttonPlayRandom");
+            Assert.True(_host.WaitFor(_ => Controller.Queue.Count == 3));
+            _host.Run("back");
+
+            foreach (var (tab, list, command) in new[] { (2, "artist_recyclr_view", "row artist_recyclr_view 0 More"), (3, "genre_recycler_view", "longrow genre_recycler_view 0"), (4, "composer_recycler_view", "row composer_recycler_view 0 More"), (5, "conductor_recycler_view", "row conductor_recycler_view 0 More") })
+            {
+                Tab(tab, list);
+                Assert.Contains("buttonPlayNow \"Play now\"", _host.Run(command));
+                _host.Run("back");
+            }
+
+            Tab(0, "recycler_view");
+            var sheet = _host.Run("tap more_button");
+            Assert.Contains("buttonReplaceQueue", sheet);
+            _host.Run("tap buttonReplaceQueue");
+            Assert.True(_host.WaitFor(_ => Controller.Queue.Count == 25));
+        }
+
+        [Fact]
+        public void FiltersNarrowTheListsAndBackWithChangesAsksFirst()
+        {
+            Tab(0, "toolbarTitle \"25 tracks\"");
+            _host.Run("row filterTabs 1");
+            Assert.True(_host.WaitFor("toolbarTitle \"10 tracks\""), _host.Show());
+            _host.Run("row filterTabs 0");
+            Assert.True(_host.WaitFor("toolbarTitle \"25 tracks\""), _host.Show());
+
+            _host.Run("menu Filter");
+            Assert.True(_host.WaitFor("== FilterActivity"), _host.Show());
+            Assert.Contains("sampling384kHz \"384 kHz\" [on]", _host.Run("tap selectAll"));
+            _host.Run("tap selectAll");
+            _host.Run("tap dsd64");
+            Assert.Contains("Discard the changes to this filter?", _host.Run("back"));
+            Assert.Contains("== FilterActivity", _host.Run("dialog negative"));
+            _host.Run("tap apply");
+            Assert.True(_host.WaitFor("toolbarTitle \"3 tracks\""), _host.Show());
+            Assert.Contains("Filter image=drawable/ic_filter_activated", _host.Show());
+
+            _host.Run("menu Filter");
+            Assert.True(_host.WaitFor("== FilterActivity"), _host.Show());
+            _host.Run("tap dsd64");
+            _host.Run("tap apply");
+            Assert.True(_host.WaitFor("toolbarTitle \"25 tracks\""), _host.Show());
+            Assert.DoesNotContain("ic_filter_activated", _host.Show());
+        }
+
+        [Fact]
+        public void TheSortMenuMarksTheCurrentOrderAndKeepsTheChosenOne()
+        {
+            Tab(1, "album_recycler_view");
+            _host.Run("menu Layout");
+            _host.Run("menu List");
+            Assert.Contains("  Title [marked]", _host.Run("tap toolbar"));
+            _host.Run("menu Year");
+            Assert.True(_host.WaitFor(screen => screen.IndexOf("\"Cello Suites\"") < screen.IndexOf("\"Blue Hours\"")), _host.Show());
+
+            Tab(0, "toolbarTitle \"25 tracks\"");
+            Tab(1, "album_recycler_view");
+            Assert.Contains("  Year [marked]", _host.Run("tap toolbar"));
+            _host.Run("menu Title");
+            Assert.True(_host.WaitFor(screen => screen.IndexOf("\"Blue Hours\"") < screen.IndexOf("\"Cello Suites\"")), _host.Show());
+            _host.Run("menu Layout");
+            _host.Run("menu Medium grid");
+        }
+
+        [Fact]
+        public void SearchShowsResultsSuggestionsAndRecentKeywordsPerCategory()
+        {
+            if (!_host.Run("tap ic_search").Contains("view1 \"Songs\" [on]"))
+                _host.Run("tap view1");
+            _host.Run("tap remove_all_keywords");
+            _host.Run("type search_view pia");
+            Assert.True(_host.WaitFor("suggestions: Piano Concerto No. 20: I. Allegro"), _host.Show());
+            _host.Run("type search_view e");
+            Assert.True(_host.WaitFor("Button textViewFooter \"Show more songs\""), _host.Show());
+            Assert.Contains("row 9\n", _host.Show());
+            _host.Run("row recycler_view 10 textViewFooter");
+            Assert.True(_host.WaitFor("album_title \"Results for e\""), _host.Show());
+            Assert.Contains("\"Tromsø Blues\"", _host.Show());
+            _host.Run("back");
+
+            foreach (var keyword in new[] { "piano", "suite" })
+            {
+                _host.Run("type search_view " + keyword);
+                _host.Run("key search");
+            }
+            Assert.True(_host.WaitFor("textViewSongTitle \"Suite No. 1: Prelude\""), _host.Show());
+            var keywords = _host.Run("tap searchview_clearkeyword");
+            Assert.Contains("textViewKeyword \"piano\"", keywords);
+            Assert.Contains("textViewKeyword \"suite\"", keywords);
+            Assert.DoesNotContain("textViewKeyword", _host.Run("tap view2"));
+            _host.Run("tap view1");
+            var row = _host.Show().Split('\n').Where(l => l.Contains("textViewKeyword")).ToList().FindIndex(l => l.Contains("\"piano\""));
+            keywords = _host.Run($"row keyword_recycler_view {row} imageViewRemove");
+            Assert.DoesNotContain("\"piano\"", keywords);
+            Assert.Contains("textViewKeyword \"suite\"", keywords);
+            Assert.DoesNotContain("textViewKeyword", _host.Run("tap remove_all_keywords"));
+        }
+    }
+}
