@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
+using Talvora.Core;
+using Talvora.Core.Data.Services;
 using Android.App;
 using AndroidHost;
 using TalvoraDevice;
@@ -20,21 +22,34 @@ namespace Conductor.Tests
             var options = Network.Player("Talvora Den", "W20SE", "127.0.0.1");
             options.HttpPort = 80;
             _device = new Player(options).Start();
+            // A Wi-Fi of its own for each test: the app's settings outlive a test, and on a known
+            // Wi-Fi the app would connect to the last test's player by itself.
             var folder = Path.Combine(Path.GetTempPath(), "conductor-app-" + Guid.NewGuid().ToString("N"));
-            _host = new AppHost(new HostSettings { Ssid = "Streaming Wifi", FilesDir = folder });
+            _host = new AppHost(new HostSettings { Ssid = "Streaming " + Guid.NewGuid(), FilesDir = folder });
             _host.Start();
             Assert.True(_host.WaitFor("item 0: Talvora Den"));
             _host.Run("dialog item 0");
             Assert.True(_host.WaitFor("Register this phone with Talvora Den"));
             _host.Run("type EditText " + _device.ShownPasscode);
             _host.Run("dialog positive");
-            Assert.True(_host.WaitFor(screen => Regex.IsMatch(screen, "toolbarTitle \"[1-9][0-9]* ")), _host.Show());
+            Assert.True(_host.WaitFor(LibraryShown), _host.Show());
+        }
+
+        private static bool LibraryShown(string screen) => Regex.IsMatch(screen, "toolbarTitle \"[1-9][0-9]* ");
+
+        /// <summary>Runs a command and waits for the text on screen.</summary>
+        private void See(string command, string text)
+        {
+            _host.Run(command);
+            Assert.True(_host.WaitFor(text), _host.Show());
         }
 
         public void Dispose()
         {
             _host.Stop();
             TalvoraHelper.DisconnectAsync().Wait();
+            // The service browsed is kept in a static, which a new app process would start without.
+            ServiceManager.it.SelectService(ContentType.Local);
             _device.Dispose();
         }
 
@@ -50,17 +65,109 @@ namespace Conductor.Tests
         public void SettingsLogInRefusesAWrongPasswordAndLogsOut()
         {
             _host.Run("tap ic_settings");
-            Assert.Contains("pref Qobuz \"Qobuz\" Not logged in", _host.Run("pref settings_streaming"));
+            See("pref settings_streaming", "pref Qobuz \"Qobuz\" Not logged in");
 
             Assert.Contains("Wrong account or password.", LogIn("anna", "wrong"));
-            Assert.Contains("pref Qobuz \"Qobuz\" Not logged in", _host.Run("dialog positive"));
+            See("dialog positive", "pref Qobuz \"Qobuz\" Not logged in");
 
             LogIn("anna", "sonata-42");
             Assert.True(_host.WaitFor("pref Qobuz \"Qobuz\" Logged in"), _host.Show());
 
-            Assert.Contains("Log out of Qobuz?", _host.Run("pref Qobuz"));
+            See("pref Qobuz", "Log out of Qobuz?");
             _host.Run("dialog positive");
             Assert.True(_host.WaitFor("pref Qobuz \"Qobuz\" Not logged in"), _host.Show());
+        }
+
+        /// <summary>Logs an account in to Qobuz through the core and browses its albums.</summary>
+        private void BrowseQobuz(string account = "anna", string password = "sonata-42")
+        {
+            Assert.True(ServiceManager.it.LoginAsync(ContentType.Qobuz, account, password).Result);
+            _host.Run("menu Service");
+            _host.Run("menu Qobuz");
+            // The view shown is an app setting that other tests change: the albums are picked.
+            _host.Run("row viewTypeTabs 1");
+            Assert.True(_host.WaitFor("AlbumTile \"Winter Songs\""), _host.Show());
+        }
+
+        [Fact]
+        public void SourcePopupFollowsLoginsAndAPickRebuildsTheTabs()
+        {
+            var popup = _host.Run("menu Service");
+            Assert.Contains("Music Library", popup);
+            Assert.DoesNotContain("  Qobuz", popup);
+            _host.Run("back");
+
+            _host.Run("tap ic_settings");
+            _host.Run("pref settings_streaming");
+            LogIn("anna", "sonata-42");
+            _host.Run("back");
+            _host.Run("tap ic_browser");
+            See("menu Service", "  Qobuz");
+            See("back", "TabView \"All composers\"");
+
+            _host.Run("menu Service");
+            _host.Run("menu Qobuz");
+            _host.Run("row viewTypeTabs 1");
+            Assert.True(_host.WaitFor("AlbumTile \"Winter Songs\""), _host.Show());
+            var screen = _host.Show();
+            Assert.Contains("TabView \"All genres\"", screen);
+            Assert.Contains("ToggleButton \"New Releases\" [on]", screen);
+        }
+
+        [Fact]
+        public void ListsLoadTheNextPageAtTheEndUntilAllAreLoaded()
+        {
+            BrowseQobuz();
+            See("row viewTypeTabs 0", "textViewStreamingTitle \"Blue Hour\"");
+            Assert.DoesNotContain("row 3", _host.Show());
+            See("scroll song_recycler_view end", "row 5");
+            See("scroll song_recycler_view end", "row 6");
+            Assert.DoesNotContain("row 7", _host.Run("scroll song_recycler_view end"));
+        }
+
+        [Fact]
+        public void AlbumDetailsHeartAndTheFavouritesFollow()
+        {
+            BrowseQobuz();
+            _host.Run("row my_recycler_view 1");
+            Assert.True(_host.WaitFor("textViewStreamingTitle \"Blue Hour\""), _host.Show());
+            See("tap albumDetail_favorite", "albumDetail_favorite image=drawable/favorite_on");
+
+            _host.Run("back");
+            See("row filterTabs 2", "AlbumTile \"Blue Hours\"");
+            Assert.Contains("AlbumTile \"Goldberg Variations\"", _host.Show());
+        }
+
+        [Fact]
+        public void AnOwnPlaylistIsDeletedAfterAskingAndLeavesMyPlaylists()
+        {
+            BrowseQobuz("ben", "bebop-99");
+            See("row viewTypeTabs 4", "ToggleButton \"My Playlists\"");
+            See("row filterTabs 2", "AlbumTile \"Sunday Morning\"");
+            _host.Run("row recycler_view 0");
+            Assert.True(_host.WaitFor("textViewStreamingTitle \"Aria\""), _host.Show());
+
+            See("tap Edit", "Delete this playlist from your account?");
+            _host.Run("dialog positive");
+            Assert.True(_host.WaitFor(screen => screen.Contains("toolbarTitle \"My Playlists\"") && !screen.Contains("Sunday Morning")), _host.Show());
+        }
+
+        [Fact]
+        public void ArtistDetailsShowTheBiographyAndTabsAndAGenreItsAlbums()
+        {
+            BrowseQobuz();
+            See("row viewTypeTabs 2", "AlbumTile \"Clara Voss\"");
+            _host.Run("row my_recycler_view 0");
+            Assert.True(_host.WaitFor("artistDetail_shortDescription \"Clara Voss is a pianist"), _host.Show());
+            See("tap artistDetail_showFullDescription", "TextView title \"Clara Voss is a pianist");
+            _host.Run("back");
+            See("row tabLayout 1", "textViewStreamingTitle \"Variatio 1\"");
+            See("row tabLayout 2", "AlbumTile \"Lena Brandt\"");
+
+            _host.Run("back");
+            See("row viewTypeTabs 3", "AlbumTile \"Classical\"");
+            See("row recycler_view 0", "AlbumTile \"Goldberg Variations\"");
+            Assert.Contains("album_title \"Classical\"", _host.Show());
         }
     }
 }

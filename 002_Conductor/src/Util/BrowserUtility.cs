@@ -24,13 +24,13 @@ namespace Conductor.Util
                                                                (Resource.Plurals.Browser_MenuItemCount_Genres,         Resource.String.AllGenres) };
 
         /// <summary>
-        /// Streaming services have no album artist, song artist or genre entries, so Playlists
-        /// takes position 4.
+        /// Streaming services have no composer, album artist or song artist entries: position 3
+        /// (view type Genre) holds the genres, and Playlists takes position 4.
         /// </summary>
         static readonly (int, int)[] streamingViewtypeResource = { (Resource.Plurals.Browser_MenuItemCount_AllTracks,      Resource.String.AllTracks),
                                                                    (Resource.Plurals.Browser_MenuItemCount_Albums,         Resource.String.AllAlbums),
                                                                    (Resource.Plurals.Browser_MenuItemCount_Artists,        Resource.String.AllArtists),
-                                                                   (Resource.Plurals.Browser_MenuItemCount_Composers,      Resource.String.AllComposers),
+                                                                   (Resource.Plurals.Browser_MenuItemCount_Genres,         Resource.String.AllGenres),
                                                                    (Resource.Plurals.Browser_MenuItemCount_Playlists,      Resource.String.StreamingPlaylists) };
 
         /// <summary>
