@@ -169,5 +169,25 @@ namespace Conductor.Tests
             See("row recycler_view 0", "AlbumTile \"Goldberg Variations\"");
             Assert.Contains("album_title \"Classical\"", _host.Show());
         }
+
+        [Fact]
+        public void TheItemSheetPlaysAddsToANewPlaylistFavoursAndGoesToTheAlbum()
+        {
+            BrowseQobuz();
+            See("row viewTypeTabs 0", "textViewStreamingTitle \"Blue Hour\"");
+            _host.Run("row song_recycler_view 0 imageViewMore");
+            See("tap buttonPlayNow", "current_song_title \"Aria\"");
+
+            _host.Run("row song_recycler_view 2 imageViewMore");
+            See("tap buttonCreatePlaylist", "Create a playlist");
+            _host.Run("dialog positive");
+            _host.Run("row song_recycler_view 2 imageViewMore");
+            See("tap buttonAddToPlaylist", "item 0: Playlist 1");
+            _host.Run("dialog item 0");
+
+            _host.Run("row song_recycler_view 2 imageViewMore");
+            See("tap buttonFavorite", "buttonFavorite image=drawable/favorite_on");
+            See("tap buttonGoToAlbum", "albumDetail_title \"Blue Hours\"");
+        }
     }
 }
