@@ -16,6 +16,8 @@ namespace Talvora.Core.Data.Services
     {
         private JObject _account;
 
+        private const int IntegratedSearchCount = 11;
+
         public StreamingService(ContentType type)
         {
             ServiceType = type;
@@ -130,12 +132,24 @@ namespace Talvora.Core.Data.Services
 
         public async Task<IntegratedSearchResult> IntegratedSearch(string keyword)
         {
-            var tracks = SearchForAsync<IStreamingTrack>(EViewType.Song, keyword);
-            var artists = SearchForAsync<IStreamingArtist>(EViewType.Artist, keyword);
-            var albums = SearchForAsync<IStreamingAlbum>(EViewType.Album, keyword);
-            var playlists = SearchForAsync<IStreamingPlaylist>(EViewType.Playlist, keyword);
+            var tracks = SearchFirstAsync<IStreamingTrack>(EViewType.Song, keyword);
+            var artists = SearchFirstAsync<IStreamingArtist>(EViewType.Artist, keyword);
+            var albums = SearchFirstAsync<IStreamingAlbum>(EViewType.Album, keyword);
+            var playlists = SearchFirstAsync<IStreamingPlaylist>(EViewType.Playlist, keyword);
             await Task.WhenAll(tracks, artists, albums, playlists).ConfigureAwait(false);
             return new IntegratedSearchResult { Tracks = tracks.Result, Artists = artists.Result, Albums = albums.Result, Playlists = playlists.Result };
+        }
+
+        /// <summary>
+        /// One category of the integrated search, with as many pages loaded as the search screen
+        /// shows (ten, and an eleventh for its "show more"): it reads them by index up to Count.
+        /// </summary>
+        private async Task<IStreamingObjectCollection<T>> SearchFirstAsync<T>(EViewType viewType, string keyword) where T : IStreamingServiceObject
+        {
+            var list = await SearchForAsync<T>(viewType, keyword).ConfigureAwait(false);
+            while (!list.FullyLoaded && list.CountForLoadedItems < IntegratedSearchCount)
+                await list.LoadNextAsync().ConfigureAwait(false);
+            return list;
         }
 
         public async Task<IStreamingPlaylist> CreatePlaylistAsync(string name)
