@@ -139,9 +139,7 @@ namespace Conductor.Fragments.Settings.TalvoraBasic
 		{
 			await ActivityHelper.RunOnBackgroundWithDialog(Context, Task.Run(async () =>
 				{
-					// The leading "0:" sits inside the custom format string, so it is copied into
-					// the output as literal text.
-					var time = DateTime.Now.ToString("0:yyyy-MM-dd H:mm:ss zzz");
+					var time = DateTime.Now.ToString("yyyy-MM-dd H:mm:ss zzz");
 					await basicInfo.SetTimeZone(time, TimeZoneInfo.Local.Id);
 					await basicInfo.LoadInformation();
 				}));

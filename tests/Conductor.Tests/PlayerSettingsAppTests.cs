@@ -1,0 +1,204 @@
+using System;
+using System.IO;
+using System.Text.RegularExpressions;
+using Android.App;
+using AndroidHost;
+using TalvoraDevice;
+using Xunit;
+
+namespace Conductor.Tests
+{
+    /// <summary>The player's settings in the app in the host, as a user drives them.</summary>
+    [Collection(Network.Name)]
+    public sealed class PlayerSettingsAppTests : IDisposable
+    {
+        private readonly Player _device;
+        private readonly Player _other;
+        private AppHost _host;
+
+        public PlayerSettingsAppTests()
+        {
+            var options = Network.Player("Talvora Den", "W20SE", "127.0.0.1");
+            options.HttpPort = 80;
+            _device = new Player(options).Start();
+            var other = Network.Player("Talvora Hall", "A100", "127.0.0.2");
+            other.HttpPort = 80;
+            _other = new Player(other).Start();
+        }
+
+        public void Dispose()
+        {
+            _host?.Stop();
+            TalvoraHelper.DisconnectAsync().Wait();
+            _device.Dispose();
+            _other.Dispose();
+        }
+
+        private void Start(bool is64Bit = true, string folder = null)
+        {
+            folder ??= Path.Combine(Path.GetTempPath(), "conductor-app-" + Guid.NewGuid().ToString("N"));
+            _host = new AppHost(new HostSettings { Ssid = "Settings " + Guid.NewGuid().ToString("N"), FilesDir = folder, Is64Bit = is64Bit });
+            _host.Start();
+        }
+
+        /// <summary>Picks the player at that row of the picker and types its passcode.</summary>
+        private void Pair(int row, Player device)
+        {
+            Assert.True(_host.WaitFor("item 1: Talvora"), _host.Show());
+            _host.Run($"dialog item {row}");
+            Assert.True(_host.WaitFor("Register this phone"), _host.Show());
+            _host.Run("type EditText " + device.ShownPasscode);
+            _host.Run("dialog positive");
+        }
+
+        /// <summary>Starts the app, connects to the player at that row and opens the settings.</summary>
+        private void OpenSettings(int row = 0)
+        {
+            Start();
+            Pair(row, row == 0 ? _device : _other);
+            Assert.True(_host.WaitFor(screen => Regex.IsMatch(screen, "toolbarTitle \"[1-9]")), _host.Show());
+            _host.Run("tap ic_settings");
+            Assert.True(_host.WaitFor("pref settings_talvora_basic \"Player information\" \n"), _host.Show());
+        }
+
+        [Fact]
+        public void SettingsNeedAPlayerAndShowTheCurrentOne()
+        {
+            Start();
+            Assert.True(_host.WaitFor("item 1: Talvora"));
+            _host.Run("dialog negative");
+            var screen = _host.Run("tap ic_settings");
+            Assert.Contains("pref settings_talvora_basic \"Player information\"  [disabled]", screen);
+            Assert.Contains("pref settings_version \"Version\" \n", screen);
+
+            Assert.Contains("Select a player", _host.Run("pref settings_talvora"));
+            Pair(1, _other);
+            Assert.True(_host.WaitFor("pref settings_talvora \"Player\" Talvora Hall (127.0.0.2)"), _host.Show());
+            Assert.Contains("pref settings_advanced \"Advanced\" \n", _host.Show());
+        }
+
+        [Fact]
+        public void PlayerInformationRefusesABadNameAndSetsLanguageAndTime()
+        {
+            OpenSettings();
+            _host.Run("pref settings_talvora_basic");
+            _host.Run("pref rename");
+            _host.Run("type EditText Den_2");
+            Assert.Contains("Use only letters, digits and hyphens.", _host.Run("dialog positive"));
+            _host.Run("dialog positive");
+            _host.Run("pref rename");
+            _host.Run("type EditText Den-0123456789ab");
+            Assert.Contains("The name must be shorter than 16 characters.", _host.Run("dialog positive"));
+            _host.Run("dialog positive");
+
+            _host.Run("pref language");
+            Assert.Contains("pref language \"Language\" Deutsch", _host.Run("dialog item 5"));
+            _host.Run("pref dateTime");
+            _host.Run("dialog positive");
+            Assert.True(_host.WaitFor($"pref dateTime \"Date and time\" {TimeZoneInfo.Local.Id}, "), _host.Show());
+
+            _host.Run("pref rename");
+            _host.Run("type EditText Den-2");
+            _host.Run("dialog positive");
+            Assert.True(_host.WaitFor("pref settings_talvora \"Player\" No player selected"), _host.Show());
+            _host.Run("pref settings_talvora");
+            Assert.True(_host.WaitFor("Den-2 | (IP: 127.0.0.1)"), _host.Show());
+            _host.Run("dialog negative");
+        }
+
+        [Fact]
+        public void TurningThePlayerOffDropsIt()
+        {
+            OpenSettings();
+            _host.Run("pref settings_talvora_basic");
+            _host.Run("pref turn_off");
+            Assert.True(_host.WaitFor("No player selected"), _host.Show());
+        }
+
+        [Fact]
+        public void DiskInformationFormatsOnlyAfterDeleteAndCopiesFromUsb()
+        {
+            OpenSettings();
+            var screen = _host.Run("pref settings_disk_information");
+            Assert.Contains("pref hdd_status0 \"Status\" Normal", screen);
+            Assert.Contains("pref usb_status \"Status\" USB storage ready", screen);
+            string Used() => Regex.Match(_host.Show(), "pref hdd_space_used0 .*").Value;
+            var used = Used();
+
+            _host.Run("pref hdd_format0");
+            _host.Run("type EditText Delete");
+            Assert.Contains("-- dialog: Format the disk", _host.Run("dialog positive"));
+            _host.Run("type EditText delete");
+            Assert.Contains("The disk is being formatted.", _host.Run("dialog positive"));
+            _host.Run("dialog positive");
+            Assert.True(_host.WaitFor(_ => Used() != used), _host.Show());
+
+            used = Used();
+            _host.Run("pref usb_copy");
+            Assert.True(_host.WaitFor(_ => Used() != used), _host.Show());
+        }
+
+        [Fact]
+        public void AdvancedShowsTheModelsSectionsAndChangesThePlayer()
+        {
+            OpenSettings();
+            var screen = _host.Run("pref settings_advanced");
+            Assert.Contains("pref dual_wire_section", screen);
+            Assert.DoesNotContain("pref volume_section", screen);
+            Assert.Contains("pref settings_fade \"Fade in and out\"  [on]", screen);
+            _host.Run("pref settings_fade");
+            _host.Run("back");
+            Assert.Contains("pref settings_fade \"Fade in and out\"  [off]", _host.Run("pref settings_advanced"));
+
+            _host.Run("back");
+            _host.Run("pref settings_talvora");
+            Pair(1, _other);
+            Assert.True(_host.WaitFor("Talvora Hall (127.0.0.2)"), _host.Show());
+            screen = _host.Run("pref settings_advanced");
+            Assert.Contains("pref volume_section", screen);
+            Assert.DoesNotContain("pref dual_wire_section", screen);
+        }
+
+        [Fact]
+        public void VersionShowsTheAppThePlayerAndThePhone()
+        {
+            OpenSettings();
+            var screen = _host.Run("pref settings_version");
+            Assert.Contains("pref app_version \"App version\" 1.0 (1)", screen);
+            Assert.Contains("pref system_software_version \"System software version\" 3.1.11", screen);
+            Assert.Contains("pref ip_address \"IP address\" 127.0.0.1", screen);
+            Assert.Contains($"pref timezone \"Time zone\" {TimeZoneInfo.Local.Id}", screen);
+            Assert.Contains("pref copyright \"Copyright\" ©", screen);
+        }
+
+        [Fact]
+        public void ScannerRunsACleanScan()
+        {
+            OpenSettings();
+            Assert.Contains("pref clean_scan \"Clean scan\"", _host.Run("pref settings_scanner"));
+            _host.Run("pref clean_scan");
+            Assert.True(_host.WaitFor("The library was built again."), _host.Show());
+        }
+
+        [Fact]
+        public void EndOfSupportNoticeShowsOnA32BitPhoneUntilTicked()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "conductor-app-" + Guid.NewGuid().ToString("N"));
+            Start(false, folder);
+            Assert.True(_host.WaitFor("This phone is no longer supported."), _host.Show());
+            _host.Run("dialog negative");
+            _host.Run("tap checkbox");
+            _host.Run("dialog positive");
+            _host.Stop();
+            Start(false, folder);
+            Assert.True(_host.WaitFor("item 1: Talvora"), _host.Show());
+            Assert.DoesNotContain("no longer supported", _host.Show());
+            _host.Run("dialog negative");
+            _host.Stop();
+            Start(true);
+            Assert.True(_host.WaitFor("item 1: Talvora"), _host.Show());
+            Assert.DoesNotContain("no longer supported", _host.Show());
+            _host.Run("dialog negative");
+        }
+    }
+}
