@@ -341,6 +341,14 @@ namespace Android.Widget
         }
     }
 
+    /// <summary>The list an alert dialog shows its adapter's rows in.</summary>
+    public class ListView : AdapterView
+    {
+        public ListView(Context context) : base(context)
+        {
+        }
+    }
+
     public abstract class AdapterView : ViewGroup
     {
         protected AdapterView(Context context) : base(context)
@@ -349,6 +357,9 @@ namespace Android.Widget
 
         public event EventHandler<ItemClickEventArgs> ItemClick;
         public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
+
+        /// <summary>A long press on the item at that position (the host's input).</summary>
+        internal void PerformItemLongClick(int position) => ItemLongClick?.Invoke(this, new ItemLongClickEventArgs(true, this, null, position, position));
 
         public class ItemClickEventArgs : EventArgs
         {

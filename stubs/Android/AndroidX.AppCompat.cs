@@ -63,6 +63,8 @@ namespace AndroidX.AppCompat.App
         public View View => _builder.View;
         public string[] Items => _builder.Items;
         public IListAdapter Adapter => _builder.Adapter;
+        private ListView _listView;
+        public ListView ListView => _listView ??= new ListView(Context);
 
         /// <summary>The text of the button of that kind, or null when the dialog has none.</summary>
         public string ButtonText(DialogButtonType which)

@@ -235,8 +235,16 @@ namespace AndroidHost
                     return dialog.Press(DialogButtonType.Neutral) ? null : "no neutral button";
                 case "item":
                     return parts.Length > 1 && int.TryParse(parts[1], out var position) && dialog.PressItem(position) ? null : "no such item";
+                case "longitem":
+                    if (parts.Length < 2 || !int.TryParse(parts[1], out var longPosition) || dialog.Adapter == null || longPosition >= dialog.Adapter.Count)
+                    {
+                        return "no such item";
+                    }
+                    dialog.Adapter.GetView(longPosition, null, dialog.ListView);
+                    dialog.ListView.PerformItemLongClick(longPosition);
+                    return null;
                 default:
-                    return "dialog positive|negative|neutral|item N";
+                    return "dialog positive|negative|neutral|item N|longitem N";
             }
         }
 

@@ -165,7 +165,7 @@ namespace AndroidHost
                     }
                     for (var i = 0; i < (alert.Adapter?.Count ?? 0); i++)
                     {
-                        text.AppendLine($"  item {i}: {RowText(alert.Adapter.GetView(i, null, null))}");
+                        text.AppendLine($"  item {i}: {RowText(alert.Adapter.GetView(i, null, alert.ListView))}");
                     }
                     if (alert.View != null)
                     {

@@ -181,6 +181,17 @@ namespace Conductor.Tests
         }
 
         [Fact]
+        public void ALongPressInThePickerHandsTheMailAppTheSupportEmail()
+        {
+            Start();
+            Assert.True(_host.WaitFor("item 1: Talvora Hall"), _host.Show());
+            Assert.Contains("Send the information of this player to support?", _host.Run("dialog longitem 1"));
+            _host.Run("dialog positive");
+            Assert.True(_host.WaitFor("intent: android.intent.action.SENDTO mailto:"), _host.Show());
+            _host.Run("dialog negative");
+        }
+
+        [Fact]
         public void EndOfSupportNoticeShowsOnA32BitPhoneUntilTicked()
         {
             var folder = Path.Combine(Path.GetTempPath(), "conductor-app-" + Guid.NewGuid().ToString("N"));
