@@ -38,14 +38,13 @@ namespace Talvora.Core.Player
         /// <summary>
         /// Called when the phone has connected: downloads the database, and again each time the
         /// player says its library changed. The events come after ConnectAsync has returned: the
-        /// first one waits for the player's answer. The file browser lists the disks at the same time.
+        /// first one waits for the player's answer.
         /// </summary>
         private void OpenLibrary()
         {
             EventReceived -= OnLibraryEvent;
             EventReceived += OnLibraryEvent;
             _ = OpenDatabaseAsync(false);
-            _ = FileBrowser.MoveToRoot();
         }
 
         private void OnLibraryEvent(string name, JObject data)

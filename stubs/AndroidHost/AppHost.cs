@@ -53,6 +53,8 @@ namespace AndroidHost
             });
             Host.WaitIdle();
             Host.Crashed -= OnCrashed;
+            // The app's process ends here, and with it the discovery rounds it may have left running.
+            Talvora.Core.Abstractions.TalvoraBrowser.Current.StopDiscovery();
         }
 
         /// <summary>Runs one command, lets the UI settle and gives the screen (after the error, when the command failed).</summary>
