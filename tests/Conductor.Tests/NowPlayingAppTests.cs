@@ -244,14 +244,21 @@ namespace Conductor.Tests
             Connect();
             var screen = _host.Run("key volumeup");
             Has("VolumeText \"40\"", screen);
-            Has("VolumeText \"41\"", _host.Run("tap VolumeUp"));
-            Has("VolumeText \"40\"", _host.Run("tap VolumeDown"));
-            Has("VolumeMuteIcon image=drawable/ic_volume_off", _host.Run("tap VolumeMute"));
+            // Each change shows when the player's answer comes back, which may be after the UI settles.
+            _host.Run("tap VolumeUp");
+            WaitFor("VolumeText \"41\"");
+            _host.Run("tap VolumeDown");
+            WaitFor("VolumeText \"40\"");
+            _host.Run("tap VolumeMute");
+            WaitFor("VolumeMuteIcon image=drawable/ic_volume_off");
             _host.Run("tap VolumeInput");
-            Has("VolumeInputText \"Optical\"", _host.Run("menu Optical"));
-            Has("PhaseText \"Phase-\"", _host.Run("tap Phase"));
+            _host.Run("menu Optical");
+            WaitFor("VolumeInputText \"Optical\"");
+            _host.Run("tap Phase");
+            WaitFor("PhaseText \"Phase-\"");
             _host.Run("tap VolumeOutput");
-            Has("VolumeOutputText \"Headphone\"", _host.Run("menu Headphone"));
+            _host.Run("menu Headphone");
+            WaitFor("VolumeOutputText \"Headphone\"");
 
             Has("VolumeDialog", _host.Show());
             Assert.True(_host.WaitFor(s => !s.Contains("VolumeDialog"), 8000), _host.Show());

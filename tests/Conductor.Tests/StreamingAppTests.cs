@@ -181,6 +181,7 @@ namespace Conductor.Tests
             _host.Run("row song_recycler_view 2 imageViewMore");
             See("tap buttonCreatePlaylist", "Create a playlist");
             _host.Run("dialog positive");
+            Assert.True(_host.WaitFor(screen => !screen.Contains("Create a playlist")), _host.Show());
             _host.Run("row song_recycler_view 2 imageViewMore");
             See("tap buttonAddToPlaylist", "item 0: Playlist 1");
             _host.Run("dialog item 0");
