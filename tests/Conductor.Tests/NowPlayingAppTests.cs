@@ -242,8 +242,10 @@ namespace Conductor.Tests
         public void VolumeKeysOpenTheDialogThatSetsThePlayerAndCloses()
         {
             Connect();
-            var screen = _host.Run("key volumeup");
-            Has("VolumeText \"40\"", screen);
+            // The player's volume control is read after connecting.
+            Assert.True(_host.WaitFor(_ => TalvoraHelper.CurrentTalvora?.VolumeController != null), _host.Show());
+            _host.Run("key volumeup");
+            WaitFor("VolumeText \"40\"");
             // Each change shows when the player's answer comes back, which may be after the UI settles.
             _host.Run("tap VolumeUp");
             WaitFor("VolumeText \"41\"");
