@@ -235,64 +235,11 @@ namespace AndroidX.AppCompat.Widget
         }
     }
 
-    public class PopupMenu : Java.Lang.Object
+    /// <summary>AndroidX's popup menu: the same as the platform's here.</summary>
+    public class PopupMenu : Android.Widget.PopupMenu
     {
-        public PopupMenu(Context context, View anchor)
+        public PopupMenu(Context context, View anchor) : base(context, anchor)
         {
-            Anchor = anchor;
-            Menu = new SimpleMenu(context);
-        }
-
-        public View Anchor { get; }
-        public IMenu Menu { get; }
-        public bool IsShowing { get; private set; }
-
-        public event EventHandler<MenuItemClickEventArgs> MenuItemClick;
-        public event EventHandler<DismissEventArgs> DismissEvent;
-
-        public void Show()
-        {
-            IsShowing = true;
-            Android.App.Host.ShowDialog(this);
-        }
-
-        public void Dismiss()
-        {
-            if (IsShowing)
-            {
-                IsShowing = false;
-                Android.App.Host.DismissDialog(this);
-                DismissEvent?.Invoke(this, new DismissEventArgs(this));
-            }
-        }
-
-        /// <summary>A tap on the item (the host's input): the click handler runs, then the menu closes.</summary>
-        public void Click(IMenuItem item)
-        {
-            MenuItemClick?.Invoke(this, new MenuItemClickEventArgs(true, item));
-            Dismiss();
-        }
-
-        public class MenuItemClickEventArgs : EventArgs
-        {
-            public MenuItemClickEventArgs(bool handled, IMenuItem item)
-            {
-                Handled = handled;
-                Item = item;
-            }
-
-            public bool Handled { get; set; }
-            public IMenuItem Item { get; }
-        }
-
-        public class DismissEventArgs : EventArgs
-        {
-            public DismissEventArgs(PopupMenu menu)
-            {
-                Menu = menu;
-            }
-
-            public PopupMenu Menu { get; }
         }
     }
 }

@@ -211,9 +211,6 @@ namespace AndroidHost
                         dialog.Cancel();
                     }
                     return null;
-                case AndroidX.AppCompat.Widget.PopupMenu popup:
-                    popup.Dismiss();
-                    return null;
                 case PopupMenu popup:
                     popup.Dismiss();
                     return null;
@@ -378,8 +375,6 @@ namespace AndroidHost
         {
             switch (TopDialog)
             {
-                case AndroidX.AppCompat.Widget.PopupMenu popup:
-                    return Tap(popup.Menu, title, popup.Click);
                 case PopupMenu popup:
                     return Tap(popup.Menu, title, popup.Click);
                 case ContextMenuPopup contextMenu:

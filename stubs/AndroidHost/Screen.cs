@@ -186,13 +186,6 @@ namespace AndroidHost
                         PrintView(text, plain.ContentView, 1);
                     }
                     break;
-                case AndroidX.AppCompat.Widget.PopupMenu popup:
-                    text.AppendLine("-- menu");
-                    foreach (var item in MenuItems(popup.Menu))
-                    {
-                        text.AppendLine("  " + item.ToString()?.Trim());
-                    }
-                    break;
                 case PopupMenu popup:
                     text.AppendLine("-- menu");
                     foreach (var item in MenuItems(popup.Menu))
