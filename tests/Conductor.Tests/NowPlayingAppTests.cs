@@ -141,9 +141,11 @@ namespace Conductor.Tests
 
             _host.Run("rate ratingBar 4");
             _host.Run("tap close");
-            Has("ratingBar rating=4", _host.Run("tap player_container"));
+            _host.Run("tap player_container");
+            WaitFor("ratingBar rating=4");
 
-            Has("The city turns to blue", _host.Run("tap currentsongLyrics"));
+            _host.Run("tap currentsongLyrics");
+            WaitFor("The city turns to blue");
             Controller.Next().Wait();
             WaitFor("title \"Harbour Lights\"");
             _host.Run("back");
