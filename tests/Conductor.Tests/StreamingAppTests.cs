@@ -165,6 +165,7 @@ namespace Conductor.Tests
             See("row tabLayout 2", "AlbumTile \"Lena Brandt\"");
 
             _host.Run("back");
+            Assert.True(_host.WaitFor(screen => !screen.Contains("artistDetail_") && screen.Contains("AlbumTile \"Clara Voss\"")), _host.Show());
             See("row viewTypeTabs 3", "AlbumTile \"Classical\"");
             See("row recycler_view 0", "AlbumTile \"Goldberg Variations\"");
             Assert.Contains("album_title \"Classical\"", _host.Show());
@@ -185,6 +186,7 @@ namespace Conductor.Tests
             _host.Run("row song_recycler_view 2 imageViewMore");
             See("tap buttonAddToPlaylist", "item 0: Playlist 1");
             _host.Run("dialog item 0");
+            Assert.True(_host.WaitFor(screen => !screen.Contains("buttonAddToPlaylist")), _host.Show());
 
             _host.Run("row song_recycler_view 2 imageViewMore");
             See("tap buttonFavorite", "buttonFavorite image=drawable/favorite_on");
