@@ -141,8 +141,32 @@ namespace Google.Android.Material.Chip
     /// <summary>Chips of which one at most is checked.</summary>
     public class ChipGroup : ViewGroup
     {
+        private static int _nextId = 1;
+
+        /// <summary>As Android's ChipGroup does, gives a chip without an id one of its own; checking a chip unchecks the others.</summary>
         public ChipGroup(Context context) : base(context)
         {
+            ChildViewAdded += (_, e) =>
+            {
+                if (e.Child is not Chip chip)
+                {
+                    return;
+                }
+                if (chip.Id == 0)
+                {
+                    chip.Id = _nextId++;
+                }
+                chip.CheckedChange += (_, c) =>
+                {
+                    for (var i = 0; c.IsChecked && i < ChildCount; i++)
+                    {
+                        if (GetChildAt(i) is Chip other && other != chip)
+                        {
+                            other.Checked = false;
+                        }
+                    }
+                };
+            };
         }
 
         /// <summary>The checked chip's id, -1 when none is checked.</summary>

@@ -167,6 +167,11 @@ namespace AndroidHost
                     return set.Length == 2 && float.TryParse(set[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var value)
                         ? OnUi(() => verb == "seek" ? Seek(set[0], (int)value) : Rate(set[0], value))
                         : $"{verb} ID N";
+                case "range":
+                    var range = rest.Split(' ');
+                    return range.Length == 3 && int.TryParse(range[1], out var low) && int.TryParse(range[2], out var high)
+                        ? OnUi(() => Range(range[0], low, high))
+                        : "range ID LOW HIGH";
                 case "scroll":
                     return OnUi(() => Scroll(rest));
                 case "row":
@@ -305,6 +310,26 @@ namespace AndroidHost
                 return $"no rating bar {id}";
             }
             bar.Rate(rating);
+            return null;
+        }
+
+        /// <summary>
+        /// Drags the thumbs of the app's two-thumb range bar to ticks LOW and HIGH, as the bar ends a drag:
+        /// it keeps the ticks (mLeftIndex, mRightIndex) and tells the listener the app gave it.
+        /// </summary>
+        private string Range(string id, int low, int high)
+        {
+            var bar = Screen.Find(id);
+            var type = bar?.GetType();
+            var labels = type?.GetField("TickLabels", BindingFlags.NonPublic | BindingFlags.Static)?.GetValue(null) as string[];
+            if (labels == null || low < 0 || low > high || high >= labels.Length)
+            {
+                return $"no range bar {id} with ticks {low} to {high}";
+            }
+            type.GetField("mLeftIndex").SetValue(bar, low);
+            type.GetField("mRightIndex").SetValue(bar, high);
+            var listener = type.GetField("mListener", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bar);
+            listener?.GetType().GetMethod("OnRangeChangeListener").Invoke(listener, new object[] { bar, low, high, labels[low], labels[high] });
             return null;
         }
 

@@ -199,6 +199,9 @@ namespace Conductor.Tests
             _host.Run($"row recycler_view {RowOf("Aurora")} imageViewMore");
             _host.Run("tap buttonAddToPlaylist");
             _host.Run("dialog item 0");
+            Assert.True(_host.WaitFor(screen => !screen.Contains("-- dialog")), _host.Show());
+            Controller.ReplaceQueueWithPlaylistAsync("Playlist 1").Wait();
+            Assert.True(_host.WaitFor(_ => Controller.Queue.Count == 2 && Controller.Queue[1].Title == "Aurora"));
             _host.Run($"row recycler_view {RowOf("Blue Hour")} imageViewMore");
             _host.Run("tap buttonReplaceQueue");
             Assert.True(_host.WaitFor("current_song_title \"Blue Hour\""), _host.Show());
@@ -209,8 +212,14 @@ namespace Conductor.Tests
             Assert.True(_host.WaitFor(_ => Controller.Queue.Count == 3));
             Assert.Equal(new[] { "Blue Hour", "After Hours", "Aurora" }, Enumerable.Range(0, 3).Select(i => Controller.Queue[i].Title));
 
-            _host.Run($"row recycler_view {RowOf("After Hours")} imageViewMore");
-            Assert.Contains("albumDetail_title \"Late Night Sessions\"", _host.Run("tap buttonGoToAlbum"));
+            foreach (var (button, shows) in new[] { ("Artist", "album_title \"Aurora Philharmonic\""), ("Album", "albumDetail_title \"Symphonies 5 & 7\""), ("Genre", "album_title \"Classical\""),
+                ("Composer", "album_title \"Ludwig van Beethoven\""), ("Conductor", "album_title \"Elena Varga\""), ("Folder", "toolbarTitle \"Symphonies 5 & 7\"") })
+            {
+                _host.Run($"row recycler_view {RowOf("Symphony No. 5: I. Allegro con brio")} imageViewMore");
+                _host.Run("tap buttonGoTo" + button);
+                Assert.True(_host.WaitFor(shows), _host.Show());
+                _host.Run("back");
+            }
         }
 
         [Fact]
@@ -241,6 +250,9 @@ namespace Conductor.Tests
         public void FiltersNarrowTheListsAndBackWithChangesAsksFirst()
         {
             Tab(0, "toolbarTitle \"25 tracks\"");
+            _host.Run($"row recycler_view {RowOf("Aurora")} imageViewMore");
+            _host.Run("rate ratingBar 5");
+            _host.Run("back");
             _host.Run("row filterTabs 1");
             Assert.True(_host.WaitFor("toolbarTitle \"10 tracks\""), _host.Show());
             _host.Run("row filterTabs 0");
@@ -257,12 +269,22 @@ namespace Conductor.Tests
             Assert.True(_host.WaitFor("toolbarTitle \"3 tracks\""), _host.Show());
             Assert.Contains("Filter image=drawable/ic_filter_activated", _host.Show());
 
+            Filter("4 tracks", "tap dsd64", "row recentlyAdded 3", "tap bit24");
+            Filter("1 track", "row recentlyAdded 3", "tap bit24", "range ratingSlider 4 4");
+            Assert.Contains("textViewSongTitle \"Aurora\"", _host.Show());
+            Filter("25 tracks", "range ratingSlider 0 5");
+            Assert.DoesNotContain("ic_filter_activated", _host.Show());
+        }
+
+        /// <summary>Opens the filter screen, runs the commands there, applies and waits for the toolbar's count.</summary>
+        private void Filter(string count, params string[] commands)
+        {
             _host.Run("menu Filter");
             Assert.True(_host.WaitFor("== FilterActivity"), _host.Show());
-            _host.Run("tap dsd64");
+            foreach (var command in commands)
+                _host.Run(command);
             _host.Run("tap apply");
-            Assert.True(_host.WaitFor("toolbarTitle \"25 tracks\""), _host.Show());
-            Assert.DoesNotContain("ic_filter_activated", _host.Show());
+            Assert.True(_host.WaitFor($"toolbarTitle \"{count}\""), _host.Show());
         }
 
         [Fact]
