@@ -119,6 +119,9 @@ namespace Conductor.Tests
             Assert.Contains("AutoCompleteTextView search_view", rows);
             Assert.Contains("textViewHeader \"Symphonies 5 & 7\"", rows);
             Assert.Contains("textViewSongTitle \"Symphony No. 5: I. Allegro con brio\"", rows);
+            rows = _host.Run("type search_view allegr");
+            Assert.Contains("textViewSongTitle \"Symphony No. 7: II. Allegretto\"", rows);
+            Assert.DoesNotContain("Andante", rows);
         }
 
         [Fact]
@@ -169,7 +172,8 @@ namespace Conductor.Tests
             var sheet = _host.Run("tap more_button");
             Assert.Contains("textViewTitle \"\"/Music/Jazz/Mara Lindqvist/Blue Hours\"\"", sheet);
             Assert.Contains("textViewDetail \"3 files\"", sheet);
-            _host.Run("back");
+            _host.Run("tap buttonAddEndPlayback");
+            Assert.True(_host.WaitFor(screen => !screen.Contains("-- dialog") && Controller.Queue.Count == 4), _host.Show());
 
             Assert.Contains("toolbarTitle \"Mara Lindqvist\"", _host.Run("back"));
             Assert.Contains("toolbarTitle \"Jazz\"", _host.Run("tap folderUp"));
