@@ -3,6 +3,8 @@ using System.IO;
 using System.Text.RegularExpressions;
 using Android.App;
 using AndroidHost;
+using Talvora.Core;
+using Talvora.Core.Setting;
 using TalvoraDevice;
 using Xunit;
 
@@ -178,6 +180,37 @@ namespace Conductor.Tests
             Assert.Contains("pref clean_scan \"Clean scan\"", _host.Run("pref settings_scanner"));
             _host.Run("pref clean_scan");
             Assert.True(_host.WaitFor("The library was built again."), _host.Show());
+        }
+
+        [Fact]
+        public void CopyTicksSongsInTheFolderTabAndShowsTheProgressUntilDone()
+        {
+            OpenSettings();
+            _host.Run("tap ic_browser");
+            _host.Run("row viewTypeTabs 6");
+            Assert.True(_host.WaitFor("textViewTitle \"Music\""), _host.Show());
+            foreach (var folder in new[] { "Classic", "Bach", "Cello Suites", "1-01 Suite" })
+            {
+                _host.Run("row folder_recycler_view 0");
+                Assert.True(_host.WaitFor(folder), _host.Show());
+            }
+            _host.Run("row folder_recycler_view 0 checkBoxFolder");
+            _host.Run("row folder_recycler_view 1 checkBoxFolder");
+            _host.Run("menu Copy all songs");
+            Assert.True(_host.WaitFor("textViewTitle \"Music_SSD\""), _host.Show());
+            Assert.Contains("copySelect_startCopy \"Copy here\" [disabled]", _host.Show());
+            _host.Run("row copySelect_recycler 1");
+            Assert.True(_host.WaitFor("textViewTitle \"Local\""), _host.Show());
+            _host.Run("row copySelect_recycler 0 checkBoxFolder");
+
+            var screen = _host.Run("tap copySelect_startCopy");
+            Assert.Contains("Copying on the player", screen);
+            Assert.Contains("Target \"/Music_SSD/Local\"", screen);
+            Assert.True(_host.WaitFor(s => Regex.Matches(s, "Summary \"Completed\"").Count == 2), _host.Show());
+
+            // The browser keeps its last view for the next start (other tests): back to the albums.
+            _host.Stop();
+            UserSetting.Setting.App.Set(FieldsForAppConfig.ViewType, EViewType.Albums);
         }
 
         [Fact]
