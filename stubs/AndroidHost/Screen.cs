@@ -92,6 +92,12 @@ namespace AndroidHost
             var text = new StringBuilder();
             var activity = Host.Current;
             text.AppendLine("== " + (activity == null ? "(no activity)" : activity.GetType().Name));
+            // The action bar's title, or without one the activity's label (a default action bar shows it).
+            var title = (activity as AndroidX.AppCompat.App.AppCompatActivity)?.SupportActionBar is { } bar ? bar.Title : activity?.GetType().GetCustomAttribute<ActivityAttribute>()?.Label;
+            if (!string.IsNullOrEmpty(title))
+            {
+                text.AppendLine($"  title \"{title}\"");
+            }
             if (activity?.ContentView != null)
             {
                 PrintView(text, activity.ContentView, 1);

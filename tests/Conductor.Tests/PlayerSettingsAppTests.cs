@@ -201,16 +201,99 @@ namespace Conductor.Tests
             Assert.Contains("copySelect_startCopy \"Copy here\" [disabled]", _host.Show());
             _host.Run("row copySelect_recycler 1");
             Assert.True(_host.WaitFor("textViewTitle \"Local\""), _host.Show());
+            _host.Run("tap copySelect_newFolder");
+            _host.Run("type EditText Live");
+            _host.Run("dialog positive");
+            Assert.True(_host.WaitFor("The folder Live was created."), _host.Show());
+            _host.Run("dialog positive");
+            Assert.True(_host.WaitFor("textViewTitle \"Live\""), _host.Show());
             _host.Run("row copySelect_recycler 0 checkBoxFolder");
 
             var screen = _host.Run("tap copySelect_startCopy");
             Assert.Contains("Copying on the player", screen);
-            Assert.Contains("Target \"/Music_SSD/Local\"", screen);
+            Assert.Contains("Target \"/Music_SSD/Live\"", screen);
             Assert.True(_host.WaitFor(s => Regex.Matches(s, "Summary \"Completed\"").Count == 2), _host.Show());
 
             // The browser keeps its last view for the next start (other tests): back to the albums.
             _host.Stop();
             UserSetting.Setting.App.Set(FieldsForAppConfig.ViewType, EViewType.Albums);
+        }
+
+        [Fact]
+        public void AcsLinksAUnitInItsLanguageReconnectsAndRemovesIt()
+        {
+            var options = Network.Player("Vault", "ACS", "127.0.0.3");
+            options.HttpPort = 80;
+            using var unit = new Player(options).Start();
+            OpenSettings();
+            _host.Run("pref settings_talvora_basic");
+            _host.Run("pref language");
+            _host.Run("dialog item 5");
+            _host.Run("back");
+
+            _host.Run("pref settings_acs");
+            _host.Run("pref select_acs");
+            Assert.True(_host.WaitFor("item 0: Vault"), _host.Show());
+            _host.Run("dialog item 0");
+            Assert.True(_host.WaitFor("The player language (Deutsch) differs from the ACS language (English)."), _host.Show());
+            _host.Run("row LinearLayout 1");
+            Assert.True(_host.WaitFor("Talvora Den restarts when this is done."), _host.Show());
+            _host.Run("dialog positive");
+            Assert.True(_host.WaitFor("Talvora Den needs to restart."), _host.Show());
+            Assert.True(_host.WaitFor("pref connected_acs \"Vault\" 127.0.0.3"), _host.Show());
+            _host.Run("dialog positive");
+
+            _host.Run("pref connected_acs");
+            _host.Run("dialog positive");
+            Assert.True(_host.WaitFor("-- dialog: Done"), _host.Show());
+            _host.Run("dialog positive");
+            Assert.Contains("Talvora Den stops using Vault as its storage.", _host.Run("pref disconnect_acs"));
+            _host.Run("dialog positive");
+            Assert.True(_host.WaitFor("The ACS was disconnected from Talvora Den."), _host.Show());
+            Assert.Contains("pref connected_acs \"Not connected\"", _host.Show());
+            _host.Run("dialog positive");
+
+            _host.Run("back");
+            Assert.Contains("pref language \"Language\" English", _host.Run("pref settings_talvora_basic"));
+        }
+
+        [Fact]
+        public void CloneRefusesTheSamePlayerTwiceAndCopiesTheSourceOntoTheTarget()
+        {
+            _device.Songs.RemoveAt(0);
+            OpenSettings();
+            _host.Run("pref settings_clone");
+            void Pick(string slot, int row, string name)
+            {
+                _host.Run($"tap settings_clone_{slot}");
+                Assert.True(_host.WaitFor("item 1: Talvora Hall"), _host.Show());
+                _host.Run($"dialog item {row}");
+                Assert.True(_host.WaitFor($"settings_clone_{slot}_name \"{name}\""), _host.Show());
+            }
+            Pick("source", 0, "Talvora Den");
+            Pick("target", 0, "Talvora Den");
+            Assert.Contains("Cannot clone same talvoras.", _host.Run("tap settings_clone_start"));
+            _host.Run("dialog negative");
+
+            Pick("target", 1, "Talvora Hall");
+            Assert.Contains("Everything on Talvora Hall is replaced.", _host.Run("tap settings_clone_start"));
+            _host.Run("dialog positive");
+            Assert.True(_host.WaitFor("Register this phone with Talvora Hall"), _host.Show());
+            _host.Run("type EditText " + _other.ShownPasscode);
+            _host.Run("dialog positive");
+            Assert.True(_host.WaitFor(_ => _other.Songs.Count == _device.Songs.Count), _host.Show());
+        }
+
+        [Fact]
+        public void PagesWithoutContentOpenUnderTheirTitles()
+        {
+            OpenSettings();
+            foreach (var page in new[] { "settings_nas", "settings_file", "settings_mqa", "settings_amoled", "settings_upgrade", "settings_general", "settings_help" })
+            {
+                var title = Regex.Match(_host.Show(), $"pref {page} \"([^\"]+)\"").Groups[1].Value;
+                Assert.Contains($"  title \"{title}\"", _host.Run("pref " + page));
+                _host.Run("back");
+            }
         }
 
         [Fact]
