@@ -228,8 +228,8 @@ namespace Conductor.Tests
             var screen = _host.Run("row queue_tab 1");
             Assert.Matches("row 0\\s+TextView textViewPlaylist \"Recently played[^\"]*\"\\s+row 1\\s+TextView textViewPlaylist \"Evening\"", screen);
 
-            screen = _host.Run("row recycler_view 1");
-            Has("TabView \"Queue\" [on]", screen);
+            _host.Run("row recycler_view 1");
+            WaitFor("TabView \"Queue\" [on]");
             WaitFor("queue_playtime \"9:37, 1/2\"");
             Has("current_song_title \"Quiet Rain\"", _host.Show());
 
