@@ -135,7 +135,15 @@ namespace Conductor.Tests
 
             _host.Run("back");
             See("row filterTabs 2", "AlbumTile \"Blue Hours\"");
-            Assert.Contains("AlbumTile \"Goldberg Variations\"", _host.Show());
+            Assert.Matches("Blue Hours(.|\n)*Goldberg Variations", _host.Show());
+
+            // The favourites sort from the toolbar's menu; the order picked is kept for the service.
+            See("tap toolbar", "Date added [marked]");
+            _host.Run("menu Artist");
+            Assert.True(_host.WaitFor(screen => Regex.IsMatch(screen, "Goldberg Variations(.|\n)*Blue Hours")), _host.Show());
+            See("tap toolbar", "Artist [marked]");
+            _host.Run("menu Date added");
+            Assert.True(_host.WaitFor(screen => Regex.IsMatch(screen, "Blue Hours(.|\n)*Goldberg Variations")), _host.Show());
         }
 
         [Fact]
@@ -189,6 +197,23 @@ namespace Conductor.Tests
             _host.Run("row song_recycler_view 2 imageViewMore");
             See("tap buttonFavorite", "buttonFavorite image=drawable/favorite_on");
             See("tap buttonGoToAlbum", "albumDetail_title \"Blue Hours\"");
+        }
+
+        [Fact]
+        public void SearchShowsFourSectionsMoreOfOneAndTheSourcePicked()
+        {
+            BrowseQobuz();
+            _host.Run("tap ic_search");
+            _host.Run("type search_view a");
+            See("key search", "AlbumTile \"Goldberg Variations\"");
+            See("tap view2", "AlbumTile \"Nordlicht Quartet\"");
+            See("tap view4", "AlbumTile \"Late Night Jazz\"");
+            See("tap view1", "textViewFooter \"Show more songs\"");
+            See("tap textViewFooter", "album_title \"Results for a\"");
+
+            _host.Run("back");
+            See("tap search_service", "  Music Library");
+            See("menu Music Library", "textViewSongTitle \"After Hours\"");
         }
     }
 }
