@@ -141,6 +141,12 @@ namespace Android.Content
             return this;
         }
 
+        public Intent PutExtra(string name, int value)
+        {
+            _extras[name] = value;
+            return this;
+        }
+
         public Intent PutExtra(string name, string[] value)
         {
             _extras[name] = value;

@@ -55,6 +55,16 @@ namespace Android.Text
                 .ConvertAll(s => s.What).ToArray();
         }
 
+        public int GetSpanStart(Java.Lang.Object what)
+        {
+            return _spans.Find(s => s.What == what).Start;
+        }
+
+        public int GetSpanEnd(Java.Lang.Object what)
+        {
+            return _spans.Find(s => s.What == what).End;
+        }
+
         internal bool HasSpans => _spans.Count > 0;
 
         public override string ToString()
@@ -121,8 +131,16 @@ namespace Android.Text
         }
     }
 
+    /// <summary>A text laid out on one line, a character to a unit of width.</summary>
     public class Layout : Java.Lang.Object
     {
+        private readonly int _length;
+
+        internal Layout(int length)
+        {
+            _length = length;
+        }
+
         public int GetLineForVertical(int vertical)
         {
             return 0;
@@ -130,7 +148,7 @@ namespace Android.Text
 
         public int GetOffsetForHorizontal(int line, float horiz)
         {
-            return 0;
+            return Math.Clamp((int)horiz, 0, _length);
         }
     }
 

@@ -13,6 +13,7 @@ namespace Android.Widget
     public class TextView : View
     {
         private string _text = "";
+        private Java.Lang.ICharSequence _formatted;
 
         public TextView(Context context) : base(context)
         {
@@ -26,14 +27,20 @@ namespace Android.Widget
             {
                 var before = _text.Length;
                 _text = value ?? "";
+                _formatted = null;
                 TextChanged?.Invoke(this, new TextChangedEventArgs(_text, 0, before, _text.Length));
             }
         }
 
+        /// <summary>The text with its spans, as set.</summary>
         public Java.Lang.ICharSequence TextFormatted
         {
-            get => new Java.Lang.String(Text);
-            set => Text = value?.ToString();
+            get => _formatted ?? new Java.Lang.String(Text);
+            set
+            {
+                Text = value?.ToString();
+                _formatted = value;
+            }
         }
 
         public Color TextColor { get; private set; }
@@ -41,12 +48,30 @@ namespace Android.Widget
         public TextUtils.TruncateAt Ellipsize { get; set; }
         public int MaxLines { get; private set; } = int.MaxValue;
         public IMovementMethod MovementMethod { get; set; }
-        public Layout Layout => null;
+        public Layout Layout => new Layout(_text.Length);
         public int TotalPaddingLeft => 0;
         public int TotalPaddingTop => 0;
 
         public event EventHandler<TextChangedEventArgs> TextChanged;
         public event EventHandler<EditorActionEventArgs> EditorAction;
+
+        /// <summary>A tap on the text's link N (the host's input): the movement method gets the touch, in the link's middle.</summary>
+        internal bool TapLink(int n)
+        {
+            if (_formatted is not SpannableString text || MovementMethod is not LinkMovementMethod method)
+            {
+                return false;
+            }
+            var links = text.GetSpans(0, _text.Length, Java.Lang.Class.FromType(typeof(Android.Text.Style.URLSpan)));
+            if (n < 0 || n >= links.Length)
+            {
+                return false;
+            }
+            var x = (text.GetSpanStart(links[n]) + text.GetSpanEnd(links[n])) / 2f;
+            method.OnTouchEvent(this, text, new MotionEvent(MotionEventActions.Down, x, 0));
+            method.OnTouchEvent(this, text, new MotionEvent(MotionEventActions.Up, x, 0));
+            return true;
+        }
 
         /// <summary>The keyboard's action key (the host's input): EditorAction's handlers run.</summary>
         internal void PerformEditorAction(ImeAction action)

@@ -187,6 +187,13 @@ namespace AndroidHost
                     return OnUi(() => Pref(rest));
                 case "key":
                     return OnUi(() => Key(rest));
+                case "start":
+                    return OnUi(() => StartActivity(rest.Split(' ')));
+                case "link":
+                    var link = rest.Split(' ');
+                    return link.Length == 2 && int.TryParse(link[1], out var n)
+                        ? OnUi(() => Screen.Find(link[0]) is TextView text && text.TapLink(n) ? null : $"no link {n} in {link[0]}")
+                        : "link ID N";
                 default:
                     return $"unknown command {verb}";
             }
@@ -435,6 +442,30 @@ namespace AndroidHost
                 default:
                     return $"{key} takes no value";
             }
+        }
+
+        /// <summary>Starts an activity of the app by its class name with extras NAME=VALUE (a number is an int), as another app would.</summary>
+        private string StartActivity(string[] args)
+        {
+            var type = App.GetTypes().FirstOrDefault(t => t.Name == args[0] && typeof(Activity).IsAssignableFrom(t));
+            if (type == null)
+            {
+                return $"no activity {args[0]}";
+            }
+            var intent = new Intent(null, type);
+            foreach (var extra in args.Skip(1).Select(a => a.Split('=', 2)))
+            {
+                if (int.TryParse(extra[1], out var number))
+                {
+                    intent.PutExtra(extra[0], number);
+                }
+                else
+                {
+                    intent.PutExtra(extra[0], extra[1]);
+                }
+            }
+            Host.StartActivity(null, intent);
+            return null;
         }
 
         private string Key(string key)

@@ -161,13 +161,18 @@ namespace Conductor.Tests
         }
 
         [Fact]
-        public void ArtistDetailsShowTheBiographyAndTabsAndAGenreItsAlbums()
+        public void ArtistDetailsShowTheBiographyWithItsLinksTheTabsAndAGenreItsAlbums()
         {
             BrowseQobuz();
             See("row viewTypeTabs 2", "AlbumTile \"Clara Voss\"");
             _host.Run("row my_recycler_view 0");
             Assert.True(_host.WaitFor("artistDetail_shortDescription \"Clara Voss is a pianist"), _host.Show());
             See("tap artistDetail_showFullDescription", "TextView title \"Clara Voss is a pianist");
+            // The biography's links: its album, then the artist she plays with.
+            See("link title 0", "albumDetail_title \"Goldberg Variations\"");
+            _host.Run("back");
+            See("link title 1", "artistDetail_title \"Nordlicht Quartet\"");
+            _host.Run("back");
             _host.Run("back");
             See("row tabLayout 1", "textViewStreamingTitle \"Variatio 1\"");
             See("row tabLayout 2", "AlbumTile \"Lena Brandt\"");
@@ -197,6 +202,17 @@ namespace Conductor.Tests
             _host.Run("row song_recycler_view 2 imageViewMore");
             See("tap buttonFavorite", "buttonFavorite image=drawable/favorite_on");
             See("tap buttonGoToAlbum", "albumDetail_title \"Blue Hours\"");
+        }
+
+        [Fact]
+        public void TheBrowsingScreenShowsAnArtistOrAnAlbumByItsLink()
+        {
+            Assert.True(ServiceManager.it.LoginAsync(ContentType.Qobuz, "anna", "sonata-42").Result);
+            See($"start BrowsingActivity Id=artist://q-ar2 Service={(int)ContentType.Qobuz}", "artistDetail_title \"Nordlicht Quartet\"");
+            Assert.True(_host.WaitFor("TextView title \"Nordlicht Quartet\""), _host.Show());
+            _host.Run("back");
+            See($"start BrowsingActivity Id=album://q-al3 Service={(int)ContentType.Qobuz} Name=Trumpets", "albumDetail_title \"Night Trumpet\"");
+            Assert.Contains("TextView title \"Trumpets\"", _host.Show());
         }
 
         [Fact]

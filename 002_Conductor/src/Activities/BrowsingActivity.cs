@@ -70,6 +70,7 @@ namespace Conductor.Activities
 				return;
 			var span = new SpannableString(text);
 			span.SetSpan(new ForegroundColorSpan(Colors.AccentColor), 0, text.Length, 0);
+			title.TextFormatted = span;
 		}
 
 		async Task ShowArtistDetail(string id)
