@@ -205,6 +205,40 @@ namespace Conductor.Tests
         }
 
         [Fact]
+        public void TheItemSheetStartsTrackAndArtistRadioAndSavesInAndRemovesFromMyLibrary()
+        {
+            Assert.True(ServiceManager.it.LoginAsync(ContentType.Tidal, "anna@example.com", "wave-7").Result);
+            _host.Run("menu Service");
+            _host.Run("menu TIDAL");
+            See("row viewTypeTabs 0", "textViewStreamingTitle \"Low Tide\"");
+            _host.Run("row song_recycler_view 1 imageViewMore");
+            See("tap layoutForTrackRadioStation", "item 2: Replace the queue");
+            _host.Run("dialog item 2");
+            _host.Run("row song_recycler_view 0 imageViewMore");
+            See("tap layoutForArtistRadioStation", "item 1: Add to the end of the queue");
+            _host.Run("dialog item 1");
+            See("tap ic_queue", ", 0/6\"");
+            Assert.Contains("textViewQueueTitle \"Drift\"", _host.Show());
+
+            _host.Run("tap ic_browser");
+            _host.Run("row song_recycler_view 1 imageViewMore");
+            // The app asks once whether to save whole albums; the choice is an app setting.
+            if (_host.Run("tap layoutForMyLibraryButton").Contains("[negative: One by one]"))
+            {
+                _host.Run("dialog negative");
+            }
+            Assert.True(_host.WaitFor("The item was saved in your library."), _host.Show());
+            _host.Run("dialog positive");
+            _host.Run("menu Service");
+            _host.Run("menu Music Library");
+            See("row viewTypeTabs 0", "textViewSongTitle \"Low Tide\"");
+            _host.Run("row recycler_view 7 imageViewMore");
+            See("tap layoutForMyLibraryButton", "The item was removed from your library.");
+            _host.Run("dialog positive");
+            Assert.True(_host.WaitFor(screen => !screen.Contains("\"Low Tide\"")), _host.Show());
+        }
+
+        [Fact]
         public void TheBrowsingScreenShowsAnArtistOrAnAlbumByItsLink()
         {
             Assert.True(ServiceManager.it.LoginAsync(ContentType.Qobuz, "anna", "sonata-42").Result);
