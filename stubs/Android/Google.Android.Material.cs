@@ -187,6 +187,8 @@ namespace Google.Android.Material.Tabs
 
         public AndroidX.ViewPager.Widget.ViewPager ViewPager { get; private set; }
 
+        public int TabCount => _tabs.Count;
+
         public event EventHandler<TabSelectedEventArgs> TabSelected;
 
         public Tab NewTab()

@@ -1,6 +1,6 @@
 // Stand-in for the player device: its part for the user's own internet radio stations. It keeps
 // the stations added (a name and an http or https address each), names unique; the internet radio
-// list is to show them.
+// service's category marked "custom" in streaming.json lists them, as tracks.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,6 +28,21 @@ namespace TalvoraDevice
                 _customRadioStations.Add((name, url));
             }
             return new { name, url };
+        }
+
+        /// <summary>A station of the user's as a track of a list; null when there is none. Call it under Gate.</summary>
+        private JObject CustomRadioStation(string name)
+        {
+            var (_, url) = _customRadioStations.FirstOrDefault(s => s.Name == name);
+            return url == null ? null : new JObject
+            {
+                ["kind"] = "track",
+                ["id"] = name,
+                ["title"] = name,
+                ["artist"] = url,
+                ["favorite"] = false,
+                ["streamable"] = true,
+            };
         }
     }
 }

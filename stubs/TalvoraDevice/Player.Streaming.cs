@@ -121,6 +121,8 @@ namespace TalvoraDevice
                         var kind = (string)category["favorites"];
                         return ((string)category["title"], kind, Sorted(p, kind, Favorites(account, kind), (string)p["order"]), true);
                     }
+                    if (category["custom"] != null)
+                        return ((string)category["title"], "station", _customRadioStations.Select(c => c.Name).ToList(), false);
                     if (category["own"] != null)
                         return ((string)category["title"], "playlist", OwnPlaylists(account).Select(o => (string)o["id"]).ToList(), false);
                     return ((string)category["title"], (string)category["kind"], Ids(category["items"]), false);
@@ -222,6 +224,8 @@ namespace TalvoraDevice
         /// <summary>An item as the phone gets it: its fields, the names it refers to, and the account's marks.</summary>
         private JObject StreamingItem(JObject p, string kind, string id)
         {
+            if (kind == "station")
+                return CustomRadioStation(id);
             var item = Find(p, kind, id);
             if (item == null)
                 return null;

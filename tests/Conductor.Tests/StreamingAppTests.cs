@@ -239,6 +239,19 @@ namespace Conductor.Tests
         }
 
         [Fact]
+        public void ACustomRadioStationAddedFromTheBrowsersMenuIsInTheInternetRadioList()
+        {
+            Assert.True(ServiceManager.it.LoginAsync(ContentType.InternetRadio, "anna", "radio-1").Result);
+            _host.Run("row viewTypeTabs 1");
+            _host.Run("menu Service");
+            See("menu Internet Radio", "ToggleButton \"My Stations\" [on]");
+            _host.Run("menu Add an internet radio");
+            _host.Run("type radio_name Fjord FM");
+            _host.Run("type radio_url http://radio.example/fjord");
+            See("tap radio_add", "textViewStreamingTitle \"Fjord FM\"");
+        }
+
+        [Fact]
         public void TheBrowsingScreenShowsAnArtistOrAnAlbumByItsLink()
         {
             Assert.True(ServiceManager.it.LoginAsync(ContentType.Qobuz, "anna", "sonata-42").Result);

@@ -611,7 +611,7 @@ namespace Conductor.Fragments
                 var tab = viewTypeTabs.NewTab().SetText(Conductor.Resource.String.info);
                 viewTypeTabs.AddTab(tab, false);
             }
-            viewTypeTabs.GetTabAt(index).Select();
+            viewTypeTabs.GetTabAt(Math.Min(index, viewTypeTabs.TabCount - 1)).Select();
         }
 
         private void UpdateFolderFilters(bool isLocal)
