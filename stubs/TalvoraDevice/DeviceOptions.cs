@@ -1,5 +1,6 @@
 // Stand-in for the player device (a "Talvora"): its command-line options.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 
@@ -15,6 +16,8 @@ namespace TalvoraDevice
         public int HttpPort { get; set; } = 80;
         /// <summary>The folder its start data comes from: library.json, streaming.json, settings.json.</summary>
         public string DataFolder { get; set; } = Path.Combine(AppContext.BaseDirectory, "data");
+        /// <summary>Streaming accounts logged in from the start, each SERVICE:USER:PASSWORD (the app has no login page for internet radio).</summary>
+        public List<string> Logins { get; } = new List<string>();
 
         public static DeviceOptions Parse(string[] args)
         {
@@ -33,6 +36,7 @@ namespace TalvoraDevice
                     case "--port": options.Port = int.Parse(value); break;
                     case "--http-port": options.HttpPort = int.Parse(value); break;
                     case "--data": options.DataFolder = value; break;
+                    case "--login": options.Logins.Add(value); break;
                     default: throw new ArgumentException($"unknown option {args[i]}");
                 }
             }

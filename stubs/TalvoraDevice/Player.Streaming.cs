@@ -78,6 +78,13 @@ namespace TalvoraDevice
             return info;
         }
 
+        /// <summary>Logs in the accounts the options name, as a phone would.</summary>
+        private void LogInFromOptions()
+        {
+            foreach (var login in Options.Logins.Select(l => l.Split(':', 3)))
+                StreamingLogin(null, new JObject { ["service"] = login[0], ["user"] = login[1], ["password"] = login[2] });
+        }
+
         [Request("streaming.logout")]
         private object StreamingLogout(Session session, JObject p)
         {

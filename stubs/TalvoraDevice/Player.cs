@@ -46,6 +46,7 @@ namespace TalvoraDevice
             _discovery = new Discovery(Options);
             _control = new ControlServer(this);
             _http = new HttpServer(this);
+            LogInFromOptions();
             return this;
         }
 
