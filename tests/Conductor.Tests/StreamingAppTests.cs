@@ -135,7 +135,15 @@ namespace Conductor.Tests
 
             _host.Run("back");
             See("row filterTabs 2", "AlbumTile \"Blue Hours\"");
-            Assert.Contains("AlbumTile \"Goldberg Variations\"", _host.Show());
+            Assert.Matches("Blue Hours(.|\n)*Goldberg Variations", _host.Show());
+
+            // The favourites sort from the toolbar's menu; the order picked is kept for the service.
+            See("tap toolbar", "Date added [marked]");
+            _host.Run("menu Artist");
+            Assert.True(_host.WaitFor(screen => Regex.IsMatch(screen, "Goldberg Variations(.|\n)*Blue Hours")), _host.Show());
+            See("tap toolbar", "Artist [marked]");
+            _host.Run("menu Date added");
+            Assert.True(_host.WaitFor(screen => Regex.IsMatch(screen, "Blue Hours(.|\n)*Goldberg Variations")), _host.Show());
         }
 
         [Fact]
@@ -153,13 +161,18 @@ namespace Conductor.Tests
         }
 
         [Fact]
-        public void ArtistDetailsShowTheBiographyAndTabsAndAGenreItsAlbums()
+        public void ArtistDetailsShowTheBiographyWithItsLinksTheTabsAndAGenreItsAlbums()
         {
             BrowseQobuz();
             See("row viewTypeTabs 2", "AlbumTile \"Clara Voss\"");
             _host.Run("row my_recycler_view 0");
             Assert.True(_host.WaitFor("artistDetail_shortDescription \"Clara Voss is a pianist"), _host.Show());
             See("tap artistDetail_showFullDescription", "TextView title \"Clara Voss is a pianist");
+            // The biography's links: its album, then the artist she plays with.
+            See("link title 0", "albumDetail_title \"Goldberg Variations\"");
+            _host.Run("back");
+            See("link title 1", "artistDetail_title \"Nordlicht Quartet\"");
+            _host.Run("back");
             _host.Run("back");
             See("row tabLayout 1", "textViewStreamingTitle \"Variatio 1\"");
             See("row tabLayout 2", "AlbumTile \"Lena Brandt\"");
@@ -191,6 +204,81 @@ namespace Conductor.Tests
             _host.Run("row song_recycler_view 2 imageViewMore");
             See("tap buttonFavorite", "buttonFavorite image=drawable/favorite_on");
             See("tap buttonGoToAlbum", "albumDetail_title \"Blue Hours\"");
+        }
+
+        [Fact]
+        public void TheItemSheetStartsTrackAndArtistRadioAndSavesInAndRemovesFromMyLibrary()
+        {
+            Assert.True(ServiceManager.it.LoginAsync(ContentType.Tidal, "anna@example.com", "wave-7").Result);
+            _host.Run("menu Service");
+            _host.Run("menu TIDAL");
+            See("row viewTypeTabs 0", "textViewStreamingTitle \"Low Tide\"");
+            _host.Run("row song_recycler_view 1 imageViewMore");
+            See("tap layoutForTrackRadioStation", "item 2: Replace the queue");
+            _host.Run("dialog item 2");
+            _host.Run("row song_recycler_view 0 imageViewMore");
+            See("tap layoutForArtistRadioStation", "item 1: Add to the end of the queue");
+            _host.Run("dialog item 1");
+            See("tap ic_queue", ", 0/6\"");
+            Assert.Contains("textViewQueueTitle \"Drift\"", _host.Show());
+
+            _host.Run("tap ic_browser");
+            _host.Run("row song_recycler_view 1 imageViewMore");
+            // The app asks once whether to save whole albums; the choice is an app setting.
+            if (_host.Run("tap layoutForMyLibraryButton").Contains("[negative: One by one]"))
+            {
+                _host.Run("dialog negative");
+            }
+            Assert.True(_host.WaitFor("The item was saved in your library."), _host.Show());
+            _host.Run("dialog positive");
+            _host.Run("menu Service");
+            _host.Run("menu Music Library");
+            See("row viewTypeTabs 0", "textViewSongTitle \"Low Tide\"");
+            _host.Run("row recycler_view 7 imageViewMore");
+            See("tap layoutForMyLibraryButton", "The item was removed from your library.");
+            _host.Run("dialog positive");
+            Assert.True(_host.WaitFor(screen => !screen.Contains("\"Low Tide\"")), _host.Show());
+        }
+
+        [Fact]
+        public void ACustomRadioStationAddedFromTheBrowsersMenuIsInTheInternetRadioList()
+        {
+            Assert.True(ServiceManager.it.LoginAsync(ContentType.InternetRadio, "anna", "radio-1").Result);
+            _host.Run("row viewTypeTabs 1");
+            _host.Run("menu Service");
+            See("menu Internet Radio", "ToggleButton \"My Stations\" [on]");
+            _host.Run("menu Add an internet radio");
+            _host.Run("type radio_name Fjord FM");
+            _host.Run("type radio_url http://radio.example/fjord");
+            See("tap radio_add", "textViewStreamingTitle \"Fjord FM\"");
+        }
+
+        [Fact]
+        public void TheBrowsingScreenShowsAnArtistOrAnAlbumByItsLink()
+        {
+            Assert.True(ServiceManager.it.LoginAsync(ContentType.Qobuz, "anna", "sonata-42").Result);
+            See($"start BrowsingActivity Id=artist://q-ar2 Service={(int)ContentType.Qobuz}", "artistDetail_title \"Nordlicht Quartet\"");
+            Assert.True(_host.WaitFor("TextView title \"Nordlicht Quartet\""), _host.Show());
+            _host.Run("back");
+            See($"start BrowsingActivity Id=album://q-al3 Service={(int)ContentType.Qobuz} Name=Trumpets", "albumDetail_title \"Night Trumpet\"");
+            Assert.Contains("TextView title \"Trumpets\"", _host.Show());
+        }
+
+        [Fact]
+        public void SearchShowsFourSectionsMoreOfOneAndTheSourcePicked()
+        {
+            BrowseQobuz();
+            _host.Run("tap ic_search");
+            _host.Run("type search_view a");
+            See("key search", "AlbumTile \"Goldberg Variations\"");
+            See("tap view2", "AlbumTile \"Nordlicht Quartet\"");
+            See("tap view4", "AlbumTile \"Late Night Jazz\"");
+            See("tap view1", "textViewFooter \"Show more songs\"");
+            See("tap textViewFooter", "album_title \"Results for a\"");
+
+            _host.Run("back");
+            See("tap search_service", "  Music Library");
+            See("menu Music Library", "textViewSongTitle \"After Hours\"");
         }
     }
 }
