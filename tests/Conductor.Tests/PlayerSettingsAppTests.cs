@@ -285,10 +285,33 @@ namespace Conductor.Tests
         }
 
         [Fact]
+        public void NetworkStorageListsTheServersShowsSharedFoldersAndRemovesOneAfterAsking()
+        {
+            OpenSettings();
+            Assert.Contains("  title \"Network storage\"", _host.Run("pref settings_nas"));
+            Assert.True(_host.WaitFor("textViewName \"Archive\""), _host.Show());
+            var screen = _host.Show();
+            Assert.Matches("row 0\\s+TextView textViewName \"Studio\"\\s+TextView textViewProtocol \"SMB\"\\s+TextView textViewIPAddress \"192.168.1.20\"", screen);
+            Assert.Matches("row 1\\s+ImageView imageViewWarning .*\\s+TextView textViewName \"Archive\"\\s+TextView textViewProtocol \"NFS\"", screen);
+
+            _host.Run("row settings_nas_recycler 0");
+            Assert.True(_host.WaitFor("textViewFolder \"Vinyl Rips\""), _host.Show());
+            _host.Run("back");
+
+            Assert.Contains("Talvora Den stops using Archive.", _host.Run("row settings_nas_recycler 1 imageViewNASRemove"));
+            _host.Run("dialog positive");
+            Assert.True(_host.WaitFor(s => !s.Contains("Archive")), _host.Show());
+            _host.Run("back");
+            _host.Run("pref settings_nas");
+            Assert.True(_host.WaitFor("textViewName \"Studio\""), _host.Show());
+            Assert.DoesNotContain("Archive", _host.Show());
+        }
+
+        [Fact]
         public void PagesWithoutContentOpenUnderTheirTitles()
         {
             OpenSettings();
-            foreach (var page in new[] { "settings_nas", "settings_file", "settings_mqa", "settings_amoled", "settings_upgrade", "settings_general", "settings_help" })
+            foreach (var page in new[] { "settings_file", "settings_mqa", "settings_amoled", "settings_upgrade", "settings_general", "settings_help" })
             {
                 var title = Regex.Match(_host.Show(), $"pref {page} \"([^\"]+)\"").Groups[1].Value;
                 Assert.Contains($"  title \"{title}\"", _host.Run("pref " + page));
