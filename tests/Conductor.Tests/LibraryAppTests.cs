@@ -92,13 +92,14 @@ namespace Conductor.Tests
         {
             Tab(1, "album_recycler_view");
             _host.Run("menu Layout");
-            Assert.Contains("textViewSongTitle \"Blue Hours\"", _host.Run("menu List"));
+            _host.Run("menu List");
+            Assert.True(_host.WaitFor("textViewSongTitle \"Blue Hours\""), _host.Show());
             _host.Run("menu Layout");
-            Assert.Contains("AlbumTile \"Blue Hours\"", _host.Run("menu Large grid"));
+            _host.Run("menu Large grid");
+            Assert.True(_host.WaitFor("AlbumTile \"Blue Hours\""), _host.Show());
             _host.Run("menu Layout");
-            var screen = _host.Run("menu Medium grid");
-            Assert.Contains("AlbumCover", screen);
-            Assert.DoesNotContain("AlbumTile", screen);
+            _host.Run("menu Medium grid");
+            Assert.True(_host.WaitFor(screen => screen.Contains("AlbumCover") && !screen.Contains("AlbumTile")), _host.Show());
         }
 
         [Fact]
@@ -115,11 +116,15 @@ namespace Conductor.Tests
 
             Tab(2, "artist_recyclr_view");
             _host.Run("row artist_recyclr_view 0");
-            var rows = _host.Run("tap viewpager_change_view_type");
+            _host.Run("tap viewpager_change_view_type");
+            Assert.True(_host.WaitFor("textViewSongTitle \"Symphony No. 5: I. Allegro con brio\""), _host.Show());
+            var rows = _host.Show();
             Assert.Contains("AutoCompleteTextView search_view", rows);
             Assert.Contains("textViewHeader \"Symphonies 5 & 7\"", rows);
             Assert.Contains("textViewSongTitle \"Symphony No. 5: I. Allegro con brio\"", rows);
-            rows = _host.Run("type search_view allegr");
+            _host.Run("type search_view allegr");
+            Assert.True(_host.WaitFor(s => s.Contains("II. Allegretto") && !s.Contains("Andante")), _host.Show());
+            rows = _host.Show();
             Assert.Contains("textViewSongTitle \"Symphony No. 7: II. Allegretto\"", rows);
             Assert.DoesNotContain("Andante", rows);
         }
@@ -128,7 +133,9 @@ namespace Conductor.Tests
         public void AnAlbumOpensItsDetailsAndPlaysAll()
         {
             Tab(1, "album_recycler_view");
-            var screen = _host.Run("row album_recycler_view 0");
+            _host.Run("row album_recycler_view 0");
+            Assert.True(_host.WaitFor("textViewSongTitle \"Harbour Lights\""), _host.Show());
+            var screen = _host.Show();
             Assert.Contains("albumDetail_title \"Blue Hours\"", screen);
             Assert.Contains("albumDetail_subTitle \"2021\"", screen);
             Assert.Contains("albumDetail_artist \"Mara Lindqvist\"", screen);
@@ -175,8 +182,11 @@ namespace Conductor.Tests
             _host.Run("tap buttonAddEndPlayback");
             Assert.True(_host.WaitFor(screen => !screen.Contains("-- dialog") && Controller.Queue.Count == 4), _host.Show());
 
-            Assert.Contains("toolbarTitle \"Mara Lindqvist\"", _host.Run("back"));
-            Assert.Contains("toolbarTitle \"Jazz\"", _host.Run("tap folderUp"));
+            _host.Run("back");
+
+            Assert.True(_host.WaitFor("toolbarTitle \"Mara Lindqvist\""), _host.Show());
+            _host.Run("tap folderUp");
+            Assert.True(_host.WaitFor("toolbarTitle \"Jazz\""), _host.Show());
         }
 
         [Fact]
@@ -184,9 +194,11 @@ namespace Conductor.Tests
         {
             Tab(0, "recycler_view");
             _host.Run($"row recycler_view {RowOf("After Hours")} imageViewMore");
-            Assert.Contains("rating=3", _host.Run("rate ratingBar 3"));
+            _host.Run("rate ratingBar 3");
+            Assert.True(_host.WaitFor("rating=3"), _host.Show());
             _host.Run("back");
-            Assert.Contains("rating=3", _host.Run($"row recycler_view {RowOf("After Hours")} imageViewMore"));
+            _host.Run($"row recycler_view {RowOf("After Hours")} imageViewMore");
+            Assert.True(_host.WaitFor("rating=3"), _host.Show());
 
             _host.Run("tap buttonCreatePlaylist");
             Assert.True(_host.WaitFor("EditText \"Playlist 1\""), _host.Show());
@@ -195,7 +207,8 @@ namespace Conductor.Tests
             _host.Run($"row recycler_view {RowOf("Aurora")} imageViewMore");
             _host.Run("tap buttonCreatePlaylist");
             Assert.True(_host.WaitFor("EditText \"Playlist 2\""), _host.Show());
-            Assert.Contains("error=\"", _host.Run("type EditText Playlist 1"));
+            _host.Run("type EditText Playlist 1");
+            Assert.True(_host.WaitFor("error=\""), _host.Show());
             _host.Run("dialog positive");
             Controller.LoadPlaylistNamesAsync().Wait();
             Assert.Equal(new[] { "Playlist 1" }, Controller.PlaylistNames);
@@ -231,7 +244,8 @@ namespace Conductor.Tests
         {
             Tab(1, "album_recycler_view");
             _host.Run("row album_recycler_view 0");
-            Assert.Contains("buttonGoToArtist", _host.Run("tap more"));
+            _host.Run("tap more");
+            Assert.True(_host.WaitFor("buttonGoToArtist"), _host.Show());
             _host.Run("tap buttonPlayRandom");
             Assert.True(_host.WaitFor(_ => Controller.Queue.Count == 3));
             _host.Run("back");
@@ -239,7 +253,8 @@ namespace Conductor.Tests
             foreach (var (tab, list, command) in new[] { (2, "artist_recyclr_view", "row artist_recyclr_view 0 More"), (3, "genre_recycler_view", "longrow genre_recycler_view 0"), (4, "composer_recycler_view", "row composer_recycler_view 0 More"), (5, "conductor_recycler_view", "row conductor_recycler_view 0 More") })
             {
                 Tab(tab, list);
-                Assert.Contains("buttonPlayNow \"Play now\"", _host.Run(command));
+                _host.Run(command);
+                Assert.True(_host.WaitFor("buttonPlayNow \"Play now\""), _host.Show());
                 _host.Run("back");
             }
 
@@ -264,11 +279,14 @@ namespace Conductor.Tests
 
             _host.Run("menu Filter");
             Assert.True(_host.WaitFor("== FilterActivity"), _host.Show());
-            Assert.Contains("sampling384kHz \"384 kHz\" [on]", _host.Run("tap selectAll"));
+            _host.Run("tap selectAll");
+            Assert.True(_host.WaitFor("sampling384kHz \"384 kHz\" [on]"), _host.Show());
             _host.Run("tap selectAll");
             _host.Run("tap dsd64");
-            Assert.Contains("Discard the changes to this filter?", _host.Run("back"));
-            Assert.Contains("== FilterActivity", _host.Run("dialog negative"));
+            _host.Run("back");
+            Assert.True(_host.WaitFor("Discard the changes to this filter?"), _host.Show());
+            _host.Run("dialog negative");
+            Assert.True(_host.WaitFor("== FilterActivity"), _host.Show());
             _host.Run("tap apply");
             Assert.True(_host.WaitFor("toolbarTitle \"3 tracks\""), _host.Show());
             Assert.Contains("Filter image=drawable/ic_filter_activated", _host.Show());
@@ -297,13 +315,15 @@ namespace Conductor.Tests
             Tab(1, "album_recycler_view");
             _host.Run("menu Layout");
             _host.Run("menu List");
-            Assert.Contains("  Title [marked]", _host.Run("tap toolbar"));
+            _host.Run("tap toolbar");
+            Assert.True(_host.WaitFor("  Title [marked]"), _host.Show());
             _host.Run("menu Year");
             Assert.True(_host.WaitFor(screen => screen.IndexOf("\"Cello Suites\"") < screen.IndexOf("\"Blue Hours\"")), _host.Show());
 
             Tab(0, "toolbarTitle \"25 tracks\"");
             Tab(1, "album_recycler_view");
-            Assert.Contains("  Year [marked]", _host.Run("tap toolbar"));
+            _host.Run("tap toolbar");
+            Assert.True(_host.WaitFor("  Year [marked]"), _host.Show());
             _host.Run("menu Title");
             Assert.True(_host.WaitFor(screen => screen.IndexOf("\"Blue Hours\"") < screen.IndexOf("\"Cello Suites\"")), _host.Show());
             _host.Run("menu Layout");

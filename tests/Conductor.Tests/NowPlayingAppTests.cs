@@ -108,21 +108,28 @@ namespace Conductor.Tests
             WaitFor(new Regex("progress=[0-3]/254"));
             Has("current_song_title \"Blue Hour\"", _host.Show());
 
-            Has("== PlayerActivity", _host.Run("tap player_container"));
+            _host.Run("tap player_container");
+
+            WaitFor("== PlayerActivity");
         }
 
         [Fact]
         public void PlayerScreenShowsTheSongAndDrivesThePlayer()
         {
             Connect(BlueHour, HarbourLights);
-            var screen = _host.Run("tap player_container");
+            _host.Run("tap player_container");
+            Assert.True(_host.WaitFor("data_container \"FLAC"), _host.Show());
+            var screen = _host.Show();
             Has("currentsongTextview \"Blue Hour\"", screen);
             Has("currentsongArtistAlbum \"Mara Lindqvist\"", screen);
             Has("currentsongAlbum \"Blue Hours\"", screen);
             Has("data_container \"FLAC · 96kHz · Jazz · 3100kbps · 24bit · 93.9 MB\"", screen);
 
-            Has("cover image=http://127.0.0.1/cover/2/back", _host.Run("row tab_layout 1"));
-            Has("constraints=layout/expanded_player_layout", _host.Run("tap cover"));
+            _host.Run("row tab_layout 1");
+
+            WaitFor("cover image=http://127.0.0.1/cover/2/back");
+            _host.Run("tap cover");
+            WaitFor("constraints=layout/expanded_player_layout");
             Assert.DoesNotContain("constraints=", _host.Run("tap cover"));
 
             _host.Run("seek seekbar 100");
@@ -189,7 +196,8 @@ namespace Conductor.Tests
             _host.Run("row queue_recyclerview 2");
             WaitFor("queue_playtime \"48:58, 3/10\"");
             Assert.Matches("row 2\\s+LinearLayout linearLayoutContent \\[highlighted\\]", _host.Show());
-            Has("textViewTitle \"Blue Hour\"", _host.Run("row queue_recyclerview 0 imageViewMore"));
+            _host.Run("row queue_recyclerview 0 imageViewMore");
+            WaitFor("textViewTitle \"Blue Hour\"");
             _host.Run("back");
 
             _host.Run("drag queue_recyclerview 2 0");
@@ -234,7 +242,8 @@ namespace Conductor.Tests
             Has("current_song_title \"Quiet Rain\"", _host.Show());
 
             _host.Run("row queue_tab 1");
-            Has("Delete this playlist?", _host.Run("row recycler_view 1 imageViewDelete"));
+            _host.Run("row recycler_view 1 imageViewDelete");
+            WaitFor("Delete this playlist?");
             _host.Run("dialog positive");
             WaitFor("Recently played");
             Assert.DoesNotContain("Evening", _host.Show());

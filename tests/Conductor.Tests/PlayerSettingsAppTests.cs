@@ -73,7 +73,9 @@ namespace Conductor.Tests
             Assert.Contains("pref settings_talvora_basic \"Player information\"  [disabled]", screen);
             Assert.Contains("pref settings_version \"Version\" \n", screen);
 
-            Assert.Contains("Select a player", _host.Run("pref settings_talvora"));
+            _host.Run("pref settings_talvora");
+
+            Assert.True(_host.WaitFor("Select a player"), _host.Show());
             Pair(1, _other);
             Assert.True(_host.WaitFor("pref settings_talvora \"Player\" Talvora Hall (127.0.0.2)"), _host.Show());
             Assert.Contains("pref settings_advanced \"Advanced\" \n", _host.Show());
@@ -86,15 +88,18 @@ namespace Conductor.Tests
             _host.Run("pref settings_talvora_basic");
             _host.Run("pref rename");
             _host.Run("type EditText Den_2");
-            Assert.Contains("Use only letters, digits and hyphens.", _host.Run("dialog positive"));
+            _host.Run("dialog positive");
+            Assert.True(_host.WaitFor("Use only letters, digits and hyphens."), _host.Show());
             _host.Run("dialog positive");
             _host.Run("pref rename");
             _host.Run("type EditText Den-0123456789ab");
-            Assert.Contains("The name must be shorter than 16 characters.", _host.Run("dialog positive"));
+            _host.Run("dialog positive");
+            Assert.True(_host.WaitFor("The name must be shorter than 16 characters."), _host.Show());
             _host.Run("dialog positive");
 
             _host.Run("pref language");
-            Assert.Contains("pref language \"Language\" Deutsch", _host.Run("dialog item 5"));
+            _host.Run("dialog item 5");
+            Assert.True(_host.WaitFor("pref language \"Language\" Deutsch"), _host.Show());
             _host.Run("pref dateTime");
             _host.Run("dialog positive");
             Assert.True(_host.WaitFor($"pref dateTime \"Date and time\" {TimeZoneInfo.Local.Id}, "), _host.Show());
@@ -121,7 +126,9 @@ namespace Conductor.Tests
         public void DiskInformationFormatsOnlyAfterDeleteAndCopiesFromUsb()
         {
             OpenSettings();
-            var screen = _host.Run("pref settings_disk_information");
+            _host.Run("pref settings_disk_information");
+            Assert.True(_host.WaitFor("pref usb_status \"Status\" USB storage ready"), _host.Show());
+            var screen = _host.Show();
             Assert.Contains("pref hdd_status0 \"Status\" Normal", screen);
             Assert.Contains("pref usb_status \"Status\" USB storage ready", screen);
             string Used() => Regex.Match(_host.Show(), "pref hdd_space_used0 .*").Value;
@@ -129,9 +136,11 @@ namespace Conductor.Tests
 
             _host.Run("pref hdd_format0");
             _host.Run("type EditText Delete");
-            Assert.Contains("-- dialog: Format the disk", _host.Run("dialog positive"));
+            _host.Run("dialog positive");
+            Assert.True(_host.WaitFor("-- dialog: Format the disk"), _host.Show());
             _host.Run("type EditText delete");
-            Assert.Contains("The disk is being formatted.", _host.Run("dialog positive"));
+            _host.Run("dialog positive");
+            Assert.True(_host.WaitFor("The disk is being formatted."), _host.Show());
             _host.Run("dialog positive");
             Assert.True(_host.WaitFor(_ => Used() != used), _host.Show());
 
@@ -144,19 +153,24 @@ namespace Conductor.Tests
         public void AdvancedShowsTheModelsSectionsAndChangesThePlayer()
         {
             OpenSettings();
-            var screen = _host.Run("pref settings_advanced");
+            _host.Run("pref settings_advanced");
+            Assert.True(_host.WaitFor("pref settings_fade \"Fade in and out\"  [on]"), _host.Show());
+            var screen = _host.Show();
             Assert.Contains("pref dual_wire_section", screen);
             Assert.DoesNotContain("pref volume_section", screen);
             Assert.Contains("pref settings_fade \"Fade in and out\"  [on]", screen);
             _host.Run("pref settings_fade");
             _host.Run("back");
-            Assert.Contains("pref settings_fade \"Fade in and out\"  [off]", _host.Run("pref settings_advanced"));
+            _host.Run("pref settings_advanced");
+            Assert.True(_host.WaitFor("pref settings_fade \"Fade in and out\"  [off]"), _host.Show());
 
             _host.Run("back");
             _host.Run("pref settings_talvora");
             Pair(1, _other);
             Assert.True(_host.WaitFor("Talvora Hall (127.0.0.2)"), _host.Show());
-            screen = _host.Run("pref settings_advanced");
+            _host.Run("pref settings_advanced");
+            Assert.True(_host.WaitFor("pref volume_section"), _host.Show());
+            screen = _host.Show();
             Assert.Contains("pref volume_section", screen);
             Assert.DoesNotContain("pref dual_wire_section", screen);
         }
@@ -165,7 +179,9 @@ namespace Conductor.Tests
         public void VersionShowsTheAppThePlayerAndThePhone()
         {
             OpenSettings();
-            var screen = _host.Run("pref settings_version");
+            _host.Run("pref settings_version");
+            Assert.True(_host.WaitFor("pref system_software_version \"System software version\" 3.1.11"), _host.Show());
+            var screen = _host.Show();
             Assert.Contains("pref app_version \"App version\" 1.0 (1)", screen);
             Assert.Contains("pref system_software_version \"System software version\" 3.1.11", screen);
             Assert.Contains("pref ip_address \"IP address\" 127.0.0.1", screen);
@@ -177,7 +193,8 @@ namespace Conductor.Tests
         public void ScannerRunsACleanScan()
         {
             OpenSettings();
-            Assert.Contains("pref clean_scan \"Clean scan\"", _host.Run("pref settings_scanner"));
+            _host.Run("pref settings_scanner");
+            Assert.True(_host.WaitFor("pref clean_scan \"Clean scan\""), _host.Show());
             _host.Run("pref clean_scan");
             Assert.True(_host.WaitFor("The library was built again."), _host.Show());
         }
@@ -209,7 +226,9 @@ namespace Conductor.Tests
             Assert.True(_host.WaitFor("textViewTitle \"Live\""), _host.Show());
             _host.Run("row copySelect_recycler 0 checkBoxFolder");
 
-            var screen = _host.Run("tap copySelect_startCopy");
+            _host.Run("tap copySelect_startCopy");
+            Assert.True(_host.WaitFor("Target \"/Music_SSD/Live\""), _host.Show());
+            var screen = _host.Show();
             Assert.Contains("Copying on the player", screen);
             Assert.Contains("Target \"/Music_SSD/Live\"", screen);
             Assert.True(_host.WaitFor(s => Regex.Matches(s, "Summary \"Completed\"").Count == 2), _host.Show());
@@ -247,14 +266,16 @@ namespace Conductor.Tests
             _host.Run("dialog positive");
             Assert.True(_host.WaitFor("-- dialog: Done"), _host.Show());
             _host.Run("dialog positive");
-            Assert.Contains("Talvora Den stops using Vault as its storage.", _host.Run("pref disconnect_acs"));
+            _host.Run("pref disconnect_acs");
+            Assert.True(_host.WaitFor("Talvora Den stops using Vault as its storage."), _host.Show());
             _host.Run("dialog positive");
             Assert.True(_host.WaitFor("The ACS was disconnected from Talvora Den."), _host.Show());
             Assert.Contains("pref connected_acs \"Not connected\"", _host.Show());
             _host.Run("dialog positive");
 
             _host.Run("back");
-            Assert.Contains("pref language \"Language\" English", _host.Run("pref settings_talvora_basic"));
+            _host.Run("pref settings_talvora_basic");
+            Assert.True(_host.WaitFor("pref language \"Language\" English"), _host.Show());
         }
 
         [Fact]
@@ -272,11 +293,13 @@ namespace Conductor.Tests
             }
             Pick("source", 0, "Talvora Den");
             Pick("target", 0, "Talvora Den");
-            Assert.Contains("Cannot clone same talvoras.", _host.Run("tap settings_clone_start"));
+            _host.Run("tap settings_clone_start");
+            Assert.True(_host.WaitFor("Cannot clone same talvoras."), _host.Show());
             _host.Run("dialog negative");
 
             Pick("target", 1, "Talvora Hall");
-            Assert.Contains("Everything on Talvora Hall is replaced.", _host.Run("tap settings_clone_start"));
+            _host.Run("tap settings_clone_start");
+            Assert.True(_host.WaitFor("Everything on Talvora Hall is replaced."), _host.Show());
             _host.Run("dialog positive");
             Assert.True(_host.WaitFor("Register this phone with Talvora Hall"), _host.Show());
             _host.Run("type EditText " + _other.ShownPasscode);
@@ -288,7 +311,8 @@ namespace Conductor.Tests
         public void NetworkStorageListsTheServersShowsSharedFoldersAndRemovesOneAfterAsking()
         {
             OpenSettings();
-            Assert.Contains("  title \"Network storage\"", _host.Run("pref settings_nas"));
+            _host.Run("pref settings_nas");
+            Assert.True(_host.WaitFor("  title \"Network storage\""), _host.Show());
             Assert.True(_host.WaitFor("textViewName \"Archive\""), _host.Show());
             var screen = _host.Show();
             Assert.Matches("row 0\\s+TextView textViewName \"Studio\"\\s+TextView textViewProtocol \"SMB\"\\s+TextView textViewIPAddress \"192.168.1.20\"", screen);
@@ -298,7 +322,9 @@ namespace Conductor.Tests
             Assert.True(_host.WaitFor("textViewFolder \"Vinyl Rips\""), _host.Show());
             _host.Run("back");
 
-            Assert.Contains("Talvora Den stops using Archive.", _host.Run("row settings_nas_recycler 1 imageViewNASRemove"));
+            _host.Run("row settings_nas_recycler 1 imageViewNASRemove");
+
+            Assert.True(_host.WaitFor("Talvora Den stops using Archive."), _host.Show());
             _host.Run("dialog positive");
             Assert.True(_host.WaitFor(s => !s.Contains("Archive")), _host.Show());
             _host.Run("back");
@@ -314,7 +340,8 @@ namespace Conductor.Tests
             foreach (var page in new[] { "settings_file", "settings_mqa", "settings_amoled", "settings_upgrade", "settings_general", "settings_help" })
             {
                 var title = Regex.Match(_host.Show(), $"pref {page} \"([^\"]+)\"").Groups[1].Value;
-                Assert.Contains($"  title \"{title}\"", _host.Run("pref " + page));
+                _host.Run("pref " + page);
+                Assert.True(_host.WaitFor($"  title \"{title}\""), _host.Show());
                 _host.Run("back");
             }
         }
@@ -324,7 +351,8 @@ namespace Conductor.Tests
         {
             Start();
             Assert.True(_host.WaitFor("item 1: Talvora Hall"), _host.Show());
-            Assert.Contains("Send the information of this player to support?", _host.Run("dialog longitem 1"));
+            _host.Run("dialog longitem 1");
+            Assert.True(_host.WaitFor("Send the information of this player to support?"), _host.Show());
             _host.Run("dialog positive");
             Assert.True(_host.WaitFor("intent: android.intent.action.SENDTO mailto:"), _host.Show());
             _host.Run("dialog negative");
