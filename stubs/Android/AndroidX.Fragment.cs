@@ -364,6 +364,13 @@ namespace AndroidX.Fragment.App
             }
         }
 
+        /// <summary>Runs the commits and pops still waiting for the UI thread's next turn, at once.</summary>
+        public bool ExecutePendingTransactions()
+        {
+            ExecutePendingActions();
+            return true;
+        }
+
         private void ExecutePendingActions()
         {
             while (true)

@@ -551,6 +551,8 @@ namespace Conductor.Fragments
             ChildFragmentManager.BeginTransaction()
                        .Replace(Resource.Id.browserContainer, selectedFragment)
                        .CommitAllowingStateLoss();
+            // The filter that follows fills the fragment's views, so they are made now.
+            ChildFragmentManager.ExecutePendingTransactions();
 
             this.PopBackStack(ChildFragmentManager);
         }
