@@ -92,11 +92,9 @@ namespace Conductor.Tests
         {
             Tab(1, "album_recycler_view");
             _host.Run("menu Layout");
-            _host.Run("menu List");
-            Assert.True(_host.WaitFor("textViewSongTitle \"Blue Hours\""), _host.Show());
+            _host.See("menu List", "textViewSongTitle \"Blue Hours\"");
             _host.Run("menu Layout");
-            _host.Run("menu Large grid");
-            Assert.True(_host.WaitFor("AlbumTile \"Blue Hours\""), _host.Show());
+            _host.See("menu Large grid", "AlbumTile \"Blue Hours\"");
             _host.Run("menu Layout");
             _host.Run("menu Medium grid");
             Assert.True(_host.WaitFor(screen => screen.Contains("AlbumCover") && !screen.Contains("AlbumTile")), _host.Show());
@@ -108,16 +106,14 @@ namespace Conductor.Tests
             foreach (var (tab, list, name) in new[] { (2, "artist_recyclr_view", "ArtistName"), (3, "genre_recycler_view", "textViewGenre"), (4, "composer_recycler_view", "ArtistName"), (5, "conductor_recycler_view", "ArtistName") })
             {
                 var first = Tab(tab, list).Split('\n').First(l => l.Contains(name + " \"")).Split('"')[1];
-                _host.Run($"row {list} 0");
-                Assert.True(_host.WaitFor($"album_title \"{first}\""), _host.Show());
+                _host.See($"row {list} 0", $"album_title \"{first}\"");
                 Assert.Contains("viewpager_change_view_type", _host.Show());
                 _host.Run("back");
             }
 
             Tab(2, "artist_recyclr_view");
             _host.Run("row artist_recyclr_view 0");
-            _host.Run("tap viewpager_change_view_type");
-            Assert.True(_host.WaitFor("textViewSongTitle \"Symphony No. 5: I. Allegro con brio\""), _host.Show());
+            _host.See("tap viewpager_change_view_type", "textViewSongTitle \"Symphony No. 5: I. Allegro con brio\"");
             var rows = _host.Show();
             Assert.Contains("AutoCompleteTextView search_view", rows);
             Assert.Contains("textViewHeader \"Symphonies 5 & 7\"", rows);
@@ -133,8 +129,7 @@ namespace Conductor.Tests
         public void AnAlbumOpensItsDetailsAndPlaysAll()
         {
             Tab(1, "album_recycler_view");
-            _host.Run("row album_recycler_view 0");
-            Assert.True(_host.WaitFor("textViewSongTitle \"Harbour Lights\""), _host.Show());
+            _host.See("row album_recycler_view 0", "textViewSongTitle \"Harbour Lights\"");
             var screen = _host.Show();
             Assert.Contains("albumDetail_title \"Blue Hours\"", screen);
             Assert.Contains("albumDetail_subTitle \"2021\"", screen);
@@ -151,8 +146,7 @@ namespace Conductor.Tests
         {
             Tab(0, "recycler_view");
             _host.Run($"row recycler_view {RowOf("After Hours")} imageViewMore");
-            _host.Run("tap buttonPlayNow");
-            Assert.True(_host.WaitFor("current_song_title \"After Hours\""), _host.Show());
+            _host.See("tap buttonPlayNow", "current_song_title \"After Hours\"");
 
             _host.Run($"row recycler_view {RowOf("Aurora")}");
             Assert.True(_host.WaitFor(_ => Controller.Queue.Count == 2));
@@ -168,8 +162,7 @@ namespace Conductor.Tests
             foreach (var name in new[] { "Music", "Jazz", "Mara Lindqvist", "Blue Hours" })
             {
                 var row = _host.Show().Split('\n').Where(l => l.Contains("textViewTitle")).ToList().FindIndex(l => l.Contains($"\"{name}\""));
-                _host.Run("row folder_recycler_view " + row);
-                Assert.True(_host.WaitFor($"toolbarTitle \"{name}\""), _host.Show());
+                _host.See("row folder_recycler_view " + row, $"toolbarTitle \"{name}\"");
             }
             Assert.Contains("textViewTitle \"1-02 Harbour Lights.flac\"", _host.Show());
 
@@ -182,11 +175,8 @@ namespace Conductor.Tests
             _host.Run("tap buttonAddEndPlayback");
             Assert.True(_host.WaitFor(screen => !screen.Contains("-- dialog") && Controller.Queue.Count == 4), _host.Show());
 
-            _host.Run("back");
-
-            Assert.True(_host.WaitFor("toolbarTitle \"Mara Lindqvist\""), _host.Show());
-            _host.Run("tap folderUp");
-            Assert.True(_host.WaitFor("toolbarTitle \"Jazz\""), _host.Show());
+            _host.See("back", "toolbarTitle \"Mara Lindqvist\"");
+            _host.See("tap folderUp", "toolbarTitle \"Jazz\"");
         }
 
         [Fact]
@@ -194,21 +184,16 @@ namespace Conductor.Tests
         {
             Tab(0, "recycler_view");
             _host.Run($"row recycler_view {RowOf("After Hours")} imageViewMore");
-            _host.Run("rate ratingBar 3");
-            Assert.True(_host.WaitFor("rating=3"), _host.Show());
+            _host.See("rate ratingBar 3", "rating=3");
             _host.Run("back");
-            _host.Run($"row recycler_view {RowOf("After Hours")} imageViewMore");
-            Assert.True(_host.WaitFor("rating=3"), _host.Show());
+            _host.See($"row recycler_view {RowOf("After Hours")} imageViewMore", "rating=3");
 
-            _host.Run("tap buttonCreatePlaylist");
-            Assert.True(_host.WaitFor("EditText \"Playlist 1\""), _host.Show());
+            _host.See("tap buttonCreatePlaylist", "EditText \"Playlist 1\"");
             _host.Run("dialog positive");
             Assert.True(_host.WaitFor(_ => !_host.Show().Contains("-- dialog")));
             _host.Run($"row recycler_view {RowOf("Aurora")} imageViewMore");
-            _host.Run("tap buttonCreatePlaylist");
-            Assert.True(_host.WaitFor("EditText \"Playlist 2\""), _host.Show());
-            _host.Run("type EditText Playlist 1");
-            Assert.True(_host.WaitFor("error=\""), _host.Show());
+            _host.See("tap buttonCreatePlaylist", "EditText \"Playlist 2\"");
+            _host.See("type EditText Playlist 1", "error=\"");
             _host.Run("dialog positive");
             Controller.LoadPlaylistNamesAsync().Wait();
             Assert.Equal(new[] { "Playlist 1" }, Controller.PlaylistNames);
@@ -220,8 +205,7 @@ namespace Conductor.Tests
             Controller.ReplaceQueueWithPlaylistAsync("Playlist 1").Wait();
             Assert.True(_host.WaitFor(_ => Controller.Queue.Count == 2 && Controller.Queue[1].Title == "Aurora"));
             _host.Run($"row recycler_view {RowOf("Blue Hour")} imageViewMore");
-            _host.Run("tap buttonReplaceQueue");
-            Assert.True(_host.WaitFor("current_song_title \"Blue Hour\""), _host.Show());
+            _host.See("tap buttonReplaceQueue", "current_song_title \"Blue Hour\"");
             _host.Run($"row recycler_view {RowOf("After Hours")} imageViewMore");
             _host.Run("tap buttonAddNextQueue");
             _host.Run($"row recycler_view {RowOf("Aurora")} imageViewMore");
@@ -244,8 +228,7 @@ namespace Conductor.Tests
         {
             Tab(1, "album_recycler_view");
             _host.Run("row album_recycler_view 0");
-            _host.Run("tap more");
-            Assert.True(_host.WaitFor("buttonGoToArtist"), _host.Show());
+            _host.See("tap more", "buttonGoToArtist");
             _host.Run("tap buttonPlayRandom");
             Assert.True(_host.WaitFor(_ => Controller.Queue.Count == 3));
             _host.Run("back");
@@ -253,8 +236,7 @@ namespace Conductor.Tests
             foreach (var (tab, list, command) in new[] { (2, "artist_recyclr_view", "row artist_recyclr_view 0 More"), (3, "genre_recycler_view", "longrow genre_recycler_view 0"), (4, "composer_recycler_view", "row composer_recycler_view 0 More"), (5, "conductor_recycler_view", "row conductor_recycler_view 0 More") })
             {
                 Tab(tab, list);
-                _host.Run(command);
-                Assert.True(_host.WaitFor("buttonPlayNow \"Play now\""), _host.Show());
+                _host.See(command, "buttonPlayNow \"Play now\"");
                 _host.Run("back");
             }
 
@@ -272,23 +254,16 @@ namespace Conductor.Tests
             _host.Run($"row recycler_view {RowOf("Aurora")} imageViewMore");
             _host.Run("rate ratingBar 5");
             _host.Run("back");
-            _host.Run("row filterTabs 1");
-            Assert.True(_host.WaitFor("toolbarTitle \"10 tracks\""), _host.Show());
-            _host.Run("row filterTabs 0");
-            Assert.True(_host.WaitFor("toolbarTitle \"25 tracks\""), _host.Show());
+            _host.See("row filterTabs 1", "toolbarTitle \"10 tracks\"");
+            _host.See("row filterTabs 0", "toolbarTitle \"25 tracks\"");
 
-            _host.Run("menu Filter");
-            Assert.True(_host.WaitFor("== FilterActivity"), _host.Show());
-            _host.Run("tap selectAll");
-            Assert.True(_host.WaitFor("sampling384kHz \"384 kHz\" [on]"), _host.Show());
+            _host.See("menu Filter", "== FilterActivity");
+            _host.See("tap selectAll", "sampling384kHz \"384 kHz\" [on]");
             _host.Run("tap selectAll");
             _host.Run("tap dsd64");
-            _host.Run("back");
-            Assert.True(_host.WaitFor("Discard the changes to this filter?"), _host.Show());
-            _host.Run("dialog negative");
-            Assert.True(_host.WaitFor("== FilterActivity"), _host.Show());
-            _host.Run("tap apply");
-            Assert.True(_host.WaitFor("toolbarTitle \"3 tracks\""), _host.Show());
+            _host.See("back", "Discard the changes to this filter?");
+            _host.See("dialog negative", "== FilterActivity");
+            _host.See("tap apply", "toolbarTitle \"3 tracks\"");
             Assert.Contains("Filter image=drawable/ic_filter_activated", _host.Show());
 
             Filter("4 tracks", "tap dsd64", "row recentlyAdded 3", "tap bit24");
@@ -301,12 +276,10 @@ namespace Conductor.Tests
         /// <summary>Opens the filter screen, runs the commands there, applies and waits for the toolbar's count.</summary>
         private void Filter(string count, params string[] commands)
         {
-            _host.Run("menu Filter");
-            Assert.True(_host.WaitFor("== FilterActivity"), _host.Show());
+            _host.See("menu Filter", "== FilterActivity");
             foreach (var command in commands)
                 _host.Run(command);
-            _host.Run("tap apply");
-            Assert.True(_host.WaitFor($"toolbarTitle \"{count}\""), _host.Show());
+            _host.See("tap apply", $"toolbarTitle \"{count}\"");
         }
 
         [Fact]
@@ -315,15 +288,13 @@ namespace Conductor.Tests
             Tab(1, "album_recycler_view");
             _host.Run("menu Layout");
             _host.Run("menu List");
-            _host.Run("tap toolbar");
-            Assert.True(_host.WaitFor("  Title [marked]"), _host.Show());
+            _host.See("tap toolbar", "  Title [marked]");
             _host.Run("menu Year");
             Assert.True(_host.WaitFor(screen => screen.IndexOf("\"Cello Suites\"") < screen.IndexOf("\"Blue Hours\"")), _host.Show());
 
             Tab(0, "toolbarTitle \"25 tracks\"");
             Tab(1, "album_recycler_view");
-            _host.Run("tap toolbar");
-            Assert.True(_host.WaitFor("  Year [marked]"), _host.Show());
+            _host.See("tap toolbar", "  Year [marked]");
             _host.Run("menu Title");
             Assert.True(_host.WaitFor(screen => screen.IndexOf("\"Blue Hours\"") < screen.IndexOf("\"Cello Suites\"")), _host.Show());
             _host.Run("menu Layout");
@@ -336,13 +307,10 @@ namespace Conductor.Tests
             if (!_host.Run("tap ic_search").Contains("view1 \"Songs\" [on]"))
                 _host.Run("tap view1");
             _host.Run("tap remove_all_keywords");
-            _host.Run("type search_view pia");
-            Assert.True(_host.WaitFor("suggestions: Piano Concerto No. 20: I. Allegro"), _host.Show());
-            _host.Run("type search_view e");
-            Assert.True(_host.WaitFor("Button textViewFooter \"Show more songs\""), _host.Show());
+            _host.See("type search_view pia", "suggestions: Piano Concerto No. 20: I. Allegro");
+            _host.See("type search_view e", "Button textViewFooter \"Show more songs\"");
             Assert.Contains("row 9\n", _host.Show());
-            _host.Run("row recycler_view 10 textViewFooter");
-            Assert.True(_host.WaitFor("album_title \"Results for e\""), _host.Show());
+            _host.See("row recycler_view 10 textViewFooter", "album_title \"Results for e\"");
             Assert.Contains("\"Tromsø Blues\"", _host.Show());
             _host.Run("back");
 

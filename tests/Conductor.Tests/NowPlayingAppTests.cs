@@ -91,15 +91,11 @@ namespace Conductor.Tests
             Has("current_song_cover image=bytes", screen);
             WaitFor(new Regex("current_song_progress progress=[1-9][0-9]*/254"));
 
-            _host.Run("tap play_button");
-            WaitFor("play_button image=drawable/ic_play_circle_35dp");
-            _host.Run("tap play_button");
-            WaitFor("play_button image=drawable/ic_pause_circle_35dp");
+            _host.See("tap play_button", "play_button image=drawable/ic_play_circle_35dp");
+            _host.See("tap play_button", "play_button image=drawable/ic_pause_circle_35dp");
 
-            _host.Run("tap next");
-            WaitFor("current_song_title \"Harbour Lights\"");
-            _host.Run("tap previous");
-            WaitFor("current_song_title \"Blue Hour\"");
+            _host.See("tap next", "current_song_title \"Harbour Lights\"");
+            _host.See("tap previous", "current_song_title \"Blue Hour\"");
 
             // Past 4 seconds, previous starts the song again.
             Controller.SeekCurrent(100).Wait();
@@ -108,28 +104,22 @@ namespace Conductor.Tests
             WaitFor(new Regex("progress=[0-3]/254"));
             Has("current_song_title \"Blue Hour\"", _host.Show());
 
-            _host.Run("tap player_container");
-
-            WaitFor("== PlayerActivity");
+            _host.See("tap player_container", "== PlayerActivity");
         }
 
         [Fact]
         public void PlayerScreenShowsTheSongAndDrivesThePlayer()
         {
             Connect(BlueHour, HarbourLights);
-            _host.Run("tap player_container");
-            Assert.True(_host.WaitFor("data_container \"FLAC"), _host.Show());
+            _host.See("tap player_container", "data_container \"FLAC");
             var screen = _host.Show();
             Has("currentsongTextview \"Blue Hour\"", screen);
             Has("currentsongArtistAlbum \"Mara Lindqvist\"", screen);
             Has("currentsongAlbum \"Blue Hours\"", screen);
             Has("data_container \"FLAC · 96kHz · Jazz · 3100kbps · 24bit · 93.9 MB\"", screen);
 
-            _host.Run("row tab_layout 1");
-
-            WaitFor("cover image=http://127.0.0.1/cover/2/back");
-            _host.Run("tap cover");
-            WaitFor("constraints=layout/expanded_player_layout");
+            _host.See("row tab_layout 1", "cover image=http://127.0.0.1/cover/2/back");
+            _host.See("tap cover", "constraints=layout/expanded_player_layout");
             Assert.DoesNotContain("constraints=", _host.Run("tap cover"));
 
             _host.Run("seek seekbar 100");
@@ -148,15 +138,12 @@ namespace Conductor.Tests
 
             _host.Run("rate ratingBar 4");
             _host.Run("tap close");
-            _host.Run("tap player_container");
-            WaitFor("ratingBar rating=4");
+            _host.See("tap player_container", "ratingBar rating=4");
 
-            _host.Run("tap currentsongLyrics");
-            WaitFor("The city turns to blue");
+            _host.See("tap currentsongLyrics", "The city turns to blue");
             Controller.Next().Wait();
             WaitFor("title \"Harbour Lights\"");
-            _host.Run("back");
-            WaitFor("currentsongTextview \"Harbour Lights\"");
+            _host.See("back", "currentsongTextview \"Harbour Lights\"");
             Assert.DoesNotContain("currentsongLyrics", _host.Show());
 
             screen = _host.Run("tap more");
@@ -193,21 +180,17 @@ namespace Conductor.Tests
             Has("queue_playtime \"48:58, 1/10\"", screen);
             Assert.Matches("row 0\\s+LinearLayout linearLayoutContent \\[highlighted\\]", screen);
 
-            _host.Run("row queue_recyclerview 2");
-            WaitFor("queue_playtime \"48:58, 3/10\"");
+            _host.See("row queue_recyclerview 2", "queue_playtime \"48:58, 3/10\"");
             Assert.Matches("row 2\\s+LinearLayout linearLayoutContent \\[highlighted\\]", _host.Show());
-            _host.Run("row queue_recyclerview 0 imageViewMore");
-            WaitFor("textViewTitle \"Blue Hour\"");
+            _host.See("row queue_recyclerview 0 imageViewMore", "textViewTitle \"Blue Hour\"");
             _host.Run("back");
 
-            _host.Run("drag queue_recyclerview 2 0");
-            WaitFor("queue_playtime \"48:58, 1/10\"");
+            _host.See("drag queue_recyclerview 2 0", "queue_playtime \"48:58, 1/10\"");
             Assert.Matches("row 0\\s+LinearLayout linearLayoutContent \\[highlighted\\]\\s+\\S+ \\S+ \\S+\\s+TextView textViewQueueTitle \"Quiet Rain\"", _host.Show());
 
             _host.Run("tap queue_swap");
             _host.Run("dialog positive");
-            _host.Run("tap queue_consume");
-            WaitFor("\"Consume\" [on]");
+            _host.See("tap queue_consume", "\"Consume\" [on]");
             _host.Run("tap queue_repeat");
             WaitFor(new Regex("queue_repeat image=drawable/baseline_repeat_24\r?\n"));
             _host.Run("tap queue_shuffle");
@@ -219,11 +202,9 @@ namespace Conductor.Tests
             Assert.Contains("Evening", Controller.PlaylistNames.ToList());
 
             _host.Run("tap queue_clear");
-            _host.Run("menu Clear all but the playing song");
-            WaitFor("queue_playtime \"4:36, 1/1\"");
+            _host.See("menu Clear all but the playing song", "queue_playtime \"4:36, 1/1\"");
             _host.Run("tap queue_clear");
-            _host.Run("menu Clear");
-            WaitFor("queue_playtime \"\"");
+            _host.See("menu Clear", "queue_playtime \"\"");
             Assert.DoesNotContain("row 0", _host.Show());
         }
 
@@ -236,16 +217,13 @@ namespace Conductor.Tests
             var screen = _host.Run("row queue_tab 1");
             Assert.Matches("row 0\\s+TextView textViewPlaylist \"Recently played[^\"]*\"\\s+row 1\\s+TextView textViewPlaylist \"Evening\"", screen);
 
-            _host.Run("row recycler_view 1");
-            WaitFor("TabView \"Queue\" [on]");
+            _host.See("row recycler_view 1", "TabView \"Queue\" [on]");
             WaitFor("queue_playtime \"9:37, 1/2\"");
             Has("current_song_title \"Quiet Rain\"", _host.Show());
 
             _host.Run("row queue_tab 1");
-            _host.Run("row recycler_view 1 imageViewDelete");
-            WaitFor("Delete this playlist?");
-            _host.Run("dialog positive");
-            WaitFor("Recently played");
+            _host.See("row recycler_view 1 imageViewDelete", "Delete this playlist?");
+            _host.See("dialog positive", "Recently played");
             Assert.DoesNotContain("Evening", _host.Show());
         }
 
@@ -255,23 +233,16 @@ namespace Conductor.Tests
             Connect();
             // The player's volume control is read after connecting.
             Assert.True(_host.WaitFor(_ => TalvoraHelper.CurrentTalvora?.VolumeController != null), _host.Show());
-            _host.Run("key volumeup");
-            WaitFor("VolumeText \"40\"");
+            _host.See("key volumeup", "VolumeText \"40\"");
             // Each change shows when the player's answer comes back, which may be after the UI settles.
-            _host.Run("tap VolumeUp");
-            WaitFor("VolumeText \"41\"");
-            _host.Run("tap VolumeDown");
-            WaitFor("VolumeText \"40\"");
-            _host.Run("tap VolumeMute");
-            WaitFor("VolumeMuteIcon image=drawable/ic_volume_off");
+            _host.See("tap VolumeUp", "VolumeText \"41\"");
+            _host.See("tap VolumeDown", "VolumeText \"40\"");
+            _host.See("tap VolumeMute", "VolumeMuteIcon image=drawable/ic_volume_off");
             _host.Run("tap VolumeInput");
-            _host.Run("menu Optical");
-            WaitFor("VolumeInputText \"Optical\"");
-            _host.Run("tap Phase");
-            WaitFor("PhaseText \"Phase-\"");
+            _host.See("menu Optical", "VolumeInputText \"Optical\"");
+            _host.See("tap Phase", "PhaseText \"Phase-\"");
             _host.Run("tap VolumeOutput");
-            _host.Run("menu Headphone");
-            WaitFor("VolumeOutputText \"Headphone\"");
+            _host.See("menu Headphone", "VolumeOutputText \"Headphone\"");
 
             Has("VolumeDialog", _host.Show());
             Assert.True(_host.WaitFor(s => !s.Contains("VolumeDialog"), 8000), _host.Show());

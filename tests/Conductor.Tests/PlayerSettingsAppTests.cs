@@ -47,8 +47,7 @@ namespace Conductor.Tests
         private void Pair(int row, Player device)
         {
             Assert.True(_host.WaitFor("item 1: Talvora"), _host.Show());
-            _host.Run($"dialog item {row}");
-            Assert.True(_host.WaitFor("Register this phone"), _host.Show());
+            _host.See($"dialog item {row}", "Register this phone");
             _host.Run("type EditText " + device.ShownPasscode);
             _host.Run("dialog positive");
         }
@@ -59,8 +58,7 @@ namespace Conductor.Tests
             Start();
             Pair(row, row == 0 ? _device : _other);
             Assert.True(_host.WaitFor(screen => Regex.IsMatch(screen, "toolbarTitle \"[1-9]")), _host.Show());
-            _host.Run("tap ic_settings");
-            Assert.True(_host.WaitFor("pref settings_talvora_basic \"Player information\" \n"), _host.Show());
+            _host.See("tap ic_settings", "pref settings_talvora_basic \"Player information\" \n");
         }
 
         [Fact]
@@ -73,9 +71,7 @@ namespace Conductor.Tests
             Assert.Contains("pref settings_talvora_basic \"Player information\"  [disabled]", screen);
             Assert.Contains("pref settings_version \"Version\" \n", screen);
 
-            _host.Run("pref settings_talvora");
-
-            Assert.True(_host.WaitFor("Select a player"), _host.Show());
+            _host.See("pref settings_talvora", "Select a player");
             Pair(1, _other);
             Assert.True(_host.WaitFor("pref settings_talvora \"Player\" Talvora Hall (127.0.0.2)"), _host.Show());
             Assert.Contains("pref settings_advanced \"Advanced\" \n", _host.Show());
@@ -88,28 +84,22 @@ namespace Conductor.Tests
             _host.Run("pref settings_talvora_basic");
             _host.Run("pref rename");
             _host.Run("type EditText Den_2");
-            _host.Run("dialog positive");
-            Assert.True(_host.WaitFor("Use only letters, digits and hyphens."), _host.Show());
+            _host.See("dialog positive", "Use only letters, digits and hyphens.");
             _host.Run("dialog positive");
             _host.Run("pref rename");
             _host.Run("type EditText Den-0123456789ab");
-            _host.Run("dialog positive");
-            Assert.True(_host.WaitFor("The name must be shorter than 16 characters."), _host.Show());
+            _host.See("dialog positive", "The name must be shorter than 16 characters.");
             _host.Run("dialog positive");
 
             _host.Run("pref language");
-            _host.Run("dialog item 5");
-            Assert.True(_host.WaitFor("pref language \"Language\" Deutsch"), _host.Show());
+            _host.See("dialog item 5", "pref language \"Language\" Deutsch");
             _host.Run("pref dateTime");
-            _host.Run("dialog positive");
-            Assert.True(_host.WaitFor($"pref dateTime \"Date and time\" {TimeZoneInfo.Local.Id}, "), _host.Show());
+            _host.See("dialog positive", $"pref dateTime \"Date and time\" {TimeZoneInfo.Local.Id}, ");
 
             _host.Run("pref rename");
             _host.Run("type EditText Den-2");
-            _host.Run("dialog positive");
-            Assert.True(_host.WaitFor("pref settings_talvora \"Player\" No player selected"), _host.Show());
-            _host.Run("pref settings_talvora");
-            Assert.True(_host.WaitFor("Den-2 | (IP: 127.0.0.1)"), _host.Show());
+            _host.See("dialog positive", "pref settings_talvora \"Player\" No player selected");
+            _host.See("pref settings_talvora", "Den-2 | (IP: 127.0.0.1)");
             _host.Run("dialog negative");
         }
 
@@ -118,16 +108,14 @@ namespace Conductor.Tests
         {
             OpenSettings();
             _host.Run("pref settings_talvora_basic");
-            _host.Run("pref turn_off");
-            Assert.True(_host.WaitFor("No player selected"), _host.Show());
+            _host.See("pref turn_off", "No player selected");
         }
 
         [Fact]
         public void DiskInformationFormatsOnlyAfterDeleteAndCopiesFromUsb()
         {
             OpenSettings();
-            _host.Run("pref settings_disk_information");
-            Assert.True(_host.WaitFor("pref usb_status \"Status\" USB storage ready"), _host.Show());
+            _host.See("pref settings_disk_information", "pref usb_status \"Status\" USB storage ready");
             var screen = _host.Show();
             Assert.Contains("pref hdd_status0 \"Status\" Normal", screen);
             Assert.Contains("pref usb_status \"Status\" USB storage ready", screen);
@@ -136,11 +124,9 @@ namespace Conductor.Tests
 
             _host.Run("pref hdd_format0");
             _host.Run("type EditText Delete");
-            _host.Run("dialog positive");
-            Assert.True(_host.WaitFor("-- dialog: Format the disk"), _host.Show());
+            _host.See("dialog positive", "-- dialog: Format the disk");
             _host.Run("type EditText delete");
-            _host.Run("dialog positive");
-            Assert.True(_host.WaitFor("The disk is being formatted."), _host.Show());
+            _host.See("dialog positive", "The disk is being formatted.");
             _host.Run("dialog positive");
             Assert.True(_host.WaitFor(_ => Used() != used), _host.Show());
 
@@ -153,23 +139,20 @@ namespace Conductor.Tests
         public void AdvancedShowsTheModelsSectionsAndChangesThePlayer()
         {
             OpenSettings();
-            _host.Run("pref settings_advanced");
-            Assert.True(_host.WaitFor("pref settings_fade \"Fade in and out\"  [on]"), _host.Show());
+            _host.See("pref settings_advanced", "pref settings_fade \"Fade in and out\"  [on]");
             var screen = _host.Show();
             Assert.Contains("pref dual_wire_section", screen);
             Assert.DoesNotContain("pref volume_section", screen);
             Assert.Contains("pref settings_fade \"Fade in and out\"  [on]", screen);
             _host.Run("pref settings_fade");
             _host.Run("back");
-            _host.Run("pref settings_advanced");
-            Assert.True(_host.WaitFor("pref settings_fade \"Fade in and out\"  [off]"), _host.Show());
+            _host.See("pref settings_advanced", "pref settings_fade \"Fade in and out\"  [off]");
 
             _host.Run("back");
             _host.Run("pref settings_talvora");
             Pair(1, _other);
             Assert.True(_host.WaitFor("Talvora Hall (127.0.0.2)"), _host.Show());
-            _host.Run("pref settings_advanced");
-            Assert.True(_host.WaitFor("pref volume_section"), _host.Show());
+            _host.See("pref settings_advanced", "pref volume_section");
             screen = _host.Show();
             Assert.Contains("pref volume_section", screen);
             Assert.DoesNotContain("pref dual_wire_section", screen);
@@ -179,8 +162,7 @@ namespace Conductor.Tests
         public void VersionShowsTheAppThePlayerAndThePhone()
         {
             OpenSettings();
-            _host.Run("pref settings_version");
-            Assert.True(_host.WaitFor("pref system_software_version \"System software version\" 3.1.11"), _host.Show());
+            _host.See("pref settings_version", "pref system_software_version \"System software version\" 3.1.11");
             var screen = _host.Show();
             Assert.Contains("pref app_version \"App version\" 1.0 (1)", screen);
             Assert.Contains("pref system_software_version \"System software version\" 3.1.11", screen);
@@ -193,10 +175,8 @@ namespace Conductor.Tests
         public void ScannerRunsACleanScan()
         {
             OpenSettings();
-            _host.Run("pref settings_scanner");
-            Assert.True(_host.WaitFor("pref clean_scan \"Clean scan\""), _host.Show());
-            _host.Run("pref clean_scan");
-            Assert.True(_host.WaitFor("The library was built again."), _host.Show());
+            _host.See("pref settings_scanner", "pref clean_scan \"Clean scan\"");
+            _host.See("pref clean_scan", "The library was built again.");
         }
 
         [Fact]
@@ -204,8 +184,7 @@ namespace Conductor.Tests
         {
             OpenSettings();
             _host.Run("tap ic_browser");
-            _host.Run("row viewTypeTabs 6");
-            Assert.True(_host.WaitFor("textViewTitle \"Music\""), _host.Show());
+            _host.See("row viewTypeTabs 6", "textViewTitle \"Music\"");
             foreach (var folder in new[] { "Classic", "Bach", "Cello Suites", "1-01 Suite" })
             {
                 _host.Run("row folder_recycler_view 0");
@@ -213,21 +192,16 @@ namespace Conductor.Tests
             }
             _host.Run("row folder_recycler_view 0 checkBoxFolder");
             _host.Run("row folder_recycler_view 1 checkBoxFolder");
-            _host.Run("menu Copy all songs");
-            Assert.True(_host.WaitFor("textViewTitle \"Music_SSD\""), _host.Show());
+            _host.See("menu Copy all songs", "textViewTitle \"Music_SSD\"");
             Assert.Contains("copySelect_startCopy \"Copy here\" [disabled]", _host.Show());
-            _host.Run("row copySelect_recycler 1");
-            Assert.True(_host.WaitFor("textViewTitle \"Local\""), _host.Show());
+            _host.See("row copySelect_recycler 1", "textViewTitle \"Local\"");
             _host.Run("tap copySelect_newFolder");
             _host.Run("type EditText Live");
-            _host.Run("dialog positive");
-            Assert.True(_host.WaitFor("The folder Live was created."), _host.Show());
-            _host.Run("dialog positive");
-            Assert.True(_host.WaitFor("textViewTitle \"Live\""), _host.Show());
+            _host.See("dialog positive", "The folder Live was created.");
+            _host.See("dialog positive", "textViewTitle \"Live\"");
             _host.Run("row copySelect_recycler 0 checkBoxFolder");
 
-            _host.Run("tap copySelect_startCopy");
-            Assert.True(_host.WaitFor("Target \"/Music_SSD/Live\""), _host.Show());
+            _host.See("tap copySelect_startCopy", "Target \"/Music_SSD/Live\"");
             var screen = _host.Show();
             Assert.Contains("Copying on the player", screen);
             Assert.Contains("Target \"/Music_SSD/Live\"", screen);
@@ -251,31 +225,23 @@ namespace Conductor.Tests
             _host.Run("back");
 
             _host.Run("pref settings_acs");
-            _host.Run("pref select_acs");
-            Assert.True(_host.WaitFor("item 0: Vault"), _host.Show());
-            _host.Run("dialog item 0");
-            Assert.True(_host.WaitFor("The player language (Deutsch) differs from the ACS language (English)."), _host.Show());
-            _host.Run("row LinearLayout 1");
-            Assert.True(_host.WaitFor("Talvora Den restarts when this is done."), _host.Show());
-            _host.Run("dialog positive");
-            Assert.True(_host.WaitFor("Talvora Den needs to restart."), _host.Show());
+            _host.See("pref select_acs", "item 0: Vault");
+            _host.See("dialog item 0", "The player language (Deutsch) differs from the ACS language (English).");
+            _host.See("row LinearLayout 1", "Talvora Den restarts when this is done.");
+            _host.See("dialog positive", "Talvora Den needs to restart.");
             Assert.True(_host.WaitFor("pref connected_acs \"Vault\" 127.0.0.3"), _host.Show());
             _host.Run("dialog positive");
 
             _host.Run("pref connected_acs");
+            _host.See("dialog positive", "-- dialog: Done");
             _host.Run("dialog positive");
-            Assert.True(_host.WaitFor("-- dialog: Done"), _host.Show());
-            _host.Run("dialog positive");
-            _host.Run("pref disconnect_acs");
-            Assert.True(_host.WaitFor("Talvora Den stops using Vault as its storage."), _host.Show());
-            _host.Run("dialog positive");
-            Assert.True(_host.WaitFor("The ACS was disconnected from Talvora Den."), _host.Show());
+            _host.See("pref disconnect_acs", "Talvora Den stops using Vault as its storage.");
+            _host.See("dialog positive", "The ACS was disconnected from Talvora Den.");
             Assert.Contains("pref connected_acs \"Not connected\"", _host.Show());
             _host.Run("dialog positive");
 
             _host.Run("back");
-            _host.Run("pref settings_talvora_basic");
-            Assert.True(_host.WaitFor("pref language \"Language\" English"), _host.Show());
+            _host.See("pref settings_talvora_basic", "pref language \"Language\" English");
         }
 
         [Fact]
@@ -286,22 +252,17 @@ namespace Conductor.Tests
             _host.Run("pref settings_clone");
             void Pick(string slot, int row, string name)
             {
-                _host.Run($"tap settings_clone_{slot}");
-                Assert.True(_host.WaitFor("item 1: Talvora Hall"), _host.Show());
-                _host.Run($"dialog item {row}");
-                Assert.True(_host.WaitFor($"settings_clone_{slot}_name \"{name}\""), _host.Show());
+                _host.See($"tap settings_clone_{slot}", "item 1: Talvora Hall");
+                _host.See($"dialog item {row}", $"settings_clone_{slot}_name \"{name}\"");
             }
             Pick("source", 0, "Talvora Den");
             Pick("target", 0, "Talvora Den");
-            _host.Run("tap settings_clone_start");
-            Assert.True(_host.WaitFor("Cannot clone same talvoras."), _host.Show());
+            _host.See("tap settings_clone_start", "Cannot clone same talvoras.");
             _host.Run("dialog negative");
 
             Pick("target", 1, "Talvora Hall");
-            _host.Run("tap settings_clone_start");
-            Assert.True(_host.WaitFor("Everything on Talvora Hall is replaced."), _host.Show());
-            _host.Run("dialog positive");
-            Assert.True(_host.WaitFor("Register this phone with Talvora Hall"), _host.Show());
+            _host.See("tap settings_clone_start", "Everything on Talvora Hall is replaced.");
+            _host.See("dialog positive", "Register this phone with Talvora Hall");
             _host.Run("type EditText " + _other.ShownPasscode);
             _host.Run("dialog positive");
             Assert.True(_host.WaitFor(_ => _other.Songs.Count == _device.Songs.Count), _host.Show());
@@ -311,25 +272,20 @@ namespace Conductor.Tests
         public void NetworkStorageListsTheServersShowsSharedFoldersAndRemovesOneAfterAsking()
         {
             OpenSettings();
-            _host.Run("pref settings_nas");
-            Assert.True(_host.WaitFor("  title \"Network storage\""), _host.Show());
+            _host.See("pref settings_nas", "  title \"Network storage\"");
             Assert.True(_host.WaitFor("textViewName \"Archive\""), _host.Show());
             var screen = _host.Show();
             Assert.Matches("row 0\\s+TextView textViewName \"Studio\"\\s+TextView textViewProtocol \"SMB\"\\s+TextView textViewIPAddress \"192.168.1.20\"", screen);
             Assert.Matches("row 1\\s+ImageView imageViewWarning .*\\s+TextView textViewName \"Archive\"\\s+TextView textViewProtocol \"NFS\"", screen);
 
-            _host.Run("row settings_nas_recycler 0");
-            Assert.True(_host.WaitFor("textViewFolder \"Vinyl Rips\""), _host.Show());
+            _host.See("row settings_nas_recycler 0", "textViewFolder \"Vinyl Rips\"");
             _host.Run("back");
 
-            _host.Run("row settings_nas_recycler 1 imageViewNASRemove");
-
-            Assert.True(_host.WaitFor("Talvora Den stops using Archive."), _host.Show());
+            _host.See("row settings_nas_recycler 1 imageViewNASRemove", "Talvora Den stops using Archive.");
             _host.Run("dialog positive");
             Assert.True(_host.WaitFor(s => !s.Contains("Archive")), _host.Show());
             _host.Run("back");
-            _host.Run("pref settings_nas");
-            Assert.True(_host.WaitFor("textViewName \"Studio\""), _host.Show());
+            _host.See("pref settings_nas", "textViewName \"Studio\"");
             Assert.DoesNotContain("Archive", _host.Show());
         }
 
@@ -340,8 +296,7 @@ namespace Conductor.Tests
             foreach (var page in new[] { "settings_file", "settings_mqa", "settings_amoled", "settings_upgrade", "settings_general", "settings_help" })
             {
                 var title = Regex.Match(_host.Show(), $"pref {page} \"([^\"]+)\"").Groups[1].Value;
-                _host.Run("pref " + page);
-                Assert.True(_host.WaitFor($"  title \"{title}\""), _host.Show());
+                _host.See("pref " + page, $"  title \"{title}\"");
                 _host.Run("back");
             }
         }
@@ -351,10 +306,8 @@ namespace Conductor.Tests
         {
             Start();
             Assert.True(_host.WaitFor("item 1: Talvora Hall"), _host.Show());
-            _host.Run("dialog longitem 1");
-            Assert.True(_host.WaitFor("Send the information of this player to support?"), _host.Show());
-            _host.Run("dialog positive");
-            Assert.True(_host.WaitFor("intent: android.intent.action.SENDTO mailto:"), _host.Show());
+            _host.See("dialog longitem 1", "Send the information of this player to support?");
+            _host.See("dialog positive", "intent: android.intent.action.SENDTO mailto:");
             _host.Run("dialog negative");
         }
 

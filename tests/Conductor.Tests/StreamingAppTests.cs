@@ -37,13 +37,6 @@ namespace Conductor.Tests
 
         private static bool LibraryShown(string screen) => Regex.IsMatch(screen, "toolbarTitle \"[1-9][0-9]* ");
 
-        /// <summary>Runs a command and waits for the text on screen.</summary>
-        private void See(string command, string text)
-        {
-            _host.Run(command);
-            Assert.True(_host.WaitFor(text), _host.Show());
-        }
-
         public void Dispose()
         {
             _host.Stop();
@@ -65,17 +58,16 @@ namespace Conductor.Tests
         public void SettingsLogInRefusesAWrongPasswordAndLogsOut()
         {
             _host.Run("tap ic_settings");
-            See("pref settings_streaming", "pref Qobuz \"Qobuz\" Not logged in");
+            _host.See("pref settings_streaming", "pref Qobuz \"Qobuz\" Not logged in");
 
             Assert.Contains("Wrong account or password.", LogIn("anna", "wrong"));
-            See("dialog positive", "pref Qobuz \"Qobuz\" Not logged in");
+            _host.See("dialog positive", "pref Qobuz \"Qobuz\" Not logged in");
 
             LogIn("anna", "sonata-42");
             Assert.True(_host.WaitFor("pref Qobuz \"Qobuz\" Logged in"), _host.Show());
 
-            See("pref Qobuz", "Log out of Qobuz?");
-            _host.Run("dialog positive");
-            Assert.True(_host.WaitFor("pref Qobuz \"Qobuz\" Not logged in"), _host.Show());
+            _host.See("pref Qobuz", "Log out of Qobuz?");
+            _host.See("dialog positive", "pref Qobuz \"Qobuz\" Not logged in");
         }
 
         /// <summary>Logs an account in to Qobuz through the core and browses its albums.</summary>
@@ -85,8 +77,7 @@ namespace Conductor.Tests
             _host.Run("menu Service");
             _host.Run("menu Qobuz");
             // The view shown is an app setting that other tests change: the albums are picked.
-            _host.Run("row viewTypeTabs 1");
-            Assert.True(_host.WaitFor("AlbumTile \"Winter Songs\""), _host.Show());
+            _host.See("row viewTypeTabs 1", "AlbumTile \"Winter Songs\"");
         }
 
         [Fact]
@@ -102,13 +93,12 @@ namespace Conductor.Tests
             LogIn("anna", "sonata-42");
             _host.Run("back");
             _host.Run("tap ic_browser");
-            See("menu Service", "  Qobuz");
-            See("back", "TabView \"All composers\"");
+            _host.See("menu Service", "  Qobuz");
+            _host.See("back", "TabView \"All composers\"");
 
             _host.Run("menu Service");
             _host.Run("menu Qobuz");
-            _host.Run("row viewTypeTabs 1");
-            Assert.True(_host.WaitFor("AlbumTile \"Winter Songs\""), _host.Show());
+            _host.See("row viewTypeTabs 1", "AlbumTile \"Winter Songs\"");
             var screen = _host.Show();
             Assert.Contains("TabView \"All genres\"", screen);
             Assert.Contains("ToggleButton \"New Releases\" [on]", screen);
@@ -118,10 +108,10 @@ namespace Conductor.Tests
         public void ListsLoadTheNextPageAtTheEndUntilAllAreLoaded()
         {
             BrowseQobuz();
-            See("row viewTypeTabs 0", "textViewStreamingTitle \"Blue Hour\"");
+            _host.See("row viewTypeTabs 0", "textViewStreamingTitle \"Blue Hour\"");
             Assert.DoesNotContain("row 3", _host.Show());
-            See("scroll song_recycler_view end", "row 5");
-            See("scroll song_recycler_view end", "row 6");
+            _host.See("scroll song_recycler_view end", "row 5");
+            _host.See("scroll song_recycler_view end", "row 6");
             Assert.DoesNotContain("row 7", _host.Run("scroll song_recycler_view end"));
         }
 
@@ -129,19 +119,18 @@ namespace Conductor.Tests
         public void AlbumDetailsHeartAndTheFavouritesFollow()
         {
             BrowseQobuz();
-            _host.Run("row my_recycler_view 1");
-            Assert.True(_host.WaitFor("textViewStreamingTitle \"Blue Hour\""), _host.Show());
-            See("tap albumDetail_favorite", "albumDetail_favorite image=drawable/favorite_on");
+            _host.See("row my_recycler_view 1", "textViewStreamingTitle \"Blue Hour\"");
+            _host.See("tap albumDetail_favorite", "albumDetail_favorite image=drawable/favorite_on");
 
             _host.Run("back");
-            See("row filterTabs 2", "AlbumTile \"Blue Hours\"");
+            _host.See("row filterTabs 2", "AlbumTile \"Blue Hours\"");
             Assert.Matches("Blue Hours(.|\n)*Goldberg Variations", _host.Show());
 
             // The favourites sort from the toolbar's menu; the order picked is kept for the service.
-            See("tap toolbar", "Date added [marked]");
+            _host.See("tap toolbar", "Date added [marked]");
             _host.Run("menu Artist");
             Assert.True(_host.WaitFor(screen => Regex.IsMatch(screen, "Goldberg Variations(.|\n)*Blue Hours")), _host.Show());
-            See("tap toolbar", "Artist [marked]");
+            _host.See("tap toolbar", "Artist [marked]");
             _host.Run("menu Date added");
             Assert.True(_host.WaitFor(screen => Regex.IsMatch(screen, "Blue Hours(.|\n)*Goldberg Variations")), _host.Show());
         }
@@ -150,12 +139,11 @@ namespace Conductor.Tests
         public void AnOwnPlaylistIsDeletedAfterAskingAndLeavesMyPlaylists()
         {
             BrowseQobuz("ben", "bebop-99");
-            See("row viewTypeTabs 4", "ToggleButton \"My Playlists\"");
-            See("row filterTabs 2", "AlbumTile \"Sunday Morning\"");
-            _host.Run("row recycler_view 0");
-            Assert.True(_host.WaitFor("textViewStreamingTitle \"Aria\""), _host.Show());
+            _host.See("row viewTypeTabs 4", "ToggleButton \"My Playlists\"");
+            _host.See("row filterTabs 2", "AlbumTile \"Sunday Morning\"");
+            _host.See("row recycler_view 0", "textViewStreamingTitle \"Aria\"");
 
-            See("tap Edit", "Delete this playlist from your account?");
+            _host.See("tap Edit", "Delete this playlist from your account?");
             _host.Run("dialog positive");
             Assert.True(_host.WaitFor(screen => screen.Contains("toolbarTitle \"My Playlists\"") && !screen.Contains("Sunday Morning")), _host.Show());
         }
@@ -164,23 +152,22 @@ namespace Conductor.Tests
         public void ArtistDetailsShowTheBiographyWithItsLinksTheTabsAndAGenreItsAlbums()
         {
             BrowseQobuz();
-            See("row viewTypeTabs 2", "AlbumTile \"Clara Voss\"");
-            _host.Run("row my_recycler_view 0");
-            Assert.True(_host.WaitFor("artistDetail_shortDescription \"Clara Voss is a pianist"), _host.Show());
-            See("tap artistDetail_showFullDescription", "TextView title \"Clara Voss is a pianist");
+            _host.See("row viewTypeTabs 2", "AlbumTile \"Clara Voss\"");
+            _host.See("row my_recycler_view 0", "artistDetail_shortDescription \"Clara Voss is a pianist");
+            _host.See("tap artistDetail_showFullDescription", "TextView title \"Clara Voss is a pianist");
             // The biography's links: its album, then the artist she plays with.
-            See("link title 0", "albumDetail_title \"Goldberg Variations\"");
+            _host.See("link title 0", "albumDetail_title \"Goldberg Variations\"");
             _host.Run("back");
-            See("link title 1", "artistDetail_title \"Nordlicht Quartet\"");
+            _host.See("link title 1", "artistDetail_title \"Nordlicht Quartet\"");
             _host.Run("back");
             _host.Run("back");
-            See("row tabLayout 1", "textViewStreamingTitle \"Variatio 1\"");
-            See("row tabLayout 2", "AlbumTile \"Lena Brandt\"");
+            _host.See("row tabLayout 1", "textViewStreamingTitle \"Variatio 1\"");
+            _host.See("row tabLayout 2", "AlbumTile \"Lena Brandt\"");
 
             _host.Run("back");
             Assert.True(_host.WaitFor(screen => !screen.Contains("artistDetail_") && screen.Contains("AlbumTile \"Clara Voss\"")), _host.Show());
-            See("row viewTypeTabs 3", "AlbumTile \"Classical\"");
-            See("row recycler_view 0", "AlbumTile \"Goldberg Variations\"");
+            _host.See("row viewTypeTabs 3", "AlbumTile \"Classical\"");
+            _host.See("row recycler_view 0", "AlbumTile \"Goldberg Variations\"");
             Assert.Contains("album_title \"Classical\"", _host.Show());
         }
 
@@ -188,22 +175,22 @@ namespace Conductor.Tests
         public void TheItemSheetPlaysAddsToANewPlaylistFavoursAndGoesToTheAlbum()
         {
             BrowseQobuz();
-            See("row viewTypeTabs 0", "textViewStreamingTitle \"Blue Hour\"");
+            _host.See("row viewTypeTabs 0", "textViewStreamingTitle \"Blue Hour\"");
             _host.Run("row song_recycler_view 0 imageViewMore");
-            See("tap buttonPlayNow", "current_song_title \"Aria\"");
+            _host.See("tap buttonPlayNow", "current_song_title \"Aria\"");
 
             _host.Run("row song_recycler_view 2 imageViewMore");
-            See("tap buttonCreatePlaylist", "Create a playlist");
+            _host.See("tap buttonCreatePlaylist", "Create a playlist");
             _host.Run("dialog positive");
             Assert.True(_host.WaitFor(screen => !screen.Contains("Create a playlist")), _host.Show());
             _host.Run("row song_recycler_view 2 imageViewMore");
-            See("tap buttonAddToPlaylist", "item 0: Playlist 1");
+            _host.See("tap buttonAddToPlaylist", "item 0: Playlist 1");
             _host.Run("dialog item 0");
             Assert.True(_host.WaitFor(screen => !screen.Contains("buttonAddToPlaylist")), _host.Show());
 
             _host.Run("row song_recycler_view 2 imageViewMore");
-            See("tap buttonFavorite", "buttonFavorite image=drawable/favorite_on");
-            See("tap buttonGoToAlbum", "albumDetail_title \"Blue Hours\"");
+            _host.See("tap buttonFavorite", "buttonFavorite image=drawable/favorite_on");
+            _host.See("tap buttonGoToAlbum", "albumDetail_title \"Blue Hours\"");
         }
 
         [Fact]
@@ -212,14 +199,14 @@ namespace Conductor.Tests
             Assert.True(ServiceManager.it.LoginAsync(ContentType.Tidal, "anna@example.com", "wave-7").Result);
             _host.Run("menu Service");
             _host.Run("menu TIDAL");
-            See("row viewTypeTabs 0", "textViewStreamingTitle \"Low Tide\"");
+            _host.See("row viewTypeTabs 0", "textViewStreamingTitle \"Low Tide\"");
             _host.Run("row song_recycler_view 1 imageViewMore");
-            See("tap layoutForTrackRadioStation", "item 2: Replace the queue");
+            _host.See("tap layoutForTrackRadioStation", "item 2: Replace the queue");
             _host.Run("dialog item 2");
             _host.Run("row song_recycler_view 0 imageViewMore");
-            See("tap layoutForArtistRadioStation", "item 1: Add to the end of the queue");
+            _host.See("tap layoutForArtistRadioStation", "item 1: Add to the end of the queue");
             _host.Run("dialog item 1");
-            See("tap ic_queue", ", 0/6\"");
+            _host.See("tap ic_queue", ", 0/6\"");
             Assert.Contains("textViewQueueTitle \"Drift\"", _host.Show());
 
             _host.Run("tap ic_browser");
@@ -233,9 +220,9 @@ namespace Conductor.Tests
             _host.Run("dialog positive");
             _host.Run("menu Service");
             _host.Run("menu Music Library");
-            See("row viewTypeTabs 0", "textViewSongTitle \"Low Tide\"");
+            _host.See("row viewTypeTabs 0", "textViewSongTitle \"Low Tide\"");
             _host.Run("row recycler_view 7 imageViewMore");
-            See("tap layoutForMyLibraryButton", "The item was removed from your library.");
+            _host.See("tap layoutForMyLibraryButton", "The item was removed from your library.");
             _host.Run("dialog positive");
             Assert.True(_host.WaitFor(screen => !screen.Contains("\"Low Tide\"")), _host.Show());
         }
@@ -246,21 +233,21 @@ namespace Conductor.Tests
             Assert.True(ServiceManager.it.LoginAsync(ContentType.InternetRadio, "anna", "radio-1").Result);
             _host.Run("row viewTypeTabs 1");
             _host.Run("menu Service");
-            See("menu Internet Radio", "ToggleButton \"My Stations\" [on]");
+            _host.See("menu Internet Radio", "ToggleButton \"My Stations\" [on]");
             _host.Run("menu Add an internet radio");
             _host.Run("type radio_name Fjord FM");
             _host.Run("type radio_url http://radio.example/fjord");
-            See("tap radio_add", "textViewStreamingTitle \"Fjord FM\"");
+            _host.See("tap radio_add", "textViewStreamingTitle \"Fjord FM\"");
         }
 
         [Fact]
         public void TheBrowsingScreenShowsAnArtistOrAnAlbumByItsLink()
         {
             Assert.True(ServiceManager.it.LoginAsync(ContentType.Qobuz, "anna", "sonata-42").Result);
-            See($"start BrowsingActivity Id=artist://q-ar2 Service={(int)ContentType.Qobuz}", "artistDetail_title \"Nordlicht Quartet\"");
+            _host.See($"start BrowsingActivity Id=artist://q-ar2 Service={(int)ContentType.Qobuz}", "artistDetail_title \"Nordlicht Quartet\"");
             Assert.True(_host.WaitFor("TextView title \"Nordlicht Quartet\""), _host.Show());
             _host.Run("back");
-            See($"start BrowsingActivity Id=album://q-al3 Service={(int)ContentType.Qobuz} Name=Trumpets", "albumDetail_title \"Night Trumpet\"");
+            _host.See($"start BrowsingActivity Id=album://q-al3 Service={(int)ContentType.Qobuz} Name=Trumpets", "albumDetail_title \"Night Trumpet\"");
             Assert.Contains("TextView title \"Trumpets\"", _host.Show());
         }
 
@@ -270,15 +257,15 @@ namespace Conductor.Tests
             BrowseQobuz();
             _host.Run("tap ic_search");
             _host.Run("type search_view a");
-            See("key search", "AlbumTile \"Goldberg Variations\"");
-            See("tap view2", "AlbumTile \"Nordlicht Quartet\"");
-            See("tap view4", "AlbumTile \"Late Night Jazz\"");
-            See("tap view1", "textViewFooter \"Show more songs\"");
-            See("tap textViewFooter", "album_title \"Results for a\"");
+            _host.See("key search", "AlbumTile \"Goldberg Variations\"");
+            _host.See("tap view2", "AlbumTile \"Nordlicht Quartet\"");
+            _host.See("tap view4", "AlbumTile \"Late Night Jazz\"");
+            _host.See("tap view1", "textViewFooter \"Show more songs\"");
+            _host.See("tap textViewFooter", "album_title \"Results for a\"");
 
             _host.Run("back");
-            See("tap search_service", "  Music Library");
-            See("menu Music Library", "textViewSongTitle \"After Hours\"");
+            _host.See("tap search_service", "  Music Library");
+            _host.See("menu Music Library", "textViewSongTitle \"After Hours\"");
         }
     }
 }
