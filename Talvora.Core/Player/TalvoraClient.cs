@@ -3,6 +3,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
+using Talvora.Core.Data.Services;
 using Talvora.Core.Setting;
 
 namespace Talvora.Core.Player
@@ -91,6 +92,7 @@ namespace Talvora.Core.Player
                 await RequestAsync("connect", new { phone = UserSetting.Setting.PhoneId }).ConfigureAwait(false);
                 await LoadInformationAsync().ConfigureAwait(false);
                 await LoadPlaybackAsync().ConfigureAwait(false);
+                await ServiceManager.it.FollowAsync(this).ConfigureAwait(false);
             }
             catch (Exception ex) when (ex is TalvoraRequestException || ex is System.IO.IOException || ex is System.Net.Sockets.SocketException || ex is TimeoutException)
             {
@@ -105,11 +107,12 @@ namespace Talvora.Core.Player
 
         public bool IsConnected() => _connected && _connection != null && _connection.IsOpen;
 
-        public Task DisconnectAsync()
+        /// <summary>Closes the connection once a logout of every service under way, which needs it, has ended (however it ended).</summary>
+        public async Task DisconnectAsync()
         {
+            await Task.WhenAny(ServiceManager.it.LoggingOut).ConfigureAwait(false);
             _connected = false;
             _connection?.Close();
-            return Task.CompletedTask;
         }
     }
 }

@@ -318,8 +318,9 @@ namespace Android.App
 
         /// <summary>
         /// Starts the activity the Intent names on top of the stack; with ClearTop, the ones above
-        /// an activity of that type end first and it is made again. An Intent for no activity of
-        /// the app goes to another app: the host records it.
+        /// an activity of that type end first and it is made again, or, when its launch mode is
+        /// SingleTask, it resumes itself. An Intent for no activity of the app goes to another
+        /// app: the host records it.
         /// </summary>
         internal static void Launch(Activity from, Intent intent, int requestCode, AndroidX.Fragment.App.Fragment fragment)
         {
@@ -332,13 +333,19 @@ namespace Android.App
             {
                 var stack = Host.Activities;
                 var index = stack.ToList().FindLastIndex(a => a.GetType() == intent.ActivityType);
+                var singleTask = index >= 0 && intent.ActivityType.GetCustomAttributes(typeof(ActivityAttribute), false).OfType<ActivityAttribute>().Any(a => a.LaunchMode == LaunchMode.SingleTask);
                 if (index >= 0)
                 {
-                    for (var i = stack.Count - 1; i >= index; i--)
+                    for (var i = stack.Count - 1; i >= index + (singleTask ? 1 : 0); i--)
                     {
                         stack[i].IsFinishing = true;
                         stack[i].Destroy();
                     }
+                }
+                if (singleTask)
+                {
+                    stack[index].Resume();
+                    return;
                 }
             }
             var top = Host.Current;
@@ -419,6 +426,7 @@ namespace Android.App
     {
         private static readonly System.Collections.Generic.Dictionary<Type, Service> _running = new System.Collections.Generic.Dictionary<Type, Service>();
         private int _startId;
+        private int? _foregroundId;
 
         internal static void Start(Intent intent)
         {
@@ -482,11 +490,20 @@ namespace Android.App
                     return;
                 }
             }
+            // A foreground service that stops takes its notification with it.
+            if (_foregroundId is int id)
+            {
+                lock (NotificationManager.Posted)
+                {
+                    NotificationManager.Posted.Remove(id);
+                }
+            }
             OnDestroy();
         }
 
         public void StartForeground(int id, Notification notification)
         {
+            _foregroundId = id;
             var manager = new NotificationManager();
             manager.Notify(id, notification);
         }

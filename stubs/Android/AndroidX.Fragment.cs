@@ -16,6 +16,15 @@ namespace AndroidX.Fragment.App
 
         public FragmentManager SupportFragmentManager => _supportFragmentManager ??= new FragmentManager(this, null);
 
+        /// <summary>Back pops the fragments' back stack first; with none left it finishes the activity.</summary>
+        public override void OnBackPressed()
+        {
+            if (!SupportFragmentManager.PopBackStackImmediate())
+            {
+                base.OnBackPressed();
+            }
+        }
+
         internal override void DispatchState(Android.App.ActivityState state)
         {
             switch (state)

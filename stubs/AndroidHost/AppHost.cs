@@ -184,6 +184,8 @@ namespace AndroidHost
                     });
                 case "drag":
                     return OnUi(() => Drag(rest.Split(' ')));
+                case "swipe":
+                    return OnUi(() => Swipe(rest.Split(' ')));
                 case "longrow":
                     return OnUi(() => Row(rest.Split(' '), longPress: true));
                 case "menu":
@@ -390,6 +392,17 @@ namespace AndroidHost
             }
             var helper = (Screen.Find(args[0]) as AndroidX.RecyclerView.Widget.RecyclerView)?.TouchHelper;
             return helper != null && helper.Drag(from, to) ? null : $"cannot drag row {from} of {args[0]} to {to}";
+        }
+
+        /// <summary>Swipes row N of a list away.</summary>
+        private string Swipe(string[] args)
+        {
+            if (args.Length != 2 || !int.TryParse(args[1], out var row))
+            {
+                return "swipe LIST N";
+            }
+            var helper = (Screen.Find(args[0]) as AndroidX.RecyclerView.Widget.RecyclerView)?.TouchHelper;
+            return helper != null && helper.Swipe(row, AndroidX.RecyclerView.Widget.ItemTouchHelper.Left) ? null : $"cannot swipe row {row} of {args[0]}";
         }
 
         private string Type(string id, string text)

@@ -107,6 +107,9 @@ namespace TalvoraDevice
             {
                 var song = FindSong((int)p["song"]) ?? throw new DeviceException("no such song");
                 song.Rating = (byte)p["rating"];
+                // The queue describes the library's song: its entries take the new rating.
+                foreach (var entry in _queue.Where(e => e.Path == song.Path))
+                    entry.Song["rating"] = song.Rating;
             }
             Push(DatabaseUpdatedEvent, new { reason = "rating" });
             return null;

@@ -30,8 +30,6 @@ namespace TalvoraDevice
             var paths = p["paths"].ToObject<List<string>>();
             lock (Gate)
             {
-                if (string.IsNullOrWhiteSpace(name))
-                    throw new DeviceException("a playlist needs a name");
                 var unknown = paths.FirstOrDefault(path => SongForQueue(path) == null);
                 if (unknown != null)
                     throw new DeviceException($"no song at {unknown}");

@@ -209,7 +209,7 @@ namespace TalvoraDevice
         /// <summary>An item of the catalogue, or one of the account's own playlists; null when there is none.</summary>
         private JObject Find(JObject p, string kind, string id)
         {
-            var item = Catalogue(p)[kind + "s"].FirstOrDefault(i => (string)i["id"] == id)
+            var item = Catalogue(p)[kind + "s"]?.FirstOrDefault(i => (string)i["id"] == id)
                 ?? (kind == "playlist" ? OwnPlaylists(Account(p)).FirstOrDefault(o => (string)o["id"] == id) : null);
             return (JObject)item;
         }

@@ -1,7 +1,4 @@
 using System;
-using System.IO;
-using System.Text.RegularExpressions;
-using Android.App;
 using AndroidHost;
 using TalvoraDevice;
 using Xunit;
@@ -12,43 +9,16 @@ namespace Conductor.Tests
     [Collection(Network.Name)]
     public sealed class AppStartTests : IDisposable
     {
-        private readonly Player _device;
-        private AppHost _host;
+        private readonly TestApp _app = new TestApp();
+        private AppHost _host => _app.Host;
+        private Player _device => _app.Device;
 
-        public AppStartTests()
-        {
-            // The app asks found and typed-in players alike at the ports 12019 and 80.
-            var options = Network.Player("Talvora Den", "W20SE", "127.0.0.1");
-            options.HttpPort = 80;
-            _device = new Player(options).Start();
-        }
-
-        /// <summary>Starts the app on that Wi-Fi, with its data in the folder (a new one by default); gives the folder.</summary>
-        private string Start(string ssid, string folder = null, bool wifiOn = true)
-        {
-            folder ??= Path.Combine(Path.GetTempPath(), "conductor-app-" + Guid.NewGuid().ToString("N"));
-            _host = new AppHost(new HostSettings { Ssid = ssid, FilesDir = folder, WifiOn = wifiOn });
-            _host.Start();
-            return folder;
-        }
-
-        public void Dispose()
-        {
-            _host?.Stop();
-            TalvoraHelper.DisconnectAsync().Wait();
-            _device.Dispose();
-        }
-
-        /// <summary>The browser's title counts the library's entries of the view shown (albums, artists, ...).</summary>
-        private void AssertLibraryShown()
-        {
-            Assert.True(_host.WaitFor(screen => Regex.IsMatch(screen, "toolbarTitle \"[1-9][0-9]* ")), _host.Show());
-        }
+        public void Dispose() => _app.Dispose();
 
         [Fact]
         public void StartListsThePlayerFoundAndPairsWithItsPasscode()
         {
-            Start("Den Wifi");
+            _app.Start();
             Assert.True(_host.WaitFor("item 0: Talvora Den"));
 
             _host.Run("dialog item 0");
@@ -60,30 +30,22 @@ namespace Conductor.Tests
 
             _host.Run("type EditText " + _device.ShownPasscode);
             _host.Run("dialog positive");
-            AssertLibraryShown();
+            _app.WaitForLibrary();
         }
 
         [Fact]
         public void StartAgainConnectsToTheLastPlayerOfThisWifi()
         {
-            var folder = Start("Again Wifi");
-            Assert.True(_host.WaitFor("item 0: Talvora Den"));
-            _host.Run("dialog item 0");
-            Assert.True(_host.WaitFor("Register this phone"));
-            _host.Run("type EditText " + _device.ShownPasscode);
-            _host.Run("dialog positive");
-            AssertLibraryShown();
-            _host.Stop();
-
-            Start("Again Wifi", folder);
+            _app.Connect();
+            _app.Restart();
             Assert.DoesNotContain("Select a player", _host.Show());
-            AssertLibraryShown();
+            _app.WaitForLibrary();
         }
 
         [Fact]
         public void ManualAddressRefusesAShortOneAndConnectsToAFullOne()
         {
-            Start("Manual Wifi");
+            _app.Start();
             _host.Run("dialog neutral");
             _host.Run("type EditText 10.1");
             Assert.Contains("Enter a valid IP address.", _host.Run("dialog positive"));
@@ -103,7 +65,7 @@ namespace Conductor.Tests
         [Fact]
         public void WithoutWifiTheAppSaysSoAndLooksForNoPlayer()
         {
-            Start("Home", wifiOn: false);
+            _app.Start(wifiOn: false);
             var screen = _host.Show();
             Assert.Contains("No Wi-Fi connection", screen);
             Assert.DoesNotContain("Select a player", screen);

@@ -16,35 +16,16 @@ namespace Conductor.Tests
     [Collection(Network.Name)]
     public sealed class LibraryAppTests : IDisposable
     {
-        private readonly Player _device;
-        private readonly AppHost _host;
+        private readonly TestApp _app = new TestApp();
+        private AppHost _host => _app.Host;
 
         /// <summary>A player and the app connected to it, showing the library's albums.</summary>
         public LibraryAppTests()
         {
-            // UserSettingTests leaves keywords of another key type in the shared app settings.
-            UserSetting.Setting.App.Set(FieldsForAppConfig.search_recentKeywords_map, new Dictionary<EViewType, List<string>>());
-            var options = Network.Player("Talvora Den", "W20SE", "127.0.0.1");
-            options.HttpPort = 80;
-            _device = new Player(options).Start();
-            var folder = Path.Combine(Path.GetTempPath(), "conductor-app-" + Guid.NewGuid().ToString("N"));
-            _host = new AppHost(new HostSettings { Ssid = "Library Wifi", FilesDir = folder });
-            _host.Start();
-            Assert.True(_host.WaitFor(screen => screen.Contains("item 0: Talvora Den") || screen.Contains("Register this phone"), 60000), _host.Show());
-            if (!_host.Show().Contains("Register this phone"))
-                _host.Run("dialog item 0");
-            Assert.True(_host.WaitFor("Register this phone"));
-            _host.Run("type EditText " + _device.ShownPasscode);
-            _host.Run("dialog positive");
-            Assert.True(_host.WaitFor(screen => Regex.IsMatch(screen, "toolbarTitle \"[1-9/]")), _host.Show());
+            _app.Connect();
         }
 
-        public void Dispose()
-        {
-            _host.Stop();
-            TalvoraHelper.DisconnectAsync().Wait();
-            _device.Dispose();
-        }
+        public void Dispose() => _app.Dispose();
 
         /// <summary>Selects tab N of the browser and waits for its list.</summary>
         private string Tab(int index, string shows)
@@ -292,13 +273,26 @@ namespace Conductor.Tests
             _host.Run("menu Year");
             Assert.True(_host.WaitFor(screen => screen.IndexOf("\"Cello Suites\"") < screen.IndexOf("\"Blue Hours\"")), _host.Show());
 
-            Tab(0, "toolbarTitle \"25 tracks\"");
-            Tab(1, "album_recycler_view");
+            _app.Restart();
+            Assert.True(_host.WaitFor(screen => screen.Contains("\"Blue Hours\"") && screen.IndexOf("\"Cello Suites\"") < screen.IndexOf("\"Blue Hours\"")), _host.Show());
             _host.See("tap toolbar", "  Year [marked]");
             _host.Run("menu Title");
             Assert.True(_host.WaitFor(screen => screen.IndexOf("\"Blue Hours\"") < screen.IndexOf("\"Cello Suites\"")), _host.Show());
-            _host.Run("menu Layout");
-            _host.Run("menu Medium grid");
+        }
+
+        [Fact]
+        public void TheSearchTabSelectsTheBrowsersListAndShowsItsRecentKeywordsAfterARestart()
+        {
+            Tab(3, "toolbarTitle \"4 genres\"");
+            _host.See("tap ic_search", "view4 \"Genres\" [on]");
+            _host.Run("type search_view jazz");
+            _host.Run("key search");
+
+            _app.Restart();
+            _app.WaitForLibrary();
+            var screen = _host.Run("tap ic_search");
+            Assert.Contains("view4 \"Genres\" [on]", screen);
+            Assert.Contains("textViewKeyword \"jazz\"", screen);
         }
 
         [Fact]

@@ -186,8 +186,13 @@ namespace Conductor.Tests
             Assert.Equal(new[] { "Neon Harbor" }, player.Talvora.Managers[EViewType.Artist].GetSuggestion("HARB"));
             Assert.Equal(new[] { "Harbour Lights" }, player.Talvora.Managers[EViewType.Song].GetSuggestion("har"));
 
+            // A screen binds the rows by the count it read: a filter applied meanwhile changes the
+            // list once it counts again.
+            var songs = player.Talvora.SongManager;
+            var last = songs[songs.Count - 1];
             player.Talvora.Managers.FilterWith(paper, EViewType.Song);
-            Assert.Equal(2, player.Talvora.SongManager.Count);
+            Assert.Same(last, songs[24]);
+            Assert.Equal(2, songs.Count);
         }
 
         [Fact]

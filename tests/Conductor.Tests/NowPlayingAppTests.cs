@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Android.App;
@@ -7,7 +6,6 @@ using AndroidHost;
 using Talvora.Core;
 using Talvora.Core.Data.Services;
 using Talvora.Core.Player;
-using Talvora.Core.Setting;
 using TalvoraDevice;
 using Xunit;
 
@@ -21,41 +19,18 @@ namespace Conductor.Tests
         private const string HarbourLights = "/Music/Jazz/Mara Lindqvist/Blue Hours/1-02 Harbour Lights.flac";
         private const string QuietRain = "/Music/Jazz/Mara Lindqvist/Blue Hours/1-03 Quiet Rain.flac";
 
-        private readonly Player _device;
-        private AppHost _host;
+        // The player's services are logged in from its start, before the app asks which are.
+        private readonly TestApp _app = new TestApp("A100", "qobuz:anna:sonata-42", "tidal:anna@example.com:wave-7");
+        private AppHost _host => _app.Host;
 
-        public NowPlayingAppTests()
-        {
-            var options = Network.Player("Talvora Den", "A100", "127.0.0.1");
-            options.HttpPort = 80;
-            _device = new Player(options).Start();
-        }
-
-        public void Dispose()
-        {
-            _host?.Stop();
-            TalvoraHelper.DisconnectAsync().Wait();
-            _device.Dispose();
-        }
+        public void Dispose() => _app.Dispose();
 
         private static IPlayerController Controller => TalvoraHelper.CurrentTalvora.Controller;
 
         /// <summary>Starts the app, pairs it with the player, and has the player play these songs as its queue.</summary>
         private void Connect(params string[] songs)
         {
-            // A Wi-Fi of its own: the app would connect at once to the last player of a Wi-Fi it knows.
-            var id = Guid.NewGuid().ToString("N");
-            _host = new AppHost(new HostSettings { Ssid = "Now Playing " + id, FilesDir = Path.Combine(Path.GetTempPath(), "conductor-app-" + id) });
-            // The app's settings are one per process: read them anew, from the app's new folder,
-            // not as other tests left them.
-            UserSetting.Reload();
-            _host.Start();
-            Assert.True(_host.WaitFor("item 0: Talvora Den"));
-            _host.Run("dialog item 0");
-            Assert.True(_host.WaitFor("Register this phone"));
-            _host.Run("type EditText " + _device.ShownPasscode);
-            _host.Run("dialog positive");
-            Assert.True(_host.WaitFor(screen => Regex.IsMatch(screen, "toolbarTitle \"[1-9][0-9]* ")), _host.Show());
+            _app.Connect();
             if (songs.Length > 0)
             {
                 Controller.AddRangeAsync(songs, OptionForAddPosition.ReplaceQueue).Wait();
@@ -137,7 +112,9 @@ namespace Conductor.Tests
             Press("shuffle", "ImageView shuffle alpha=0.5");
 
             _host.Run("rate ratingBar 4");
-            _host.Run("tap close");
+            // A new start reads the song playing from the player, with the library's rating.
+            _app.Restart();
+            _app.WaitForLibrary();
             _host.See("tap player_container", "ratingBar rating=4");
 
             _host.See("tap currentsongLyrics", "The city turns to blue");
@@ -155,7 +132,6 @@ namespace Conductor.Tests
         public void PlayerScreenFavouritesAStreamingTrack()
         {
             Connect();
-            ServiceManager.it.LoginAsync(ContentType.Qobuz, "anna", "sonata-42").Wait();
             Controller.AddAsync("qobuz://track/q-t1", OptionForAddPosition.PlayNow).Wait();
             WaitFor("current_song_title \"Aria\"");
 
@@ -187,6 +163,8 @@ namespace Conductor.Tests
 
             _host.See("drag queue_recyclerview 2 0", "queue_playtime \"48:58, 1/10\"");
             Assert.Matches("row 0\\s+LinearLayout linearLayoutContent \\[highlighted\\]\\s+\\S+ \\S+ \\S+\\s+TextView textViewQueueTitle \"Quiet Rain\"", _host.Show());
+            _host.See("swipe queue_recyclerview 1", "queue_playtime \"44:44, 1/9\"");
+            Assert.DoesNotContain("\"Blue Hour\"", _host.Show());
 
             _host.Run("tap queue_swap");
             _host.Run("dialog positive");
@@ -256,10 +234,16 @@ namespace Conductor.Tests
             Controller.Next().Wait();
             WaitFor("notification: Harbour Lights | Mara Lindqvist");
 
-            ServiceManager.it.LoginAsync(ContentType.Qobuz, "anna", "sonata-42").Wait();
+            // The services the player has logged in are known from the connect on.
+            _host.See("menu Service", "  TIDAL");
+            _host.Run("back");
+
             _host.Run("removetask");
             Assert.True(_host.WaitFor(_ => TalvoraHelper.CurrentTalvora == null), _host.Show());
-            Assert.Empty(ServiceManager.it.LoggedInServices());
+            Assert.DoesNotContain("notification:", _host.Show());
+            _app.Restart();
+            _app.WaitForLibrary();
+            Assert.DoesNotContain("  Qobuz", _host.Run("menu Service"));
         }
     }
 }

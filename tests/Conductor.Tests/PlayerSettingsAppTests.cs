@@ -1,10 +1,9 @@
 using System;
-using System.IO;
 using System.Text.RegularExpressions;
 using Android.App;
 using AndroidHost;
 using Talvora.Core;
-using Talvora.Core.Setting;
+using Talvora.Core.Player.DeviceControl;
 using TalvoraDevice;
 using Xunit;
 
@@ -14,57 +13,31 @@ namespace Conductor.Tests
     [Collection(Network.Name)]
     public sealed class PlayerSettingsAppTests : IDisposable
     {
-        private readonly Player _device;
-        private readonly Player _other;
-        private AppHost _host;
-
-        public PlayerSettingsAppTests()
-        {
-            var options = Network.Player("Talvora Den", "W20SE", "127.0.0.1");
-            options.HttpPort = 80;
-            _device = new Player(options).Start();
-            var other = Network.Player("Talvora Hall", "A100", "127.0.0.2");
-            other.HttpPort = 80;
-            _other = new Player(other).Start();
-        }
+        private readonly TestApp _app = new TestApp();
+        private readonly Player _other = TestApp.StartPlayer("Talvora Hall", "A100", "127.0.0.2");
+        private AppHost _host => _app.Host;
+        private Player _device => _app.Device;
 
         public void Dispose()
         {
-            _host?.Stop();
-            TalvoraHelper.DisconnectAsync().Wait();
-            _device.Dispose();
+            _app.Dispose();
             _other.Dispose();
         }
 
-        private void Start(bool is64Bit = true, string folder = null)
-        {
-            folder ??= Path.Combine(Path.GetTempPath(), "conductor-app-" + Guid.NewGuid().ToString("N"));
-            _host = new AppHost(new HostSettings { Ssid = "Settings " + Guid.NewGuid().ToString("N"), FilesDir = folder, Is64Bit = is64Bit });
-            _host.Start();
-        }
-
-        /// <summary>Picks the player at that row of the picker and types its passcode.</summary>
-        private void Pair(int row, Player device)
-        {
-            Assert.True(_host.WaitFor("item 1: Talvora"), _host.Show());
-            _host.See($"dialog item {row}", "Register this phone");
-            _host.Run("type EditText " + device.ShownPasscode);
-            _host.Run("dialog positive");
-        }
-
-        /// <summary>Starts the app, connects to the player at that row and opens the settings.</summary>
+        /// <summary>Starts the app, connects to the player at that row (Talvora Den, Talvora Hall) and opens the settings.</summary>
         private void OpenSettings(int row = 0)
         {
-            Start();
-            Pair(row, row == 0 ? _device : _other);
-            Assert.True(_host.WaitFor(screen => Regex.IsMatch(screen, "toolbarTitle \"[1-9]")), _host.Show());
+            _app.Start();
+            Assert.True(_host.WaitFor("item 1: Talvora"), _host.Show());
+            _app.Pair(row, row == 0 ? _device : _other);
+            _app.WaitForLibrary();
             _host.See("tap ic_settings", "pref settings_talvora_basic \"Player information\" \n");
         }
 
         [Fact]
         public void SettingsNeedAPlayerAndShowTheCurrentOne()
         {
-            Start();
+            _app.Start();
             Assert.True(_host.WaitFor("item 1: Talvora"));
             _host.Run("dialog negative");
             var screen = _host.Run("tap ic_settings");
@@ -72,7 +45,7 @@ namespace Conductor.Tests
             Assert.Contains("pref settings_version \"Version\" \n", screen);
 
             _host.See("pref settings_talvora", "Select a player");
-            Pair(1, _other);
+            _app.Pair(1, _other);
             Assert.True(_host.WaitFor("pref settings_talvora \"Player\" Talvora Hall (127.0.0.2)"), _host.Show());
             Assert.Contains("pref settings_advanced \"Advanced\" \n", _host.Show());
         }
@@ -83,7 +56,7 @@ namespace Conductor.Tests
             OpenSettings();
             _host.Run("pref settings_talvora_basic");
             _host.Run("pref rename");
-            _host.Run("type EditText Den_2");
+            _host.Run("type EditText ");
             _host.See("dialog positive", "Use only letters, digits and hyphens.");
             _host.Run("dialog positive");
             _host.Run("pref rename");
@@ -150,7 +123,7 @@ namespace Conductor.Tests
 
             _host.Run("back");
             _host.Run("pref settings_talvora");
-            Pair(1, _other);
+            _app.Pair(1, _other);
             Assert.True(_host.WaitFor("Talvora Hall (127.0.0.2)"), _host.Show());
             _host.See("pref settings_advanced", "pref volume_section");
             screen = _host.Show();
@@ -206,18 +179,12 @@ namespace Conductor.Tests
             Assert.Contains("Copying on the player", screen);
             Assert.Contains("Target \"/Music_SSD/Live\"", screen);
             Assert.True(_host.WaitFor(s => Regex.Matches(s, "Summary \"Completed\"").Count == 2), _host.Show());
-
-            // The browser keeps its last view for the next start (other tests): back to the albums.
-            _host.Stop();
-            UserSetting.Setting.App.Set(FieldsForAppConfig.ViewType, EViewType.Albums);
         }
 
         [Fact]
         public void AcsLinksAUnitInItsLanguageReconnectsAndRemovesIt()
         {
-            var options = Network.Player("Vault", "ACS", "127.0.0.3");
-            options.HttpPort = 80;
-            using var unit = new Player(options).Start();
+            using var unit = TestApp.StartPlayer("Vault", "ACS", "127.0.0.3");
             OpenSettings();
             _host.Run("pref settings_talvora_basic");
             _host.Run("pref language");
@@ -227,7 +194,7 @@ namespace Conductor.Tests
             _host.Run("pref settings_acs");
             _host.See("pref select_acs", "item 0: Vault");
             _host.See("dialog item 0", "The player language (Deutsch) differs from the ACS language (English).");
-            _host.See("row LinearLayout 1", "Talvora Den restarts when this is done.");
+            _host.See("row LinearLayout 0", "Talvora Den restarts when this is done.");
             _host.See("dialog positive", "Talvora Den needs to restart.");
             Assert.True(_host.WaitFor("pref connected_acs \"Vault\" 127.0.0.3"), _host.Show());
             _host.Run("dialog positive");
@@ -240,8 +207,12 @@ namespace Conductor.Tests
             Assert.Contains("pref connected_acs \"Not connected\"", _host.Show());
             _host.Run("dialog positive");
 
+            // The player's language went to the unit.
             _host.Run("back");
-            _host.See("pref settings_talvora_basic", "pref language \"Language\" English");
+            _host.See("pref settings_talvora_basic", "pref language \"Language\" Deutsch");
+            var unitInfo = new TalvoraBasicInfo(TestPlayer.Phone(unit));
+            unitInfo.LoadInformation().Wait();
+            Assert.Equal("Deutsch", unitInfo.DefaultEncoding);
         }
 
         [Fact]
@@ -304,7 +275,7 @@ namespace Conductor.Tests
         [Fact]
         public void ALongPressInThePickerHandsTheMailAppTheSupportEmail()
         {
-            Start();
+            _app.Start();
             Assert.True(_host.WaitFor("item 1: Talvora Hall"), _host.Show());
             _host.See("dialog longitem 1", "Send the information of this player to support?");
             _host.See("dialog positive", "intent: android.intent.action.SENDTO mailto:");
@@ -314,19 +285,16 @@ namespace Conductor.Tests
         [Fact]
         public void EndOfSupportNoticeShowsOnA32BitPhoneUntilTicked()
         {
-            var folder = Path.Combine(Path.GetTempPath(), "conductor-app-" + Guid.NewGuid().ToString("N"));
-            Start(false, folder);
+            _app.Start(is64Bit: false);
             Assert.True(_host.WaitFor("This phone is no longer supported."), _host.Show());
             _host.Run("dialog negative");
             _host.Run("tap checkbox");
             _host.Run("dialog positive");
-            _host.Stop();
-            Start(false, folder);
+            _app.Restart();
             Assert.True(_host.WaitFor("item 1: Talvora"), _host.Show());
             Assert.DoesNotContain("no longer supported", _host.Show());
             _host.Run("dialog negative");
-            _host.Stop();
-            Start(true);
+            _app.Start();
             Assert.True(_host.WaitFor("item 1: Talvora"), _host.Show());
             Assert.DoesNotContain("no longer supported", _host.Show());
             _host.Run("dialog negative");

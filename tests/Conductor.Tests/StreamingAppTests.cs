@@ -1,11 +1,9 @@
 using System;
-using System.IO;
 using System.Text.RegularExpressions;
 using Talvora.Core;
 using Talvora.Core.Data.Services;
 using Android.App;
 using AndroidHost;
-using TalvoraDevice;
 using Xunit;
 
 namespace Conductor.Tests
@@ -14,37 +12,15 @@ namespace Conductor.Tests
     [Collection(Network.Name)]
     public sealed class StreamingAppTests : IDisposable
     {
-        private readonly Player _device;
-        private readonly AppHost _host;
+        private readonly TestApp _app = new TestApp();
+        private AppHost _host => _app.Host;
 
         public StreamingAppTests()
         {
-            var options = Network.Player("Talvora Den", "W20SE", "127.0.0.1");
-            options.HttpPort = 80;
-            _device = new Player(options).Start();
-            // A Wi-Fi of its own for each test: the app's settings outlive a test, and on a known
-            // Wi-Fi the app would connect to the last test's player by itself.
-            var folder = Path.Combine(Path.GetTempPath(), "conductor-app-" + Guid.NewGuid().ToString("N"));
-            _host = new AppHost(new HostSettings { Ssid = "Streaming " + Guid.NewGuid(), FilesDir = folder });
-            _host.Start();
-            Assert.True(_host.WaitFor("item 0: Talvora Den"));
-            _host.Run("dialog item 0");
-            Assert.True(_host.WaitFor("Register this phone with Talvora Den"));
-            _host.Run("type EditText " + _device.ShownPasscode);
-            _host.Run("dialog positive");
-            Assert.True(_host.WaitFor(LibraryShown), _host.Show());
+            _app.Connect();
         }
 
-        private static bool LibraryShown(string screen) => Regex.IsMatch(screen, "toolbarTitle \"[1-9][0-9]* ");
-
-        public void Dispose()
-        {
-            _host.Stop();
-            TalvoraHelper.DisconnectAsync().Wait();
-            // The service browsed is kept in a static, which a new app process would start without.
-            ServiceManager.it.SelectService(ContentType.Local);
-            _device.Dispose();
-        }
+        public void Dispose() => _app.Dispose();
 
         private string LogIn(string account, string password)
         {
@@ -206,7 +182,8 @@ namespace Conductor.Tests
             _host.Run("row song_recycler_view 0 imageViewMore");
             _host.See("tap layoutForArtistRadioStation", "item 1: Add to the end of the queue");
             _host.Run("dialog item 1");
-            _host.See("tap ic_queue", ", 0/6\"");
+            // Each station is queued whole: four tracks, then three.
+            _host.See("tap ic_queue", ", 0/7\"");
             Assert.Contains("textViewQueueTitle \"Drift\"", _host.Show());
 
             _host.Run("tap ic_browser");
@@ -236,17 +213,29 @@ namespace Conductor.Tests
             _host.See("menu Internet Radio", "ToggleButton \"My Stations\" [on]");
             _host.Run("menu Add an internet radio");
             _host.Run("type radio_name Fjord FM");
+            _host.Run("type radio_url ftp://radio.example/fjord");
+            _host.See("tap radio_add", "not an http address");
+            Assert.DoesNotContain("Please wait", _host.Run("dialog positive"));
             _host.Run("type radio_url http://radio.example/fjord");
             _host.See("tap radio_add", "textViewStreamingTitle \"Fjord FM\"");
+
+            // The station's sheet asks the player for its artist and album, which it has none of.
+            _host.See("row song_recycler_view 0 imageViewMore", "textViewTitle \"Fjord FM\"");
+            _host.Run("back");
+            Assert.True(TalvoraHelper.CurrentTalvora.IsConnected(), _host.Show());
         }
 
         [Fact]
         public void TheBrowsingScreenShowsAnArtistOrAnAlbumByItsLink()
         {
             Assert.True(ServiceManager.it.LoginAsync(ContentType.Qobuz, "anna", "sonata-42").Result);
+            var main = MainActivity.Instance;
             _host.See($"start BrowsingActivity Id=artist://q-ar2 Service={(int)ContentType.Qobuz}", "artistDetail_title \"Nordlicht Quartet\"");
             Assert.True(_host.WaitFor("TextView title \"Nordlicht Quartet\""), _host.Show());
-            _host.Run("back");
+            _host.See("row my_recycler_view 0", "albumDetail_title \"Late Quartets\"");
+            _host.See("back", "artistDetail_title \"Nordlicht Quartet\"");
+            _host.See("tap close", "== MainActivity");
+            Assert.Same(main, MainActivity.Instance);
             _host.See($"start BrowsingActivity Id=album://q-al3 Service={(int)ContentType.Qobuz} Name=Trumpets", "albumDetail_title \"Night Trumpet\"");
             Assert.Contains("TextView title \"Trumpets\"", _host.Show());
         }

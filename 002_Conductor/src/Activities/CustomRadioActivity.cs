@@ -51,9 +51,12 @@ namespace Conductor.Activities
         /// <summary>The player checks the station; its refusal is shown and the form stays.</summary>
         private async void Add_Click(object sender, EventArgs e)
         {
+            var adding = TalvoraHelper.CurrentTalvora.AddCustomRadioStationAsync(_name.Text.Trim(), _url.Text.Trim());
+            // The waiting dialog stays up after a task that fails: it waits for the task's end instead.
+            await this.RunOnBackgroundWithDialog(adding.ContinueWith(_ => { }));
             try
             {
-                await this.RunOnBackgroundWithDialog(TalvoraHelper.CurrentTalvora.AddCustomRadioStationAsync(_name.Text.Trim(), _url.Text.Trim()));
+                await adding;
             }
             catch (TalvoraRequestException ex)
             {

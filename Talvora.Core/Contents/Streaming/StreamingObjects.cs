@@ -64,10 +64,10 @@ namespace Talvora.Core.Contents.Streaming
         public object FrontCover => ImageUrlForLargeSize;
 
         public Task<IStreamingObjectCollection<IStreamingTrack>> LoadRadioStationAsync() =>
-            Service.LoadListAsync<IStreamingTrack>("track-radio", Id);
+            Service.LoadStationAsync("track-radio", Id);
 
         public Task<IStreamingObjectCollection<IStreamingTrack>> LoadRadioStationForArtistAsync() =>
-            Service.LoadListAsync<IStreamingTrack>("artist-radio", StreamingArtistID);
+            Service.LoadStationAsync("artist-radio", StreamingArtistID);
     }
 
     /// <summary>An album or a playlist: a list of tracks that can be loaded whole and played.</summary>
@@ -119,7 +119,7 @@ namespace Talvora.Core.Contents.Streaming
         }
 
         public Task<IStreamingObjectCollection<IStreamingTrack>> LoadRadioStationForArtistAsync() =>
-            Service.LoadListAsync<IStreamingTrack>("artist-radio", StreamingArtistID);
+            Service.LoadStationAsync("artist-radio", StreamingArtistID);
     }
 
     internal class StreamingArtist : StreamingObject, IStreamingArtist
@@ -141,7 +141,7 @@ namespace Talvora.Core.Contents.Streaming
         }
 
         public Task<IStreamingObjectCollection<IStreamingTrack>> LoadRadioStationAsync() =>
-            Service.LoadListAsync<IStreamingTrack>("artist-radio", Id);
+            Service.LoadStationAsync("artist-radio", Id);
     }
 
     internal sealed class StreamingPlaylist : StreamingTrackList, IStreamingPlaylist

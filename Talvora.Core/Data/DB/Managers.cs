@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Talvora.Core.Contents;
+using Talvora.Core.Setting;
 
 namespace Talvora.Core.Data.DB
 {
@@ -16,6 +17,7 @@ namespace Talvora.Core.Data.DB
         private readonly Dictionary<Ordering, Func<IEnumerable<T>, IEnumerable<T>>> _orderings;
         private List<T> _all;
         private List<T> _items;
+        private List<T> _counted;
 
         protected DataManager(LibraryData library, IEnumerable<T> all, Dictionary<Ordering, Func<IEnumerable<T>, IEnumerable<T>>> orderings)
         {
@@ -30,8 +32,12 @@ namespace Talvora.Core.Data.DB
 
         public IEnumerable<Ordering> SupportedOrderings => _orderings.Keys;
         public Ordering CurrentOrder { get; private set; }
-        public int Count => _items.Count;
-        public T this[int index] => _items[index];
+        /// <summary>
+        /// A screen binds its rows by the count it read: the indexer reads the list that Count read
+        /// last, so a filter applied meanwhile on another thread doesn't change it under the binding.
+        /// </summary>
+        public int Count => (_counted = _items).Count;
+        public T this[int index] => (_counted ?? _items)[index];
 
         protected abstract string NameOf(T item);
         protected abstract IEnumerable<SongFromDB> SongsOf(T item);
@@ -217,6 +223,9 @@ namespace Talvora.Core.Data.DB
             Composers = new ComposerManager(data);
             Conductors = new ConductorManager(data);
             Genres = new GenreManager(data);
+            // Each list starts at the order chosen for its view, which BrowserFragment keeps in the app settings.
+            foreach (var viewType in new[] { EViewType.Song, EViewType.Album, EViewType.Artist, EViewType.Genre, EViewType.Composer, EViewType.Conductor })
+                this[viewType].OrderBy(UserSetting.Setting.App.Get(viewType.ToFieldForApp(), this[viewType].CurrentOrder));
         }
 
         public SongManager Songs { get; }

@@ -24,6 +24,7 @@ namespace Talvora.Core.Data.Services
             ContentTypeExtensions.Services.Select(s => new StreamingService(s.Type)).ToList();
         private TalvoraClient _player;
         private Task _accountsRead = Task.CompletedTask;
+        private Task _loggingOut = Task.CompletedTask;
 
         private ServiceManager()
         {
@@ -87,11 +88,20 @@ namespace Talvora.Core.Data.Services
             SetAccount(service, null);
         }
 
-        public async Task LogoutAllAsync()
+        /// <summary>Logs every service out; a disconnect meanwhile waits for it (LoggingOut).</summary>
+        public Task LogoutAllAsync() => _loggingOut = LogoutEachAsync();
+
+        /// <summary>The logout of every service under way, or a completed task.</summary>
+        internal Task LoggingOut => _loggingOut;
+
+        private async Task LogoutEachAsync()
         {
             foreach (var service in LoggedInServices())
                 await LogoutAsync(service.ServiceType).ConfigureAwait(false);
         }
+
+        /// <summary>The player connecting: when it is the current one, its logged-in services are read.</summary>
+        internal Task FollowAsync(TalvoraClient connecting) => Follow() == connecting ? _accountsRead : Task.CompletedTask;
 
         internal async Task<JToken> RequestAsync(string method, JObject parameters)
         {

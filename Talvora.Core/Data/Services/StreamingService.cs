@@ -52,6 +52,10 @@ namespace Talvora.Core.Data.Services
             return list;
         }
 
+        /// <summary>A radio station with all its pages loaded: it is queued whole, as an album is.</summary>
+        internal Task<IStreamingObjectCollection<IStreamingTrack>> LoadStationAsync(string name, string id) =>
+            new StreamingCollection<IStreamingTrack>(this, List(name, id), null).LoadAllAsync();
+
         internal object CreateItem(JObject json)
         {
             var radio = ServiceType.GetCapability().HasFlag(StreamingServiceFeatures.HasRadioStation);

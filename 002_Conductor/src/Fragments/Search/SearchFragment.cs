@@ -174,6 +174,8 @@ namespace Conductor.Fragments.Search {
                 talvora = TalvoraHelper.CurrentTalvora;
                 controller = talvora?.Controller;
                 UpdateSelectedTab();
+                // The tab's touch above leaves the keywords as they were: they are shown for its type here.
+                UpdateRecentKeywords();
                 UpdateService();
                 // The keyboard opens only when no detail page is stacked on top. The delay lets
                 // the view show first, and the check skips it if the screen was hidden again
@@ -278,16 +280,16 @@ namespace Conductor.Fragments.Search {
             foreach (var btn in viewTypes)
                 btn.Checked = false;
 
-            // The fourth button maps from both AlbumArtist and Playlist because its meaning
-            // depends on the service; anything unmapped falls back to the album button.
+            // The fourth button maps from both Genre and Playlist because its meaning depends on
+            // the service; anything unmapped falls back to the album button.
             var index = _selectedViewType switch {
                 EViewType.Song => 0,
                 EViewType.Artist => 1,
                 EViewType.Album => 2,
-                EViewType.AlbumArtist => 3,
+                EViewType.Genre => 3,
                 EViewType.Playlist => 3,
-                EViewType.Genre => 4,
-                EViewType.Composer => 5,
+                EViewType.Composer => 4,
+                EViewType.Conductor => 5,
                 _ => 2
             };
 
@@ -393,6 +395,7 @@ namespace Conductor.Fragments.Search {
             keywordRecyclerView.SetLayoutManager(new LinearLayoutManager(Context));
             keywordRecyclerView.SetItemAnimator(new DefaultItemAnimator());
             keywordRecyclerView.NestedScrollingEnabled = false;
+            UpdateRecentKeywords();
         }
 
         private void InitSearchContainer(View view) {
@@ -1143,9 +1146,9 @@ namespace Conductor.Fragments.Search {
                 return;
 
             var isLocal = serviceType == ContentType.LocalContents;
-            // The fourth button is shared: for local content it shows album artists, for streaming
+            // The fourth button is shared: for local content it shows genres, for streaming
             // services it shows playlists.
-            var playlistText = GetString(isLocal ? Resource.String.s_TV_albumartists : Resource.String.s_TV_playlists);
+            var playlistText = GetString(isLocal ? Resource.String.s_TV_genres : Resource.String.s_TV_playlists);
             view4.TextOff = view4.TextOn = playlistText;
             view4.Text = playlistText;
 
@@ -1187,8 +1190,7 @@ namespace Conductor.Fragments.Search {
                 case 1: return EViewType.Artist;
                 case 2: return EViewType.Album;
                 // Button 3 means Genre for local content and Playlist for streaming, matching the
-                // relabelling in UpdateViewType. The label there says album artists for local
-                // content, yet the local result shown is genres.
+                // relabelling in UpdateViewType.
                 case 3: return _currentService == ContentType.LocalContents ? EViewType.Genre : EViewType.Playlist;
                 case 4: return EViewType.Composer;
                 case 5: return EViewType.Conductor;

@@ -200,6 +200,7 @@ namespace Conductor.Fragments.Settings.ACS
             var acs = TalvoraFactory.Create(endPoint, false);
 
             TalvoraBasicInfo talvoraBasicInfo = new TalvoraBasicInfo(this.talvora);
+            TalvoraBasicInfo acsBasicInfo = new TalvoraBasicInfo(acs);
             // Both players' info is loaded off the UI thread in one task, so only one progress
             // dialog is shown.
             var (acsLanguage, talvoraLanguage) = await ActivityHelper.RunOnBackgroundWithDialog(Context, Task.Run(async () =>
@@ -213,7 +214,6 @@ namespace Conductor.Fragments.Settings.ACS
                     await RegisterHelper.RegisterAsync(acs, passcodeInfo.Passcode, passcodeInfo.Passcode);
                 }
 
-                TalvoraBasicInfo acsBasicInfo = new TalvoraBasicInfo(acs);
                 // ConfigureAwait(false) lets the tuple return without resuming on the captured
                 // context; the result is delivered through RunOnBackgroundWithDialog.
                 await acsBasicInfo.LoadInformation().ConfigureAwait(false);
@@ -224,7 +224,7 @@ namespace Conductor.Fragments.Settings.ACS
             // aborts the whole selection.
             if (talvoraLanguage != acsLanguage)
             {
-                if (!await SyncLanguageAsync(talvoraBasicInfo, acsLanguage, talvoraLanguage))
+                if (!await SyncLanguageAsync(talvoraBasicInfo, acsBasicInfo, acsLanguage, talvoraLanguage))
                 {
                     return;
                 }
@@ -269,7 +269,7 @@ namespace Conductor.Fragments.Settings.ACS
         /// Returns false only when cancelled. Option 0 copies the player's language, 1 copies the
         /// unit's, 2 keeps both and changes nothing.
         /// </summary>
-        async Task<bool> SyncLanguageAsync(TalvoraBasicInfo talvoraBasicInfo, string acsLanguage, string talvoraLanguage)
+        async Task<bool> SyncLanguageAsync(TalvoraBasicInfo talvoraBasicInfo, TalvoraBasicInfo acsBasicInfo, string acsLanguage, string talvoraLanguage)
         {
             TaskCompletionSource<int> tcs = new TaskCompletionSource<int>();
             var dialog = DialogBuilder.SetItems2(DialogBuilder.Create(Context)
@@ -310,10 +310,8 @@ namespace Conductor.Fragments.Settings.ACS
                 return true;
             }
 
-
-            // The locale is always written through talvoraBasicInfo, so both choices change the
-            // player's setting, never the unit's.
-            await ActivityHelper.RunOnBackgroundWithDialog(Context, talvoraBasicInfo.SetLocale(localeLanguage));
+            // Option 0 writes the player's language to the unit, option 1 the unit's to the player.
+            await ActivityHelper.RunOnBackgroundWithDialog(Context, (selectedIndex == 0 ? acsBasicInfo : talvoraBasicInfo).SetLocale(localeLanguage));
             return true;
         }
     }

@@ -189,9 +189,8 @@ namespace Conductor.Fragments.Settings.TalvoraBasic
 
 		private async void RenameTalvora(string newName)
 		{
-			// Allows only ASCII letters, digits and hyphens. An empty name also matches and goes
-			// on to be sent.
-			if (!Regex.IsMatch(newName, "^[0-9a-zA-Z-]*$"))
+			// Allows only ASCII letters, digits and hyphens.
+			if (!Regex.IsMatch(newName, "^[0-9a-zA-Z-]+$"))
 			{
 				DialogBuilder.Create(Context)
 					.SetTitle(Resource.String.general_error)
