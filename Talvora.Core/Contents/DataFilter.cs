@@ -83,12 +83,10 @@ namespace Talvora.Core.Contents
     public enum RatingFilter
     {
         OneStar,
-        Star1 = OneStar,
         TwoStar,
         ThreeStar,
         FourStar,
         FiveStar,
-        Star5 = FiveStar,
         NotRated,
     }
 

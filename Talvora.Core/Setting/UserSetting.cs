@@ -88,7 +88,12 @@ namespace Talvora.Core.Setting
                 File.WriteAllText(FilePath, JsonConvert.SerializeObject(this, Formatting.Indented));
         }
 
-        /// <summary>Forgets the settings read, so that the next use reads the file again.</summary>
+        /// <summary>
+        /// Forgets the settings read, so that the next use reads the file again. Only tests call it,
+        /// and they can't do without it: the settings are one per process, so a test that the file
+        /// keeps them, or an app test that starts the app anew (the host runs in the test's
+        /// process), has the next use read them from the file as a new process would.
+        /// </summary>
         internal static void Reload()
         {
             lock (FileLock)

@@ -81,17 +81,10 @@ namespace Android.Animation
 
         public Java.Lang.Object AnimatedValue { get; protected set; }
         public float AnimatedFraction { get; protected set; }
-        public long Duration { get; private set; }
 
         public static ValueAnimator OfFloat(params float[] values)
         {
             return new ValueAnimator { _values = values };
-        }
-
-        public ValueAnimator SetDuration(long duration)
-        {
-            Duration = duration;
-            return this;
         }
 
         public void AddUpdateListener(IAnimatorUpdateListener listener)

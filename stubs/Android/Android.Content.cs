@@ -114,14 +114,7 @@ namespace Android.Content
         public string Action { get; }
         public Android.Net.Uri Data { get; }
         public ActivityFlags Flags { get; private set; }
-        public string Type { get; private set; }
         public string Package { get; private set; }
-
-        public Intent SetType(string type)
-        {
-            Type = type;
-            return this;
-        }
 
         public Intent SetPackage(string packageName)
         {

@@ -15,11 +15,6 @@ namespace Android.OS
             _values[key] = value;
         }
 
-        public void PutInt(string key, int value)
-        {
-            _values[key] = value;
-        }
-
         public void PutBoolean(string key, bool value)
         {
             _values[key] = value;

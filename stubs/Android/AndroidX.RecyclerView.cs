@@ -335,8 +335,6 @@ namespace AndroidX.RecyclerView.Widget
 
     public class LinearSmoothScroller : RecyclerView.SmoothScroller
     {
-        public const int SnapToStart = -1;
-
         public LinearSmoothScroller(Context context)
         {
         }

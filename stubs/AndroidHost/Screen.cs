@@ -134,7 +134,7 @@ namespace AndroidHost
             {
                 foreach (var intent in Host.OutsideIntents)
                 {
-                    text.AppendLine($"intent: {intent.Action} {intent.Data} {intent.Type} {intent.Package}".TrimEnd());
+                    text.AppendLine($"intent: {intent.Action} {intent.Data} {intent.Package}".TrimEnd());
                 }
             }
             return text.ToString();

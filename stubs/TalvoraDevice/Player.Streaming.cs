@@ -18,7 +18,6 @@ namespace TalvoraDevice
         private JObject _streaming;
         /// <summary>The account logged in, per service.</summary>
         private readonly Dictionary<string, JObject> _streamingLogins = new Dictionary<string, JObject>();
-        private int _lastOwnPlaylist;
 
         /// <summary>The orders an account's favourites can be listed in, per kind; the first is newest first.</summary>
         private static readonly Dictionary<string, string[]> FavoriteOrderings = new Dictionary<string, string[]>
@@ -338,24 +337,6 @@ namespace TalvoraDevice
                 if ((bool)p["favorite"])
                     favorites.Insert(0, id);
                 return null;
-            }
-        }
-
-        [Request("streaming.playlist.create")]
-        private object StreamingPlaylistCreate(Session session, JObject p)
-        {
-            lock (Gate)
-            {
-                var playlist = new JObject
-                {
-                    ["id"] = "own-" + ++_lastOwnPlaylist,
-                    ["name"] = p["name"],
-                    ["description"] = "",
-                    ["image"] = null,
-                    ["tracks"] = new JArray(),
-                };
-                OwnPlaylists(Account(p)).Add(playlist);
-                return StreamingItem(p, "playlist", (string)playlist["id"]);
             }
         }
 

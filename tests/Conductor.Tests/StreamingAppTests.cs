@@ -52,7 +52,6 @@ namespace Conductor.Tests
             Assert.True(ServiceManager.it.LoginAsync(ContentType.Qobuz, account, password).Result);
             _host.Run("menu Service");
             _host.Run("menu Qobuz");
-            // The view shown is an app setting that other tests change: the albums are picked.
             _host.See("row viewTypeTabs 1", "AlbumTile \"Winter Songs\"");
         }
 

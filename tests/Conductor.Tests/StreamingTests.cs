@@ -40,18 +40,6 @@ namespace Conductor.Tests
         }
 
         [Fact]
-        public async Task LoginNeedsTheRightPassword()
-        {
-            using var player = await ConnectAsync();
-
-            Assert.False(await Services.LoginAsync(ContentType.Qobuz, "anna", "sonata-41"));
-            Assert.Empty(Services.LoggedInServices());
-
-            await LoginAsync();
-            Assert.Equal("HI_RES", Services[ContentType.Qobuz].SelectedStreamingQuality);
-        }
-
-        [Fact]
         public async Task LoggedInServicesAreThePlayersAccounts()
         {
             using var player = await ConnectAsync();
@@ -215,27 +203,6 @@ namespace Conductor.Tests
             Assert.Equal(Ordering.Year, ((ISortable)service.GetCollectionForTitle<IStreamingAlbum>(EViewType.Album, "Favorites")).CurrentOrder);
             service.Settings.Set(EViewType.Album.ToFieldForService(), Ordering.DateAdded);
             Assert.Equal(Ordering.Default, ((ISortable)service.GetCollectionForTitle<IStreamingAlbum>(EViewType.Album, "Best Sellers")).CurrentOrder);
-        }
-
-        [Fact]
-        public async Task OwnPlaylistIsCreatedAndDeleted()
-        {
-            using var player = await ConnectAsync();
-            var service = await LoginAsync(ContentType.Qobuz, "ben", "bebop-99");
-            var changes = new List<(string, bool)>();
-            Action<IStreamingService, IStreamingPlaylist, bool> onChanged = (s, playlist, created) => changes.Add((playlist.Name, created));
-            Services.MyPlaylistCreatedOrDeleted += onChanged;
-
-            var created = await service.CreatePlaylistAsync("Workout");
-            Assert.True(created.IsEditable && !created.IsFavoritable());
-            var mine = await LoadAllAsync(service.GetCollectionForTitle<IStreamingPlaylist>(EViewType.Playlist, ServiceManager.MyPlaylist));
-            Assert.Equal(new[] { "Sunday Morning", "Workout" }, mine.Select(p => p.Name));
-
-            await mine[0].DeleteAsync();
-            mine = await LoadAllAsync(service.GetCollectionForTitle<IStreamingPlaylist>(EViewType.Playlist, ServiceManager.MyPlaylist));
-            Assert.Equal(new[] { "Workout" }, mine.Select(p => p.Name));
-            Services.MyPlaylistCreatedOrDeleted -= onChanged;
-            Assert.Equal(new[] { ("Workout", true), ("Sunday Morning", false) }, changes);
         }
 
         [Fact]

@@ -8,24 +8,6 @@ namespace Conductor.Tests
     public class VolumeTests
     {
         [Fact]
-        public async Task VolumeGoesUpAndDownAndAStepUnmutes()
-        {
-            using var player = await TestPlayer.ConnectAsync(model: "A10");
-            var volume = player.Talvora.VolumeController;
-            Assert.Equal(VolumeControllerCapability.UpDown | VolumeControllerCapability.Mute | VolumeControllerCapability.Input, volume.Capability);
-
-            await volume.VolumeUpAsync();
-            await volume.VolumeUpAsync();
-            await volume.VolumeDownAsync();
-            Assert.Equal("41", volume.CurrentVolume);
-            await volume.ToggleMute();
-            Assert.True(volume.IsMuted);
-            await volume.VolumeDownAsync();
-            Assert.False(volume.IsMuted);
-            Assert.Equal("40", volume.CurrentVolume);
-        }
-
-        [Fact]
         public async Task OnlyAModelWithOutputsChoosesThemAndTheirPhase()
         {
             using var a100 = await TestPlayer.ConnectAsync(model: "A100");

@@ -44,9 +44,6 @@ namespace Talvora.Core.Contents.Streaming
         /// <summary>Searches tracks, artists, albums and playlists at once, a first page of each.</summary>
         Task<IntegratedSearchResult> IntegratedSearch(string keyword);
 
-        /// <summary>Creates a playlist of the account's own.</summary>
-        Task<IStreamingPlaylist> CreatePlaylistAsync(string name);
-
         /// <summary>Kept for SearchFragment, which reads the local library's type here.</summary>
         public static class Type
         {

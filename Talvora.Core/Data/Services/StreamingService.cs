@@ -155,13 +155,5 @@ namespace Talvora.Core.Data.Services
                 await list.LoadNextAsync().ConfigureAwait(false);
             return list;
         }
-
-        public async Task<IStreamingPlaylist> CreatePlaylistAsync(string name)
-        {
-            var json = await RequestAsync("streaming.playlist.create", new JObject { ["name"] = name }).ConfigureAwait(false);
-            var playlist = (IStreamingPlaylist)CreateItem((JObject)json);
-            ServiceManager.it.OnMyPlaylistChanged(this, playlist, true);
-            return playlist;
-        }
     }
 }
