@@ -64,16 +64,16 @@ namespace Talvora.Core.Contents.Streaming
         public object FrontCover => ImageUrlForLargeSize;
 
         public Task<IStreamingObjectCollection<IStreamingTrack>> LoadRadioStationAsync() =>
-            Service.LoadStationAsync("track-radio", Id);
+            Service.LoadWholeListAsync("track-radio", Id);
 
         public Task<IStreamingObjectCollection<IStreamingTrack>> LoadRadioStationForArtistAsync() =>
-            Service.LoadStationAsync("artist-radio", StreamingArtistID);
+            Service.LoadWholeListAsync("artist-radio", StreamingArtistID);
     }
 
     /// <summary>An album or a playlist: a list of tracks that can be loaded whole and played.</summary>
     internal abstract class StreamingTrackList : StreamingObject
     {
-        private StreamingCollection<IStreamingTrack> _allTracks;
+        private IStreamingObjectCollection<IStreamingTrack> _allTracks;
 
         protected StreamingTrackList(StreamingService service, JObject json) : base(service, json)
         {
@@ -84,10 +84,8 @@ namespace Talvora.Core.Contents.Streaming
 
         public async Task<IReadOnlyCollection<IStreamingTrack>> LoadAllSongsAsync()
         {
-            var tracks = new StreamingCollection<IStreamingTrack>(Service, StreamingService.List(Kind + "-tracks", Id), null);
-            await tracks.LoadAllAsync().ConfigureAwait(false);
-            _allTracks = tracks;
-            return tracks;
+            _allTracks = await Service.LoadWholeListAsync(Kind + "-tracks", Id).ConfigureAwait(false);
+            return _allTracks;
         }
 
         public IReadOnlyCollection<IStreamingTrack> GetPlayableTracks(out string message)
@@ -119,7 +117,7 @@ namespace Talvora.Core.Contents.Streaming
         }
 
         public Task<IStreamingObjectCollection<IStreamingTrack>> LoadRadioStationForArtistAsync() =>
-            Service.LoadStationAsync("artist-radio", StreamingArtistID);
+            Service.LoadWholeListAsync("artist-radio", StreamingArtistID);
     }
 
     internal class StreamingArtist : StreamingObject, IStreamingArtist
@@ -141,7 +139,7 @@ namespace Talvora.Core.Contents.Streaming
         }
 
         public Task<IStreamingObjectCollection<IStreamingTrack>> LoadRadioStationAsync() =>
-            Service.LoadStationAsync("artist-radio", Id);
+            Service.LoadWholeListAsync("artist-radio", Id);
     }
 
     internal sealed class StreamingPlaylist : StreamingTrackList, IStreamingPlaylist

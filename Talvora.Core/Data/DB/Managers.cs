@@ -19,12 +19,13 @@ namespace Talvora.Core.Data.DB
         private List<T> _items;
         private List<T> _counted;
 
-        protected DataManager(LibraryData library, IEnumerable<T> all, Dictionary<Ordering, Func<IEnumerable<T>, IEnumerable<T>>> orderings)
+        /// <summary>The list starts at the order chosen for its view, which BrowserFragment keeps in the app settings.</summary>
+        protected DataManager(LibraryData library, IEnumerable<T> all, Dictionary<Ordering, Func<IEnumerable<T>, IEnumerable<T>>> orderings, EViewType viewType)
         {
             Library = library;
             _all = all.ToList();
             _orderings = orderings;
-            OrderBy(orderings.Keys.First());
+            OrderBy(UserSetting.Setting.App.Get(viewType.ToFieldForApp(), orderings.Keys.First()));
         }
 
         protected LibraryData Library { get; }
@@ -79,7 +80,7 @@ namespace Talvora.Core.Data.DB
             [Ordering.Album] = songs => ByName(songs, s => s.AlbumTitle).ThenBy(s => s.DiscIndex).ThenBy(s => s.TrackIndex),
             [Ordering.Year] = songs => songs.OrderBy(s => s.GetAlbum().ReleaseYear),
             [Ordering.DateAdded] = songs => songs.OrderByDescending(s => ((SongFromDB)s).Added),
-        })
+        }, EViewType.Song)
         {
         }
 
@@ -101,7 +102,7 @@ namespace Talvora.Core.Data.DB
             [Ordering.Artist] = albums => ByName(albums, a => a.AlbumArtistName),
             [Ordering.Year] = albums => albums.OrderBy(a => a.ReleaseYear),
             [Ordering.DateAdded] = albums => albums.OrderByDescending(a => ((AlbumFromDB)a).SongList.Max(s => s.Added)),
-        })
+        }, EViewType.Album)
         {
         }
 
@@ -136,11 +137,11 @@ namespace Talvora.Core.Data.DB
     /// <summary>The list of artists, composers, conductors or genres.</summary>
     internal abstract class NamedManager<T> : DataManager<T>, IDataManagerWithSubManager<T> where T : class, IDatabaseItem
     {
-        protected NamedManager(LibraryData library, IEnumerable<T> all) : base(library, all, new Dictionary<Ordering, Func<IEnumerable<T>, IEnumerable<T>>>
+        protected NamedManager(LibraryData library, IEnumerable<T> all, EViewType viewType) : base(library, all, new Dictionary<Ordering, Func<IEnumerable<T>, IEnumerable<T>>>
         {
             [Ordering.Title] = items => ByName(items, i => Named(i).Name),
             [Ordering.NumberOfSongs] = items => items.OrderByDescending(i => Named(i).CountOfSongs),
-        })
+        }, viewType)
         {
         }
 
@@ -174,7 +175,7 @@ namespace Talvora.Core.Data.DB
 
     internal sealed class ArtistManager : NamedManager<IArtistFromDB>, IArtistManager
     {
-        public ArtistManager(LibraryData library) : base(library, library.Artists)
+        public ArtistManager(LibraryData library) : base(library, library.Artists, EViewType.Artist)
         {
         }
 
@@ -184,7 +185,7 @@ namespace Talvora.Core.Data.DB
 
     internal sealed class ComposerManager : NamedManager<IComposerFromDB>, IComposerManager
     {
-        public ComposerManager(LibraryData library) : base(library, library.Composers)
+        public ComposerManager(LibraryData library) : base(library, library.Composers, EViewType.Composer)
         {
         }
 
@@ -194,7 +195,7 @@ namespace Talvora.Core.Data.DB
 
     internal sealed class ConductorManager : NamedManager<IConductorFromDB>, IConductorManager
     {
-        public ConductorManager(LibraryData library) : base(library, library.Conductors)
+        public ConductorManager(LibraryData library) : base(library, library.Conductors, EViewType.Conductor)
         {
         }
 
@@ -204,7 +205,7 @@ namespace Talvora.Core.Data.DB
 
     internal sealed class GenreManager : NamedManager<IGenreFromDB>, IGenreManager
     {
-        public GenreManager(LibraryData library) : base(library, library.Genres)
+        public GenreManager(LibraryData library) : base(library, library.Genres, EViewType.Genre)
         {
         }
 
@@ -223,9 +224,6 @@ namespace Talvora.Core.Data.DB
             Composers = new ComposerManager(data);
             Conductors = new ConductorManager(data);
             Genres = new GenreManager(data);
-            // Each list starts at the order chosen for its view, which BrowserFragment keeps in the app settings.
-            foreach (var viewType in new[] { EViewType.Song, EViewType.Album, EViewType.Artist, EViewType.Genre, EViewType.Composer, EViewType.Conductor })
-                this[viewType].OrderBy(UserSetting.Setting.App.Get(viewType.ToFieldForApp(), this[viewType].CurrentOrder));
         }
 
         public SongManager Songs { get; }

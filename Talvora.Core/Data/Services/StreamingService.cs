@@ -52,8 +52,8 @@ namespace Talvora.Core.Data.Services
             return list;
         }
 
-        /// <summary>A radio station with all its pages loaded: it is queued whole, as an album is.</summary>
-        internal Task<IStreamingObjectCollection<IStreamingTrack>> LoadStationAsync(string name, string id) =>
+        /// <summary>A list of tracks with all its pages loaded (a whole album or playlist, a radio station, which is queued whole).</summary>
+        internal Task<IStreamingObjectCollection<IStreamingTrack>> LoadWholeListAsync(string name, string id) =>
             new StreamingCollection<IStreamingTrack>(this, List(name, id), null).LoadAllAsync();
 
         internal object CreateItem(JObject json)
