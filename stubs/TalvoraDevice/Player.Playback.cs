@@ -220,6 +220,7 @@ namespace TalvoraDevice
         private QueueEntry NewEntry(string path)
         {
             var song = SongForQueue(path) ?? throw new DeviceException($"no song at {path}");
+            song["duration"] ??= 0;
             return new QueueEntry { Id = _nextEntryId++, Path = path, Duration = (int)song["duration"], Song = song };
         }
 
@@ -320,14 +321,14 @@ namespace TalvoraDevice
             _clock ??= new Timer(_ => Tick(), null, 100, 100);
         }
 
-        /// <summary>The clock: ends the song at its duration, and tells the phones each new second.</summary>
+        /// <summary>The clock: ends the song at its duration (a live stream has none), and tells the phones each new second.</summary>
         private void Tick()
         {
             lock (Gate)
             {
                 if (_state != "play" || Current == null)
                     return;
-                if (Elapsed >= Current.Duration)
+                if (Current.Duration > 0 && Elapsed >= Current.Duration)
                 {
                     GoOn(true);
                     PushStatus();

@@ -287,7 +287,8 @@ namespace TalvoraDevice
 
         /// <summary>
         /// A service's track as the queue takes it (its path "SERVICE://track/ID"), while its
-        /// service is logged in; null for any other path. Call it under Gate.
+        /// service is logged in, or one of the user's radio stations where the service lists them
+        /// (its name as the ID; a live stream, without duration); null for any other path. Call it under Gate.
         /// </summary>
         private JObject StreamingTrackForQueue(string path)
         {
@@ -295,7 +296,10 @@ namespace TalvoraDevice
             var service = separator < 0 ? null : path.Substring(0, separator);
             if (service == null || !_streamingLogins.ContainsKey(service))
                 return null;
-            return StreamingItem(new JObject { ["service"] = service }, "track", path.Substring(separator + "://track/".Length));
+            var p = new JObject { ["service"] = service };
+            var id = path.Substring(separator + "://track/".Length);
+            return StreamingItem(p, "track", id)
+                ?? (Catalogue(p)["categories"].Any(c => c["custom"] != null) ? CustomRadioStation(id) : null);
         }
 
         [Request("streaming.get")]

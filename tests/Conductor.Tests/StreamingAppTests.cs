@@ -204,7 +204,7 @@ namespace Conductor.Tests
         }
 
         [Fact]
-        public void ACustomRadioStationAddedFromTheBrowsersMenuIsInTheInternetRadioList()
+        public void ACustomRadioStationAddedFromTheBrowsersMenuIsInTheInternetRadioListAndPlays()
         {
             Assert.True(ServiceManager.it.LoginAsync(ContentType.InternetRadio, "anna", "radio-1").Result);
             _host.Run("row viewTypeTabs 1");
@@ -220,7 +220,14 @@ namespace Conductor.Tests
 
             // The station's sheet asks the player for its artist and album, which it has none of.
             _host.See("row song_recycler_view 0 imageViewMore", "textViewTitle \"Fjord FM\"");
-            _host.Run("back");
+            _host.See("tap buttonPlayNow", "current_song_title \"Fjord FM\"");
+            _host.Run("menu Add an internet radio");
+            _host.Run("type radio_name Harbour Jazz");
+            _host.Run("type radio_url https://radio.example/harbour");
+            _host.See("tap radio_add", "textViewStreamingTitle \"Harbour Jazz\"");
+            _host.Run("row song_recycler_view 1 imageViewMore");
+            _host.Run("tap buttonAddEndPlayback");
+            _host.See("tap ic_queue", "textViewQueueTitle \"Harbour Jazz\"");
             Assert.True(TalvoraHelper.CurrentTalvora.IsConnected(), _host.Show());
         }
 
