@@ -60,10 +60,15 @@ namespace Conductor
             if (activity != null && !activity.IsFinishing)
                 dialog.Show();
 
-            await task;
-
-            if (activity != null && !activity.IsFinishing)
-                dialog.Dismiss();
+            try
+            {
+                await task;
+            }
+            finally
+            {
+                if (activity != null && !activity.IsFinishing)
+                    dialog.Dismiss();
+            }
         }
 
         public static Task<T> RunOnBackgroundWithDialog<T>(this Context context, Task<T> task)
@@ -87,12 +92,15 @@ namespace Conductor
             if (activity != null && !activity.IsFinishing)
                 dialog.Show();
 
-            T t = await task;
-
-            if (activity != null && !activity.IsFinishing)
-                dialog.Dismiss();
-
-            return t;
+            try
+            {
+                return await task;
+            }
+            finally
+            {
+                if (activity != null && !activity.IsFinishing)
+                    dialog.Dismiss();
+            }
         }
 
         /// <summary>
@@ -151,7 +159,7 @@ namespace Conductor
             Translator.StringResourceType = typeof(Resource.String);
             // The core library gets the current player and a callback that shows the waiting
             // dialog on the UI thread. The returned task completes only after the wrapped task has
-            // been awaited there.
+            // been awaited there, and fails as it failed.
             Abstraction.Init(() => TalvoraHelper.CurrentTalvora, delegate (Task task)
             {
                 Activity currentActivity = Platform.CurrentActivity;
@@ -159,8 +167,15 @@ namespace Conductor
 
                 currentActivity.RunOnUiThread(async () =>
                 {
-                    await ActivityHelper.RunOnBackgroundWithDialog(currentActivity, task);
-                    tcs.TrySetResult(true);
+                    try
+                    {
+                        await ActivityHelper.RunOnBackgroundWithDialog(currentActivity, task);
+                        tcs.TrySetResult(true);
+                    }
+                    catch (Exception ex)
+                    {
+                        tcs.TrySetException(ex);
+                    }
                 });
 
                 return tcs.Task;

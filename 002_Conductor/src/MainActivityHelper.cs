@@ -56,18 +56,25 @@ namespace Conductor
 
             popup.Show();
 
-            // This handler stays attached to the service manager after the popup closes and keeps
-            // the activity and popup reachable; each call adds another one.
-            serviceManager.ServiceLoginStatusChanged += (service) =>
+            // This handler follows the service manager only while the popup is open.
+            System.Action<IStreamingService> loginStatusChanged = (service) =>
             {
-                // The refreshed list is taken again from GetServiceTypes, so SearchResults comes
-                // back even when useSearching removed it before.
+                // The refreshed list is taken again from GetServiceTypes, without SearchResults
+                // when useSearching removed it before.
                 services = serviceManager.GetServiceTypes();
+                if (useSearching) {
+                    services.Remove(ContentType.SearchResults);
+                }
 
                 activity.RunOnUiThread(() =>
                 {
                     InitializePopupMenu(activity, popup.Menu, services);
                 });
+            };
+            serviceManager.ServiceLoginStatusChanged += loginStatusChanged;
+            popup.DismissEvent += (object sender, Android.Widget.PopupMenu.DismissEventArgs e) =>
+            {
+                serviceManager.ServiceLoginStatusChanged -= loginStatusChanged;
             };
 
             return tcs.Task;
@@ -170,7 +177,7 @@ namespace Conductor
 
         /// <summary>
         /// Rebuilds the filter toggle tabs; with no filters given, the default folder names are
-        /// shown and the tab row is disabled.
+        /// shown and the tab row is disabled, and with filters it is enabled.
         /// </summary>
         public static void InitializeFilters(this Android.Views.View view, bool isLocal, IEnumerable<string> filters = null)
         {
@@ -214,8 +221,8 @@ namespace Conductor
             // Old tabs are cleared so repeated calls do not stack duplicates.
             filterTabs.RemoveAllViews();
 
+            filterTabs.Enabled = filters != null;
             if (filters == null) {
-                filterTabs.Enabled = false;
                 filters = defaultFolderFilter;
             }
 
@@ -248,6 +255,9 @@ namespace Conductor
             AlertDialog alertDialog = CreateAlertDialog(activity, adapter, () =>
             {
                 source.TrySetResult(false);
+            }, (bool connected) =>
+            {
+                source.TrySetResult(connected);
             });
 
             alertDialog.CancelEvent += (_s, _e) => {
@@ -325,16 +335,16 @@ namespace Conductor
         /// Closing the dialog in any way stops discovery, so the search does not keep running in
         /// the background.
         /// </summary>
-        static AlertDialog CreateAlertDialog(Android.Content.Context context, BrowserAdapter adapter, System.Action onCanceled = null)
+        static AlertDialog CreateAlertDialog(Android.Content.Context context, BrowserAdapter adapter, System.Action onCanceled = null, System.Action<bool> onConnected = null)
         {
             var builder = Conductor.Util.DialogBuilder.Create(context);
 
             builder.SetTitle(Resource.String.select_talvora)
                 .SetAdapter(adapter, adapter.OnDialogClick)
                 .SetNeutralButton(Resource.String.manual_input, (s, e) => {
-                    // Manual entry opens a second dialog; the picker and its onCanceled are left
-                    // out of that path.
-                    var alertDialog2 = CreateAlertDialog2(context);
+                    // Manual entry opens a second dialog, which reports to the picker's
+                    // onCanceled and onConnected.
+                    var alertDialog2 = CreateAlertDialog2(context, onCanceled, onConnected);
                     alertDialog2.Show();
                 })
                 .SetNegativeButton(Resource.String.cancel, (s, e) => {
@@ -349,7 +359,7 @@ namespace Conductor
             return alertDialog;
         }
 
-        static AlertDialog CreateAlertDialog2(Android.Content.Context context, System.Action onCanceled = null)
+        static AlertDialog CreateAlertDialog2(Android.Content.Context context, System.Action onCanceled = null, System.Action<bool> onConnected = null)
         {
             // The address field allows 15 characters, the length of the longest dotted IPv4
             // address, for example 255.255.255.255.
@@ -361,16 +371,21 @@ namespace Conductor
                 .SetMessage(Resource.String.enter_the_device_ip_address)
                 .SetView(view)
                 .SetPositiveButton(Resource.String.ok, (s, e) => {
-                    OnTalvoraAddedManually(editText.Text);
+                    OnTalvoraAddedManually(editText.Text, onConnected);
                 })
                 .SetNegativeButton(Resource.String.cancel, (s, e) => {
                     onCanceled?.Invoke();
                 });
 
-            return builder.Create();
+            var alertDialog = builder.Create();
+            alertDialog.CancelEvent += (_s, _e) => {
+                onCanceled?.Invoke();
+            };
+
+            return alertDialog;
         }
 
-        async static void OnTalvoraAddedManually(string ipAddress)
+        async static void OnTalvoraAddedManually(string ipAddress, System.Action<bool> onConnected = null)
         {
             // Runs from a dialog button with no activity passed in, so the current activity hosts
             // the follow-up dialogs.
@@ -383,6 +398,7 @@ namespace Conductor
                     .SetMessage(Resource.String.enter_valid_ip_address)
                     .SetPositiveButton(Resource.String.okay, (s, e) => { })
                     .Show();
+                onConnected?.Invoke(false);
                 return;
             }
 
@@ -397,6 +413,7 @@ namespace Conductor
                     .SetPositiveButton(Resource.String.okay, (s, e) => { })
                     .Show();
             }
+            onConnected?.Invoke(state == ConnectionState.Connected);
         }
 
         private static bool ValidateIPv4(string ipAddress)

@@ -268,6 +268,8 @@ namespace Conductor
             talvora.OnDatabaseUpdated -= OnDatabaseUpdated;
             talvora.OnDBDownloadStarted -= OnDatabaseDownloadStarted;
             talvora.OnDBDownloadProgress -= OnDatabaseDownloading;
+            talvora.Status.CurrentSongChanged -= OnCurrentSongChanged;
+            talvora.Controller.PlaylistUpdated -= OnPlaylistUpdated;
             talvora.Disconnected -= OnTalvoraDisconnected;
             _talvora = null;
 

@@ -21,19 +21,19 @@ namespace AndroidX.ConstraintLayout.Widget
         {
         }
 
-        /// <summary>The layout resource of the constraints last applied, or 0 for those cloned from a view.</summary>
+        /// <summary>The layout resource of the constraints last applied, or 0 for the view's own.</summary>
         internal int AppliedLayout { get; set; }
     }
 
     /// <summary>A layout's constraints: which layout they were cloned from.</summary>
     public class ConstraintSet : Java.Lang.Object
     {
-        /// <summary>The layout resource cloned, or 0 when cloned from a view.</summary>
+        /// <summary>The layout resource cloned, or, cloned from a view, that of the constraints it has now (0 for its own).</summary>
         public int LayoutResId { get; private set; }
 
         public void Clone(ConstraintLayout constraintLayout)
         {
-            LayoutResId = 0;
+            LayoutResId = constraintLayout.AppliedLayout;
         }
 
         public void Clone(Context context, int constraintLayoutId)

@@ -528,11 +528,12 @@ namespace AndroidHost
                     return "key search|volumeup|volumedown";
             }
             var e = new KeyEvent(KeyEventActions.Down, code);
-            if (TopDialog is Dialog dialog && dialog.DispatchKeyEvent(e))
+            if (!(TopDialog is Dialog dialog && dialog.DispatchKeyEvent(e)))
             {
-                return null;
+                Host.Current?.OnKeyDown(code, e);
             }
-            Host.Current?.OnKeyDown(code, e);
+            // Letting the key go sends its key-up to the window on top then, which may be a dialog the key-down opened.
+            (TopDialog as Dialog)?.DispatchKeyEvent(new KeyEvent(KeyEventActions.Up, code));
             return null;
         }
     }

@@ -1,5 +1,9 @@
 using System;
+using System.IO;
+using System.Threading.Tasks;
+using Android.App;
 using AndroidHost;
+using Talvora.Core.Abstractions;
 using TalvoraDevice;
 using Xunit;
 
@@ -50,6 +54,14 @@ namespace Conductor.Tests
             _host.Run("type EditText 10.1");
             Assert.Contains("Enter a valid IP address.", _host.Run("dialog positive"));
             Assert.DoesNotContain("-- dialog", _host.Run("dialog positive"));
+            // The picker's task ends with what the manual entry came to.
+            Task<bool> picked = null;
+            Host.Invoke(() => picked = TalvoraHelper.ConnectToLastConnectedTalvoraAsync(MainActivity.Instance));
+            _host.Run("dialog neutral");
+            _host.Run("type EditText 10.1");
+            _host.Run("dialog positive");
+            _host.Run("dialog positive");
+            Assert.True(picked.Wait(5000) && !picked.Result);
 
             _host.Run("tap ic_settings");
             Assert.Contains("Select a player", _host.Run("pref settings_talvora"));
@@ -60,6 +72,15 @@ namespace Conductor.Tests
             _host.Run("type EditText " + _device.ShownPasscode);
             _host.Run("dialog positive");
             Assert.True(_host.WaitFor("pref settings_talvora \"Player\" Talvora Den"), _host.Show());
+        }
+
+        [Fact]
+        public void TheWaitingDialogGoesAndTheCoreLearnsWhenItsTaskFails()
+        {
+            _app.Start();
+            var waited = Abstraction.RunWithWaitingDialog(Task.FromException(new IOException("The player went away.")));
+            Assert.Throws<AggregateException>(() => waited.Wait(5000));
+            Assert.DoesNotContain("Please wait", _host.Run("screen"));
         }
 
         [Fact]

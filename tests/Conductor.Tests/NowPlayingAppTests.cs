@@ -1,9 +1,12 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Android.App;
 using AndroidHost;
 using Talvora.Core;
+using Talvora.Core.Abstractions;
 using Talvora.Core.Data.Services;
 using Talvora.Core.Player;
 using TalvoraDevice;
@@ -95,6 +98,8 @@ namespace Conductor.Tests
 
             _host.See("row tab_layout 1", "cover image=http://127.0.0.1/cover/2/back");
             _host.See("tap cover", "constraints=layout/expanded_player_layout");
+            _host.See("tap more", "== PlayerDetailActivity");
+            _host.See("back", "== PlayerActivity");
             Assert.DoesNotContain("constraints=", _host.Run("tap cover"));
 
             _host.Run("seek seekbar 100");
@@ -211,9 +216,17 @@ namespace Conductor.Tests
             Connect();
             // The player's volume control is read after connecting.
             Assert.True(_host.WaitFor(_ => TalvoraHelper.CurrentTalvora?.VolumeController != null), _host.Show());
+            using var hall = TestPlayer.Start("Talvora Hall", "A100", "127.0.0.2");
+            var phone = TestPlayer.Phone(hall);
+            RegisterHelper.RegisterAsync(phone, RegisterHelper.GetPasscodeAsync(phone).Result.Passcode, hall.ShownPasscode).Wait();
             _host.See("key volumeup", "VolumeText \"40\"");
+            // A player connecting while the dialog is up is the one the dialog then sets.
+            Task<ConnectionState> connecting = null;
+            Host.Invoke(() => connecting = TalvoraHelper.ConnectWithDialogAsync(phone, MainActivity.Instance));
+            Assert.Equal(ConnectionState.Successed, connecting.Result);
             // Each change shows when the player's answer comes back, which may be after the UI settles.
             _host.See("tap VolumeUp", "VolumeText \"41\"");
+            Assert.Equal("41", TalvoraHelper.CurrentTalvora.VolumeController.CurrentVolume);
             _host.See("tap VolumeDown", "VolumeText \"40\"");
             _host.See("tap VolumeMute", "VolumeMuteIcon image=drawable/ic_volume_off");
             _host.Run("tap VolumeInput");
@@ -224,6 +237,8 @@ namespace Conductor.Tests
 
             Has("VolumeDialog", _host.Show());
             Assert.True(_host.WaitFor(s => !s.Contains("VolumeDialog"), 8000), _host.Show());
+            var connected = (Delegate)typeof(TalvoraHelper).GetField(nameof(TalvoraHelper.TalvoraConnected), BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            Assert.DoesNotContain(connected.GetInvocationList(), d => d.Target is Conductor.Dialogs.VolumeDialog);
         }
 
         [Fact]

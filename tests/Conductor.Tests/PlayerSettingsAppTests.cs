@@ -1,8 +1,10 @@
 using System;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Android.App;
 using AndroidHost;
 using Talvora.Core;
+using Talvora.Core.Player;
 using Talvora.Core.Player.DeviceControl;
 using TalvoraDevice;
 using Xunit;
@@ -82,6 +84,27 @@ namespace Conductor.Tests
             OpenSettings();
             _host.Run("pref settings_talvora_basic");
             _host.See("pref turn_off", "No player selected");
+        }
+
+        [Fact]
+        public void APlayerThatRestartedIsFollowedOnceWhenConnectedAgain()
+        {
+            OpenSettings();
+            var talvora = TalvoraHelper.CurrentTalvora;
+            _host.Run("pref settings_talvora_basic");
+            _host.See("pref restart", "No player selected");
+            Task<ConnectionState> connecting = null;
+            Host.Invoke(() => connecting = TalvoraHelper.ConnectWithDialogAsync(talvora, MainActivity.Instance));
+            Assert.Equal(ConnectionState.Successed, connecting.Result);
+
+            var changes = 0;
+            EventHandler<SongChangedEventArgs> count = (sender, e) => changes++;
+            TalvoraHelper.SongChanged += count;
+            talvora.Controller.AddAsync("/Music/Jazz/Mara Lindqvist/Blue Hours/1-01 Blue Hour.flac", OptionForAddPosition.PlayNow).Wait();
+            Assert.True(_host.WaitFor(_ => changes > 0), _host.Show());
+            _host.Run("screen");
+            TalvoraHelper.SongChanged -= count;
+            Assert.Equal(1, changes);
         }
 
         [Fact]

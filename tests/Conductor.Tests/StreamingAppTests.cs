@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using Talvora.Core;
 using Talvora.Core.Data.Services;
@@ -58,10 +59,14 @@ namespace Conductor.Tests
         [Fact]
         public void SourcePopupFollowsLoginsAndAPickRebuildsTheTabs()
         {
+            var loginChanged = typeof(ServiceManager).GetField(nameof(ServiceManager.ServiceLoginStatusChanged), BindingFlags.Instance | BindingFlags.NonPublic);
+            int Followers() => (loginChanged.GetValue(ServiceManager.it) as Delegate)?.GetInvocationList().Length ?? 0;
+            var followers = Followers();
             var popup = _host.Run("menu Service");
             Assert.Contains("Music Library", popup);
             Assert.DoesNotContain("  Qobuz", popup);
             _host.Run("back");
+            Assert.Equal(followers, Followers());
 
             _host.Run("tap ic_settings");
             _host.Run("pref settings_streaming");

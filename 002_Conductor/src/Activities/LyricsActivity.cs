@@ -22,6 +22,7 @@ namespace Conductor.Activities
         private ImageView back;
         private ImageView close;
         private TextView lyricContainer;
+        private IPlayableItem lyricsSong;
 
         /// <summary>
         /// Shows the now-playing track's lyrics over its cover art and refreshes all three parts
@@ -92,11 +93,15 @@ namespace Conductor.Activities
 
         /// <summary>
         /// Fire-and-forget: with no song or no manager the text is cleared to null rather than left
-        /// showing the previous track's lyrics.
+        /// showing the previous track's lyrics. Lyrics that arrive after a newer song's request
+        /// are dropped.
         /// </summary>
         private async void InitLyrics(IPlayableItem song, ISongManager manager)
         {
+            lyricsSong = song;
             var lyrics = (song != null && manager != null) ? await LyricsUtility.GetLyricsAsync(song, manager) : null;
+            if (lyricsSong != song)
+                return;
           
             lyricContainer.Text = lyrics;
         }

@@ -197,6 +197,8 @@ namespace Conductor.Activities
         protected override void OnDestroy()
         {
             base.OnDestroy();
+            if (Instance == this)
+                Instance = null;
             timer.Cancel();
             if (talvora != null)
                 status.PropertyChanged -= Status_PropertyChanged;
@@ -308,10 +310,13 @@ namespace Conductor.Activities
         #region UIEvents
         /// <summary>
         /// The normal set is cloned from the live layout and the expanded set from a separate
-        /// layout resource. Since this runs on every resume, both sets match the current view tree.
+        /// layout resource. This runs on every resume; in cover view the live layout is the
+        /// expanded one, so the normal set cloned before is kept.
         /// </summary>
         private void InitCoverUI()
         {
+            if (isCoverUI)
+                return;
             constraintLayout = base.FindViewById<ConstraintLayout>(Resource.Id.artworkCoverContainer);
             normal = new ConstraintSet();
             normal.Clone(constraintLayout);
@@ -475,8 +480,6 @@ namespace Conductor.Activities
         /// </summary>
         private void InitSummary(IPlayableItem song, OptionsMQADecodingStatus? mqaStatus)
         {
-            if (song == null)
-                return;
             title.Text = song?.Title;
             detail.Text = song?.ArtistName ?? GetString(Resource.String.unknownArtist);
             albumTitle.Text = song?.AlbumTitle;

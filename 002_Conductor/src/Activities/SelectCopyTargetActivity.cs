@@ -124,9 +124,8 @@ namespace Conductor.Activities {
 
         void UpdateUI()
         {
-            // Posting to the RecyclerView keeps NotifyDataSetChanged on the UI thread.
-            // UpButton_Click swaps Items from a worker task, and this ensures the view hears about
-            // the change on the thread it belongs to.
+            // Posting to the RecyclerView keeps NotifyDataSetChanged on the UI thread, after the
+            // Items swap UpButton_Click hands from its worker task to that thread.
             recyclerView.PostDelayed(() =>
             {
                 adapter?.NotifyDataSetChanged();
@@ -188,16 +187,16 @@ namespace Conductor.Activities {
 
         async void UpButton_Click(object sender, EventArgs e)
         {
-            // The parent folder is fetched on a worker thread, and Items is replaced there before
-            // the UI gets a notification. The up button's visibility is recomputed even when going
-            // up fails.
+            // The parent folder is fetched on a worker thread, and Items is replaced on the UI
+            // thread before the UI gets a notification. The up button's visibility is recomputed
+            // even when going up fails.
             var success = await this.RunOnBackgroundWithDialog(Task.Run(async () => {
                 if (fileBrowser == null) return false;
                 if (fileBrowser.IsRootFolder()) return false;
 
                 if (await fileBrowser.GoUp() && fileBrowser.IsWorking() == false)
                 {
-                    adapter.Items = GetAllItems();
+                    RunOnUiThread(() => adapter.Items = GetAllItems());
                     return true;
                 }
                 return false;

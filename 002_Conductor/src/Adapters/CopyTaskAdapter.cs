@@ -70,7 +70,7 @@ namespace Conductor.Adapters
                         context.GetString(Resource.String.copyTaskSummaryDescription,
                                         copiedSummary, sourceSummary, speedSummary);
                 }
-                else if (status == CopyStatus.Canceled)
+                else if (status != CopyStatus.Finished)
                 {
                     copyTaskViewHolder.ProgressBar.Progress = 0;
                     copyTaskViewHolder.ProgressTitle.Text = $"0%";

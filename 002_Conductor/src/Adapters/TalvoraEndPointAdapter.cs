@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Timers;
@@ -30,7 +31,7 @@ namespace Conductor.Adapters
         private readonly SortedSet<string> talvoraNames;
         // While user is interacting with ListView, talvora items won't be removed.
         // For the safe, we wait until the interaction stoped and then remove them on UI thread.
-        private readonly Queue<string> lostTalvoras;
+        private readonly ConcurrentQueue<string> lostTalvoras;
         private readonly Timer timer;
 
         private string connectedTalvoraName;
@@ -38,7 +39,7 @@ namespace Conductor.Adapters
         public TalvoraEndPointAdapter(Activity context) : base(context)
         {
             talvoraNames = new SortedSet<string>();
-            lostTalvoras = new Queue<string>();
+            lostTalvoras = new ConcurrentQueue<string>();
 
             browser = TalvoraBrowser.Current;
             browser.TalvoraFound += Browser_TalvoraFound;
@@ -159,7 +160,8 @@ namespace Conductor.Adapters
         }
 
         /// <summary>
-        /// This only queues the name; the timer removes it later on the UI thread.
+        /// This only queues the name, from the discovery thread; the timer removes it later on the
+        /// UI thread.
         /// </summary>
         private void Browser_TalvoraLost(object sender, TalvoraInfo talvora) => lostTalvoras.Enqueue(talvora.Name);
 
@@ -167,9 +169,11 @@ namespace Conductor.Adapters
         {
             MainActivity.MainHandler.Post(() =>
             {
-                while(lostTalvoras.Count > 0)
+                while(lostTalvoras.TryDequeue(out string talvoraName))
                 {
-                    string talvoraName = lostTalvoras.Dequeue();
+                    // A name lost twice, or no longer listed, has nothing left to remove.
+                    if (!talvoraNames.Contains(talvoraName))
+                        continue;
                     var removeIndex = GetIndex(talvoraName);
                     // The index is read before the name leaves the set, since GetIndex looks it up
                     // there.

@@ -103,8 +103,6 @@ namespace Conductor.Dialogs
             volumeOutputText = FindViewById<TextView>(Resource.Id.VolumeOutputText);
 
 
-            TalvoraHelper.TalvoraConnected += TalvoraHelper_TalvoraConnected;
-            TalvoraHelper.TalvoraDisconnected += TalvoraHelper_TalvoraDisconnected;
             // Starts with every control hidden and only the no-volume text shown.
             // OnAttachedToWindow fills in the real state.
             UpdateCapability(VolumeControllerCapability.None, false);
@@ -118,6 +116,7 @@ namespace Conductor.Dialogs
 
             Activity.RunOnUiThread(() =>
             {
+                controller = null;
                 UpdateCapability(VolumeControllerCapability.None, false);
             });
         }
@@ -129,7 +128,11 @@ namespace Conductor.Dialogs
             var talvora = (ITalvora)sender;
             Activity.RunOnUiThread(() =>
             {
-                InitUI(talvora.VolumeController);
+                controller = talvora.VolumeController;
+                if (controller == null)
+                    UpdateCapability(VolumeControllerCapability.None, false);
+                else
+                    InitUI(controller);
             });
         }
 
@@ -289,16 +292,19 @@ namespace Conductor.Dialogs
 
         public override bool DispatchKeyEvent(KeyEvent e)
         {
-            // Hardware volume keys press the on-screen buttons and are consumed, so they do not
-            // reach the default key handling while the dialog has focus.
+            // Hardware volume keys press the on-screen buttons once per press, on key-down, and
+            // both their key-down and key-up are consumed, so they do not reach the default key
+            // handling while the dialog has focus.
             if (e.KeyCode == Keycode.VolumeDown)
             {
-                ViewUtil.TouchView(volumeDown);
+                if (e.Action == KeyEventActions.Down)
+                    ViewUtil.TouchView(volumeDown);
                 return true;
             }
             else if (e.KeyCode == Keycode.VolumeUp)
             {
-                ViewUtil.TouchView(volumeUp);
+                if (e.Action == KeyEventActions.Down)
+                    ViewUtil.TouchView(volumeUp);
                 return true;
             }
             else
@@ -349,6 +355,9 @@ namespace Conductor.Dialogs
         {
             base.OnAttachedToWindow();
 
+            // The connection events are followed while the dialog is shown; Dismiss stops that.
+            TalvoraHelper.TalvoraConnected += TalvoraHelper_TalvoraConnected;
+            TalvoraHelper.TalvoraDisconnected += TalvoraHelper_TalvoraDisconnected;
             // The controller is read again on every attach, so the dialog follows the current
             // player. Status is loaded before the UI is filled.
             controller = TalvoraHelper.CurrentTalvora?.VolumeController;
@@ -363,6 +372,13 @@ namespace Conductor.Dialogs
 
                 InitUI(controller);
             }
+        }
+
+        public override void Dismiss()
+        {
+            base.Dismiss();
+            TalvoraHelper.TalvoraConnected -= TalvoraHelper_TalvoraConnected;
+            TalvoraHelper.TalvoraDisconnected -= TalvoraHelper_TalvoraDisconnected;
         }
     }
 

@@ -44,8 +44,8 @@ namespace Conductor.Util
 
         public static int GetRandomGenreImage()
         {
-            // The modulus is 11, so only genre_1 to genre_11 of the 26 images are ever used.
-            return _genreImages[(_counter3++) % 11];
+            // Walks all 26 genre images in turn.
+            return _genreImages[(_counter3++) % _genreImages.Length];
         }
 
         /// <summary>

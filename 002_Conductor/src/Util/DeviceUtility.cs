@@ -14,14 +14,14 @@ namespace Conductor.Util
     static class DeviceUtility
     {
         /// <summary>
-        /// Returns "N/A" when there is no SSID.
+        /// Returns "N/A" when there is no SSID, or only Android's "<unknown ssid>" placeholder.
         /// </summary>
         public static string GetSSID(this Context context)
         {
             string sSID = "N/A";
 
             var ssid = GetWifiManager(context).ConnectionInfo?.SSID;
-            if (!string.IsNullOrEmpty(ssid))
+            if (!string.IsNullOrEmpty(ssid) && ssid != "<unknown ssid>")
             {
                 // Drops the first and last characters, which are the quotes Android puts around
                 // the SSID; a one-character value would throw here.

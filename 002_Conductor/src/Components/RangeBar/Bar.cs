@@ -337,7 +337,8 @@ namespace Conductor.Components.RangeBar
             mLabelPaint.GetTextBounds(label, 0, label.Length, bounds);
 
             // Correctly set text size
-            mLabelPaint.TextSize = (Resources.DisplayMetrics.Density) * (14);
+            mLabelPaint.TextSize = (int)TypedValue.ApplyDimension(
+                    ComplexUnitType.Sp, mTickLabelSize, mRes.DisplayMetrics);
 
             // Adjust x and y according to text bounds (center it)
             float newX = x - bounds.Width() / 2;

@@ -171,9 +171,9 @@ namespace Wasabeef.Glide.Transformations
 
         public void UpdateDiskCacheKey(MessageDigest messageDigest)
         {
-            // Radius and then sampling are appended to ID as decimal text, so the key changes
-            // whenever either changes.
-            messageDigest.Update(System.Text.Encoding.UTF8.GetBytes(ID + radius + sampling));
+            // Radius and then sampling are appended to ID as decimal text, with a comma between
+            // them, so the key changes whenever either changes.
+            messageDigest.Update(System.Text.Encoding.UTF8.GetBytes(ID + radius + "," + sampling));
         }
     }
 }
