@@ -147,6 +147,11 @@ namespace AndroidX.RecyclerView.Widget
             _scrollListeners.Add(listener);
         }
 
+        public void RemoveOnScrollListener(OnScrollListener listener)
+        {
+            _scrollListeners.Remove(listener);
+        }
+
         public void ScrollToPosition(int position)
         {
             ScrollPosition = position;

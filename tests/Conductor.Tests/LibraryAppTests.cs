@@ -324,6 +324,13 @@ namespace Conductor.Tests
             Assert.DoesNotContain("\"piano\"", keywords);
             Assert.Contains("textViewKeyword \"suite\"", keywords);
             Assert.DoesNotContain("textViewKeyword", _host.Run("tap remove_all_keywords"));
+
+            // With the player turned off there is no library to suggest from.
+            _host.Run("tap ic_settings");
+            _host.Run("pref settings_talvora_basic");
+            _host.See("pref turn_off", "No player selected");
+            _host.Run("tap ic_search");
+            Assert.DoesNotContain("Exception", _host.Run("type search_view pia"));
         }
     }
 }

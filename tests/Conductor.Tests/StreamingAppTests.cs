@@ -262,5 +262,19 @@ namespace Conductor.Tests
             _host.See("tap search_service", "  Music Library");
             _host.See("menu Music Library", "textViewSongTitle \"After Hours\"");
         }
+
+        [Fact]
+        public void AnAlbumsSheetWhoseSongsFailToLoadKeepsItsPlaylistButtonsOff()
+        {
+            BrowseQobuz();
+            _host.Run("tap ic_search");
+            _host.Run("type search_view a");
+            _host.See("key search", "AlbumTile \"Late Quartets\"");
+            // Logged out meanwhile, the player refuses the album's songs.
+            ServiceManager.it.LogoutAsync(ContentType.Qobuz).Wait();
+            Assert.True(_host.WaitFor(screen => !screen.Contains("Please wait")), _host.Show());
+            _host.See("longrow recycler_streaming_albums 1", "buttonCreatePlaylist \"Create a playlist\" [disabled]");
+            Assert.False(_host.WaitFor("crash:", 2000), _host.Show());
+        }
     }
 }

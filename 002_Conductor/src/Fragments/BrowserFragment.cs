@@ -737,7 +737,7 @@ namespace Conductor.Fragments
 
         public override void OnActivityResult(int requestCode, int resultCode, Android.Content.Intent data)
         {
-            if (requestCode != RequestCodeForCustomRadioActivity && resultCode == 0)
+            if (requestCode != RequestCodeForCustomRadioActivity || resultCode == 0)
                 return;
 
             streamingSongFragment.ApplyFilter(CurrentTitle);

@@ -868,14 +868,30 @@ namespace Conductor.Fragments
 			// Streaming Album
 			else if (item is IStreamingAlbum streamingAlbum)
 			{
-				var songs = await streamingAlbum.LoadSongsAsync();
+				IStreamingObjectCollection<IStreamingTrack> songs;
+				try
+				{
+					songs = await streamingAlbum.LoadSongsAsync();
+				}
+				catch (Exception)
+				{
+					return;
+				}
 				// Tracks the service will not stream are left out of the playlist paths.
 				this.AddPath(this.songPaths, songs.Where(x => x.AllowStreaming));
 			}
 			// Streaming Playlist
 			else if (item is IStreamingPlaylist streamingPlaylist)
 			{
-				var songs = await streamingPlaylist.LoadSongsAsync();
+				IStreamingObjectCollection<IStreamingTrack> songs;
+				try
+				{
+					songs = await streamingPlaylist.LoadSongsAsync();
+				}
+				catch (Exception)
+				{
+					return;
+				}
 				this.AddPath(this.songPaths, songs.Where(x => x.AllowStreaming));
 			}
 			// Playing Track

@@ -67,7 +67,7 @@ namespace Conductor.Fragments.Details
             if (url != null && !string.IsNullOrEmpty(url))
                 GlideUtility.Blur(GlideUtility.CrossFade(Glide.With(this).Load(url))).Into(background);
             else
-                CoverUtil.SetDefaultAlbumImage(cover);
+                CoverUtil.SetDefaultAlbumImage(background);
 
             edit = view.FindViewById<ImageView>(Resource.Id.Edit);
             edit.Visibility = Playlist.IsEditable ? ViewStates.Visible : ViewStates.Gone;
@@ -214,7 +214,7 @@ namespace Conductor.Fragments.Details
 
             var newTracks = _tracks.GetRange(index, count);
             Songs.AddRange(newTracks);
-            _adapter.NotifyItemRangeChanged(index, count);
+            _adapter.NotifyItemRangeInserted(index, count);
 
             _isLoading = false;
         }

@@ -408,6 +408,7 @@ namespace Conductor.Fragments.Search {
             searchView.TextChanged += SearchView_QueryTextChange;
             searchView.EditorAction += SearchView_EditorAction;
             searchView.FocusChange += SearchView_FocusChange;
+            searchView.ItemClick += SearchView_ItemClick;
 
             clearKeyword = view.FindViewById<ImageView>(Resource.Id.searchview_clearkeyword).Apply(x => x.Click += ClearKeyword_Click);
         }
@@ -438,19 +439,9 @@ namespace Conductor.Fragments.Search {
             if (isLocal && _selectedViewType != EViewType.None) {
                 // Suggestions come only from the local library manager for the selected category.
                 // Streaming services get no drop-down.
-                var suggestions = talvora?.Managers?[_selectedViewType]?.GetSuggestion(text);
+                // Without a player there is no library to suggest from: the drop-down stays empty.
+                var suggestions = talvora?.Managers?[_selectedViewType]?.GetSuggestion(text) ?? new List<string>();
                 var arrayAdapter = new ArrayAdapter(Context, Android.Resource.Layout.SimpleListItem1, suggestions);
-                // A new ItemClick handler is attached on every text change and none are removed,
-                // so one suggestion click fires every handler attached so far.
-                searchView.ItemClick += (_s, _e) => {
-                    if (_e.View is TextView textView) {
-                        var clickedText = textView.Text;
-                        UpdateVisibility(clickedText);
-                        AddToRecentKeywords(clickedText);
-                        SearchAsync();
-                        CollapseSearchView();
-                    }
-                };
                 searchView.Adapter = arrayAdapter;
             }
             else {
@@ -461,6 +452,20 @@ namespace Conductor.Fragments.Search {
             // Each keystroke restarts the one-second timer, so a search runs only after typing
             // pauses. UpdateVisibility has already stored the keyword that SearchAsync reads.
             timer.RestartTimer();
+        }
+
+        /// <summary>
+        /// A picked suggestion is searched for and kept among the recent keywords. Attached once,
+        /// in InitSearchView.
+        /// </summary>
+        private void SearchView_ItemClick(object sender, AdapterView.ItemClickEventArgs e) {
+            if (e.View is TextView textView) {
+                var clickedText = textView.Text;
+                UpdateVisibility(clickedText);
+                AddToRecentKeywords(clickedText);
+                SearchAsync();
+                CollapseSearchView();
+            }
         }
 
         private void SearchView_EditorAction(object sender, TextView.EditorActionEventArgs e) {
@@ -637,7 +642,7 @@ namespace Conductor.Fragments.Search {
                             return;
 
                         var item = songs[position];
-                        controller.AddAsync(item);
+                        controller?.AddAsync(item);
                         break;
                     case EViewType.Artist:
                         var artist = talvora.ArtistManager.GetArtistByID(id);
@@ -853,13 +858,16 @@ namespace Conductor.Fragments.Search {
 
             progressLoading.Visibility = ViewStates.Visible;
 
-            // The progress bar stays visible if a search throws, because line 777 is then skipped.
-            if (_currentService == ContentType.LocalContents)
-                await Search(keyword);
-            else
-                await StreamingSearch(keyword);
-
-            progressLoading.Visibility = ViewStates.Gone;
+            // The progress bar goes away when a search throws too.
+            try {
+                if (_currentService == ContentType.LocalContents)
+                    await Search(keyword);
+                else
+                    await StreamingSearch(keyword);
+            }
+            finally {
+                progressLoading.Visibility = ViewStates.Gone;
+            }
         }
 
         private async Task Search(string keyword) {
@@ -869,21 +877,21 @@ namespace Conductor.Fragments.Search {
                 return;
             }
 
-            // Database queries run off the UI thread. The result fields are replaced whole, and
-            // the click handlers below index into these same fields.
-            await Task.Run(() => {
+            // Database queries run off the UI thread. The result fields are replaced whole, back on
+            // it, just before the adapters below: the click handlers index into these same fields.
+            (songs, artists, albums, genres, composers, conductors) = await Task.Run(() => {
                 var emptyFilter = new DataFilter {
                     { FilterTypes.QueryString, keyword }
                 };
                 // Asks for one more than the visible count, so a category with more than ten
                 // matches shows the "show more" footer while only ten rows are drawn. For example,
                 // 11 results returned gives 10 rows plus the footer.
-                songs = talvora.SongManager.SearchFromTop(emptyFilter, VisibleCount + 1);
-                artists = talvora.ArtistManager.SearchFromTop(emptyFilter, VisibleCount + 1);
-                albums = talvora.AlbumManager.SearchFromTop(emptyFilter, VisibleCount + 1);
-                genres = talvora.GenreManager.SearchFromTop(emptyFilter, VisibleCount + 1);
-                composers = talvora.ComposerManager.SearchFromTop(emptyFilter, VisibleCount + 1);
-                conductors = talvora.ConductorManager.SearchFromTop(emptyFilter, VisibleCount + 1);
+                return (talvora.SongManager.SearchFromTop(emptyFilter, VisibleCount + 1),
+                        talvora.ArtistManager.SearchFromTop(emptyFilter, VisibleCount + 1),
+                        talvora.AlbumManager.SearchFromTop(emptyFilter, VisibleCount + 1),
+                        talvora.GenreManager.SearchFromTop(emptyFilter, VisibleCount + 1),
+                        talvora.ComposerManager.SearchFromTop(emptyFilter, VisibleCount + 1),
+                        talvora.ConductorManager.SearchFromTop(emptyFilter, VisibleCount + 1));
             });
 
             // Counts are taken before trimming to VisibleCount, so HasFooter sees the extra row.
@@ -1001,7 +1009,7 @@ namespace Conductor.Fragments.Search {
                 var itemView = (View) s;
                 var position = streamingSongRecyclerView.GetChildAdapterPosition(itemView);
                 var song = streamingSongs[position];
-                if (!song.CanBePlayed(itemView.Context))
+                if (controller == null || !song.CanBePlayed(itemView.Context))
                     return;
 
                 await controller.AddAsync(song);
@@ -1014,7 +1022,7 @@ namespace Conductor.Fragments.Search {
                 if (!song.CanBePlayed(itemView.Context))
                     return;
 
-                controller.AddAsync(song, OptionForAddPosition.Next);
+                controller?.AddAsync(song, OptionForAddPosition.Next);
             };
             streamingSongRecyclerView.SwapAdapter(songAdapter, false);
 

@@ -27,6 +27,8 @@ namespace Conductor.Fragments.ViewTypeFragments
         FastScroller _fastScroller;
         StreamingAlbumAdapter adapter;
         IStreamingObjectCollection<IStreamingAlbum> albums;
+        EventHandler backStackChanged;
+        EndOfScrollListener endOfScrollListener;
         public List<IStreamingAlbum> Albums { get; set; }
         public Task<IStreamingObjectCollection<IStreamingAlbum>> AlbumsTask { get; set; }
 
@@ -85,7 +87,8 @@ namespace Conductor.Fragments.ViewTypeFragments
         {
             base.OnViewCreated(view, savedInstanceState);
             var activity = this.Activity as IFragmentNavigator;
-            this.ParentFragmentManager.BackStackChanged += (sender, e) =>
+            // Removed in OnDestroyView, so each view creation adds it once.
+            this.ParentFragmentManager.BackStackChanged += backStackChanged = (sender, e) =>
             {
                 activity?.OnBackStackChanged((AndroidX.Fragment.App.FragmentManager)sender);
             };
@@ -100,7 +103,7 @@ namespace Conductor.Fragments.ViewTypeFragments
                 adapter = new StreamingAlbumAdapter(Albums);
                 adapter.ItemClick += Adapter_ItemClick;
                 adapter.ItemLongClick += Adapter_ItemLongClick;
-                recyclerView.AddOnScrollListener(new EndOfScrollListener(OnScrolledToEnd));
+                recyclerView.AddOnScrollListener(endOfScrollListener = new EndOfScrollListener(OnScrolledToEnd));
                 recyclerView.SetAdapter(adapter);
                 _fastScroller.SetRecyclerView(recyclerView);
             }
@@ -118,6 +121,7 @@ namespace Conductor.Fragments.ViewTypeFragments
         public override void OnDestroyView()
         {
             ServiceManager.it.FavoriteItemStatusChanged -= OnFavoriteItemStatusChanged;
+            ParentFragmentManager.BackStackChanged -= backStackChanged;
             base.OnDestroyView();
         }
 
@@ -137,9 +141,9 @@ namespace Conductor.Fragments.ViewTypeFragments
             adapter = new StreamingAlbumAdapter(Albums);
             adapter.ItemClick += Adapter_ItemClick;
             adapter.ItemLongClick += Adapter_ItemLongClick;
-            // Each call adds another scroll listener to the view, and the listeners from earlier
-            // calls stay attached.
-            recyclerView.AddOnScrollListener(new EndOfScrollListener(OnScrolledToEnd));
+            // The scroll listener of the list shown before goes, so one listener pages the list.
+            recyclerView.RemoveOnScrollListener(endOfScrollListener);
+            recyclerView.AddOnScrollListener(endOfScrollListener = new EndOfScrollListener(OnScrolledToEnd));
             recyclerView.SetAdapter(adapter);
             _fastScroller.SetRecyclerView(recyclerView);
         }
@@ -165,7 +169,15 @@ namespace Conductor.Fragments.ViewTypeFragments
             Albums.Add(null);
             adapter.NotifyItemInserted(index);
 
+            var loading = albums;
             await albums.LoadNextAsync();
+
+            // A filter applied meanwhile shows another list; the page loaded belongs to the old one.
+            if (loading != albums)
+            {
+                _isLoading = false;
+                return;
+            }
 
             Albums.RemoveAt(index);
             adapter.NotifyItemRemoved(index);

@@ -28,6 +28,8 @@ namespace Conductor.Fragments.ViewTypeFragments
         FastScroller _fastScroller;
         StreamingArtistAdapter adapter;
         IStreamingObjectCollection<IStreamingArtist> artists;
+        EventHandler backStackChanged;
+        EndOfScrollListener endOfScrollListener;
         public List<IStreamingArtist> Artists { get; set; }
         public Task<IStreamingObjectCollection<IStreamingArtist>> ArtistsTask { get; set; }
 
@@ -67,9 +69,9 @@ namespace Conductor.Fragments.ViewTypeFragments
         {
             var index = recyclerView.GetChildAdapterPosition((sender as View));
             var artist = Artists.ElementAtOrDefault(index);
-            // The menu opens only for entries in the favorites category. A null placeholder row
-            // throws here.
-            if (artist.ServiceType != Talvora.Core.ContentType.FavoritesCategory)
+            // The menu opens only for entries in the favorites category, never for a null
+            // placeholder row.
+            if (artist?.ServiceType != Talvora.Core.ContentType.FavoritesCategory)
                 return;
             var popup = ContentPopupFragment.Instance;
             popup.Item = artist;
@@ -84,9 +86,8 @@ namespace Conductor.Fragments.ViewTypeFragments
         {
             base.OnViewCreated(view, savedInstanceState);
             var activity = this.Activity as IFragmentNavigator;
-            // A new BackStackChanged handler is added each time the view is created and is never
-            // removed.
-            this.ParentFragmentManager.BackStackChanged += (sender, e) =>
+            // Removed in OnDestroyView, so each view creation adds it once.
+            this.ParentFragmentManager.BackStackChanged += backStackChanged = (sender, e) =>
             {
                 activity?.OnBackStackChanged((AndroidX.Fragment.App.FragmentManager)sender);
             };
@@ -101,7 +102,7 @@ namespace Conductor.Fragments.ViewTypeFragments
                 adapter = new StreamingArtistAdapter(Artists);
                 adapter.ItemClick += Adapter_ItemClick;
                 adapter.ItemLongClick += OnItemLongClicked;
-                recyclerView.AddOnScrollListener(new EndOfScrollListener(OnScrolledToEnd));
+                recyclerView.AddOnScrollListener(endOfScrollListener = new EndOfScrollListener(OnScrolledToEnd));
                 recyclerView.SetAdapter(adapter);
                 _fastScroller.SetRecyclerView(recyclerView);
             }
@@ -118,6 +119,7 @@ namespace Conductor.Fragments.ViewTypeFragments
         public override void OnDestroyView()
         {
             ServiceManager.it.FavoriteItemStatusChanged -= OnFavoriteItemStatusChanged;
+            ParentFragmentManager.BackStackChanged -= backStackChanged;
             base.OnDestroyView();
         }
 
@@ -134,8 +136,9 @@ namespace Conductor.Fragments.ViewTypeFragments
             adapter = new StreamingArtistAdapter(Artists);
             adapter.ItemClick += Adapter_ItemClick;
             adapter.ItemLongClick += OnItemLongClicked;
-            // Each filter call adds one more scroll listener to the view.
-            recyclerView.AddOnScrollListener(new EndOfScrollListener(OnScrolledToEnd));
+            // The scroll listener of the list shown before goes, so one listener pages the list.
+            recyclerView.RemoveOnScrollListener(endOfScrollListener);
+            recyclerView.AddOnScrollListener(endOfScrollListener = new EndOfScrollListener(OnScrolledToEnd));
             recyclerView.SetAdapter(adapter);
             _fastScroller.SetRecyclerView(recyclerView);
         }
@@ -159,7 +162,15 @@ namespace Conductor.Fragments.ViewTypeFragments
             Artists.Add(null);
             adapter.NotifyItemInserted(index);
 
+            var loading = artists;
             await artists.LoadNextAsync();
+
+            // A filter applied meanwhile shows another list; the page loaded belongs to the old one.
+            if (loading != artists)
+            {
+                _isLoading = false;
+                return;
+            }
 
             Artists.RemoveAt(index);
             adapter.NotifyItemRemoved(index);

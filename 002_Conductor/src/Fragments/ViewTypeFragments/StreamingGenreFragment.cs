@@ -30,6 +30,8 @@ namespace Conductor.Fragments.ViewTypeFragments
         List<IStreamingAlbum> Albums;
         List<IStreamingGenre> Genres;
         Adapters.StreamingAlbumAdapter adapter;
+        EventHandler backStackChanged;
+        EndOfScrollListener endOfScrollListener;
 
         /// <summary>
         /// Exposes whichever collection is current; null until ApplyFilter has loaded one.
@@ -93,7 +95,14 @@ namespace Conductor.Fragments.ViewTypeFragments
         {
             base.OnViewCreated(view, savedInstanceState);
             var activity = Activity as IFragmentNavigator;
-            ParentFragmentManager.BackStackChanged += (object sender, EventArgs e) => activity?.OnBackStackChanged((AndroidX.Fragment.App.FragmentManager)sender);
+            // Removed in OnDestroyView, so each view creation adds it once.
+            ParentFragmentManager.BackStackChanged += backStackChanged = (object sender, EventArgs e) => activity?.OnBackStackChanged((AndroidX.Fragment.App.FragmentManager)sender);
+        }
+
+        public override void OnDestroyView()
+        {
+            ParentFragmentManager.BackStackChanged -= backStackChanged;
+            base.OnDestroyView();
         }
 
         public async System.Threading.Tasks.Task ApplyFilter(string title)
@@ -140,9 +149,9 @@ namespace Conductor.Fragments.ViewTypeFragments
                 _fastScroller.SetRecyclerView(recyclerView);
             }
 
-            // A new listener is added on every filter and earlier ones are not removed, so several
-            // may fire per scroll; _isLoading absorbs the repeats.
-            recyclerView.AddOnScrollListener(new EndOfScrollListener(OnScrolledToEnd));
+            // The scroll listener of the list shown before goes, so one listener pages the list.
+            recyclerView.RemoveOnScrollListener(endOfScrollListener);
+            recyclerView.AddOnScrollListener(endOfScrollListener = new EndOfScrollListener(OnScrolledToEnd));
         }
 
         void Album_ItemClick(object sender, EventArgs e)
@@ -176,7 +185,15 @@ namespace Conductor.Fragments.ViewTypeFragments
             Albums.Add(null);
             adapter.NotifyItemInserted(index);
 
+            var loading = albums;
             await albums.LoadNextAsync();
+
+            // A filter applied meanwhile shows another list; the page loaded belongs to the old one.
+            if (loading != albums)
+            {
+                _isLoading = false;
+                return;
+            }
 
             Albums.RemoveAt(index);
             adapter.NotifyItemRemoved(index);

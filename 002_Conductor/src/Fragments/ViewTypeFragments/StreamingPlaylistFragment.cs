@@ -28,6 +28,8 @@ namespace Conductor.Fragments.ViewTypeFragments
         RecyclerView recyclerView;
         FastScroller _fastScroller;
         StreamingPlaylistAdapter adapter;
+        EventHandler backStackChanged;
+        EndOfScrollListener endOfScrollListener;
 
         /// <summary>
         /// May be set by the caller before the view exists; when PlaylistsTask is also set it is
@@ -73,7 +75,8 @@ namespace Conductor.Fragments.ViewTypeFragments
             base.OnViewCreated(view, savedInstanceState);
 
             var activity = Activity as IFragmentNavigator;
-            ParentFragmentManager.BackStackChanged += (object sender, EventArgs e) => activity?.OnBackStackChanged((AndroidX.Fragment.App.FragmentManager)sender);
+            // Removed in OnDestroyView, so each view creation adds it once.
+            ParentFragmentManager.BackStackChanged += backStackChanged = (object sender, EventArgs e) => activity?.OnBackStackChanged((AndroidX.Fragment.App.FragmentManager)sender);
             // Subscriptions made here are removed in OnDestroyView so a destroyed view is not
             // updated.
             ServiceManager.it.FavoriteItemStatusChanged += OnFavoriteItemStatusChanged;
@@ -89,7 +92,7 @@ namespace Conductor.Fragments.ViewTypeFragments
                 adapter.ItemClick += Adapter_ItemClick;
                 adapter.ItemLongClick += Adapter_ItemLongClick;
 
-                recyclerView.AddOnScrollListener(new EndOfScrollListener(OnScrolledToEnd));
+                recyclerView.AddOnScrollListener(endOfScrollListener = new EndOfScrollListener(OnScrolledToEnd));
                 recyclerView.SetAdapter(adapter);
                 _fastScroller.SetRecyclerView(recyclerView);
             }
@@ -109,6 +112,7 @@ namespace Conductor.Fragments.ViewTypeFragments
         {
             ServiceManager.it.FavoriteItemStatusChanged -= OnFavoriteItemStatusChanged;
             ServiceManager.it.MyPlaylistCreatedOrDeleted -= OnMyPlaylistCreatedOrDeleted;
+            ParentFragmentManager.BackStackChanged -= backStackChanged;
             base.OnDestroyView();
         }
 
@@ -132,9 +136,9 @@ namespace Conductor.Fragments.ViewTypeFragments
             adapter.ItemClick += Adapter_ItemClick;
             adapter.ItemLongClick += Adapter_ItemLongClick;
 
-            // Every call adds one more end-of-scroll listener; _isLoading keeps the extra ones
-            // from loading twice.
-            recyclerView.AddOnScrollListener(new EndOfScrollListener(OnScrolledToEnd));
+            // The scroll listener of the list shown before goes, so one listener pages the list.
+            recyclerView.RemoveOnScrollListener(endOfScrollListener);
+            recyclerView.AddOnScrollListener(endOfScrollListener = new EndOfScrollListener(OnScrolledToEnd));
             recyclerView.SetAdapter(adapter);
             _fastScroller.SetRecyclerView(recyclerView);
         }
@@ -159,7 +163,15 @@ namespace Conductor.Fragments.ViewTypeFragments
             Playlists.Add(null);
             adapter.NotifyItemInserted(index);
 
+            var loading = playlists;
             await playlists.LoadNextAsync();
+
+            // A filter applied meanwhile shows another list; the page loaded belongs to the old one.
+            if (loading != playlists)
+            {
+                _isLoading = false;
+                return;
+            }
 
             // The loading row must be removed first so the new items start at the same index.
             Playlists.RemoveAt(index);

@@ -30,6 +30,8 @@ namespace Conductor.Fragments.ViewTypeFragments
 
         IStreamingObjectCollection<IStreamingTrack> tracks;
         IStreamingObjectCollection<IStreamingGenre> genres;
+        EventHandler backStackChanged;
+        EndOfScrollListener endOfScrollListener;
 
         public List<IStreamingTrack> Songs { get; set; }
         public List<IStreamingGenre> Genres { get; set; }
@@ -60,7 +62,8 @@ namespace Conductor.Fragments.ViewTypeFragments
 
             ServiceManager.it.FavoriteItemStatusChanged += OnFavoriteItemStatusChanged;
             var activity = Activity as IFragmentNavigator;
-            ParentFragmentManager.BackStackChanged += (object sender, EventArgs e) => activity?.OnBackStackChanged((AndroidX.Fragment.App.FragmentManager)sender);
+            // Removed in OnDestroyView, so each view creation adds it once.
+            ParentFragmentManager.BackStackChanged += backStackChanged = (object sender, EventArgs e) => activity?.OnBackStackChanged((AndroidX.Fragment.App.FragmentManager)sender);
 
             // A single null entry shows a loading row until the task completes.
             if (SongsTask != null)
@@ -70,7 +73,7 @@ namespace Conductor.Fragments.ViewTypeFragments
             {
                 adapter = new StreamingSongAdapter(Songs, recyclerView, ParentFragmentManager, removable: false);
                 recyclerView.SetAdapter(adapter);
-                recyclerView.AddOnScrollListener(new EndOfScrollListener(OnScrolledToEnd));
+                recyclerView.AddOnScrollListener(endOfScrollListener = new EndOfScrollListener(OnScrolledToEnd));
                 _fastScroller.SetRecyclerView(recyclerView);
             }
 
@@ -90,6 +93,7 @@ namespace Conductor.Fragments.ViewTypeFragments
         public override void OnDestroyView()
         {
             ServiceManager.it.FavoriteItemStatusChanged -= OnFavoriteItemStatusChanged;
+            ParentFragmentManager.BackStackChanged -= backStackChanged;
             base.OnDestroyView();
         }
 
@@ -112,7 +116,9 @@ namespace Conductor.Fragments.ViewTypeFragments
 
                 Songs = newTracks.ToList();
                 adapter = new StreamingSongAdapter(Songs, recyclerView, ParentFragmentManager, removable: false);
-                recyclerView.AddOnScrollListener(new EndOfScrollListener(OnScrolledToEnd));
+                // The scroll listener of the list shown before goes, so one listener pages the list.
+                recyclerView.RemoveOnScrollListener(endOfScrollListener);
+                recyclerView.AddOnScrollListener(endOfScrollListener = new EndOfScrollListener(OnScrolledToEnd));
                 // The layout is set again because an earlier genre result switches the view to a
                 // grid.
                 recyclerView.SetLinearLayout(Context);
@@ -160,7 +166,15 @@ namespace Conductor.Fragments.ViewTypeFragments
             Songs.Add(null);
             adapter.NotifyItemInserted(index);
 
+            var loading = tracks;
             await tracks.LoadNextAsync();
+
+            // A filter applied meanwhile shows another list; the page loaded belongs to the old one.
+            if (loading != tracks)
+            {
+                _isLoading = false;
+                return;
+            }
 
             // The loading row is removed first so the new tracks take its index.
             Songs.RemoveAt(index);
