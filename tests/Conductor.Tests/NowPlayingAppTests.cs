@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using Android.App;
 using AndroidHost;
@@ -80,6 +81,20 @@ namespace Conductor.Tests
             Has("current_song_title \"Blue Hour\"", _host.Show());
 
             _host.See("tap player_container", "== PlayerActivity");
+
+            // Back on the main screen, and out of the app: its screens leave no handler on the player's status.
+            _host.Run("back");
+            _host.Run("back");
+            Assert.Equal(0, StatusHandlers("QueueFragment"));
+            Assert.Equal(0, StatusHandlers("MiniPlayerFragment"));
+        }
+
+        /// <summary>The handlers of the player's status changes that this type of the app's screens added.</summary>
+        private static int StatusHandlers(string type)
+        {
+            var status = TalvoraHelper.CurrentTalvora.Status;
+            var handlers = (Delegate)status.GetType().GetField("PropertyChanged", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(status);
+            return handlers?.GetInvocationList().Count(h => h.Target?.GetType().Name == type) ?? 0;
         }
 
         [Fact]

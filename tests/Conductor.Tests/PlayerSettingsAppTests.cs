@@ -1,7 +1,9 @@
 using System;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using Android.App;
 using AndroidHost;
+using Newtonsoft.Json.Linq;
 using Talvora.Core;
 using Talvora.Core.Player.DeviceControl;
 using TalvoraDevice;
@@ -94,6 +96,10 @@ namespace Conductor.Tests
             Assert.Contains("pref usb_status \"Status\" USB storage ready", screen);
             string Used() => Regex.Match(_host.Show(), "pref hdd_space_used0 .*").Value;
             var used = Used();
+            // A drive added to the player while the page is open (the stand-in's disks, which it reads at each request).
+            var disks = (JArray)((JObject)typeof(Player).GetProperty("SettingsFile", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_device))["disks"];
+            lock (_device.Gate) disks.Add(disks[1].DeepClone());
+            Assert.False(_host.WaitFor("crash:", 3000), _host.Show());
 
             _host.Run("pref hdd_format0");
             _host.Run("type EditText Delete");
@@ -233,6 +239,7 @@ namespace Conductor.Tests
 
             Pick("target", 1, "Talvora Hall");
             _host.See("tap settings_clone_start", "Everything on Talvora Hall is replaced.");
+            Assert.Contains("[positive: Yes] [negative: Cancel]", _host.Show());
             _host.See("dialog positive", "Register this phone with Talvora Hall");
             _host.Run("type EditText " + _other.ShownPasscode);
             _host.Run("dialog positive");

@@ -47,6 +47,9 @@ namespace Conductor.Adapters
         {
             // A null title or artist name shows the localized "unknown" text instead.
             text = text ?? context.GetString(Resource.String.unknown);
+            // A recycled holder can be bound again before this text is measured, so the view is
+            // tagged with the text it is to show last.
+            textView.Tag = text;
             // Text layout is measured off the UI thread using the view's own text metrics; only
             // the result is applied to the view.
             PrecomputedTextCompat precomputedText = await Task.Run<PrecomputedTextCompat>(() =>
@@ -54,7 +57,8 @@ namespace Conductor.Adapters
                 PrecomputedTextCompat.Params textSettings = TextViewCompat.GetTextMetricsParams(textView);
                 return PrecomputedTextCompat.Create(text, textSettings);
             });
-            TextViewCompat.SetPrecomputedText(textView, precomputedText);
+            if (textView.Tag?.ToString() == text)
+                TextViewCompat.SetPrecomputedText(textView, precomputedText);
         }
         #endregion Text Handle
 

@@ -100,6 +100,9 @@ namespace Conductor.Fragments
 			TalvoraHelper.TalvoraDatabaseOpened -= OnTalvoraDatabaseOpened;
 			TalvoraHelper.SongChanged -= OnCurrentSongChanged;
 			TalvoraHelper.TalvoraDisconnected -= OnTalvoraDisconnected;
+
+			if (status != null)
+				status.PropertyChanged -= Status_PropertyChanged;
 		}
 
 		#region Events
@@ -119,8 +122,8 @@ namespace Conductor.Fragments
 
 			if (talvora == null || controller == null || status == null) return;
 
-			// Subscribed only when a full player is available; OnTalvoraDisconnected removes this
-			// handler.
+			// Subscribed only when a full player is available; OnTalvoraDisconnected and
+			// OnDestroyView remove this handler.
 			status.PropertyChanged += Status_PropertyChanged;
 		}
 

@@ -102,10 +102,10 @@ namespace Conductor.Fragments
 		{
 			var controller = TalvoraHelper.CurrentTalvora?.Controller;
 			if (controller == null) return;
-			// The tapped row's view gives its adapter position; positions beyond names are
-			// ignored.
+			// The tapped row's view gives its adapter position; positions outside names (-1 while
+			// the list lays out) are ignored.
 			int index = recyclerView.GetChildAdapterPosition((View)sender);
-			if (index >= names.Count) return;
+			if (index < 0 || index >= names.Count) return;
 
 			if (!await DialogBuilder.ShowOkayCancelDialog(Context, Resource.String.delete,
 														  Resource.String.playlist_are_you_sure_to_delete))
@@ -133,7 +133,7 @@ namespace Conductor.Fragments
 			var controller = TalvoraHelper.CurrentTalvora?.Controller;
 			if (controller == null) return;
 			int index = recyclerView.GetChildAdapterPosition((View)sender);
-			if (index >= names.Count) return;
+			if (index < 0 || index >= names.Count) return;
 
 			string name = names[index].name;
 

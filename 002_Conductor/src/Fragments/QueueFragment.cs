@@ -156,12 +156,15 @@ namespace Conductor.Fragments
 
             if (talvora != null && talvora.Controller != null && talvora.Status != null)
             {
+                // InitQueue runs again on connect, show and resume, so the handler is first taken
+                // off the status bound before; it stays attached once.
+                if (this.status != null)
+                    this.status.PropertyChanged -= Status_PropertyChanged;
+
                 this.controller = talvora.Controller;
                 this.status = talvora.Status;
                 this.queue = talvora.Controller.Queue;
 
-                // InitQueue can run several times for the same status without a matching removal,
-                // so this handler can be attached more than once.
                 status.PropertyChanged += Status_PropertyChanged;
 
                 InitConsume(status);
@@ -394,6 +397,7 @@ namespace Conductor.Fragments
         {
             // Cleared at once so clicks arriving before the posted reset find no player.
             this.talvora = null;
+            this.controller = null;
             
             // Posted to the list's thread, since the disconnect may be raised off the UI thread.
             recyclerView.Post(() => 

@@ -27,6 +27,13 @@ namespace Conductor.Fragments
             ChildFragmentManager.BackStackChanged += ChildFragmentManager_BackStackChanged;
         }
 
+        public override void OnDestroyView()
+        {
+            base.OnDestroyView();
+
+            ChildFragmentManager.BackStackChanged -= ChildFragmentManager_BackStackChanged;
+        }
+
         /// <summary>
         /// The up arrow is shown only while a child settings page is on the stack. Back at the
         /// root, the title returns to Settings.

@@ -52,7 +52,8 @@ namespace Conductor.Fragments.Settings
         Preference settingsFrontDisplay;
 
         /// <summary>
-        /// Set on every OnCreatePreferences, so it points to the most recently created instance.
+        /// Set on every OnCreatePreferences, so it points to the most recently created instance,
+        /// and cleared when that instance is destroyed.
         /// </summary>
         public static MainSettingsFragment Instance;
 
@@ -132,8 +133,8 @@ namespace Conductor.Fragments.Settings
             // through the connect and disconnect events.
             UpdateCapability(talvora);
 
-            // Subscribed when preferences are created but removed in OnDestroyView, so a recreated
-            // view with retained preferences stops getting updates.
+            // Subscribed when the preferences are created and removed in OnDestroy, so the menu
+            // follows connects and disconnects for as long as it lives, its view recreated or not.
             TalvoraHelper.TalvoraConnected += OnTalvoraConnected;
             TalvoraHelper.TalvoraDisconnected += OnTalvoraDisconnected;
         }
@@ -313,12 +314,15 @@ namespace Conductor.Fragments.Settings
         }
         #endregion
 
-        public override void OnDestroyView()
+        public override void OnDestroy()
         {
-            base.OnDestroyView();
+            base.OnDestroy();
 
             TalvoraHelper.TalvoraConnected -= OnTalvoraConnected;
             TalvoraHelper.TalvoraDisconnected -= OnTalvoraDisconnected;
+
+            if (Instance == this)
+                Instance = null;
         }
 
         #region UpdateName

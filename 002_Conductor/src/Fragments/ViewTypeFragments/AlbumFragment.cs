@@ -108,7 +108,7 @@ namespace Conductor.Fragments.ViewTypeFragments
         {
             manager = talvora.AlbumManager;
 
-            var adapter = new AlbumAdapter(manager, BrowserFragment.Instance.CurrentAlbumLayoutType);
+            var adapter = new AlbumAdapter(manager, GridOnly ? LayoutType.Grid : BrowserFragment.Instance.CurrentAlbumLayoutType);
 
             adapter.ItemClick += Adapter_ItemClick;
             adapter.ItemLongClick += Adapter_ItemLongClick;

@@ -154,8 +154,7 @@ namespace Conductor.Fragments.ViewTypeFragments
         {
             upButton.Visibility = fileBrowser.IsRootFolder() ? ViewStates.Gone : ViewStates.Visible;
 
-            // Runs the full view setup again, which creates a new timer, a new copy client and new
-            // connection handlers on every call.
+            // ISongFragmentUtility.OnViewCreated: the more button shows only for a folder with songs.
             this.OnViewCreated(View);
         }
 
@@ -248,7 +247,8 @@ namespace Conductor.Fragments.ViewTypeFragments
 
         /// <summary>
         /// Moves the browser to the folder that holds the given path. If there is no browser or the
-        /// move fails, the current view stays unchanged.
+        /// move fails, the current view stays unchanged. Before the list is first built, only the
+        /// browser moves, and the list then opens on that folder.
         /// </summary>
         public async void GoTo(string path)
         {
@@ -261,7 +261,7 @@ namespace Conductor.Fragments.ViewTypeFragments
 
             var success = await fileBrowser.MoveToContainerFolder(path);
 
-            if (success == false)
+            if (success == false || adapter == null)
             {
                 return;
             }

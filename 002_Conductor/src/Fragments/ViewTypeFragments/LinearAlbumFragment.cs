@@ -124,13 +124,12 @@ namespace Conductor.Fragments.ViewTypeFragments
         }
 
         /// <summary>
-        /// The await on a null-conditional call throws when controller is null, because the awaited
-        /// task is then null.
+        /// Without a player (controller null) a tap on a song does nothing.
         /// </summary>
         private async void Adapter_ItemClick(object sender, EventArgs e)
         {
-            if (TryGetSong(sender as View, out ISongFromDB song))
-                await controller?.AddAsync(song);
+            if (TryGetSong(sender as View, out ISongFromDB song) && controller != null)
+                await controller.AddAsync(song);
         }
 
         private void Adapter_CoverClick(object sender, EventArgs e)

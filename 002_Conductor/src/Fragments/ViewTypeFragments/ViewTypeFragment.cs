@@ -80,6 +80,7 @@ namespace Conductor.Fragments.ViewTypeFragments
         {
             Manager = null;
             Adapter = null;
+            library = null;
 
             // This assumes a view exists; the handlers are removed in OnDestroyView, so it runs
             // only between OnViewCreated and OnDestroyView.

@@ -281,6 +281,11 @@ namespace Conductor.Fragments.Settings.Advanced
         {
             base.OnHiddenChanged(hidden);
 
+            if (advancedSettings == null)
+            {
+                return;
+            }
+
             // Coming back to the screen reloads settings but refreshes only the dual wire state,
             // which the device can change on its own.
             await ActivityHelper.RunOnBackgroundWithDialog(Context, advancedSettings.LoadInformation());

@@ -112,7 +112,7 @@ namespace Conductor.Fragments.Settings.Clone
 			DialogBuilder.Create(Context)
 				.SetTitle(Resource.String.general_confirm)
 				.SetMessage(GetString(Resource.String.talvoraFileSystemClone_confirm, sName, tName, tName))
-				.SetPositiveButton(Resource.String.general_close, async (s, ev) =>
+				.SetPositiveButton(Resource.String.general_yes, async (s, ev) =>
 				{
 					// Both servers must be registered successfully before cloning; a failure on
 					// either one ends the action without a message from this method.

@@ -37,6 +37,10 @@ namespace Conductor.Fragments.Settings.DiskInfo
 			// each refresh looks them up by key and would find nothing before then.
 			await InitDiskInformations();
 
+			// The page may have been left while the first load ran; then no timer is started.
+			if (!IsAdded)
+				return;
+
 			timer = new Timer(1000, () =>
 			{
 				UpdateDiskInformations();
@@ -62,7 +66,7 @@ namespace Conductor.Fragments.Settings.DiskInfo
 			var context = screen.Context;
 
 			// The index is appended to every key so the refresh can find each drive's rows again;
-			// it relies on the drive list keeping the same order and count between loads.
+			// it relies on the drive list keeping the same order between loads.
 			int raidIndex = 0;
 			foreach (var hdd in diskInfo.HDDs)
 			{
@@ -142,6 +146,10 @@ namespace Conductor.Fragments.Settings.DiskInfo
 				int i = 0;
 				foreach (var hdd in hdds)
 				{
+					// A drive added after the page was built has no rows to refresh.
+					if (FindPreference("hdd_status" + i) == null)
+						break;
+
 					FindPreference("hdd_status" + i).Summary = hdd.Status;
 					FindPreference("hdd_space_used" + i).Summary = CreateSummaryFromBytes(hdd.UsedSpace);
 					FindPreference("hdd_space_free" + i).Summary = CreateSummaryFromBytes(hdd.FreeSpace);
