@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Android.App;
@@ -95,8 +94,7 @@ namespace Conductor.Tests
         private static int StatusHandlers(string type)
         {
             var status = TalvoraHelper.CurrentTalvora.Status;
-            var handlers = (Delegate)status.GetType().GetField("PropertyChanged", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(status);
-            return handlers?.GetInvocationList().Count(h => h.Target?.GetType().Name == type) ?? 0;
+            return HostAssert.Handlers(status.GetType(), status, "PropertyChanged").Count(h => h.Target?.GetType().Name == type);
         }
 
         [Fact]
@@ -251,8 +249,7 @@ namespace Conductor.Tests
 
             Has("VolumeDialog", _host.Show());
             Assert.True(_host.WaitFor(s => !s.Contains("VolumeDialog"), 8000), _host.Show());
-            var connected = (Delegate)typeof(TalvoraHelper).GetField(nameof(TalvoraHelper.TalvoraConnected), BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-            Assert.DoesNotContain(connected.GetInvocationList(), d => d.Target is Conductor.Dialogs.VolumeDialog);
+            Assert.DoesNotContain(HostAssert.Handlers(typeof(TalvoraHelper), null, nameof(TalvoraHelper.TalvoraConnected)), d => d.Target is Conductor.Dialogs.VolumeDialog);
         }
 
         [Fact]

@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using Talvora.Core;
 using Talvora.Core.Data.Services;
@@ -59,8 +58,7 @@ namespace Conductor.Tests
         [Fact]
         public void SourcePopupFollowsLoginsAndAPickRebuildsTheTabs()
         {
-            var loginChanged = typeof(ServiceManager).GetField(nameof(ServiceManager.ServiceLoginStatusChanged), BindingFlags.Instance | BindingFlags.NonPublic);
-            int Followers() => (loginChanged.GetValue(ServiceManager.it) as Delegate)?.GetInvocationList().Length ?? 0;
+            int Followers() => HostAssert.Handlers(typeof(ServiceManager), ServiceManager.it, nameof(ServiceManager.ServiceLoginStatusChanged)).Length;
             var followers = Followers();
             var popup = _host.Run("menu Service");
             Assert.Contains("Music Library", popup);
