@@ -69,6 +69,8 @@ namespace Conductor.Tests
             WaitFor(new Regex("current_song_progress progress=[1-9][0-9]*/254"));
 
             _host.See("tap play_button", "play_button image=drawable/ic_play_circle_35dp");
+            // The icon turns at the tap; the next tap reads the state the player reports back.
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => TalvoraHelper.CurrentTalvora.Status.State == PlayState.Paused, 20000));
             _host.See("tap play_button", "play_button image=drawable/ic_pause_circle_35dp");
 
             _host.See("tap next", "current_song_title \"Harbour Lights\"");
