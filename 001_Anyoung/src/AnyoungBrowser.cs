@@ -50,8 +50,8 @@ namespace Anyoung
 				EnableBroadcast = true
 			})
 			{
-				var broadcastEndPoint = IPAddressUtility.GetLocalBroadcastAddress().ToString();
-				await sender.SendAsync(BufferMessage, BufferMessage.Length, broadcastEndPoint, SendPort).ConfigureAwait(false);
+				var broadcastAddress = IPAddressUtility.GetLocalBroadcastAddress().ToString();
+				await sender.SendAsync(BufferMessage, BufferMessage.Length, broadcastAddress, SendPort).ConfigureAwait(false);
 			}
 		}
 

@@ -21,14 +21,14 @@ namespace Anyoung
 
         /// <summary>
         /// The first interface that is up and either wireless or Ethernet is chosen, whatever
-        /// _type's order in the list.
+        /// type's order in the list.
         /// </summary>
-        private static NetworkInterface GetLocalNetworkInterface(NetworkInterfaceType _type = NetworkInterfaceType.Wireless80211)
+        private static NetworkInterface GetLocalNetworkInterface(NetworkInterfaceType type = NetworkInterfaceType.Wireless80211)
         {
             var networkInterfaces = NetworkInterface.GetAllNetworkInterfaces();
 
             return networkInterfaces
-                .FirstOrDefault(item => (item.NetworkInterfaceType == _type || item.NetworkInterfaceType == NetworkInterfaceType.Ethernet) &&
+                .FirstOrDefault(item => (item.NetworkInterfaceType == type || item.NetworkInterfaceType == NetworkInterfaceType.Ethernet) &&
                                         item.OperationalStatus == OperationalStatus.Up);
         }
 
@@ -38,7 +38,7 @@ namespace Anyoung
         private static UnicastIPAddressInformation GetIPAddressInformation(this NetworkInterface networkInterface)
         {
             return networkInterface
-                // 3. Filter valid ipv4 address
+                // Filter valid ipv4 address
                 .GetIPProperties()
                 .UnicastAddresses
                 // get only networks
@@ -47,16 +47,16 @@ namespace Anyoung
 
         private static IPAddress GetBroadcastAddress(IPAddress address, IPAddress subnetMask)
         {
-            var ipAdressBytes = address.GetAddressBytes();
+            var ipAddressBytes = address.GetAddressBytes();
             var subnetMaskBytes = subnetMask.GetAddressBytes();
 
-            if (ipAdressBytes.Length != subnetMaskBytes.Length)
+            if (ipAddressBytes.Length != subnetMaskBytes.Length)
                 throw new ArgumentException("Lengths of IP address and subnet mask do not match.");
 
-            var broadcastAddress = new byte[ipAdressBytes.Length];
+            var broadcastAddress = new byte[ipAddressBytes.Length];
             for (var i = 0; i < broadcastAddress.Length; i++)
             {
-                broadcastAddress[i] = (byte)(ipAdressBytes[i] | (subnetMaskBytes[i] ^ 255));
+                broadcastAddress[i] = (byte)(ipAddressBytes[i] | (subnetMaskBytes[i] ^ 255));
             }
             return new IPAddress(broadcastAddress);
         }
