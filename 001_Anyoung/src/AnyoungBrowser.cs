@@ -76,8 +76,7 @@ namespace Anyoung
 					if (await Timeout(receiveTask, TimeoutMilliseconds).ConfigureAwait(false))
 						break;
 					var received = await receiveTask.ConfigureAwait(false);
-					var buffer = received.Buffer;
-					var message = Encoding.ASCII.GetString(buffer);
+					var message = Encoding.ASCII.GetString(received.Buffer);
 					// Replies with fewer than three colons are skipped, which guarantees
 					// TalvoraInformation can read indexes 1 to 3.
 					if (message.Split(':').Length < 4)

@@ -25,9 +25,7 @@ namespace Anyoung
         /// </summary>
         private static NetworkInterface GetLocalNetworkInterface(NetworkInterfaceType type = NetworkInterfaceType.Wireless80211)
         {
-            var networkInterfaces = NetworkInterface.GetAllNetworkInterfaces();
-
-            return networkInterfaces
+            return NetworkInterface.GetAllNetworkInterfaces()
                 .FirstOrDefault(item => (item.NetworkInterfaceType == type || item.NetworkInterfaceType == NetworkInterfaceType.Ethernet) &&
                                         item.OperationalStatus == OperationalStatus.Up);
         }
