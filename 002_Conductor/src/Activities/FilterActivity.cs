@@ -124,11 +124,11 @@ namespace Conductor.Activities
             apply = FindViewById<Button>(Resource.Id.apply);
             apply.Click += Apply_Click;
 
-            LoadFilterInformaion();
+            LoadFilterInformation();
         }
 
         // -- Initializer --
-        private void LoadFilterInformaion()
+        private void LoadFilterInformation()
         {
             var filter = BrowserFragment.Instance.Filter;
 
