@@ -483,9 +483,9 @@ namespace Conductor.Activities
         /// <summary>
         /// Inverse of GetIndex; an index outside 0..5 yields default(RatingFilter).
         /// </summary>
-        public RatingFilter GetValue(int value)
+        public RatingFilter GetValue(int index)
         {
-            switch (value)
+            switch (index)
             {
                 case 0:
                     return RatingFilter.OneStar;
