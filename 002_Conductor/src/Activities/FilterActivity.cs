@@ -578,8 +578,7 @@ namespace Conductor.Activities
     {
         public static Chip CheckedChip(this ChipGroup chipGroup)
         {
-            var checkedChipId = chipGroup.CheckedChipId;
-            return chipGroup.FindViewById<Chip>(checkedChipId);
+            return chipGroup.FindViewById<Chip>(chipGroup.CheckedChipId);
         }
         
         /// <summary>
