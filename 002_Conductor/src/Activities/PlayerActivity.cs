@@ -517,8 +517,8 @@ namespace Conductor.Activities
                 {
                     if (stream.ServiceType == ContentType.Tidal)
                     {
-                        var quaility = ServiceManager.it[ContentType.Tidal].SelectedStreamingQuality;
-                        AppendSongData(quaility);
+                        var quality = ServiceManager.it[ContentType.Tidal].SelectedStreamingQuality;
+                        AppendSongData(quality);
                     }
                 }
 
