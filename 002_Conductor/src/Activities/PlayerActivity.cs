@@ -251,11 +251,11 @@ namespace Conductor.Activities
 			if (status == null)
                 return;
 
-            IPlayableItem p = status.CurrentSong;
+            IPlayableItem song = status.CurrentSong;
             if (e.FromUser)
             {
-                if (p is PlayingTrackFromDB t)
-                    t.Rating = (byte)e.Rating;
+                if (song is PlayingTrackFromDB track)
+                    track.Rating = (byte)e.Rating;
             }
         }
         private void Lyric_Click(object sender, EventArgs e)
