@@ -834,7 +834,7 @@ namespace Conductor.Activities
         private async Task InitCover(IPlayableItem song)
         {
 			frontPageFragment.Song = song;
-            if (song is PlayingTrackFromDB t)
+            if (song is PlayingTrackFromDB track)
             {
                 var albumManager = talvora?.AlbumManager;
                 var album = albumManager?.GetAlbumByFilePath(song.ItemPath);
@@ -859,20 +859,19 @@ namespace Conductor.Activities
                         type = CoverUtil.CoverType.Back;
                         break;
                 }
-                CoverUtil.FillCoverForLocal(t, null, backgroundCover, type);
+                CoverUtil.FillCoverForLocal(track, null, backgroundCover, type);
             }
-            else if (song is IStreamingTrack s)
+            else if (song is IStreamingTrack streamingTrack)
             {
                 DisableViewPager();
-                await CoverUtil.FillCoverForStreaming(s, null, backgroundCover, ImageSize.L600);
+                await CoverUtil.FillCoverForStreaming(streamingTrack, null, backgroundCover, ImageSize.L600);
             }
             else
             {
-                IPlayableItem i = song;
                 DisableViewPager();
                 // Other items use their front-cover string directly as a Glide source.
-                if (i?.FrontCover is string u)
-                    Glide.With(this).Load(u).CrossFade().Blur().Into(backgroundCover);
+                if (song?.FrontCover is string frontCover)
+                    Glide.With(this).Load(frontCover).CrossFade().Blur().Into(backgroundCover);
             }
         }
         #endregion
