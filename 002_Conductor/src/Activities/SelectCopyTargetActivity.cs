@@ -106,8 +106,7 @@ namespace Conductor.Activities {
             var folders = fileBrowser.Folders;
             // At the root only entries whose names start with "Music" are offered. Below the root
             // only folders are listed, so plain files can never be chosen as the target.
-            var items = !fileBrowser.IsRootFolder() ? folders.Where(folder => folder.IsFolder).ToList() : folders.Where(folder=>folder.Name.StartsWith("Music")).ToList();
-            return items;
+            return !fileBrowser.IsRootFolder() ? folders.Where(folder => folder.IsFolder).ToList() : folders.Where(folder=>folder.Name.StartsWith("Music")).ToList();
         }
         void InitBrowser()
         {
