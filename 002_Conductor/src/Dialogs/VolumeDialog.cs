@@ -178,9 +178,9 @@ namespace Conductor.Dialogs
                 // The menu returns only the item text, so the key is found by matching display
                 // names. With duplicate names the first match wins. An unmatched name yields the
                 // default key.
-                var item = controller.AvailableOutputs.FirstOrDefault(x => x.Value == selectedItem).Key;
+                var output = controller.AvailableOutputs.FirstOrDefault(x => x.Value == selectedItem).Key;
 
-                await controller.SelectOutput(item);
+                await controller.SelectOutput(output);
 
                 // Changing the output can change volume, mute and capability, so all of them are
                 // read again.
