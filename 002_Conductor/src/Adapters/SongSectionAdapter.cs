@@ -101,23 +101,23 @@ namespace Conductor.Adapters
 
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
         {
-            if (holder is HeaderViewHolder headerVieHolder)
+            if (holder is HeaderViewHolder headerViewHolder)
             {
                 // The header cover is taken from the entry right after it, expected to be the
                 // first song of that section; a header at the end of the list keeps whatever cover
                 // the recycled view had.
                 if (Songs.Count > position + 1)
                 {
-                    var cover = Songs[position + 1].Song;
-                    var cover2 = headerVieHolder.Cover;
+                    var song = Songs[position + 1].Song;
+                    var cover = headerViewHolder.Cover;
 
-                    cover2.Visibility = ViewStates.Visible;
+                    cover.Visibility = ViewStates.Visible;
 
-                    CoverUtil.SetAlbumImage(cover2, cover);
+                    CoverUtil.SetAlbumImage(cover, song);
                 }
                 
                 var item = Songs[position];
-                headerVieHolder.Header.Text = item.Section;
+                headerViewHolder.Header.Text = item.Section;
             }
             else if (holder is SongViewHolder viewHolder)
             {
