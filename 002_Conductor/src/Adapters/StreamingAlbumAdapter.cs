@@ -34,17 +34,17 @@ namespace Conductor.Adapters
             {
                 // ElementAtOrDefault yields null for a not-yet-loaded entry; only AlbumViewHolder
                 // gets here, and GetItemViewType creates it only for non-null entries.
-                var track = albums.ElementAtOrDefault(position);
+                var album = albums.ElementAtOrDefault(position);
 
-                viewHolder.AlbumTitle.Text = track.AlbumTitle;
-                viewHolder.AlbumArtistName.Text = track.AlbumArtistName;
+                viewHolder.AlbumTitle.Text = album.AlbumTitle;
+                viewHolder.AlbumArtistName.Text = album.AlbumArtistName;
 
-                ResourceHelper.SetExtraImageOf(viewHolder.ExtraImage, track);
+                ResourceHelper.SetExtraImageOf(viewHolder.ExtraImage, album);
 
                 var cover = viewHolder.AlbumCover;
                 // Only a null cover falls back to the default image; an empty string is still
                 // handed to Glide.
-                if (track.FrontCover is string url)
+                if (album.FrontCover is string url)
                 {
                     var c = Glide.With(cover).Load(url);
                     GlideUtility.CrossFade(GlideUtility.Placeholder(c)).Into(cover);

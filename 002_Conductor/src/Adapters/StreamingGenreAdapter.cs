@@ -33,14 +33,14 @@ namespace Conductor.Adapters
             if (holder is AlbumViewHolder viewHolder)
             {
                 // Entry must be loaded here; a null one would throw on Name.
-                var track = genres.ElementAtOrDefault(position);
+                var genre = genres.ElementAtOrDefault(position);
 
-                viewHolder.AlbumTitle.Text = track.Name;
+                viewHolder.AlbumTitle.Text = genre.Name;
 
                 var cover = viewHolder.AlbumCover;
                 // Only a null image address falls back to the genre default; an empty string still
                 // goes to Glide.
-                if (track.ImageUrl is string url)
+                if (genre.ImageUrl is string url)
                 {
                     GlideUtility.Placeholder2(Glide.With(cover).Load(url)).Into(cover);
                 }
@@ -54,7 +54,7 @@ namespace Conductor.Adapters
         public override int GetItemViewType(int position)
         {
             // A null genres list yields Loading here, but ItemCount would already throw on it.
-            if (genres != null && genres.ElementAtOrDefault(position) is IStreamingGenre album)
+            if (genres != null && genres.ElementAtOrDefault(position) is IStreamingGenre)
             {
                 return (int)ViewType.Item;
             }

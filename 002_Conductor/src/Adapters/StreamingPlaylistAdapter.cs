@@ -33,12 +33,12 @@ namespace Conductor.Adapters
         {
             if (holder is AlbumViewHolder viewHolder)
             {
-                var track = playlists.ElementAtOrDefault(position);
+                var playlist = playlists.ElementAtOrDefault(position);
                 // Mixes show their description in up to two lines; ordinary playlists show their
                 // name in one line.
-                var mix = track.IsMix;
+                var mix = playlist.IsMix;
                 var albumTitleView = viewHolder.AlbumTitle;
-                albumTitleView.Text = mix ? track.Description : track.Name;
+                albumTitleView.Text = mix ? playlist.Description : playlist.Name;
                 // Both settings are applied on every bind because recycled rows may last have
                 // shown the other kind.
                 albumTitleView.SetSingleLine(!mix);
@@ -46,7 +46,7 @@ namespace Conductor.Adapters
 
                 var cover = viewHolder.AlbumCover;
                 // Null and empty image addresses both fall back to the default album image.
-                if (track.ImageUrlForMediumSize is string url && !string.IsNullOrEmpty(url))
+                if (playlist.ImageUrlForMediumSize is string url && !string.IsNullOrEmpty(url))
                 {
                     GlideUtility.Placeholder(Glide.With(cover).Load(url)).Into(cover);
                 }
