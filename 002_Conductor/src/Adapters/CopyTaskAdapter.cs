@@ -89,9 +89,7 @@ namespace Conductor.Adapters
                 .From(parent.Context)
                 .Inflate(Resource.Layout.Card_CopyTask, parent, false);
 
-            var viewHolder = new CopyTaskViewHolder(view);
-
-            return viewHolder;
+            return new CopyTaskViewHolder(view);
         }
     }
 

@@ -51,8 +51,7 @@ namespace Conductor.Adapters
         {
             if (holder is SongViewHolder viewHolder)
             {
-                var track = Songs[position];
-                OnBindSongViewHolder(viewHolder, track);
+                OnBindSongViewHolder(viewHolder, Songs[position]);
             }
         }
 

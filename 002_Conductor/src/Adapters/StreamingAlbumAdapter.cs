@@ -46,8 +46,7 @@ namespace Conductor.Adapters
                 // handed to Glide.
                 if (album.FrontCover is string url)
                 {
-                    var c = Glide.With(cover).Load(url);
-                    GlideUtility.CrossFade(GlideUtility.Placeholder(c)).Into(cover);
+                    GlideUtility.CrossFade(GlideUtility.Placeholder(Glide.With(cover).Load(url))).Into(cover);
                 }
                 else
                 {
@@ -82,8 +81,7 @@ namespace Conductor.Adapters
             else
             {
                 var view = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.item_loading, parent, false);
-                var viewHolder = new LoadingViewHolder(view);
-                return viewHolder;
+                return new LoadingViewHolder(view);
             }
         }
     }

@@ -76,8 +76,7 @@ namespace Conductor.Adapters
             else
             {
                 var view = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.item_loading, parent, false);
-                var viewHolder = new LoadingViewHolder(view);
-                return viewHolder;
+                return new LoadingViewHolder(view);
             }
         }
     }
