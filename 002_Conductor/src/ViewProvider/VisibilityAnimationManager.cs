@@ -20,16 +20,16 @@ namespace Conductor.ViewProvider
         /// milliseconds.
         /// </summary>
         protected VisibilityAnimationManager(
-                View view, int showAnimator, int hideAnimator,
+                View view, int showAnimatorResource, int hideAnimatorResource,
                 float pivotXRelative, float pivotYRelative, int hideDelay)
         {
             this.view = view;
             this.pivotXRelative = pivotXRelative;
             this.pivotYRelative = pivotYRelative;
-            this.hideAnimator = (AnimatorSet)AnimatorInflater.LoadAnimator(view.Context, hideAnimator);
+            this.hideAnimator = (AnimatorSet)AnimatorInflater.LoadAnimator(view.Context, hideAnimatorResource);
             this.hideAnimator.StartDelay = hideDelay;
             this.hideAnimator.SetTarget(view);
-            this.showAnimator = (AnimatorSet)AnimatorInflater.LoadAnimator(view.Context, showAnimator);
+            this.showAnimator = (AnimatorSet)AnimatorInflater.LoadAnimator(view.Context, showAnimatorResource);
             this.showAnimator.SetTarget(view);
             // Only the hide set gets the listener, because only a finished hide should make the
             // view invisible.
