@@ -31,9 +31,9 @@ namespace Conductor.Adapters
             {
                 viewHolder.PlaylistName.Text = names[position].name;
 
-                var buttons = position == 0 ? ViewStates.Gone : ViewStates.Visible;
-                viewHolder.Delete.Visibility = buttons;
-                viewHolder.Edit.Visibility = buttons;
+                var buttonVisibility = position == 0 ? ViewStates.Gone : ViewStates.Visible;
+                viewHolder.Delete.Visibility = buttonVisibility;
+                viewHolder.Edit.Visibility = buttonVisibility;
             }
         }
 
