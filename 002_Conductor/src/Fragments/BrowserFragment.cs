@@ -177,8 +177,8 @@ namespace Conductor.Fragments
 
             viewTypeTabs.TabSelected += OnViewTypeTabSelected;
 
-            // With no current service the value falls back to 0, the default ContentType value.
-            serviceType = ServiceManager.it.CurrentService?.ServiceType ?? 0;
+            // With no current service the value falls back to Local, the default ContentType value.
+            serviceType = ServiceManager.it.CurrentService?.ServiceType ?? ContentType.Local;
             InitializeTab(serviceType, ViewType);
             // Toggle buttons in the filter strip get their click handler when added and lose it
             // when removed, so rebuilt filter tabs never keep a second handler.
@@ -737,7 +737,7 @@ namespace Conductor.Fragments
 
         public override void OnActivityResult(int requestCode, int resultCode, Android.Content.Intent data)
         {
-            if (requestCode != RequestCodeForCustomRadioActivity || resultCode == 0)
+            if (requestCode != RequestCodeForCustomRadioActivity || resultCode == (int)Result.Canceled)
                 return;
 
             streamingSongFragment.ApplyFilter(CurrentTitle);
