@@ -406,7 +406,7 @@ namespace Conductor.Fragments
             }
             else if (serviceType != ContentType.AppDownLoad || serviceType != ContentType.InternetRadio)
             {
-                CurrentTitle = ((TextView)tabButton).Text;
+                CurrentTitle = tabButton.Text;
 
                 if (CurrentFragment is IStreamingFragment streamingFragment)
                 {
