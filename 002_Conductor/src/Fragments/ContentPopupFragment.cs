@@ -383,8 +383,8 @@ namespace Conductor.Fragments
 
 			// With no item nothing is bound, and every optional section keeps the visibility set
 			// in the layout.
-			var itemObj = this.Item;
-			if (itemObj == null)
+			var item = this.Item;
+			if (item == null)
 			{
 				return;
 			}
@@ -392,21 +392,21 @@ namespace Conductor.Fragments
 			// Order matters here. InitializeGoTo fills the go-to fields that SetGoToButtons reads,
 			// and InitializePaths runs last because it changes the visibility of the playlist
 			// buttons that InitializePlaylistButtons set just before.
-			this.InitializeInformations(itemObj);
-			this.InitializeFavorites(itemObj);
-			this.InitializeGoTo(view, itemObj);
-			this.InitializePlayButtons(view, itemObj);
-			this.InitializeRadioButtons(view, itemObj);
-			this.InitializeMyLibraryButton(view, itemObj);
-			this.InitializePlaylistButtons(itemObj);
-			this.InitializePaths(itemObj);
+			this.InitializeInformation(item);
+			this.InitializeFavorites(item);
+			this.InitializeGoTo(view, item);
+			this.InitializePlayButtons(view, item);
+			this.InitializeRadioButtons(view, item);
+			this.InitializeMyLibraryButton(view, item);
+			this.InitializePlaylistButtons(item);
+			this.InitializePaths(item);
 		}
 
 		/// <summary>
 		/// Sets the image, title and detail line for the item. The type checks run in order, so the
 		/// first matching interface wins.
 		/// </summary>
-		private void InitializeInformations(object? item)
+		private void InitializeInformation(object? item)
 		{
 			if (item is IPlayableItem p)
 			{
