@@ -583,10 +583,10 @@ namespace Conductor.Fragments
 		{
 			// Rated items show only the star bar, favouritable streaming items show only the
 			// heart, and all others show neither.
-			if (item is IRatableDBItem streamingItem)
+			if (item is IRatableDBItem ratableItem)
 			{
 				this.favoriteButton.Visibility = ViewStates.Gone;
-				this.ratingBar.Rating = streamingItem.Rating;
+				this.ratingBar.Rating = ratableItem.Rating;
 				this.ratingBar.Visibility = ViewStates.Visible;
 			}
 			else
@@ -706,7 +706,7 @@ namespace Conductor.Fragments
 		private void InitializePlayButtons(View view, object item)
 		{
 			// Playing tracks and streaming artists get no queue buttons.
-			var shouldShowButton = item is IPlayingTrack || (item is IStreamingArtist) ? ViewStates.Gone : ViewStates.Visible;
+			var visibility = item is IPlayingTrack || (item is IStreamingArtist) ? ViewStates.Gone : ViewStates.Visible;
 
 			var hr = view.FindViewById(Resource.Id.hr);
 			foreach (var button in new View[]
@@ -719,7 +719,7 @@ namespace Conductor.Fragments
 				replaceQueue,
 			})
 			{
-				button.Visibility = shouldShowButton;
+				button.Visibility = visibility;
 			}
 		}
 
@@ -802,10 +802,10 @@ namespace Conductor.Fragments
 
 		private void InitializePlaylistButtons(object item)
 		{
-			var shouldShowButton = item is IStreamingArtist ? ViewStates.Gone : ViewStates.Visible;
+			var visibility = item is IStreamingArtist ? ViewStates.Gone : ViewStates.Visible;
 
-			this.addToPlaylist.Visibility = shouldShowButton;
-			this.createPlaylist.Visibility = shouldShowButton;
+			this.addToPlaylist.Visibility = visibility;
+			this.createPlaylist.Visibility = visibility;
 		}
 
 		/// <summary>
