@@ -347,9 +347,9 @@ namespace Conductor.Fragments
 			string? message = null;
 			// Only the queue path returns a message. The song manager task has no result, so no
 			// message is shown for it.
-			if (task is Task<string> c)
+			if (task is Task<string> messageTask)
 			{
-				message = await c;
+				message = await messageTask;
 			}
 
 			if (!string.IsNullOrEmpty(message))
@@ -906,9 +906,9 @@ namespace Conductor.Fragments
 				this.songPaths.AddRange(songManager.GetFilePaths(2000));
 			}
 			// Playing Songs
-			else if (item is IReadOnlyList<IPlayableItem> songs2)
+			else if (item is IReadOnlyList<IPlayableItem> playables)
 			{
-				this.songPaths.AddRange(songs2.Select(track => track.ItemPath));
+				this.songPaths.AddRange(playables.Select(track => track.ItemPath));
 			}
 			// Playable Folder
 			else if (item is PlayableFolder playableFolder)
