@@ -474,20 +474,20 @@ namespace Conductor.Fragments
 
             // "Clear except currently playing" is offered only while playing, and not when the
             // queue holds a single track.
-            bool condition = status.State == PlayState.Playing && queue.Count != 1;
+            bool showClearExceptCurrentlyPlaying = status.State == PlayState.Playing && queue.Count != 1;
 
-            var value = await ShowClearOption(condition);
+            var value = await ShowClearOption(showClearExceptCurrentlyPlaying);
             // The player may have gone away while the menu was open, so it is checked again.
             if (value == ClearOption.Cancel || talvora == null)
                 return;
 
-            var tasks = Task.CompletedTask;
+            var task = Task.CompletedTask;
             if (value == ClearOption.Clear)
-                tasks = controller.ClearAsync();
+                task = controller.ClearAsync();
             else if (value == ClearOption.ClearExceptCurrentlyPlaying)
-                tasks = controller.ClearExceptCurrentlyPlayingAsync();
+                task = controller.ClearExceptCurrentlyPlayingAsync();
 
-            await ActivityHelper.RunOnBackgroundWithDialog(this.Context, tasks);
+            await ActivityHelper.RunOnBackgroundWithDialog(this.Context, task);
             // The whole list is refreshed after clearing, because rows change in bulk.
             recyclerView.GetAdapter()?.NotifyDataSetChanged();
         }
