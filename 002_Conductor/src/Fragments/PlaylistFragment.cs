@@ -45,7 +45,7 @@ namespace Conductor.Fragments
 			if (RecentlyPlayed2000 == null)
 				RecentlyPlayed2000 = GetString(Resource.String.recently_played, 2000);
 
-			TalvoraHelper.TalvoraConnected += TalvoraConnected;
+			TalvoraHelper.TalvoraConnected += OnTalvoraConnected;
 			TalvoraHelper.TalvoraDisconnected += OnTalvoraDisconnected;
 
 			recyclerView = view.FindViewById<RecyclerView>(Resource.Id.recycler_view);
@@ -59,7 +59,7 @@ namespace Conductor.Fragments
 		{
 			base.OnDestroyView();
 
-			TalvoraHelper.TalvoraConnected -= TalvoraConnected;
+			TalvoraHelper.TalvoraConnected -= OnTalvoraConnected;
 			TalvoraHelper.TalvoraDisconnected -= OnTalvoraDisconnected;
 		}
 
@@ -146,7 +146,7 @@ namespace Conductor.Fragments
 			GoToQueueRequested?.Invoke(sender, EventArgs.Empty);
 		}
 
-		void TalvoraConnected(object sender, EventArgs e)
+		void OnTalvoraConnected(object sender, EventArgs e)
 		{
 			InitPlaylist((ITalvora)sender);
 		}
