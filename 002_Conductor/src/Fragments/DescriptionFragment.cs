@@ -26,8 +26,7 @@ namespace Conductor.Fragments
 
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
-			var view = inflater.Inflate(Resource.Layout.fragment_description, null);
-			return view;
+			return inflater.Inflate(Resource.Layout.fragment_description, null);
 		}
 
 		public override async void OnViewCreated(View view, Bundle savedInstanceState)
