@@ -141,8 +141,7 @@ namespace Conductor.Fragments
 		void OnTalvoraDatabaseOpened(object sender, bool opened)
 		{
 			if (!opened) return;
-			var status = talvora?.Status;
-			RefreshSong(status?.CurrentSong);
+			RefreshSong(talvora?.Status?.CurrentSong);
 		}
 
 		void OnTalvoraDisconnected(object sender, EventArgs e)
