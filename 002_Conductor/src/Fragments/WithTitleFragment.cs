@@ -40,9 +40,9 @@ namespace Conductor.Fragments
         /// </summary>
         private void ChangeViewType_Click(object sender, System.EventArgs e)
         {
-            if (Fragment is AlbumFragment doubleAlbumsFragment)
+            if (Fragment is AlbumFragment gridAlbumsFragment)
             {
-                var fragment = new LinearAlbumFragment() { Albums = doubleAlbumsFragment.Albums };
+                var fragment = new LinearAlbumFragment() { Albums = gridAlbumsFragment.Albums };
                 ReplaceFragment(fragment);
                 return;
             }
