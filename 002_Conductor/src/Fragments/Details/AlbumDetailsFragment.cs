@@ -47,7 +47,6 @@ namespace Conductor.Fragments.Details
             releaseYear.Text = Album.ReleaseYear == 0 ? null : $"{Album.ReleaseYear}";
             artist.Text = Album.AlbumArtistName;
 
-            var cover = this.cover;
             // A cover that is not a byte array goes down the same path as a missing cover and gets
             // a random placeholder.
             byte[] coverBytes = Album.FrontCover as byte[];
