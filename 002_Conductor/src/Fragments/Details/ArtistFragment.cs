@@ -132,15 +132,15 @@ namespace Conductor.Fragments.Details
             expandDescription = view.FindViewById<Button>(Resource.Id.artistDetail_showFullDescription);
             expandDescription.Click += ExpandDescription_Click;
             title.Text = Artist.ArtistName;
-            var loadDescription = await ArtistUtility.LoadBio(Artist);
+            var description = await ArtistUtility.LoadBio(Artist);
             // With no bio, both the short text and the button to expand it are hidden.
-            if (string.IsNullOrEmpty(loadDescription))
+            if (string.IsNullOrEmpty(description))
             {
                 shortDescription.Visibility = ViewStates.Gone;
                 expandDescription.Visibility = ViewStates.Gone;
             }
             else
-                shortDescription.TextFormatted = Html.FromHtml(loadDescription, FromHtmlOptions.ModeLegacy);
+                shortDescription.TextFormatted = Html.FromHtml(description, FromHtmlOptions.ModeLegacy);
         }
 
         private void ExpandDescription_Click(object sender, EventArgs e)
