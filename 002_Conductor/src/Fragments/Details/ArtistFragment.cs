@@ -46,9 +46,7 @@ namespace Conductor.Fragments.Details
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            var view = inflater.Inflate(Resource.Layout.fragment_detail_artist, null);
-
-            return view;
+            return inflater.Inflate(Resource.Layout.fragment_detail_artist, null);
         }
 
         public override void OnViewCreated(View view, Bundle savedInstanceState)
