@@ -880,18 +880,18 @@ namespace Conductor.Fragments.Search {
             // Database queries run off the UI thread. The result fields are replaced whole, back on
             // it, just before the adapters below: the click handlers index into these same fields.
             (songs, artists, albums, genres, composers, conductors) = await Task.Run(() => {
-                var emptyFilter = new DataFilter {
+                var filter = new DataFilter {
                     { FilterTypes.QueryString, keyword }
                 };
                 // Asks for one more than the visible count, so a category with more than ten
                 // matches shows the "show more" footer while only ten rows are drawn. For example,
                 // 11 results returned gives 10 rows plus the footer.
-                return (talvora.SongManager.SearchFromTop(emptyFilter, VisibleCount + 1),
-                        talvora.ArtistManager.SearchFromTop(emptyFilter, VisibleCount + 1),
-                        talvora.AlbumManager.SearchFromTop(emptyFilter, VisibleCount + 1),
-                        talvora.GenreManager.SearchFromTop(emptyFilter, VisibleCount + 1),
-                        talvora.ComposerManager.SearchFromTop(emptyFilter, VisibleCount + 1),
-                        talvora.ConductorManager.SearchFromTop(emptyFilter, VisibleCount + 1));
+                return (talvora.SongManager.SearchFromTop(filter, VisibleCount + 1),
+                        talvora.ArtistManager.SearchFromTop(filter, VisibleCount + 1),
+                        talvora.AlbumManager.SearchFromTop(filter, VisibleCount + 1),
+                        talvora.GenreManager.SearchFromTop(filter, VisibleCount + 1),
+                        talvora.ComposerManager.SearchFromTop(filter, VisibleCount + 1),
+                        talvora.ConductorManager.SearchFromTop(filter, VisibleCount + 1));
             });
 
             // Counts are taken before trimming to VisibleCount, so HasFooter sees the extra row.
