@@ -614,11 +614,11 @@ namespace Conductor.Fragments.Search {
             }
 
             if (fragment != null) {
-                var coreImplementedFragment = new WithTitleFragment {
+                var withTitleFragment = new WithTitleFragment {
                     Title = GetString(Resource.String.header_searchingresultfor, keyword),
                     Fragment = fragment
                 };
-                main.PushFragment(coreImplementedFragment);
+                main.PushFragment(withTitleFragment);
             }
         }
 
