@@ -239,7 +239,7 @@ namespace Conductor.Fragments.Search {
 
         private void UpdateService() {
             // With no service chosen, the local library is used.
-            _currentService = (ContentType) (ServiceManager.it.CurrentService?.ServiceType ?? IStreamingService.Type.LocalContents);
+            _currentService = ServiceManager.it.CurrentService?.ServiceType ?? IStreamingService.Type.LocalContents;
             UpdateViewType(_currentService);
             Glide.With(this).Load(ResourceHelper.GetServiceIcon(_currentService)).Into(serviceForSearching);
         }
