@@ -269,8 +269,8 @@ namespace Conductor.Fragments.Search {
             view6 = view.FindViewById<ToggleButton>(Resource.Id.view6);
 
             viewTypes = new List<ToggleButton> {view1, view2, view3, view4, view5, view6};
-            foreach (var viewType in viewTypes)
-                viewType.Click += ViewType_Click;
+            foreach (var button in viewTypes)
+                button.Click += ViewType_Click;
 
             UpdateSelectedTab();
         }
@@ -516,18 +516,18 @@ namespace Conductor.Fragments.Search {
         /// nothing else changes.
         /// </summary>
         private void ViewType_Click(object sender, EventArgs e) {
-            var viewType = (ToggleButton) sender;
-            var index = viewTypes.IndexOf(viewType);
+            var clickedButton = (ToggleButton) sender;
+            var index = viewTypes.IndexOf(clickedButton);
             var nextViewType = GetViewTypeFromIndex(index);
             if (nextViewType == _selectedViewType) {
-                viewType.Checked = true;
+                clickedButton.Checked = true;
                 return;
             }
 
             _selectedViewType = nextViewType;
-            foreach (var type in viewTypes) {
-                if (viewType != type)
-                    type.Checked = false;
+            foreach (var button in viewTypes) {
+                if (clickedButton != button)
+                    button.Checked = false;
             }
             UpdateRecentKeywords();
 
