@@ -1156,9 +1156,9 @@ namespace Conductor.Fragments.Search {
             var isLocal = serviceType == ContentType.LocalContents;
             // The fourth button is shared: for local content it shows genres, for streaming
             // services it shows playlists.
-            var playlistText = GetString(isLocal ? Resource.String.s_TV_genres : Resource.String.s_TV_playlists);
-            view4.TextOff = view4.TextOn = playlistText;
-            view4.Text = playlistText;
+            var view4Text = GetString(isLocal ? Resource.String.s_TV_genres : Resource.String.s_TV_playlists);
+            view4.TextOff = view4.TextOn = view4Text;
+            view4.Text = view4Text;
 
             var index = -1;
 
