@@ -119,8 +119,7 @@ namespace Conductor.Fragments.Search {
         /// </summary>
         private List<string> CurrentViewTypeKeywords {
             get {
-                var type = _selectedViewType;
-                return _allViewTypeKeywords.TryGetValue(type, out var keywords) ? keywords : new List<string>();
+                return _allViewTypeKeywords.TryGetValue(_selectedViewType, out var keywords) ? keywords : new List<string>();
             }
         }
 
