@@ -216,20 +216,20 @@ namespace Conductor.Fragments.Settings
         {
             // Only connection matters: a null player disables every entry that needs one. General,
             // Version, Help and the player picker stay usable.
-            var enble = talvora != null;
+            var enabled = talvora != null;
 
-            settingsTalvoraBasic.Enabled = enble;
-            settingsDiskInfo.Enabled = enble;
-            settingsScanner.Enabled = enble;
-            settingsFrontDisplay.Enabled = enble;
-            settingsUpgrade.Enabled = enble;
-            settingsAdvanced.Enabled = enble;
-            settingsACS.Enabled = enble;
-            settingsMQA.Enabled = enble;
-            settingsStreaming.Enabled = enble;
-            settingsFileShare.Enabled = enble;
-            settingsClone.Enabled = enble;
-            settingsNAS.Enabled = enble;
+            settingsTalvoraBasic.Enabled = enabled;
+            settingsDiskInfo.Enabled = enabled;
+            settingsScanner.Enabled = enabled;
+            settingsFrontDisplay.Enabled = enabled;
+            settingsUpgrade.Enabled = enabled;
+            settingsAdvanced.Enabled = enabled;
+            settingsACS.Enabled = enabled;
+            settingsMQA.Enabled = enabled;
+            settingsStreaming.Enabled = enabled;
+            settingsFileShare.Enabled = enabled;
+            settingsClone.Enabled = enabled;
+            settingsNAS.Enabled = enabled;
         }
         #endregion
 
