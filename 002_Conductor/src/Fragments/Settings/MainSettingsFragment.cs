@@ -271,7 +271,7 @@ namespace Conductor.Fragments.Settings
         #region SettingsTalvora_PreferenceClick
         void SettingsTalvora_PreferenceClick(object sender, Preference.PreferenceClickEventArgs e)
         {
-            MainActivityHelper.ShowTalvoraBrowserDialog(Activity as Activity);
+            MainActivityHelper.ShowTalvoraBrowserDialog(Activity);
         }
         #endregion
 
@@ -342,7 +342,7 @@ namespace Conductor.Fragments.Settings
             if (talvora == null)
                 return;
 
-            (Activity as Activity).RunOnUiThread(() =>
+            Activity.RunOnUiThread(() =>
             {
                 UpdateCapability(talvora);
                 UpdateName(settingsTalvora, talvora);
@@ -360,7 +360,7 @@ namespace Conductor.Fragments.Settings
         #region OnTalvoraDisconnected
         void OnTalvoraDisconnected(object sender, EventArgs e)
         {
-            (Activity as Activity).RunOnUiThread(() =>
+            Activity.RunOnUiThread(() =>
             {
                 UpdateCapability();
                 UpdateName(settingsTalvora);
