@@ -927,7 +927,7 @@ namespace Conductor.Fragments.Settings.Advanced
         /// This overload hides unsupported parts of the screen. The bool overload only enables or
         /// disables the DSD-to-PCM sub-options.
         /// </summary>
-        private void UpdateCapability(System.Version syso)
+        private void UpdateCapability(System.Version systemSoftwareVersion)
         {
             if (rootPreference == null)
             {
@@ -949,7 +949,7 @@ namespace Conductor.Fragments.Settings.Advanced
 
             // Native DSD also depends on the system software version, so this section can be
             // removed even for a model that is otherwise listed.
-            if (!model.IsSupportNativeDsd(syso))
+            if (!model.IsSupportNativeDsd(systemSoftwareVersion))
             {
                 rootPreference.RemovePreference(dsdOutputSection);
             }
