@@ -877,9 +877,9 @@ namespace Conductor.Fragments.Settings.Advanced
                 return;
             }
 
-            var cat = (ListPreference)e.Preference;
-            var entries = cat.GetEntries();
-            var entryValues = cat.GetEntryValues();
+            var listPreference = (ListPreference)e.Preference;
+            var entries = listPreference.GetEntries();
+            var entryValues = listPreference.GetEntryValues();
             var strValue = e.NewValue.ToString();
 
             var index = System.Array.IndexOf(entryValues, strValue);
