@@ -89,20 +89,20 @@ namespace Conductor.Fragments.Settings.TalvoraBasic
 
 			// With neither LAN nor WiFi set, the summaries come from an empty NetworkInfo. LAN is
 			// checked first, so it wins when both are set.
-			Talvora.Core.Player.DeviceControl.NetworkInfo i = new Talvora.Core.Player.DeviceControl.NetworkInfo();
+			Talvora.Core.Player.DeviceControl.NetworkInfo network = new Talvora.Core.Player.DeviceControl.NetworkInfo();
 
 			// WIFI 상태일 경우 WIFI 정보를 출력함.
 			if (basicInfo.Lan.IsSet())
-				i = basicInfo.Lan;
+				network = basicInfo.Lan;
 			else if (basicInfo.WiFi.IsSet())
-				i = basicInfo.WiFi;
+				network = basicInfo.WiFi;
 
 			talvoraName.Summary = talvora.Name;
-			ipAddress.Summary = i.IPAddress;
-			subnetMask.Summary = i.Netmask;
-			gateway.Summary = i.Gateway;
-			dns.Summary = $"{i.Nameserver1} {i.Nameserver2}";
-			macAddress.Summary = i.MACAddress;
+			ipAddress.Summary = network.IPAddress;
+			subnetMask.Summary = network.Netmask;
+			gateway.Summary = network.Gateway;
+			dns.Summary = $"{network.Nameserver1} {network.Nameserver2}";
+			macAddress.Summary = network.MACAddress;
 			language.Summary = basicInfo.DefaultEncoding;
 			dateTime.Summary = $"{basicInfo.TimeZone}, {basicInfo.Time:yyyy-M-d h:mm tt}";
 			dateTime.PreferenceClick += DateTime_PreferenceClick;
