@@ -151,8 +151,8 @@ namespace Conductor.Fragments.Settings.TalvoraBasic
 		{
 			// The awaited task finishes only when a language is tapped; cancelling the dialog
 			// leaves this handler waiting and nothing is changed.
-			var (code, @string) = await LanguageExtension.ShowLanguagesDialog(Context);
-			language.Summary = @string;
+			var (code, languageName) = await LanguageExtension.ShowLanguagesDialog(Context);
+			language.Summary = languageName;
 
 			await ActivityHelper.RunOnBackgroundWithDialog(Context, Task.Run(async () =>
 				{
