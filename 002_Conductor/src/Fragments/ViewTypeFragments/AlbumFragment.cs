@@ -50,7 +50,7 @@ namespace Conductor.Fragments.ViewTypeFragments
         {
             var view = inflater.Inflate(Resource.Layout.fragment_albumview, null);
 
-            RecyclerView = view.FindViewById<RecyclerView>(2131296345);
+            RecyclerView = view.FindViewById<RecyclerView>(Resource.Id.album_recycler_view);
             // Starts from the layout chosen in the browser, so every album screen opens the same
             // way unless GridOnly overrides it.
             var type = BrowserFragment.Instance.CurrentAlbumLayoutType;

@@ -92,13 +92,13 @@ namespace Conductor.Fragments.ViewTypeFragments
         {
             var view = inflater.Inflate(Resource.Layout.fragment_artistview, null);
 
-            RecyclerView = view.FindViewById<RecyclerView>(2131296362);
+            RecyclerView = view.FindViewById<RecyclerView>(Resource.Id.artist_recyclr_view);
             RecyclerView.SetLayoutManager(new LinearLayoutManager(Context));
             RecyclerView.SetItemAnimator(new DefaultItemAnimator());
 
             // Taken after the view is created and before the list is filled, so the base class can
             // attach the scroller to the list.
-            fastScroller = view.FindViewById<FastScroller>(2131296361);
+            fastScroller = view.FindViewById<FastScroller>(Resource.Id.artist_fastscroller);
 
             UpdateRecyclerView(RecyclerView);
 

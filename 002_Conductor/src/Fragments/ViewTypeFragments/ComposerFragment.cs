@@ -25,7 +25,7 @@ namespace Conductor.Fragments.ViewTypeFragments
         {
             var view = inflater.Inflate(Resource.Layout.fragment_composerview, null);
 
-            RecyclerView = view.FindViewById<RecyclerView>(2131296427);
+            RecyclerView = view.FindViewById<RecyclerView>(Resource.Id.composer_recycler_view);
             RecyclerView.SetLayoutManager(new LinearLayoutManager(Context));
             RecyclerView.SetItemAnimator(new DefaultItemAnimator());
 
@@ -33,7 +33,7 @@ namespace Conductor.Fragments.ViewTypeFragments
             // order in the artist screen.
             UpdateRecyclerView(RecyclerView);
 
-            fastScroller = view.FindViewById<FastScroller>(2131296426);
+            fastScroller = view.FindViewById<FastScroller>(Resource.Id.composer_fastscroller);
 
             return view;
         }

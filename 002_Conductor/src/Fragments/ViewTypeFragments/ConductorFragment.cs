@@ -25,7 +25,7 @@ namespace Conductor.Fragments.ViewTypeFragments
         {
             var view = inflater.Inflate(Resource.Layout.fragment_conductorview, null);
 
-            RecyclerView = view.FindViewById<RecyclerView>(2131296430);
+            RecyclerView = view.FindViewById<RecyclerView>(Resource.Id.conductor_recycler_view);
             RecyclerView.SetLayoutManager(new LinearLayoutManager(Context));
             RecyclerView.SetItemAnimator(new DefaultItemAnimator());
 
@@ -33,7 +33,7 @@ namespace Conductor.Fragments.ViewTypeFragments
             // composer screen.
             UpdateRecyclerView(RecyclerView);
 
-            fastScroller = view.FindViewById<FastScroller>(2131296429);
+            fastScroller = view.FindViewById<FastScroller>(Resource.Id.conductor_fastscroller);
 
             return view;
         }

@@ -169,19 +169,19 @@ namespace Conductor.Fragments.ViewTypeFragments
         {
             base.OnViewCreated(view, savedInstanceState);
 
-            recyclerView = view.FindViewById<RecyclerView>(2131296511);
+            recyclerView = view.FindViewById<RecyclerView>(Resource.Id.folder_recycler_view);
 
             recyclerView.SetLayoutManager(new LinearLayoutManager(Context));
             recyclerView.SetItemAnimator(new DefaultItemAnimator());
 
-            var fastScroller = view.FindViewById<FastScroller>(2131296509);
+            var fastScroller = view.FindViewById<FastScroller>(Resource.Id.folder_fastscroller);
 
             fastScroller.SetRecyclerView(recyclerView);
 
             upButton = view.FindViewById<View>(Resource.Id.folderUp);
             upButton.Click += UpButton_Click;
 
-            statusContainer = view.FindViewById<View>(2131296787);
+            statusContainer = view.FindViewById<View>(Resource.Id.status_container);
             statusContainer.Click += StatusContainer_Click; ;
 
             status = view.FindViewById<TextView>(Resource.Id.status);

@@ -28,12 +28,12 @@ namespace Conductor.Fragments.ViewTypeFragments
         {
             var view = inflater.Inflate(Resource.Layout.fragment_genreview, null);
 
-            RecyclerView = view.FindViewById<RecyclerView>(2131296518);
+            RecyclerView = view.FindViewById<RecyclerView>(Resource.Id.genre_recycler_view);
 
             // SetGridLayout is a project extension; its column count is not set here.
             RecyclerView.SetGridLayout(Context);
 
-            fastScroller = view.FindViewById<FastScroller>(2131296517);
+            fastScroller = view.FindViewById<FastScroller>(Resource.Id.genre_fastscroller);
 
             UpdateRecyclerView(RecyclerView);
 
