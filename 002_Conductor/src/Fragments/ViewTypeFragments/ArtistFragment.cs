@@ -70,8 +70,8 @@ namespace Conductor.Fragments.ViewTypeFragments
         /// </summary>
         public static void ShowAlbumOfArtist<T>(IDataManagerWithSubManager<T> manager, T artist) where T : IArtistFromDB
         {
-            var subManger = manager.GetSubManagerOf(artist);
-            var albums = subManger.GetAlbums();
+            var subManager = manager.GetSubManagerOf(artist);
+            var albums = subManager.GetAlbums();
 
             ShowAlbums(artist.ArtistName, albums);
         }

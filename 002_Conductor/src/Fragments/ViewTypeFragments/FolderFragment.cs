@@ -113,11 +113,11 @@ namespace Conductor.Fragments.ViewTypeFragments
 
         void UpdateCopyStatusUI(CopyStatus copyStatus)
         {
-            // Despite the name, true means a copy is running and the status bar should be shown.
+            // True means a copy is running and the status bar should be shown.
             // Idle hides it.
-            var shouldHidden = copyStatus != CopyStatus.Idle;
+            var shouldShow = copyStatus != CopyStatus.Idle;
 
-            statusContainer.Visibility = shouldHidden ? ViewStates.Visible : ViewStates.Gone;
+            statusContainer.Visibility = shouldShow ? ViewStates.Visible : ViewStates.Gone;
             status.Text = copyStatus.ToString();
         }
 
