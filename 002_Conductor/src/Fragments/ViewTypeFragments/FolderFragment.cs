@@ -313,9 +313,7 @@ namespace Conductor.Fragments.ViewTypeFragments
         {
             if (_fileBrowser == null) return;
 
-            var fileBrowser = _fileBrowser;
-
-            UpdateCopyButtonVisibility(fileBrowser);
+            UpdateCopyButtonVisibility(_fileBrowser);
         }
 
         void OnItemLongClick(object sender, EventArgs e)
@@ -389,8 +387,6 @@ namespace Conductor.Fragments.ViewTypeFragments
         public override void OnActivityResult(int requestCode, int resultCode, Intent data)
         {
             base.OnActivityResult(requestCode, resultCode, data);
-            
-            var intent = data;
 
             // Results are ignored unless they answer request 1 with OK while a browser is still
             // connected.
@@ -399,16 +395,16 @@ namespace Conductor.Fragments.ViewTypeFragments
                 return;
             }
 
-            var target = intent.GetStringExtra("Path");
+            var target = data.GetStringExtra("Path");
 
             // Only checked items in the current folder are collected, as full paths on the player.
             var selectedFileList = adapter.Items.Where(x => x.Checked).Select(x => _fileBrowser.GetFullPath(x)).ToList();
 
-            Intent intent2 = new Intent(Context, typeof(CopyStatusActivity));
+            Intent intent = new Intent(Context, typeof(CopyStatusActivity));
 
-            intent2.PutStringArrayListExtra("Source", selectedFileList);
-            intent2.PutExtra("Target", target);
-            StartActivity(intent2);
+            intent.PutStringArrayListExtra("Source", selectedFileList);
+            intent.PutExtra("Target", target);
+            StartActivity(intent);
         }
 
         void ShowNotSupportedDialog()
