@@ -65,14 +65,12 @@ namespace Conductor.Fragments.ViewTypeFragments
 
         public override void OnViewCreated(View view, Bundle savedInstanceState)
         {
-            var songs = new List<ISongFromDB>();
             songsWithSection = new List<SongWithSection>();
             // Albums must be set before the view is created, because a null list throws here.
             foreach (var album in Albums)
             {
                 album.LoadSongs();
                 var albumSongs = album.Songs;
-                songs.AddRange(albumSongs);
                 // A header row has Song null and Album set; the click handlers rely on this to
                 // tell headers from songs.
                 songsWithSection.Add(new SongWithSection() { Section = album.AlbumTitle, Album = album, Song = null });
