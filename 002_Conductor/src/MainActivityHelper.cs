@@ -427,26 +427,26 @@ namespace Conductor
             return IPAddress.TryParse(ipAddress, out _);
         }
 
-        public static void Show32bitDeviceWarningMessage(this Android.App.Activity activtiy)
+        public static void Show32bitDeviceWarningMessage(this Android.App.Activity activity)
         {
-            ISharedPreferences pref = PreferenceManager.GetDefaultSharedPreferences(activtiy);
+            ISharedPreferences pref = PreferenceManager.GetDefaultSharedPreferences(activity);
 
             // Any 64-bit ABI means the device is supported and no warning is shown.
             if (Build.Supported64BitAbis.Count > 0) return;
             if (pref.GetBoolean("32bitDialogDoNotShowAgain", false)) return;
 
-            View dialogView = activtiy.LayoutInflater.Inflate(Resource.Layout.layout_template_dialog_checkbox, null);
+            View dialogView = activity.LayoutInflater.Inflate(Resource.Layout.layout_template_dialog_checkbox, null);
             var checkBox = dialogView.FindViewById<Android.Widget.CheckBox>(Resource.Id.checkbox);
             checkBox.SetText(Resource.String.do_not_show_again);
 
-            var dialog = Util.DialogBuilder.Create(activtiy)
+            var dialog = Util.DialogBuilder.Create(activity)
                 .SetTitle(Resource.String.system_notice)
                 .SetMessage(Resource.String.end_of_support_notification)
                 .SetView(dialogView)
                 .SetPositiveButton(Resource.String.okay, (_s, _e) => { })
                 .SetNeutralButton(Resource.String.go_to_community, (_s, _e) => {
                     Android.Content.Intent intent = new Android.Content.Intent("android.intent.action.VIEW", Uri.Parse("https://community.example/support-notice"));
-                    activtiy.StartActivity(intent);
+                    activity.StartActivity(intent);
                 })
                 .SetCancelable(false)
                 .Create();
