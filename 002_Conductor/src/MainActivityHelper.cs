@@ -344,8 +344,8 @@ namespace Conductor
                 .SetNeutralButton(Resource.String.manual_input, (s, e) => {
                     // Manual entry opens a second dialog, which reports to the picker's
                     // onCanceled and onConnected.
-                    var alertDialog2 = CreateAlertDialog2(context, onCanceled, onConnected);
-                    alertDialog2.Show();
+                    var manualInputDialog = CreateManualInputDialog(context, onCanceled, onConnected);
+                    manualInputDialog.Show();
                 })
                 .SetNegativeButton(Resource.String.cancel, (s, e) => {
                     onCanceled?.Invoke();
@@ -359,7 +359,7 @@ namespace Conductor
             return alertDialog;
         }
 
-        static AlertDialog CreateAlertDialog2(Android.Content.Context context, System.Action onCanceled = null, System.Action<bool> onConnected = null)
+        static AlertDialog CreateManualInputDialog(Android.Content.Context context, System.Action onCanceled = null, System.Action<bool> onConnected = null)
         {
             // The address field allows 15 characters, the length of the longest dotted IPv4
             // address, for example 255.255.255.255.
