@@ -191,8 +191,8 @@ namespace Conductor
             // Tab height 30 dp, side margin 5 dp, top and bottom margin 9 dp, all turned into
             // pixels for this screen.
             var height = (int)(30 * density);
-            var padding = (int)(5 * density);
-            var verticalPadding = (int)(9 * density);
+            var margin = (int)(5 * density);
+            var verticalMargin = (int)(9 * density);
 
             // One params object is shared by every tab, so its margins apply to all of them.
             var @params = new Android.Views.ViewGroup.MarginLayoutParams(
@@ -213,7 +213,7 @@ namespace Conductor
                 filterTabs.AddView(tab);
             }
 
-            @params.SetMargins(padding, verticalPadding, padding, verticalPadding);
+            @params.SetMargins(margin, verticalMargin, margin, verticalMargin);
             if (view == null) {
                 return;
             }
