@@ -197,7 +197,7 @@ namespace Conductor
             // One params object is shared by every tab, so its margins apply to all of them.
             var @params = new Android.Views.ViewGroup.MarginLayoutParams(
                 Android.Views.ViewGroup.LayoutParams.WrapContent,
-                (int)height
+                height
             );
 
             void AddTab(string filter) {
@@ -267,7 +267,7 @@ namespace Conductor
             alertDialog.Show();
 
             // Activities that track dialogs are handed this one to manage.
-            if (activity as ITalvoraBrowsableActivity is ITalvoraBrowsableActivity browsableActivity)
+            if (activity is ITalvoraBrowsableActivity browsableActivity)
             {
                 browsableActivity.RegisterAlertDialog(alertDialog);
             }
