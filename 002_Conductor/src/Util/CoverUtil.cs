@@ -82,9 +82,9 @@ namespace Conductor.Util
         {
             var imageUrl = size switch
             {
-                ImageSize.Small => ((IStreamingServiceObjectWithImage)track).ImageUrl,
-                ImageSize.Medium => ((IStreamingServiceObjectWithImage)track).ImageUrlForMediumSize,
-                ImageSize.Large => ((IStreamingServiceObjectWithImage)track).ImageUrlForLargeSize,
+                ImageSize.Small => track.ImageUrl,
+                ImageSize.Medium => track.ImageUrlForMediumSize,
+                ImageSize.Large => track.ImageUrlForLargeSize,
                 _ => throw new System.ArgumentOutOfRangeException(nameof(size))
             };
 
