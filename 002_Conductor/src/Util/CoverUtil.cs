@@ -23,9 +23,9 @@ namespace Conductor.Util
         /// Cycle counters, one per placeholder set, so that neighbouring cells get different
         /// placeholders instead of random ones.
         /// </summary>
-        static int _counter1 = 0;
-        static int _counter2 = 0;
-        static int _counter3 = 0;
+        static int _coverCounter = 0;
+        static int _smallCoverCounter = 0;
+        static int _genreImageCounter = 0;
         static readonly int[] _covers = { Resource.Drawable.cover_1, Resource.Drawable.cover_2, Resource.Drawable.cover_3, Resource.Drawable.cover_4, Resource.Drawable.cover_5 };
         static readonly int[] _smallCovers = { Resource.Drawable.cover_art_1, Resource.Drawable.cover_art_2, Resource.Drawable.cover_art_3, Resource.Drawable.cover_art_4, Resource.Drawable.cover_art_5 };
         static readonly int[] _genreImages = { Resource.Drawable.genre_1, Resource.Drawable.genre_2, Resource.Drawable.genre_3, Resource.Drawable.genre_4, Resource.Drawable.genre_5, Resource.Drawable.genre_6, Resource.Drawable.genre_7, Resource.Drawable.genre_8, Resource.Drawable.genre_9, Resource.Drawable.genre_10, Resource.Drawable.genre_11, Resource.Drawable.genre_12, Resource.Drawable.genre_13, Resource.Drawable.genre_14, Resource.Drawable.genre_15, Resource.Drawable.genre_16, Resource.Drawable.genre_17, Resource.Drawable.genre_18, Resource.Drawable.genre_19, Resource.Drawable.genre_20, Resource.Drawable.genre_21, Resource.Drawable.genre_22, Resource.Drawable.genre_23, Resource.Drawable.genre_24, Resource.Drawable.genre_25, Resource.Drawable.genre_26 };
@@ -34,18 +34,18 @@ namespace Conductor.Util
         {
             // Walks the five covers in turn: calls 0 to 4 give cover_1 to cover_5, and call 5
             // starts again at cover_1.
-            return _covers[(_counter1++) % 5];
+            return _covers[(_coverCounter++) % 5];
         }
 
         public static int GetSmallRandomAlbumCover()
         {
-            return _smallCovers[(_counter2++) % 5];
+            return _smallCovers[(_smallCoverCounter++) % 5];
         }
 
         public static int GetRandomGenreImage()
         {
             // Walks all 26 genre images in turn.
-            return _genreImages[(_counter3++) % _genreImages.Length];
+            return _genreImages[(_genreImageCounter++) % _genreImages.Length];
         }
 
         /// <summary>
