@@ -168,15 +168,14 @@ namespace Conductor.Util
                 var imageData = albumManager.GetImageByFilePath(song.ItemPath);
                 if (imageData != null)
                 {
-                    var image = imageData;
                     if (frontCover != null)
                     {
-                        GlideUtility.CrossFade(GlideUtility.Placeholder(Glide.With(frontCover).Load(image), false)).Into(frontCover);
+                        GlideUtility.CrossFade(GlideUtility.Placeholder(Glide.With(frontCover).Load(imageData), false)).Into(frontCover);
                     }
 
                     if(backgroundCover != null)
                     {
-                        GlideUtility.Blur(GlideUtility.CrossFade(Glide.With(backgroundCover).Load(image))).Into(backgroundCover);
+                        GlideUtility.Blur(GlideUtility.CrossFade(Glide.With(backgroundCover).Load(imageData))).Into(backgroundCover);
                     }
                 }
                 else
