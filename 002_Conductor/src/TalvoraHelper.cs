@@ -80,10 +80,9 @@ namespace Conductor
             }
             // A player without a name is shown by its IPv4 address.
             string talvoraName = talvora.Name ?? talvora.ConnectionInfo.IPV4Address;
-            ConnectionState result = await ActivityHelper.RunOnBackgroundWithDialog(context,
+            return await ActivityHelper.RunOnBackgroundWithDialog(context,
                                     ssid == null ? ConnectAsync(talvora, context) : ConnectAsync(talvora, ssid),
                                     context.GetString(Resource.String.App_ConnectingToDialogMessage, talvoraName));
-            return result;
         }
 
         public static async Task<ConnectionState> RegisterWithUIAsync(ITalvora talvora, Context context)
@@ -156,8 +155,7 @@ namespace Conductor
                 .SetCancelable(false)
                 .SetPositiveButton(Resource.String.App_Register, (sender, e) =>
                 {
-                    string txt = editText.Text;
-                    tcs.TrySetResult(txt);
+                    tcs.TrySetResult(editText.Text);
                 })
                 .SetNegativeButton(Resource.String.TalvoraWarning_Cancel, (sender, e) => { tcs.TrySetResult(null); })
                 .Show();
