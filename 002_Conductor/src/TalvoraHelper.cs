@@ -54,8 +54,8 @@ namespace Conductor
             // May yield null. ConnectWithDialogAsync turns that into Failed, which leads to the
             // browser.
             ITalvora lastConnectedTalvora = await TalvoraBrowser.GetLastConnectedTalvoraAsync(ssid);
-            ConnectionState connected = await ConnectWithDialogAsync(lastConnectedTalvora, activity, ssid);
-            if (connected == ConnectionState.Successed)
+            ConnectionState state = await ConnectWithDialogAsync(lastConnectedTalvora, activity, ssid);
+            if (state == ConnectionState.Successed)
                 return true;
 
             return await MainActivityHelper.ShowTalvoraBrowserDialog(activity);
@@ -69,12 +69,12 @@ namespace Conductor
         {
             if (talvora == null)
                 return ConnectionState.Failed;
-            ConnectionState isRegister = await RegisterWithUIAsync(talvora, context);
-            if (isRegister == ConnectionState.NotTalvora)
+            ConnectionState registerState = await RegisterWithUIAsync(talvora, context);
+            if (registerState == ConnectionState.NotTalvora)
             {
                 return ConnectionState.Failed;
             }
-            else if (isRegister == ConnectionState.Cancelled)
+            else if (registerState == ConnectionState.Cancelled)
             {
                 return ConnectionState.Cancelled;
             }
