@@ -18,17 +18,17 @@ namespace Conductor.Util
         /// </summary>
         public static string GetSSID(this Context context)
         {
-            string sSID = "N/A";
+            string result = "N/A";
 
             var ssid = GetWifiManager(context).ConnectionInfo?.SSID;
             if (!string.IsNullOrEmpty(ssid) && ssid != "<unknown ssid>")
             {
                 // Drops the first and last characters, which are the quotes Android puts around
                 // the SSID; a one-character value would throw here.
-                sSID = ssid[1..^1];
+                result = ssid[1..^1];
             }
 
-            return sSID;
+            return result;
         }
 
         public static string DeviceName
