@@ -39,11 +39,11 @@ namespace Wasabeef.Glide.Transformations
         /// <summary>
         /// Defaults are radius 25 and sampling 1, which blurs at full size.
         /// </summary>
-        public BlurTransformation() : this(25, 1)
+        public BlurTransformation() : this(MAX_RADIUS, DEFAULT_DOWN_SAMPLING)
         {
         }
 
-        public BlurTransformation(int radius) : this(radius, 1)
+        public BlurTransformation(int radius) : this(radius, DEFAULT_DOWN_SAMPLING)
         {
         }
 
