@@ -109,7 +109,7 @@ namespace Conductor
                 // waiting for the result.
                 if (input == null)
                 {
-                    RegisterHelper.HidePasscoderAsync(talvora);
+                    RegisterHelper.HidePasscodeAsync(talvora);
                     return ConnectionState.Cancelled;
                 }
 

@@ -35,7 +35,7 @@ namespace Talvora.Core.Abstractions
             ((TalvoraClient)talvora).RequestAsync("pair.register", new { phone = UserSetting.Setting.PhoneId, passcode = input });
 
         /// <summary>Takes the passcode off the player's display.</summary>
-        public static Task HidePasscoderAsync(ITalvora talvora) =>
+        public static Task HidePasscodeAsync(ITalvora talvora) =>
             ((TalvoraClient)talvora).RequestAsync("pair.hide");
     }
 

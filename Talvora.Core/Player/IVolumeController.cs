@@ -16,7 +16,7 @@ namespace Talvora.Core.Player
         /// <summary>The controls this player offers now.</summary>
         VolumeControllerCapability Capability { get; }
         /// <summary>The output is at a fixed level: up and down do nothing.</summary>
-        bool UsingDirectOuput { get; }
+        bool UsingDirectOutput { get; }
         string CurrentSource { get; }
         string CurrentOutput { get; }
         bool IsPhasePlus { get; }

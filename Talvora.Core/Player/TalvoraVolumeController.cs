@@ -20,7 +20,7 @@ namespace Talvora.Core.Player
         public string CurrentVolume { get; private set; }
         public bool IsMuted { get; private set; }
         public VolumeControllerCapability Capability { get; private set; }
-        public bool UsingDirectOuput { get; private set; }
+        public bool UsingDirectOutput { get; private set; }
         public string CurrentSource { get; private set; }
         public string CurrentOutput { get; private set; }
         public bool IsPhasePlus { get; private set; }
@@ -36,7 +36,7 @@ namespace Talvora.Core.Player
                 (all, flag) => all | Enum.Parse<VolumeControllerCapability>((string)flag));
             CurrentVolume = (string)state["volume"];
             IsMuted = (bool)state["muted"];
-            UsingDirectOuput = (bool)state["direct"];
+            UsingDirectOutput = (bool)state["direct"];
             CurrentSource = (string)state["source"];
             CurrentOutput = (string)state["output"];
             IsPhasePlus = (bool)state["phasePlus"];

@@ -237,7 +237,7 @@ namespace Conductor.Activities
 			var item = status.CurrentSong;
             if (item is IStreamingTrack item2)
             {
-                Glide.With(this).Load(ResourceHelper.GeStreamingtFavoriteIcon(item2.ServiceType, !item2.IsFavorite)).Into(favoriteImage);
+                Glide.With(this).Load(ResourceHelper.GetStreamingFavoriteIcon(item2.ServiceType, !item2.IsFavorite)).Into(favoriteImage);
                 item2.SetFavorite(!item2.IsFavorite);
             }
         }
@@ -661,7 +661,7 @@ namespace Conductor.Activities
             {
                 ratingBar.Visibility = ViewStates.Gone;
                 favoriteImage.Visibility = ViewStates.Visible;
-                Glide.With(this).Load(ResourceHelper.GeStreamingtFavoriteIcon(track2.ServiceType, track2.IsFavorite)).Into(favoriteImage);
+                Glide.With(this).Load(ResourceHelper.GetStreamingFavoriteIcon(track2.ServiceType, track2.IsFavorite)).Into(favoriteImage);
             }
         }
         /// <summary>

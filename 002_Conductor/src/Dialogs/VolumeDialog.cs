@@ -218,7 +218,7 @@ namespace Conductor.Dialogs
             volumeText.Text = controller.CurrentVolume;
             MuteUI(controller.IsMuted);
 
-            UpdateCapability(controller.Capability, controller.UsingDirectOuput);
+            UpdateCapability(controller.Capability, controller.UsingDirectOutput);
         }
 
         void VolumeInput_Click(object sender, EventArgs e)
@@ -316,7 +316,7 @@ namespace Conductor.Dialogs
         void VolumeDown_Click(object sender, EventArgs e)
         {
             // Stepping is ignored with no controller or while direct output is in use.
-            if (controller == null || controller.UsingDirectOuput) return;
+            if (controller == null || controller.UsingDirectOutput) return;
 
             limiter.Do(async () =>
             {
@@ -335,7 +335,7 @@ namespace Conductor.Dialogs
 
         void VolumeUp_Click(object sender, EventArgs e)
         {
-            if (controller == null || controller.UsingDirectOuput) return;
+            if (controller == null || controller.UsingDirectOutput) return;
 
             limiter.Do(async () =>
             {

@@ -597,7 +597,7 @@ namespace Conductor.Fragments
 					// Kept for OnFavoriteButtonClicked. If it is null, the click does nothing.
 					this.favoritable = favoritable;
 					Glide.With(this)
-						.Load(ResourceHelper.GeStreamingtFavoriteIcon(favoritable.ServiceType, favoritable.IsFavorite))
+						.Load(ResourceHelper.GetStreamingFavoriteIcon(favoritable.ServiceType, favoritable.IsFavorite))
 						.Into(this.favoriteButton);
 					this.favoriteButton.Visibility = ViewStates.Visible;
 				}
@@ -999,7 +999,7 @@ namespace Conductor.Fragments
 			favoritable.SetFavorite(isFavorite);
 
 			Glide.With(this)
-				.Load(ResourceHelper.GeStreamingtFavoriteIcon(favoritable.ServiceType, isFavorite))
+				.Load(ResourceHelper.GetStreamingFavoriteIcon(favoritable.ServiceType, isFavorite))
 				.Into(imageView);
 		}
 

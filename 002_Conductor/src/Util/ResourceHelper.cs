@@ -26,7 +26,7 @@ namespace Conductor.Util
         }
 
         /// <summary>The heart of a streaming item, filled when it is a favourite.</summary>
-        public static int GeStreamingtFavoriteIcon(ContentType serviceType, bool isFavorite)
+        public static int GetStreamingFavoriteIcon(ContentType serviceType, bool isFavorite)
         {
             return isFavorite ? Resource.Drawable.favorite_on : Resource.Drawable.favorite_off;
         }
@@ -36,7 +36,7 @@ namespace Conductor.Util
         {
             if (album != null && album.IsFavorite)
             {
-                view.SetImageResource(GeStreamingtFavoriteIcon(album.ServiceType, true));
+                view.SetImageResource(GetStreamingFavoriteIcon(album.ServiceType, true));
                 view.Visibility = ViewStates.Visible;
             }
             else

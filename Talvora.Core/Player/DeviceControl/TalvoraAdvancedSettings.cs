@@ -69,7 +69,7 @@ namespace Talvora.Core.Player.DeviceControl
 
         /// <summary>Whether the word clock's rate matches the player's output rate.</summary>
         [JsonProperty("wordClockMatched")]
-        public bool WorkingClockMatached { get; private set; }
+        public bool WorkingClockMatched { get; private set; }
 
         [JsonProperty("volume")]
         public A10Volume A10Volume { get; private set; }

@@ -158,7 +158,7 @@ namespace Conductor.Fragments.Details
         {
             var favorite = view.FindViewById<ImageView>(Resource.Id.artistDetail_favorite);
             favorite.Click += OnFavoriteClicked;
-            Glide.With(this).Load(ResourceHelper.GeStreamingtFavoriteIcon(Artist.ServiceType, Artist.IsFavorite)).Into(favorite);
+            Glide.With(this).Load(ResourceHelper.GetStreamingFavoriteIcon(Artist.ServiceType, Artist.IsFavorite)).Into(favorite);
         }
 
         private void InitArtistImage(View view)
@@ -179,7 +179,7 @@ namespace Conductor.Fragments.Details
             var imageView = sender as ImageView;
             var favorite = !Artist.IsFavorite;
             Artist.SetFavorite(favorite);
-            Glide.With(this).Load(ResourceHelper.GeStreamingtFavoriteIcon(Artist.ServiceType, favorite)).Into(imageView);
+            Glide.With(this).Load(ResourceHelper.GetStreamingFavoriteIcon(Artist.ServiceType, favorite)).Into(imageView);
         }
     }
 

@@ -42,7 +42,7 @@ namespace Conductor.Fragments.Details
 
             artist.Selected = true;
             // The favorite icon depends on the streaming service as well as on the favorite state.
-            Glide.With(this).Load(ResourceHelper.GeStreamingtFavoriteIcon(Album.ServiceType, Album.IsFavorite)).Into(favorite);
+            Glide.With(this).Load(ResourceHelper.GetStreamingFavoriteIcon(Album.ServiceType, Album.IsFavorite)).Into(favorite);
             favorite.Click += OnFavoriteClicked;
             playButton.Click += PlayButton_Click;
             title.Text = Album.AlbumTitle;
@@ -74,7 +74,7 @@ namespace Conductor.Fragments.Details
             var imageView = sender as ImageView;
             var favorite = !Album.IsFavorite;
             Album.SetFavorite(favorite);
-            Glide.With(this).Load(ResourceHelper.GeStreamingtFavoriteIcon(Album.ServiceType, favorite)).Into(imageView);
+            Glide.With(this).Load(ResourceHelper.GetStreamingFavoriteIcon(Album.ServiceType, favorite)).Into(imageView);
         }
         private async void PlayButton_Click(object sender, System.EventArgs e)
         {

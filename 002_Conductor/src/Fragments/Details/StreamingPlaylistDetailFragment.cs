@@ -76,7 +76,7 @@ namespace Conductor.Fragments.Details
             playButton.Click += PlayButton_Click;
 
             if (Playlist.IsFavoritable())
-                Glide.With(this).Load(ResourceHelper.GeStreamingtFavoriteIcon(Playlist.ServiceType, Playlist.IsFavorite)).Into(favorite);
+                Glide.With(this).Load(ResourceHelper.GetStreamingFavoriteIcon(Playlist.ServiceType, Playlist.IsFavorite)).Into(favorite);
             else
                 favorite.Visibility = ViewStates.Gone;
 
@@ -165,7 +165,7 @@ namespace Conductor.Fragments.Details
             var favorite = !Playlist.IsFavorite;
 
             Playlist.SetFavorite(favorite);
-            Glide.With(this).Load(ResourceHelper.GeStreamingtFavoriteIcon(Playlist.ServiceType, favorite)).Into(imageview);
+            Glide.With(this).Load(ResourceHelper.GetStreamingFavoriteIcon(Playlist.ServiceType, favorite)).Into(imageview);
         }
         #endregion
 

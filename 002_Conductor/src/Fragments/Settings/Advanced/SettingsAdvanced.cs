@@ -1139,7 +1139,7 @@ namespace Conductor.Fragments.Settings.Advanced
                 var clock = advancedSettings.WorkingClockRate / 1000.0;
                 value = Context.GetString(Resource.String.word_clock_working_value_x, clock);
 
-                var matchString = Context.GetString(advancedSettings.WorkingClockMatached
+                var matchString = Context.GetString(advancedSettings.WorkingClockMatched
                     ? Resource.String.match
                     : Resource.String.mismatch);
                 value = $"{value}\n{matchString}";
