@@ -234,11 +234,10 @@ namespace Conductor.Activities
 			if (controller == null)
 				return;
 
-			var item = status.CurrentSong;
-            if (item is IStreamingTrack item2)
+            if (status.CurrentSong is IStreamingTrack streamingTrack)
             {
-                Glide.With(this).Load(ResourceHelper.GetStreamingFavoriteIcon(item2.ServiceType, !item2.IsFavorite)).Into(favoriteImage);
-                item2.SetFavorite(!item2.IsFavorite);
+                Glide.With(this).Load(ResourceHelper.GetStreamingFavoriteIcon(streamingTrack.ServiceType, !streamingTrack.IsFavorite)).Into(favoriteImage);
+                streamingTrack.SetFavorite(!streamingTrack.IsFavorite);
             }
         }
         /// <summary>
@@ -657,11 +656,11 @@ namespace Conductor.Activities
                     return;
                 }
             }
-            if (song is IStreamingTrack track2)
+            if (song is IStreamingTrack streamingTrack)
             {
                 ratingBar.Visibility = ViewStates.Gone;
                 favoriteImage.Visibility = ViewStates.Visible;
-                Glide.With(this).Load(ResourceHelper.GetStreamingFavoriteIcon(track2.ServiceType, track2.IsFavorite)).Into(favoriteImage);
+                Glide.With(this).Load(ResourceHelper.GetStreamingFavoriteIcon(streamingTrack.ServiceType, streamingTrack.IsFavorite)).Into(favoriteImage);
             }
         }
         /// <summary>
