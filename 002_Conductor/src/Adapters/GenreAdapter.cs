@@ -40,7 +40,7 @@ namespace Conductor.Adapters
                 var image = viewHolder.GenreImage;
                 if (genre.GenreImage is byte[] data)
                 {
-                    GlideUtility.CrossFade(GlideUtility.Placeholder2(Glide.With(image).Load(data))).Into(image);
+                    GlideUtility.CrossFade(GlideUtility.GenrePlaceholder(Glide.With(image).Load(data))).Into(image);
                 }
                 else
                 {

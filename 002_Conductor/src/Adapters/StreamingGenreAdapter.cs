@@ -42,7 +42,7 @@ namespace Conductor.Adapters
                 // goes to Glide.
                 if (genre.ImageUrl is string url)
                 {
-                    GlideUtility.Placeholder2(Glide.With(cover).Load(url)).Into(cover);
+                    GlideUtility.GenrePlaceholder(Glide.With(cover).Load(url)).Into(cover);
                 }
                 else
                 {

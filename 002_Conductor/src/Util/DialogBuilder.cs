@@ -42,7 +42,7 @@ namespace Conductor.Util
         /// Items shown under the message (a builder's own items replace its message). A tap calls
         /// the handler with the item's index; the dialog stays open until the caller closes it.
         /// </summary>
-        public static AlertDialog.Builder SetItems2(AlertDialog.Builder builder, string[] items, EventHandler<DialogClickEventArgs> handler)
+        public static AlertDialog.Builder SetItemsBelowMessage(AlertDialog.Builder builder, string[] items, EventHandler<DialogClickEventArgs> handler)
         {
             var list = new LinearLayout(builder.Context) { Orientation = Orientation.Vertical };
             for (var i = 0; i < items.Length; i++)

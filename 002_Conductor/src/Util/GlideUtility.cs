@@ -16,7 +16,7 @@ namespace Conductor.Util
         }
 
         /// <summary>A genre placeholder.</summary>
-        public static RequestBuilder Placeholder2(this RequestBuilder builder)
+        public static RequestBuilder GenrePlaceholder(this RequestBuilder builder)
         {
             var image = CoverUtil.GetRandomGenreImage();
             return builder.Placeholder(image).Error(image);

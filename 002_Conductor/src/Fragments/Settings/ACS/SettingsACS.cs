@@ -272,7 +272,7 @@ namespace Conductor.Fragments.Settings.ACS
         async Task<bool> SyncLanguageAsync(TalvoraBasicInfo talvoraBasicInfo, TalvoraBasicInfo acsBasicInfo, string acsLanguage, string talvoraLanguage)
         {
             TaskCompletionSource<int> tcs = new TaskCompletionSource<int>();
-            var dialog = DialogBuilder.SetItems2(DialogBuilder.Create(Context)
+            var dialog = DialogBuilder.SetItemsBelowMessage(DialogBuilder.Create(Context)
                 .SetTitle(Resource.String.alert)
                 .SetMessage(GetString(Resource.String.warn_mismatched_mpd_locale, talvoraLanguage, acsLanguage)),
                 new string[] {
