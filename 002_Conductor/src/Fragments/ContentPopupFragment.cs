@@ -72,7 +72,7 @@ namespace Conductor.Fragments
 		private ITalvora? talvora;
 		private IPlayerController? controller;
 
-		public static ContentPopupFragment Instance => new ContentPopupFragment();
+		public static ContentPopupFragment NewInstance => new ContentPopupFragment();
 
 		/// <summary>
 		/// Item must be set before Show, because OnViewCreated reads it once to build every

@@ -298,7 +298,7 @@ namespace Conductor.Fragments
             int position = e.Position;
             var item = queue[position];
 
-            ContentPopupFragment fragment = ContentPopupFragment.Instance;
+            ContentPopupFragment fragment = ContentPopupFragment.NewInstance;
             fragment.Item = item;
 
             fragment.Show(this.ChildFragmentManager.BeginTransaction(), "QueueFragmentBottomSheet");

@@ -84,7 +84,7 @@ namespace Conductor.Fragments.Details
             if (Album == null)
                 return;
 
-            var popup = ContentPopupFragment.Instance;
+            var popup = ContentPopupFragment.NewInstance;
             popup.Item = Album;
             popup.Show(this.ParentFragmentManager.BeginTransaction(), "AlbumFragmentBottomSheet");
         }
@@ -107,7 +107,7 @@ namespace Conductor.Fragments.Details
             var position = recyclerView.GetChildAdapterPosition((View)sender);
             var song = tracks[position];
 
-            var popup = ContentPopupFragment.Instance;
+            var popup = ContentPopupFragment.NewInstance;
             popup.Item = song;
             popup.Show(this.ParentFragmentManager.BeginTransaction(), "SongFragmentBottomSheet");
         }

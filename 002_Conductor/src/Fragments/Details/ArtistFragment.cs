@@ -83,7 +83,7 @@ namespace Conductor.Fragments.Details
             if (Artist == null)
                 return;
 
-            var popup = ContentPopupFragment.Instance;
+            var popup = ContentPopupFragment.NewInstance;
             popup.Item = Artist;
             popup.Show(this.ParentFragmentManager.BeginTransaction(), "ArtistFragmentBottomSheet");
         }

@@ -112,7 +112,7 @@ namespace Conductor.Fragments.Details
             if (Album == null)
                 return;
 
-            var popup = ContentPopupFragment.Instance;
+            var popup = ContentPopupFragment.NewInstance;
             popup.Item = Album;
             popup.Show(this.ParentFragmentManager.BeginTransaction(), "AlbumFragmentBottomSheet");
         }

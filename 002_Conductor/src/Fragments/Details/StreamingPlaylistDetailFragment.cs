@@ -174,7 +174,7 @@ namespace Conductor.Fragments.Details
             if (Playlist == null)
                 return;
 
-            var fragment = ContentPopupFragment.Instance;
+            var fragment = ContentPopupFragment.NewInstance;
             fragment.Item = Playlist;
             fragment.Show(ParentFragmentManager.BeginTransaction(), "PlaylistFragmentBottomSheet");
         }

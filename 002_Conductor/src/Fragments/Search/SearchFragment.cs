@@ -752,7 +752,7 @@ namespace Conductor.Fragments.Search {
             if (item == null || string.IsNullOrEmpty(popupTag))
                 return;
 
-            ContentPopupFragment.Instance.Apply(x => {
+            ContentPopupFragment.NewInstance.Apply(x => {
                 x.Item = item;
                 x.Show(ChildFragmentManager.BeginTransaction(), popupTag);
             });
@@ -788,7 +788,7 @@ namespace Conductor.Fragments.Search {
             if (item == null || string.IsNullOrEmpty(popupTag))
                 return;
 
-            ContentPopupFragment.Instance.Apply(x => {
+            ContentPopupFragment.NewInstance.Apply(x => {
                 x.Item = item;
                 x.Show(ChildFragmentManager.BeginTransaction(), popupTag);
             });

@@ -148,7 +148,7 @@ namespace Conductor.Fragments.ViewTypeFragments
             var item = manager != null? manager[itemPosition] : Albums[itemPosition];
 
             // The bottom sheet is one shared instance, so its Item is set before each Show call.
-            var contentPopupFragment = ContentPopupFragment.Instance;
+            var contentPopupFragment = ContentPopupFragment.NewInstance;
 
             contentPopupFragment.Item = item;
 

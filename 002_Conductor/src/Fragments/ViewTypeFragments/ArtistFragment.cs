@@ -57,7 +57,7 @@ namespace Conductor.Fragments.ViewTypeFragments
             var itemPosition = RecyclerView.GetChildAdapterPosition((View)sender);
             var item = manager[itemPosition];
 
-            var bottomSheetDialog = ContentPopupFragment.Instance;
+            var bottomSheetDialog = ContentPopupFragment.NewInstance;
 
             bottomSheetDialog.Item = item;
 

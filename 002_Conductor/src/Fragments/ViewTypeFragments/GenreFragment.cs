@@ -78,7 +78,7 @@ namespace Conductor.Fragments.ViewTypeFragments
             var item = manager[itemPosition];
 
             // The bottom sheet is one shared instance, so Item is set before each Show call.
-            var bottomSheetDialog = ContentPopupFragment.Instance;
+            var bottomSheetDialog = ContentPopupFragment.NewInstance;
 
             bottomSheetDialog.Item = item;
 

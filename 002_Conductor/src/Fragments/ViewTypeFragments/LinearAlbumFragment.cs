@@ -109,13 +109,13 @@ namespace Conductor.Fragments.ViewTypeFragments
         {
             if (TryGetSong(sender as View, out ISongFromDB song))
             {
-                var popup = ContentPopupFragment.Instance;
+                var popup = ContentPopupFragment.NewInstance;
                 popup.Item = song;
                 popup.Show(ParentFragmentManager.BeginTransaction(), "SongFragmentBottomSheet");
             }
             else if (TryGetAlbum(sender as View, out IAlbumFromDB album))
             {
-                var popup = ContentPopupFragment.Instance;
+                var popup = ContentPopupFragment.NewInstance;
                 popup.Item = album;
                 popup.Show(ParentFragmentManager.BeginTransaction(), "AlbumFragmentBottomSheet");
             }

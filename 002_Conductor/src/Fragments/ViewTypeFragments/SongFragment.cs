@@ -101,7 +101,7 @@ namespace Conductor.Fragments.ViewTypeFragments
         {
             if (TryGetSong(sender as View, out ISongFromDB song))
             {
-                var popup = ContentPopupFragment.Instance;
+                var popup = ContentPopupFragment.NewInstance;
                 popup.Item = song;
                 popup.Show(ParentFragmentManager.BeginTransaction(), "SongFragmentBottomSheet");
             }

@@ -74,7 +74,7 @@ namespace Conductor.Fragments.ViewTypeFragments
         {
             var index = recyclerView.GetChildAdapterPosition(sender as View);
             var album = Albums.ElementAtOrDefault(index);
-            var popup = ContentPopupFragment.Instance;
+            var popup = ContentPopupFragment.NewInstance;
             popup.Item = album;
             popup.Show(ParentFragmentManager.BeginTransaction(), "bottomSheet");
         }

@@ -73,7 +73,7 @@ namespace Conductor.Fragments.ViewTypeFragments
             // placeholder row.
             if (artist?.ServiceType != Talvora.Core.ContentType.FavoritesCategory)
                 return;
-            var popup = ContentPopupFragment.Instance;
+            var popup = ContentPopupFragment.NewInstance;
             popup.Item = artist;
             popup.Show(ParentFragmentManager.BeginTransaction(), "ArtistFragmentBottomSheet");
         }

@@ -65,7 +65,7 @@ namespace Conductor.Fragments.ViewTypeFragments
             var position = recyclerView.GetChildAdapterPosition((View)sender);
             var item = Playlists.ElementAtOrDefault(position);
 
-            var fragment = ContentPopupFragment.Instance;
+            var fragment = ContentPopupFragment.NewInstance;
             fragment.Item = item;
             fragment.Show(ParentFragmentManager.BeginTransaction(), "bottomSheet");
         }
