@@ -45,7 +45,7 @@ namespace Conductor.Fragments.Settings
         Preference settingsMQA;
         Preference settingsNAS;
 
-        // Miscellanceous
+        // Miscellaneous
         Preference settingsClone;
         Preference settingsHelp;
         Preference settingsFileShare;
