@@ -44,6 +44,16 @@ namespace Conductor.Tests
             _app.Restart();
             Assert.DoesNotContain("Select a player", _host.Show());
             _app.WaitForLibrary();
+
+            // A switch to another player, with the library page made, shows that player's library.
+            using var attic = TestApp.StartPlayer("Talvora Attic", "W20", "127.0.0.2");
+            _host.Run("tap ic_settings");
+            _host.Run("pref settings_talvora");
+            _app.Pair(1, attic);
+            Assert.True(_host.WaitFor("Talvora Attic (127.0.0.2)"), _host.Show());
+            Assert.False(_host.WaitFor("crash:", 3000), _host.Show());
+            _host.Run("tap ic_browser");
+            _app.WaitForLibrary();
         }
 
         [Fact]

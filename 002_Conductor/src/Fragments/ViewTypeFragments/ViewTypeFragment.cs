@@ -100,7 +100,7 @@ namespace Conductor.Fragments.ViewTypeFragments
 
             // Filtering runs off the UI thread behind a dialog; the adapter is refreshed only
             // after it completes.
-            await ActivityHelper.RunOnBackgroundWithDialog(Context, Task.Run(() => library.FilterWith(filter, ViewType)));
+            await ActivityHelper.RunOnBackgroundWithDialog(Context, Task.Run(() => library?.FilterWith(filter, ViewType)));
 
             Adapter?.NotifyDataSetChanged();
 
